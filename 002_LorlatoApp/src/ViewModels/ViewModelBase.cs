@@ -1,0 +1,5 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace Lorlato.App.ViewModels;
+
+public abstract class ViewModelBase : ObservableObject;

@@ -1,0 +1,90 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Lorlato.Core.Models;
+
+namespace Lorlato.App.ViewModels;
+
+public partial class WorkspaceViewModel : ViewModelBase
+{
+    [ObservableProperty] private bool _isNavStripExpanded;
+
+    /// <summary>
+    /// Hovering changes the strip's layout, so every property derived from it is re-announced here;
+    /// a new group visibility flag needs its own NotifyPropertyChangedFor line, or bindings to it
+    /// will go stale.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ShowNavLabels))]
+    [NotifyPropertyChangedFor(nameof(NavStripWidth))]
+    [NotifyPropertyChangedFor(nameof(ShowWorkGroup))]
+    [NotifyPropertyChangedFor(nameof(ShowAiGroup))]
+    [NotifyPropertyChangedFor(nameof(ShowBuildGroup))]
+    [NotifyPropertyChangedFor(nameof(ShowExtendGroup))]
+    [NotifyPropertyChangedFor(nameof(ShowRepoGroup))]
+    private bool _isNavStripHovered;
+
+    [ObservableProperty] private string _navSectionStatusText = string.Empty;
+
+    /// <summary>
+    /// ActiveAcceleratorSuffix depends on both the provider and the model name, so both fields
+    /// notify it.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ActiveAcceleratorSuffix))]
+    private string _activeProviderName = string.Empty;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ActiveAcceleratorSuffix))]
+    private string _activeModelName = string.Empty;
+
+    [ObservableProperty] private string _activePlanGoal = string.Empty;
+    [ObservableProperty] private bool _hasActivePlan;
+
+    [ObservableProperty] private string _todoSummaryText = string.Empty;
+    [ObservableProperty] private bool _isScanningTodos;
+    [ObservableProperty] private string _diagnosticSummaryText = string.Empty;
+    [ObservableProperty] private bool _diagnosticsHadFailures;
+    [ObservableProperty] private string _quickSearchText = string.Empty;
+
+    [ObservableProperty] private bool _isCompactingContextNow;
+    [ObservableProperty] private string _lastCompactionSummary = string.Empty;
+
+    /// <summary>
+    /// Replacing this collection raises a property change, but adding or removing items raises only
+    /// CollectionChanged on the existing instance.
+    /// </summary>
+    [ObservableProperty] private ObservableCollection<QueuedMessage> _queuedMessages = [];
+
+    [ObservableProperty] private ObservableCollection<ActivityRecord> _modelActivity = [];
+
+    [ObservableProperty] private ObservableCollection<ActivityRecord> _autoContinueActivity = [];
+
+    [ObservableProperty] private string _usageSearch = string.Empty;
+    /// <summary>
+    /// The usage list starts sorted by tokens.
+    /// </summary>
+    [ObservableProperty] private string _usageSortMode = "Tokens";
+    [ObservableProperty] private string _newCreditProvider = string.Empty;
+    /// <summary>
+    /// A new credit amount starts at zero until the user enters one.
+    /// </summary>
+    [ObservableProperty] private decimal _newCreditAmount;
+    [ObservableProperty] private string _newCreditNote = string.Empty;
+
+    [ObservableProperty] private AutoContinueConfiguration _autoContinueConfig = new();
+
+    [ObservableProperty] private ObservableCollection<FallbackTierItem> _fallbackTiers = [];
+    [ObservableProperty] private FallbackTierItem? _selectedFallbackTier;
+    [ObservableProperty] private FallbackProviderPreset _selectedFallbackPreset = FallbackProviderPreset.None;
+
+    [ObservableProperty] private ObservableCollection<CustomPipelineDefinition> _customPipelines = [];
+
+    /// <summary>
+    /// Selecting a pipeline, including clearing it to null, re-announces ActivePipelineDisplayName.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ActivePipelineDisplayName))]
+    private CustomPipelineDefinition? _selectedCustomPipeline;
+
+    [ObservableProperty] private bool _isCustomPipelineEditorOpen;
+}

@@ -1,0 +1,118 @@
+using System.Collections.ObjectModel;
+using System.Diagnostics.CodeAnalysis;
+using Lorlato.Core.Models;
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace Lorlato.App.ViewModels;
+
+/// <summary>
+/// Debug Adapter Protocol integration for <see cref="WorkspaceViewModel"/>.
+/// </summary>
+public partial class WorkspaceViewModel
+{
+    // -------------------------------------------------------------------------
+    // Debug state observable properties
+    // -------------------------------------------------------------------------
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(BreakpointCountText))]
+    public partial ObservableCollection<DebugBreakpoint> DebugBreakpoints { get; set; } = [];
+
+    /// <summary>
+    /// Replacing this collection notifies bindings, but edits to the existing instance go only
+    /// through its own collection events.
+    /// </summary>
+    [ObservableProperty]
+    public partial ObservableCollection<DebugStackFrame> DebugCallStack { get; set; } = [];
+
+    [ObservableProperty]
+    public partial ObservableCollection<DebugVariable> DebugVariables { get; set; } = [];
+
+    [ObservableProperty]
+    public partial ObservableCollection<RegisterParser.Register> DebugRegisters { get; set; } = [];
+
+    [ObservableProperty]
+    public partial ObservableCollection<DisassemblyParser.Instruction> DebugDisassembly { get; set; } = [];
+
+    /// <summary>
+    /// Null means no call stack frame is selected.
+    /// </summary>
+    [ObservableProperty]
+    public partial DebugStackFrame? SelectedDebugFrame { get; set; }
+
+    /// <summary>
+    /// DebugState has no stored copies of its dependents; IsDebugPaused, IsDebugActive and
+    /// DebugStateText are re-read when it changes.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsDebugPaused), nameof(IsDebugActive), nameof(DebugStateText))]
+    public partial DebugSessionState DebugState { get; set; } = DebugSessionState.Idle;
+
+    [ObservableProperty]
+    public partial string DebugStatusText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string DebugConsoleText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial ObservableCollection<DebugAdapterStatus> DebugAdapterStatuses { get; set; } = [];
+
+    // -------------------------------------------------------------------------
+    // Build / Program detection state observable properties
+    // -------------------------------------------------------------------------
+
+    [ObservableProperty]
+    public partial string ToolchainConfigJson { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Problems are kept as a list separate from ToolchainConfigStatus, so the status line can be
+    /// shown without the full problem list.
+    /// </summary>
+    [ObservableProperty]
+    public partial ObservableCollection<string> ToolchainConfigProblems { get; set; } = [];
+
+    [ObservableProperty]
+    public partial string ToolchainConfigStatus { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool HasToolchainConfig { get; set; }
+
+    [ObservableProperty]
+    public partial ObservableCollection<string> BuildOutput { get; set; } = [];
+
+    /// <summary>
+    /// CanBuild depends on both DetectedBuildProfile and IsBuilding, so each one notifies it on
+    /// change.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(BuildProfileText), nameof(CanBuild), nameof(HasBuildProfile))]
+    public partial BuildProfile? DetectedBuildProfile { get; set; }
+
+    /// <summary>
+    /// While true, CanBuild is re-evaluated, so a second build is not offered during a running one.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanBuild))]
+    public partial bool IsBuilding { get; set; }
+
+    /// <summary>
+    /// Null until a build has finished.
+    /// </summary>
+    [ObservableProperty]
+    public partial Lorlato.Core.Build.BuildRunner.BuildResult? LastBuildResult { get; set; }
+
+    [ObservableProperty]
+    public partial string BuildStatusText { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(RunTargetText), nameof(CanRun))]
+    public partial RunProfile? DetectedRunProfile { get; set; }
+
+    /// <summary>
+    /// CanRun is recomputed from both DetectedRunProfile and IsProgramRunning, so each one notifies
+    /// it on change.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(CanRun))]
+    public partial bool IsProgramRunning { get; set; }
+}

@@ -1,0 +1,22 @@
+using System.Diagnostics.CodeAnalysis;
+using Lorlato.Core.Models;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CompletionModels = Lorlato.Core.Models;
+
+namespace Lorlato.App.ViewModels;
+
+public partial class WorkspaceViewModel
+{
+    /// <summary>
+    /// The source generator raises change notification only when the selected completion item
+    /// actually changes.
+    /// </summary>
+    [ObservableProperty]
+    public partial LspCompletionItem? SelectedCompletion { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsCompletionPopupOpen { get; set; }
+
+    [ObservableProperty]
+    public partial string CompletionStatusText { get; set; } = string.Empty;
+}

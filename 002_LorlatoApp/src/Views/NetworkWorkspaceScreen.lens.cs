@@ -1,0 +1,5 @@
+namespace Lorlato.App.Views;
+
+public partial class NetworkWorkspaceScreen
+{
+}

@@ -280,7 +280,7 @@ public sealed class LorlatoServerClient : IAsyncDisposable
         string? approvalId = null,
         CancellationToken cancellationToken = default)
     {
-        var frame = SessionFrame.For(FrameKind.Approval, sessionId);
+        var frame = SessionFrame.For(FrameKind.Approve, sessionId);
         // Approval rides the ChoiceId field as the literal "approve" or "reject".
         frame.ChoiceId = approved ? "approve" : "reject";
         frame.ApprovalId = approvalId;

@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+
 namespace Lorlato.Core.Models;
 
 public enum ChatRole
@@ -21,4 +24,33 @@ public enum ChatSegmentKind
     Text,
     Code,
     Image
+}
+
+/// <summary>
+/// One message of a conversation. Content, thinking and the question card change while a reply
+/// streams in, so they notify.
+/// </summary>
+public partial class ChatMessage : ObservableObject
+{
+    public ChatRole Role { get; set; }
+
+    [ObservableProperty]
+    public partial string Content { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string? ThinkingContent { get; set; }
+
+    [ObservableProperty]
+    public partial AgentQuestion? Question { get; set; }
+
+    [ObservableProperty]
+    public partial bool QuestionDismissed { get; set; }
+
+    [ObservableProperty]
+    public partial string QuestionChosenAnswer { get; set; } = string.Empty;
+
+    public DateTime Timestamp { get; set; } = DateTime.UtcNow;
+    public string? Provider { get; set; }
+    public string? Model { get; set; }
+    public ObservableCollection<UnifiedDiffChunk> DiffChunks { get; } = new();
 }

@@ -96,6 +96,8 @@ public enum DatabaseValueCategory
     /// </summary>
     Text,
     Number,
+    Integer,
+    Decimal,
     Boolean,
     Date,
     Json,

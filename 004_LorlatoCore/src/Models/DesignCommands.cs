@@ -1,21 +1,6 @@
 namespace Lorlato.Core.Models;
 
 /// <summary>
-/// A reversible edit to a design document — the unit the design editor's undo/redo
-/// stack traffics in. Implemented here, in the core library, rather than inside the
-/// host, so commands are testable without a running UI.
-/// </summary>
-public interface IDesignEdit
-{
-    /// <summary>
-    /// Short label for the undo and redo menus, for example "add Button".
-    /// </summary>
-    string Describe { get; }
-    void Apply(DesignDocument document);
-    void Revert(DesignDocument document);
-}
-
-/// <summary>
 /// Adds a node at the top level, or under parentId when one is given.
 /// </summary>
 public sealed class AddNodeCommand(DesignNode node, string? parentId = null) : IDesignEdit

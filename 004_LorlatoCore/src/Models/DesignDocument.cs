@@ -30,4 +30,33 @@ public partial class DesignDocument : ObservableObject
     [JsonIgnore]
     [ObservableProperty]
     private string _filePath = string.Empty;
+
+    /// <summary>Per-node canvas positions written by MoveNodeCommand.</summary>
+    public Dictionary<string, DesignPoint> CanvasPositions { get; set; } = new();
+
+    /// <summary>The file's write time when the document was pinned; null when not pinned.</summary>
+    public DateTime? PinnedLastWriteTimeUtc { get; set; }
+
+    public DesignNode? FindById(string id) => Root.Flatten().FirstOrDefault(n => n.Id == id);
+
+    /// <summary>Adds a node at the top level, under the root.</summary>
+    public void InsertNode(DesignNode node) => Root.Children.Add(node);
+
+    /// <summary>Removes the node with this id from wherever it sits; the root itself is never removed.</summary>
+    public bool RemoveById(string id)
+    {
+        foreach (var parent in Root.Flatten())
+        {
+            var child = parent.Children.FirstOrDefault(c => c.Id == id);
+            if (child is not null)
+            {
+                return parent.Children.Remove(child);
+            }
+        }
+
+        return false;
+    }
+
+    public void SetProperty(string nodeId, string key, object value) =>
+        FindById(nodeId)?.SetProperty(key, Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty);
 }

@@ -14,15 +14,6 @@ public record DesignRect(double X, double Y, double Width, double Height)
     public DesignSize Size => new(Width, Height);
 }
 
-/// <summary>Which axis a guideline runs along.</summary>
-public enum DesignGuideOrientation
-{
-    /// <summary>A line at a fixed X, spanning the height of the container it's drawn in.</summary>
-    Vertical,
-    /// <summary>A line at a fixed Y, spanning the width of the container it's drawn in.</summary>
-    Horizontal
-}
-
 /// <summary>
 /// A guideline's rotation off horizontal/vertical and its orientation. Persisted
 /// alongside a grid node's child layout so reopening a canvas edits the same guide

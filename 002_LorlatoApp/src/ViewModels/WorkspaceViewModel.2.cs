@@ -7,6 +7,7 @@ namespace Lorlato.App.ViewModels;
 
 public partial class WorkspaceViewModel : ViewModelBase
 {
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Each NotifyPropertyChangedFor raises a change for a dependent property, so bindings to those
     /// six values refresh when placement flips. A new property computed from UseServerPlacement
@@ -20,6 +21,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(SessionStatusLine))]
     [NotifyPropertyChangedFor(nameof(SessionTargetLabel))]
     public partial bool UseServerPlacement { get; set; }
+#endif
 
     [ObservableProperty]
     public partial string ServerStatusText { get; set; }
@@ -33,6 +35,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     public partial string NewServerName { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Toggling remote sharing also re-raises CanShareRemotely and the session summaries, since all
     /// three are computed from this flag.
@@ -42,12 +45,15 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(SessionStatusLine))]
     [NotifyPropertyChangedFor(nameof(CanShareRemotely))]
     public partial bool ShareSessionRemotely { get; set; }
+#endif
 
     [ObservableProperty]
     public partial bool FallbackEnabled { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial int FallbackModeIndex { get; set; }
+#endif
 
     /// <summary>
     /// Replacing the whole TokenBreakdown instance is what refreshes the usage and headroom
@@ -58,8 +64,10 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(ContextHeadroomSummary))]
     public partial TokenBreakdown TokenBudget { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial ProjectFileItem? ProjectRoot { get; set; }
+#endif
 
     [ObservableProperty]
     public partial string TerminalOutput { get; set; }
@@ -80,14 +88,20 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     public partial ObservableCollection<GitChangeItem> UnstagedChanges { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial GitChangeItem? SelectedGitChange { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial UnifiedDiffChunk? SelectedGitChangeDiff { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial bool IsLoadingGitDiff { get; set; }
+#endif
 
     /// <summary>
     /// CanCommitGitChanges depends on both the message and the committing flag, so both properties
@@ -97,21 +111,27 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(CanCommitGitChanges))]
     public partial string GitCommitMessage { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanCommitGitChanges))]
     public partial bool IsCommittingGitChanges { get; set; }
+#endif
 
     [ObservableProperty]
     public partial ObservableCollection<ConversationSessionItem> ConversationHistory { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial ConversationSessionItem? SelectedConversationSession { get; set; }
+#endif
 
     [ObservableProperty]
     public partial ObservableCollection<McpServerCard> McpServers { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial McpServerCard? SelectedMcpServer { get; set; }
+#endif
 
     /// <summary>
     /// Each change to the search text re-raises FilteredMcpServers, so the filtered list is

@@ -11,6 +11,7 @@ namespace Lorlato.App.ViewModels;
 /// </summary>
 public partial class WorkspaceViewModel : ViewModelBase
 {
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsEditorAndChatViewActive))]
     [NotifyPropertyChangedFor(nameof(IsHistoryViewActive))]
@@ -36,6 +37,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(IsDatabasesViewActive))]
     [NotifyPropertyChangedFor(nameof(IsProfileViewActive))]
     private MainViewMode _activeMainView = MainViewMode.EditorAndChat;
+#endif
 
     [ObservableProperty] 
     [NotifyPropertyChangedFor(nameof(ZoomText))]
@@ -68,12 +70,16 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private ObservableCollection<AgentTask> _agentTasks = [];
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isRunningDag;
+#endif
     
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ActivePipelineDisplayName))]
     private DagPipelineMode _selectedPipelineMode = DagPipelineMode.QualityFocused;
+#endif
 
     [ObservableProperty]
     private string _searchQuery = string.Empty;
@@ -81,17 +87,23 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private ObservableCollection<CodeChunkMatch> _searchResults = [];
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isSearching;
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isIndexingWorkspace;
+#endif
 
     [ObservableProperty]
     private string _indexingProgressText = string.Empty;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private double _searchMinScore = 0.25;
+#endif
 
     [ObservableProperty]
     private int _topKMatches = 10;

@@ -10,6 +10,7 @@ namespace Lorlato.App.ViewModels;
 
 public partial class WorkspaceViewModel : ViewModelBase
 {
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ModeButtonText))]
     [NotifyPropertyChangedFor(nameof(IsAssistantMode))]
@@ -18,6 +19,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(IsEditorPaneVisible))]
     [NotifyPropertyChangedFor(nameof(IsChatPaneVisible))]
     private AppMode _currentMode = AppMode.Developer;
+#endif
 
     [ObservableProperty]
     private bool _isRightSidebarVisible;
@@ -34,8 +36,10 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private string _externalMarketplaceQuery;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isSearchingExternalMarketplace;
+#endif
 
     [ObservableProperty]
     private string _externalMarketplaceStatus;
@@ -47,10 +51,12 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(DesignWidgetCountText))]
     private DesignDocument _currentDesign;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasSelectedDesignNode))]
     [NotifyPropertyChangedFor(nameof(SelectedDesignNodeTitle))]
     private DesignNode _selectedDesignNode;
+#endif
 
     [ObservableProperty]
     private string _designPreviewCode;
@@ -73,10 +79,12 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private ObservableCollection<DesignPropertyRow> _designPropertyRows;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasSelectedDesignColourRow))]
     [NotifyPropertyChangedFor(nameof(SelectedDesignColourSwatchHex))]
     private DesignPropertyRow _selectedDesignColourRow;
+#endif
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsPreviewViewActive))]
@@ -85,11 +93,15 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private double _designGridCellSize;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isDesignGridVisible;
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private WorkspaceRestoreReport _restoreReport;
+#endif
 
     [ObservableProperty]
     private ObservableCollection<DesignLayerRow> _designLayers;

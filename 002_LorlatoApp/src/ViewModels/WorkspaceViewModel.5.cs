@@ -35,6 +35,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private TestRunSummary _testSummary;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Replacing the detected framework also raises change notifications for
     /// DetectedTestFrameworkText and CanRunTests, so bindings to those dependent properties re-read
@@ -44,14 +45,18 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(DetectedTestFrameworkText))]
     [NotifyPropertyChangedFor(nameof(CanRunTests))]
     private TestFrameworkDefinition _detectedTestFramework;
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isRunningTests;
+#endif
 
     [ObservableProperty]
     private string _testStatusText;
 
     [ObservableProperty] private ObservableCollection<ContainerRuntime> _containerRuntimes;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Assigning a new definition also notifies HasDevContainer and DevContainerStatusText, so
     /// views bound to either refresh.
@@ -60,9 +65,12 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasDevContainer))]
     [NotifyPropertyChangedFor(nameof(DevContainerStatusText))]
     private DevContainerDefinition _devContainer;
+#endif
     [ObservableProperty] private string _devContainerStatusText;
     [ObservableProperty] private string _devContainerLogText;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isContainerBusy;
+#endif
     [ObservableProperty] private string _containerExecCommand;
     [ObservableProperty] private string _containerExecOutput;
     /// <summary>
@@ -74,7 +82,9 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasLiveContainers))]
     [NotifyPropertyChangedFor(nameof(LiveContainerSummaryText))]
     private ObservableCollection<LiveContainer> _liveContainers;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isLoadingContainers;
+#endif
     [ObservableProperty] private string _newContainerImage;
     [ObservableProperty] private string _newContainerName;
     [ObservableProperty] private string _newContainerPorts;
@@ -85,6 +95,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     /// The auto-refresh interval is in seconds, as the name states.
     /// </summary>
     [ObservableProperty] private int _containerRefreshSeconds;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Changing the selection notifies HasContainerDetail and ContainerDetailTitle. Setting it to
     /// null is allowed, for when no container is selected.
@@ -93,6 +104,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasContainerDetail))]
     [NotifyPropertyChangedFor(nameof(ContainerDetailTitle))]
     private LiveContainer? _selectedContainer;
+#endif
     /// <summary>
     /// The mode string feeds both ContainerDetailTitle and IsContainerShellMode, so switching modes
     /// updates both.
@@ -103,6 +115,8 @@ public partial class WorkspaceViewModel : ViewModelBase
     private string _containerDetailMode;
     [ObservableProperty] private string _containerDetailText;
     [ObservableProperty] private string _containerShellCommand;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isContainerDetailBusy;
+#endif
     [ObservableProperty] private ObservableCollection<WidgetPackage> _widgetPackages;
 }

@@ -27,8 +27,11 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [ObservableProperty] public partial string WidgetSdkStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool IsWidgetSdkPanelOpen { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Changing RenamePreview also raises PropertyChanged for HasRenamePreview, so bindings on that
     /// flag refresh whenever a preview is set or cleared.
@@ -36,10 +39,13 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasRenamePreview))]
     public partial LspWorkspaceEdit? RenamePreview { get; set; }
+#endif
 
     [ObservableProperty] public partial string RenameNewName { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool IsRenamePanelOpen { get; set; }
+#endif
 
     [ObservableProperty] public partial string RenameStatusText { get; set; }
 
@@ -51,10 +57,13 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(HasCodeActions))]
     public partial ObservableCollection<LspCodeAction> CodeActions { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool IsCodeActionsPanelOpen { get; set; }
+#endif
 
     [ObservableProperty] public partial string CodeActionsStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Setting or clearing SignatureHelp also notifies HasSignatureHelp, so a null value here is
     /// how the popup state is turned off.
@@ -62,28 +71,37 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasSignatureHelp))]
     public partial LspSignatureHelp? SignatureHelp { get; set; }
+#endif
 
     [ObservableProperty] public partial string FormatStatusText { get; set; }
 
     [ObservableProperty] public partial string SymbolsStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// These Has* flags carry no linked notification, so they stay in step with their results only
     /// where they are assigned.
     /// </summary>
     [ObservableProperty] public partial bool HasDocumentSymbols { get; set; }
+#endif
 
     [ObservableProperty] public partial string WorkspaceSymbolQuery { get; set; }
 
     [ObservableProperty] public partial string WorkspaceSymbolsStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool HasWorkspaceSymbols { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool IsSearchingWorkspaceSymbols { get; set; }
+#endif
 
     [ObservableProperty] public partial string FoldingStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool HasFoldingRanges { get; set; }
+#endif
 
     /// <summary>
     /// Index into the current selection-range chain; it is a plain int with no range check at this
@@ -93,25 +111,39 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [ObservableProperty] public partial string SelectionRangeStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool HasSelectionRanges { get; set; }
+#endif
 
     [ObservableProperty] public partial string SemanticTokensStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool HasSemanticTokens { get; set; }
+#endif
 
     [ObservableProperty] public partial string InlayHintsStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool HasInlayHints { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool ShowInlayHints { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial LspCallHierarchyItem? CallHierarchyRoot { get; set; }
+#endif
 
     [ObservableProperty] public partial string CallHierarchyStatusText { get; set; }
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool HasCallHierarchy { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] public partial bool IsDetectingToolchains { get; set; }
+#endif
 
     [ObservableProperty] public partial string PathRepairStatus { get; set; }
 }

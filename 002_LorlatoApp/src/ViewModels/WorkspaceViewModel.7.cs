@@ -6,8 +6,11 @@ namespace Lorlato.App.ViewModels;
 
 public partial class WorkspaceViewModel : ViewModelBase
 {
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isNavStripExpanded;
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Hovering changes the strip's layout, so every property derived from it is re-announced here;
     /// a new group visibility flag needs its own NotifyPropertyChangedFor line, or bindings to it
@@ -22,6 +25,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(ShowExtendGroup))]
     [NotifyPropertyChangedFor(nameof(ShowRepoGroup))]
     private bool _isNavStripHovered;
+#endif
 
     [ObservableProperty] private string _navSectionStatusText = string.Empty;
 
@@ -38,15 +42,23 @@ public partial class WorkspaceViewModel : ViewModelBase
     private string _activeModelName = string.Empty;
 
     [ObservableProperty] private string _activePlanGoal = string.Empty;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _hasActivePlan;
+#endif
 
     [ObservableProperty] private string _todoSummaryText = string.Empty;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isScanningTodos;
+#endif
     [ObservableProperty] private string _diagnosticSummaryText = string.Empty;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _diagnosticsHadFailures;
+#endif
     [ObservableProperty] private string _quickSearchText = string.Empty;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isCompactingContextNow;
+#endif
     [ObservableProperty] private string _lastCompactionSummary = string.Empty;
 
     /// <summary>
@@ -65,26 +77,36 @@ public partial class WorkspaceViewModel : ViewModelBase
     /// </summary>
     [ObservableProperty] private string _usageSortMode = "Tokens";
     [ObservableProperty] private string _newCreditProvider = string.Empty;
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// A new credit amount starts at zero until the user enters one.
     /// </summary>
     [ObservableProperty] private decimal _newCreditAmount;
+#endif
     [ObservableProperty] private string _newCreditNote = string.Empty;
 
     [ObservableProperty] private AutoContinueConfiguration _autoContinueConfig = new();
 
     [ObservableProperty] private ObservableCollection<FallbackTierItem> _fallbackTiers = [];
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private FallbackTierItem? _selectedFallbackTier;
+#endif
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private FallbackProviderPreset _selectedFallbackPreset = FallbackProviderPreset.None;
+#endif
 
     [ObservableProperty] private ObservableCollection<CustomPipelineDefinition> _customPipelines = [];
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Selecting a pipeline, including clearing it to null, re-announces ActivePipelineDisplayName.
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ActivePipelineDisplayName))]
     private CustomPipelineDefinition? _selectedCustomPipeline;
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty] private bool _isCustomPipelineEditorOpen;
+#endif
 }

@@ -13,8 +13,10 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private string _newCustomPipelineDesc = string.Empty;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private bool _isInstallMcpPanelOpen;
+#endif
 
     [ObservableProperty]
     private string _newMcpName = string.Empty;
@@ -40,9 +42,11 @@ public partial class WorkspaceViewModel : ViewModelBase
     private string _newMcpGitHubUrl = string.Empty;
 
     // Pending model picker state (which agent slot the modal is editing)
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasPendingModelPick))]
     private AgentModelAssignment? _pendingModelAssignment;
+#endif
 
     [ObservableProperty]
     private string _modelPickerSearch = string.Empty;
@@ -66,8 +70,10 @@ public partial class WorkspaceViewModel : ViewModelBase
     private string _newGitToken = string.Empty;
 
     // Workflows state
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     private WorkflowDefinition? _selectedWorkflow;
+#endif
 
     /// <summary>
     /// Keeps the IsSelected flag on at most one workflow, turning it off on the old one before
@@ -91,10 +97,12 @@ public partial class WorkspaceViewModel : ViewModelBase
     private string _newWorkflowName = string.Empty;
 
     // --- Active Autonomous Workflow Tracking ---
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasActiveWorkflow))]
     [NotifyPropertyChangedFor(nameof(ActiveWorkflowText))]
     private WorkflowDefinition? _activeWorkflow;
+#endif
 
     // --- Context Budgeting and Target Filter Configurations ---
     [ObservableProperty]

@@ -16,6 +16,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         }
     }
 
+#if WORKSPACE_VM_REPEATS // these three hooks repeat WorkspaceViewModel.8.cs, whose copies are built
     partial void OnMcpMarketSearchChanged(string value) => ApplyMcpMarketFilter();
 
     partial void OnModelPickerSearchChanged(string value) => RebuildFilteredModelPicker();
@@ -31,4 +32,5 @@ public partial class WorkspaceViewModel : ViewModelBase
         if (newValue is not null)
             newValue.IsSelected = true;
     }
+#endif
 }

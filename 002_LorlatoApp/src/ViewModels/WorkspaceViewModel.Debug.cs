@@ -34,12 +34,15 @@ public partial class WorkspaceViewModel
     [ObservableProperty]
     public partial ObservableCollection<DisassemblyParser.Instruction> DebugDisassembly { get; set; } = [];
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Null means no call stack frame is selected.
     /// </summary>
     [ObservableProperty]
     public partial DebugStackFrame? SelectedDebugFrame { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// DebugState has no stored copies of its dependents; IsDebugPaused, IsDebugActive and
     /// DebugStateText are re-read when it changes.
@@ -47,6 +50,7 @@ public partial class WorkspaceViewModel
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsDebugPaused), nameof(IsDebugActive), nameof(DebugStateText))]
     public partial DebugSessionState DebugState { get; set; } = DebugSessionState.Idle;
+#endif
 
     [ObservableProperty]
     public partial string DebugStatusText { get; set; } = string.Empty;
@@ -74,12 +78,15 @@ public partial class WorkspaceViewModel
     [ObservableProperty]
     public partial string ToolchainConfigStatus { get; set; } = string.Empty;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     public partial bool HasToolchainConfig { get; set; }
+#endif
 
     [ObservableProperty]
     public partial ObservableCollection<string> BuildOutput { get; set; } = [];
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// CanBuild depends on both DetectedBuildProfile and IsBuilding, so each one notifies it on
     /// change.
@@ -87,27 +94,35 @@ public partial class WorkspaceViewModel
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(BuildProfileText), nameof(CanBuild), nameof(HasBuildProfile))]
     public partial BuildProfile? DetectedBuildProfile { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// While true, CanBuild is re-evaluated, so a second build is not offered during a running one.
     /// </summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanBuild))]
     public partial bool IsBuilding { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// Null until a build has finished.
     /// </summary>
     [ObservableProperty]
     public partial Lorlato.Core.Build.BuildRunner.BuildResult? LastBuildResult { get; set; }
+#endif
 
     [ObservableProperty]
     public partial string BuildStatusText { get; set; } = string.Empty;
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(RunTargetText), nameof(CanRun))]
     public partial RunProfile? DetectedRunProfile { get; set; }
+#endif
 
+#if WORKSPACE_VM_REPEATS // repeats WorkspaceViewModel.cs, whose copy is built
     /// <summary>
     /// CanRun is recomputed from both DetectedRunProfile and IsProgramRunning, so each one notifies
     /// it on change.
@@ -115,4 +130,5 @@ public partial class WorkspaceViewModel
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(CanRun))]
     public partial bool IsProgramRunning { get; set; }
+#endif
 }

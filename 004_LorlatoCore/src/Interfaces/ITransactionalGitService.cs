@@ -25,6 +25,14 @@ public interface ITransactionalGitService
     // Source Control (README Phase 2E) — inline diff, staging, commit, push/pull.
     Task<IReadOnlyList<GitChangeItem>> GetDetailedStatusAsync(string repositoryPath);
     /// <summary>
+    /// The branch with the staged and unstaged changes, as the source-control panel shows them.
+    /// </summary>
+    Task<GitStatus> GetRepositoryStatusAsync(string repositoryPath);
+    /// <summary>
+    /// The file's text at HEAD or in the working tree; empty where the file does not exist there.
+    /// </summary>
+    Task<string> GetFileContentAsync(string repositoryPath, GitDiffRevision revision, string relativeFilePath);
+    /// <summary>
     /// With staged true the diff compares the index to HEAD; otherwise the working tree to the
     /// index.
     /// </summary>

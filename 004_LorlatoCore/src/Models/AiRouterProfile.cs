@@ -13,5 +13,8 @@ public enum AiRouterProfile
     /// Never routes to a remote model, only to models on the local GPU.
     /// </summary>
     LocalGpuOnly,
+    /// <summary>
+    /// Takes the tiers in the user's order and moves to the next one when a tier fails or times out.
+    /// </summary>
     FastestFallback
 }

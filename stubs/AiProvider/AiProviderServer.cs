@@ -56,23 +56,18 @@ public sealed class AiProviderServer : IDisposable
     {
         using var _ = client;
         var stream = client.GetStream();
-        var reader = new StreamReader(stream, Encoding.UTF8);
-        var requestLine = await reader.ReadLineAsync() ?? string.Empty;
-        var length = 0;
-        for (var line = await reader.ReadLineAsync(); !string.IsNullOrEmpty(line); line = await reader.ReadLineAsync())
-        {
-            if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
-                length = int.Parse(line[15..].Trim());
-        }
+        var head = new List<byte>();
+        var one = new byte[1];
+        while (!(head.Count >= 4 && head[^4] == '\r' && head[^3] == '\n' && head[^2] == '\r' && head[^1] == '\n')
+               && await stream.ReadAsync(one) == 1)
+            head.Add(one[0]);
 
-        var body = new char[length];
-        var read = 0;
-        while (read < length)
-        {
-            var n = await reader.ReadAsync(body, read, length - read);
-            if (n == 0) break;
-            read += n;
-        }
+        var headers = Encoding.ASCII.GetString([.. head]).Split("\r\n");
+        var requestLine = headers[0];
+        var length = headers.Where(h => h.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+            .Select(h => int.Parse(h[15..].Trim())).FirstOrDefault();
+        var body = new byte[length];
+        await stream.ReadExactlyAsync(body);
 
         var parts = requestLine.Split(' ');
         if (parts.Length < 2 || parts[0] != "POST" || !parts[1].EndsWith("/chat/completions"))
@@ -81,7 +76,7 @@ public sealed class AiProviderServer : IDisposable
             return;
         }
 
-        var request = JsonNode.Parse(new string(body, 0, read))!;
+        var request = JsonNode.Parse(body)!;
         lock (Requests) Requests.Add(request);
         await WriteAsync(stream, "HTTP/1.1 200 OK\r\nContent-Type: text/event-stream\r\nCache-Control: no-cache\r\nConnection: close\r\n\r\n");
         foreach (var (field, text) in Answer(request))

@@ -49,7 +49,7 @@ public sealed class AiRoutingTests : IDisposable
         var request = new AiPromptRequest
         {
             UserPrompt = "rename Foo to Bar",
-            SystemPrompt = "You are Lorlato AI.",
+            SystemPrompt = "You are Lorlato AI — and nothing else.",
             CompactedContext = "class Foo {}",
             History = [new ChatMessage { Role = ChatRole.User, Content = "earlier" }],
             Reasoning = new ReasoningSetting { Thinking = ThinkingMode.On, Effort = ReasoningEffort.High },

@@ -78,10 +78,8 @@ public sealed class SetPropertyCommand(string nodeId, string key, object value) 
 
     public void Revert(DesignDocument document)
     {
-        // A key that was absent before Apply keeps the new value after Revert.
-        if (hadPrevious && previousValue is not null)
-            document.SetProperty(nodeId, key, previousValue);
-        // Was not set originally — leave it absent, since SetProperty has no "remove" path.
+        // A key that was absent before Apply is removed again: an empty value clears it.
+        document.SetProperty(nodeId, key, hadPrevious ? previousValue ?? string.Empty : string.Empty);
     }
 }
 

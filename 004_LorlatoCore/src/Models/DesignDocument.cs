@@ -27,7 +27,7 @@ public partial class DesignDocument : ObservableObject
     public int WidgetCount => Root.CountAll();
 
     /// <summary>Set by Save-As/Open; runtime-only and never serialized.</summary>
-    [JsonIgnore]
+    [property: JsonIgnore]
     [ObservableProperty]
     private string _filePath = string.Empty;
 

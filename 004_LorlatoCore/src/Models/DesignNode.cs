@@ -23,7 +23,7 @@ public partial class DesignNode : ObservableObject
     [ObservableProperty] private string _name = "Widget";
 
     /// <summary>Runtime-only canvas selection flag; never serialized.</summary>
-    [JsonIgnore]
+    [property: JsonIgnore]
     [ObservableProperty]
     private bool _isSelected;
 

@@ -61,7 +61,6 @@ public record FallbackProviderPreset(
 
         // --- Specialized Enterprise & Decentralized Inference ---
         new("Nebius", "Nebius AI Studio (European GPU Cloud)", "https://api.studio.nebius.ai/v1", "deepseek-ai/DeepSeek-V3", "deepseek-ai/DeepSeek-V3, Qwen/Qwen2.5-Coder-32B-Instruct, meta-llama/Llama-3.3-70B-Instruct", "NEBIUS_API_KEY", "Serverless"),
-        new("Hyperbolic", "Hyperbolic (Decentralised GPU Market)", "https://api.hyperbolic.xyz/v1", "deepseek-ai/DeepSeek-V3", "deepseek-ai/DeepSeek-V3, meta-llama/Meta-Llama-3.1-70B-Instruct, Qwen/Qwen2.5-Coder-32B-Instruct", "HYPERBOLIC_API_KEY", "Serverless"),
         new("Targon", "Targon (Bittensor Subnet 4)", "https://api.targon.com/v1", "deepseek-ai/DeepSeek-V3", "deepseek-ai/DeepSeek-V3, meta-llama/Llama-3.3-70B-Instruct", "TARGON_API_KEY", "Serverless"),
         new("Chutes", "Chutes (Bittensor Subnet 64)", "https://llm.chutes.ai/v1", "deepseek-ai/DeepSeek-V3", "deepseek-ai/DeepSeek-V3, Qwen/Qwen2.5-Coder-32B-Instruct", "CHUTES_API_KEY", "Serverless"),
 

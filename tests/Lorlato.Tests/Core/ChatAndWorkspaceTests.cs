@@ -63,7 +63,7 @@ public class ChatAndWorkspaceTests
     }
 
     [Fact]
-    public void Simulated_capture_emits_well_formed_frames_until_stopped()
+    public void Simulated_capture_emits_well_formed_frames_and_an_unavailable_source_refuses_to_start()
     {
         var frames = new List<byte[]>();
         var source = new SimulatedPacketCaptureSource(seed: 7, interval: TimeSpan.FromMilliseconds(5));

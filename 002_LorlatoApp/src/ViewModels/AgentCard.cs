@@ -39,9 +39,9 @@ public partial class AgentCard : ObservableObject
     public string KindLabel => Kind switch
     {
         AgentKind.Native => "Bundled in the IDE",
-        AgentKind.LocalCli => "Local CLI agent",
-        AgentKind.HostedApi => "Hosted API agent",
-        AgentKind.RemoteMcp => "Remote / MCP agent",
+        AgentKind.Subprocess => "Local CLI agent",
+        AgentKind.Api => "Hosted API agent",
+        AgentKind.Remote => "Remote / MCP agent",
         _ => "Agent"
     };
 

@@ -3,7 +3,6 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lorlato.Core;
 using Lorlato.Core.Models;
-using Lorlato.Core.Providers;
 using Lorlato.Infrastructure.Services;
 
 namespace Lorlato.App.ViewModels;

@@ -1,18 +1,11 @@
 using System.Text.Json;
 using Lorlato.Core.Models;
-using Lorlato.Core.ProviderAdapters;
-using Lorlato.Infrastructure.Providers;
-using Lorlato.Infrastructure.Repositories;
-using Lorlato.Infrastructure.Sample;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using TextMateSharp.Grammars;
 using Iciclecreek.Avalonia.Terminal;
 using System.Collections.ObjectModel;
 using Lorlato.McpServer;
-using Lorlato.Core.Services;
-using Lorlato.Core.Repositories;
-using Lorlato.Core.Helpers;
 
 namespace Lorlato.App.ViewModels;
 

@@ -359,6 +359,7 @@ public partial class WorkspaceViewModel
 
     // ---- Debug, build, run, tests ----------------------------------------------------------------
 
+    public string BreakpointCountText => DebugBreakpoints.Count == 1 ? "1 breakpoint" : $"{DebugBreakpoints.Count} breakpoints";
     public bool IsDebugPaused => DebugState == DebugSessionState.Paused;
     public bool IsDebugActive => DebugState is DebugSessionState.Starting or DebugSessionState.Running or DebugSessionState.Paused;
     public string DebugStateText => DebugState switch

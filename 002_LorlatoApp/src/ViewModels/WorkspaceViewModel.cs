@@ -100,18 +100,18 @@ namespace Lorlato.App.ViewModels
         private Avalonia.Threading.DispatcherTimer? _activityTimer;
 
         /// <summary>
-        /// The default mode is Developer, and PermissionModeIndex tracks this value.
+        /// The default is manual approval of each change, and PermissionModeIndex tracks this value.
         /// </summary>
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(PermissionModeIndex))]
-        private PermissionMode _permissionMode = PermissionMode.Developer;
+        private PermissionMode _permissionMode = PermissionMode.ManualApproval;
 
         /// <summary>
         /// RouterProfileIndex mirrors this profile for index-based bindings.
         /// </summary>
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(RouterProfileIndex))]
-        private AiRouterProfile _selectedRouterProfile = AiRouterProfile.Auto;
+        private AiRouterProfile _selectedRouterProfile = AiRouterProfile.FastestFallback;
 
         /// <summary>
         /// ActiveServer and UseServerPlacement share the session-target dependents below.
@@ -243,7 +243,7 @@ namespace Lorlato.App.ViewModels
         /// </summary>
         [ObservableProperty]
         [NotifyPropertyChangedFor(nameof(ActivePipelineDisplayName))]
-        private DagPipelineMode _selectedPipelineMode = DagPipelineMode.StandardCodeApplication;
+        private DagPipelineMode _selectedPipelineMode = DagPipelineMode.StandardEngineering;
 
         [ObservableProperty]
         private bool _isSearching = false;

@@ -39,5 +39,7 @@ public enum CompactorType
     Code2Prompt,
     UniversalCtags,
     LspNative,
-    Gitingest
+    Gitingest,
+    /// <summary>No compactor chosen: the pipeline takes the first one available.</summary>
+    None
 }

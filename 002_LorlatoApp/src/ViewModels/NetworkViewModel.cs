@@ -134,7 +134,7 @@ public partial class NetworkViewModel : ObservableObject
     /// </summary>
     public NetworkViewModel(IPacketCaptureSource? realSource = null, IPacketCaptureSource? simulatedSource = null)
     {
-        _realSource = realSource ?? new UnavailablePacketCaptureSource(reason: CaptureUnavailableReason.NoDriver);
+        _realSource = realSource ?? new UnavailablePacketCaptureSource(kind: CaptureUnavailableReason.DriverMissing);
         _simulatedSource = simulatedSource ?? new SimulatedPacketCaptureSource(42);
         _refreshTimer = new System.Threading.Timer(_ => RefreshGraphs(), null,
             TimeSpan.FromMilliseconds(400), TimeSpan.FromMilliseconds(400));

@@ -134,7 +134,6 @@ public sealed partial class DevContainerService : IDevContainerService
             List<string> arguments = ["run", "-d", "--name", definition.ContainerName,
                 "-v", $"{Path.GetFullPath(workspaceRoot)}:{definition.WorkspaceFolder}", "-w", definition.WorkspaceFolder];
             arguments.AddRange(PortAndEnvArguments(definition.ForwardPorts, definition.ContainerEnv));
-            if (!string.IsNullOrWhiteSpace(definition.RemoteUser)) arguments.AddRange(["-u", definition.RemoteUser]);
             arguments.AddRange(definition.RunArgs);
             // The container is kept alive so later exec calls have something to run in.
             arguments.AddRange([image, "sleep", "infinity"]);
@@ -164,7 +163,10 @@ public sealed partial class DevContainerService : IDevContainerService
 
     public async Task<string> ExecAsync(DevContainerDefinition definition, ContainerRuntime runtime, string command, CancellationToken cancellationToken = default)
     {
-        var result = await ContainerCli.RunAsync(runtime.Command, ["exec", "-w", definition.WorkspaceFolder, Target(definition), "sh", "-c", command], cancellationToken);
+        // Commands run as the definition's remoteUser, where it names one.
+        List<string> arguments = string.IsNullOrWhiteSpace(definition.RemoteUser) ? ["exec"] : ["exec", "-u", definition.RemoteUser];
+        arguments.AddRange(["-w", definition.WorkspaceFolder, Target(definition), "sh", "-c", command]);
+        var result = await ContainerCli.RunAsync(runtime.Command, arguments, cancellationToken);
         return result.Combined;
     }
 

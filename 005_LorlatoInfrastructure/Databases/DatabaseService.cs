@@ -188,7 +188,7 @@ public sealed class DatabaseService : IDatabaseService
             DatabaseEngine.Sqlite => new SqliteConnection(WithOptions(new SqliteConnectionStringBuilder
             {
                 DataSource = profile.FilePath ?? profile.Database,
-                // An existing file is opened; a test never creates an empty database by accident.
+                // Only an existing file is opened: a mistyped path fails instead of creating an empty database.
                 Mode = profile.ReadOnly ? SqliteOpenMode.ReadOnly : SqliteOpenMode.ReadWrite,
             }, profile)),
             DatabaseEngine.PostgreSql => new NpgsqlConnection(WithOptions(new NpgsqlConnectionStringBuilder

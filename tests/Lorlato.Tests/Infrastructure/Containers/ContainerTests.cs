@@ -85,8 +85,9 @@ public class ContainerTests : IDisposable
 
         var logger = await _service.CreateContainerAsync(docker, "alpine:3", "logger", [], [], "echo one; echo two; echo three");
         await _service.StartContainerAsync(docker, logger);
-        await Task.Delay(500);
-        Assert.Equal("two\nthree", (await _service.GetContainerLogsAsync(docker, logger, tailLines: 2)).Trim());
+        var logs = string.Empty;
+        for (var i = 0; i < 50 && !logs.Contains("three"); i++, await Task.Delay(100)) logs = await _service.GetContainerLogsAsync(docker, logger, tailLines: 2);
+        Assert.Equal("two\nthree", logs.Trim());
         Assert.Contains("not running", await _service.ExecInContainerAsync(docker, logger, "true"));
 
         Assert.False(await _service.RemoveContainerAsync(docker, definition.ContainerId));

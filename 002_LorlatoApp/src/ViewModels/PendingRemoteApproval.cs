@@ -43,7 +43,7 @@ public sealed class PendingRemoteApproval
         if (rows == null) return null;
 
         var pending = rows.FirstOrDefault(r =>
-            r.Kind == Lorlato.Client.Sessions.ChatRowKind.ApprovalRequest
+            r.Kind == Lorlato.Client.Sessions.ChatRowKind.Approval
             && string.Equals(r.ApprovalId, pendingApprovalId, StringComparison.Ordinal));
         if (pending == null) return null; // the id didn't match a persisted request row (yet)
 

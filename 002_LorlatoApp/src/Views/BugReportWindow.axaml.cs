@@ -1,5 +1,6 @@
 using System;
 using Avalonia.Controls;
+using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;

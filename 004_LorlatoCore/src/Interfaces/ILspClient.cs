@@ -4,6 +4,8 @@ namespace Lorlato.Core.Interfaces;
 
 /// <summary>
 /// One running language server; disposing it is expected to shut the server process down.
+/// Positions passed in are zero-based, as LSP counts them; the models handed back count lines
+/// and columns from 1, as the editor shows them.
 /// </summary>
 public interface ILspClient : IAsyncDisposable
 {

@@ -8,7 +8,7 @@ namespace Lorlato.Core.Interfaces;
 public interface ITextEditApplier
 {
     /// <summary>
-    /// Applies non-overlapping LSP text edits to a document, returning the new text.
+    /// Applies non-overlapping LSP text edits (1-based lines and columns) to a document, returning the new text.
     /// Edits are applied as a batch (processed end-to-start, which is what LSP expects so
     /// earlier offsets aren't invalidated by later insertions/deletions).
     /// </summary>

@@ -14,6 +14,11 @@ public class LspCodeAction
     public string? Kind { get; set; }
     public LspWorkspaceEdit? Edit { get; set; }
     public string? Command { get; set; }
+    public bool IsPreferred { get; set; }
+    public string KindText => string.IsNullOrEmpty(Kind) ? "action" : Kind;
+
+    /// <summary>The server's own action as JSON, sent back unchanged to codeAction/resolve.</summary>
+    public string? Data { get; set; }
 }
 
 public class LspSignatureHelp
@@ -63,6 +68,8 @@ public class LspSelectionRange
     public int StartLine { get; }
     public int EndLine { get; }
     public LspSelectionRange? Parent { get; }
+    public int StartColumn { get; init; } = 1;
+    public int EndColumn { get; init; } = 1;
     public string RangeText => StartLine == EndLine ? $"Ln {StartLine}" : $"Ln {StartLine}–{EndLine}";
 }
 
@@ -91,6 +98,9 @@ public class LspCallHierarchyItem
     public int Line { get; set; } = 1;
     public int Column { get; set; } = 1;
     public string Detail { get; set; } = string.Empty;
+
+    /// <summary>The server's own item as JSON, sent back unchanged when asking for its calls.</summary>
+    public string? Data { get; set; }
 }
 
 /// <summary>One incoming or outgoing call.</summary>

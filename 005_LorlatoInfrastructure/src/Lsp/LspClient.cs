@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
+using static Lorlato.Infrastructure.Lsp.JsonRead;
 
 namespace Lorlato.Infrastructure.Lsp;
 
@@ -125,7 +126,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     {
         var result = await RequestAsync("textDocument/completion", Position(filePath, line, column), cancellationToken);
         var items = result.ValueKind == JsonValueKind.Object && result.TryGetProperty("items", out var list) ? list : result;
-        return Array(items).Select(item => new LspCompletionItem
+        return Items(items).Select(item => new LspCompletionItem
         {
             Label = Str(item, "label"),
             Detail = Str(item, "detail"),
@@ -174,7 +175,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             ["range"] = new JsonObject { ["start"] = Pos(line, column), ["end"] = Pos(line, column) },
             ["context"] = new JsonObject { ["diagnostics"] = new JsonArray() },
         }, cancellationToken);
-        return Array(result).Select(CodeAction).ToList();
+        return Items(result).Select(CodeAction).ToList();
     }
 
     public async Task<LspCodeAction> ResolveCodeActionAsync(LspCodeAction action, CancellationToken cancellationToken = default)
@@ -189,7 +190,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     public async Task<LspSignatureHelp> GetSignatureHelpAsync(string filePath, int line, int column, CancellationToken cancellationToken = default)
     {
         var result = await RequestAsync("textDocument/signatureHelp", Position(filePath, line, column), cancellationToken);
-        var signatures = Array(Prop(result, "signatures")).ToList();
+        var signatures = Items(Prop(result, "signatures")).ToList();
         if (signatures.Count == 0)
             return new LspSignatureHelp();
 
@@ -200,7 +201,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             Label = label,
             Documentation = signature.TryGetProperty("documentation", out var doc) ? Markup(doc) : string.Empty,
             ActiveParameter = signature.TryGetProperty("activeParameter", out var active) ? active.GetInt32() : Int(result, "activeParameter"),
-            Parameters = Array(Prop(signature, "parameters")).Select(p => new LspParameterInfo
+            Parameters = Items(Prop(signature, "parameters")).Select(p => new LspParameterInfo
             {
                 // A label may be given as [start, end] offsets into the signature label.
                 Label = p.GetProperty("label") is { ValueKind: JsonValueKind.Array } span
@@ -218,19 +219,19 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             ["textDocument"] = Document(filePath),
             ["options"] = new JsonObject { ["tabSize"] = 4, ["insertSpaces"] = true },
         }, cancellationToken);
-        return Array(result).Select(TextEdit).ToList();
+        return Items(result).Select(TextEdit).ToList();
     }
 
     public async Task<IReadOnlyList<LspDocumentSymbol>> GetDocumentSymbolsAsync(string filePath, CancellationToken cancellationToken = default)
     {
         var result = await RequestAsync("textDocument/documentSymbol", new JsonObject { ["textDocument"] = Document(filePath) }, cancellationToken);
-        return Array(result).Select(DocumentSymbol).ToList();
+        return Items(result).Select(DocumentSymbol).ToList();
     }
 
     public async Task<IReadOnlyList<LspWorkspaceSymbol>> GetWorkspaceSymbolsAsync(string query, CancellationToken cancellationToken = default)
     {
         var result = await RequestAsync("workspace/symbol", new JsonObject { ["query"] = query }, cancellationToken);
-        return Array(result).Select(symbol =>
+        return Items(result).Select(symbol =>
         {
             var location = symbol.GetProperty("location");
             var (line, column) = location.TryGetProperty("range", out var range) ? Start(range) : (1, 1);
@@ -246,7 +247,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     {
         var result = await RequestAsync("textDocument/foldingRange", new JsonObject { ["textDocument"] = Document(filePath) }, cancellationToken);
         var text = _documents.TryGetValue(filePath, out var open) ? open.Text : string.Empty;
-        return Array(result).Select(range => new LspFoldingRange
+        return Items(result).Select(range => new LspFoldingRange
         {
             StartLine = Int(range, "startLine") + 1,
             EndLine = Int(range, "endLine") + 1,
@@ -265,7 +266,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
         // One chain per position asked for; it is returned innermost first, each linked to the
         // range around it.
         var chain = new List<JsonElement>();
-        for (var node = Array(result).FirstOrDefault(); node.ValueKind == JsonValueKind.Object; node = Prop(node, "parent"))
+        for (var node = Items(result).FirstOrDefault(); node.ValueKind == JsonValueKind.Object; node = Prop(node, "parent"))
             chain.Add(node.GetProperty("range"));
 
         var ranges = new List<LspSelectionRange>();
@@ -284,9 +285,9 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     public async Task<IReadOnlyList<LspSemanticToken>> GetSemanticTokensAsync(string filePath, CancellationToken cancellationToken = default)
     {
         var result = await RequestAsync("textDocument/semanticTokens/full", new JsonObject { ["textDocument"] = Document(filePath) }, cancellationToken);
-        var legend = Array(Prop(Prop(Prop(_capabilities, "semanticTokensProvider"), "legend"), "tokenTypes"))
+        var legend = Items(Prop(Prop(Prop(_capabilities, "semanticTokensProvider"), "legend"), "tokenTypes"))
             .Select(t => t.GetString() ?? string.Empty).ToArray();
-        var data = Array(Prop(result, "data")).Select(n => n.GetInt32()).ToArray();
+        var data = Items(Prop(result, "data")).Select(n => n.GetInt32()).ToArray();
 
         // Five numbers a token: line delta, start delta (relative on the same line), length, type, modifiers.
         var tokens = new List<LspSemanticToken>();
@@ -312,7 +313,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             ["textDocument"] = Document(filePath),
             ["range"] = new JsonObject { ["start"] = Pos(startLine, 0), ["end"] = Pos(endLine + 1, 0) },
         }, cancellationToken);
-        return Array(result).Select(hint =>
+        return Items(result).Select(hint =>
         {
             var label = hint.GetProperty("label");
             return new LspInlayHint
@@ -320,7 +321,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
                 Line = Int(hint.GetProperty("position"), "line") + 1,
                 Column = Int(hint.GetProperty("position"), "character") + 1,
                 // A label may come in parts, each with its own value.
-                Label = label.ValueKind == JsonValueKind.Array ? string.Concat(Array(label).Select(p => Str(p, "value"))) : label.GetString() ?? string.Empty,
+                Label = label.ValueKind == JsonValueKind.Array ? string.Concat(Items(label).Select(p => Str(p, "value"))) : label.GetString() ?? string.Empty,
                 PaddingLeft = Bool(hint, "paddingLeft"),
                 PaddingRight = Bool(hint, "paddingRight"),
             };
@@ -330,7 +331,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     public async Task<IReadOnlyList<LspCallHierarchyItem>> PrepareCallHierarchyAsync(string filePath, int line, int column, CancellationToken cancellationToken = default)
     {
         var result = await RequestAsync("textDocument/prepareCallHierarchy", Position(filePath, line, column), cancellationToken);
-        return Array(result).Select(item =>
+        return Items(result).Select(item =>
         {
             var (itemLine, itemColumn) = Start(item.GetProperty("selectionRange"));
             return new LspCallHierarchyItem
@@ -379,7 +380,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     private async Task<IReadOnlyList<LspCallHierarchyEntry>> CallsAsync(string direction, string end, LspCallHierarchyItem item, CancellationToken cancellationToken)
     {
         var result = await RequestAsync($"callHierarchy/{direction}Calls", new JsonObject { ["item"] = JsonNode.Parse(item.Data ?? "{}") }, cancellationToken);
-        return Array(result).Select(call =>
+        return Items(result).Select(call =>
         {
             var other = call.GetProperty(end);
             var (line, column) = Start(other.GetProperty("selectionRange"));
@@ -459,7 +460,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     private Task AnswerServerRequestAsync(JsonElement id, string? method, JsonElement parameters)
     {
         JsonNode? result = method == "workspace/configuration"
-            ? new JsonArray(Array(Prop(parameters, "items")).Select(_ => (JsonNode?)null).ToArray())
+            ? new JsonArray(Items(Prop(parameters, "items")).Select(_ => (JsonNode?)null).ToArray())
             : null;
         return _channel!.WriteAsync(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = JsonNode.Parse(id.GetRawText()), ["result"] = result });
     }
@@ -468,7 +469,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     {
         var path = ToPath(Str(parameters, "uri"));
         var text = _documents.TryGetValue(path, out var open) ? open.Text : string.Empty;
-        var list = Array(Prop(parameters, "diagnostics")).Select(d =>
+        var list = Items(Prop(parameters, "diagnostics")).Select(d =>
         {
             var range = d.GetProperty("range");
             var (line, column) = Start(range);
@@ -553,16 +554,16 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
         if (edit.TryGetProperty("changes", out var byUri))
         {
             foreach (var file in byUri.EnumerateObject())
-                changes[ToPath(file.Name)] = Array(file.Value).Select(TextEdit).ToList();
+                changes[ToPath(file.Name)] = Items(file.Value).Select(TextEdit).ToList();
         }
 
         // documentChanges also holds file creates, renames and deletes; only text edits are kept.
-        foreach (var change in Array(Prop(edit, "documentChanges")).Where(c => c.TryGetProperty("textDocument", out _)))
+        foreach (var change in Items(Prop(edit, "documentChanges")).Where(c => c.TryGetProperty("textDocument", out _)))
         {
             var path = ToPath(Str(change.GetProperty("textDocument"), "uri"));
             if (!changes.TryGetValue(path, out var edits))
                 changes[path] = edits = [];
-            edits.AddRange(Array(Prop(change, "edits")).Select(TextEdit));
+            edits.AddRange(Items(Prop(change, "edits")).Select(TextEdit));
         }
 
         return new LspWorkspaceEdit { Changes = changes };
@@ -590,13 +591,13 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
         return new LspDocumentSymbol
         {
             Name = Str(symbol, "name"), Kind = Name(SymbolKinds, Int(symbol, "kind")), Line = line, Column = column,
-            Children = Array(Prop(symbol, "children")).Select(DocumentSymbol).ToList(),
+            Children = Items(Prop(symbol, "children")).Select(DocumentSymbol).ToList(),
         };
     }
 
     private static IEnumerable<LspLocation> Locations(JsonElement result)
     {
-        var items = result.ValueKind == JsonValueKind.Object ? new[] { result } : Array(result);
+        var items = result.ValueKind == JsonValueKind.Object ? new[] { result } : Items(result);
         foreach (var item in items)
         {
             // A LocationLink names its target; a Location its own uri and range.
@@ -614,7 +615,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     {
         JsonValueKind.String => content.GetString() ?? string.Empty,
         JsonValueKind.Object => Str(content, "value"),
-        JsonValueKind.Array => string.Join("\n\n", Array(content).Select(Markup)),
+        JsonValueKind.Array => string.Join("\n\n", Items(content).Select(Markup)),
         _ => string.Empty,
     };
 
@@ -628,20 +629,6 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     private static (int Line, int Column) Start(JsonElement range) => OneBased(range.GetProperty("start"));
     private static (int Line, int Column) End(JsonElement range) => OneBased(range.GetProperty("end"));
     private static (int, int) OneBased(JsonElement position) => (Int(position, "line") + 1, Int(position, "character") + 1);
-
-    private static IEnumerable<JsonElement> Array(JsonElement element)
-        => element.ValueKind == JsonValueKind.Array ? element.EnumerateArray() : [];
-
-    private static JsonElement Prop(JsonElement element, string name)
-        => element.ValueKind == JsonValueKind.Object && element.TryGetProperty(name, out var value) ? value : default;
-
-    private static string Str(JsonElement element, string name)
-        => Prop(element, name) is { ValueKind: JsonValueKind.String } value ? value.GetString()! : string.Empty;
-
-    private static int Int(JsonElement element, string name, int fallback = 0)
-        => Prop(element, name) is { ValueKind: JsonValueKind.Number } value ? value.GetInt32() : fallback;
-
-    private static bool Bool(JsonElement element, string name) => Prop(element, name).ValueKind == JsonValueKind.True;
 
     private static string Name(string[] names, int index) => index > 0 && index < names.Length ? names[index] : names[0];
 

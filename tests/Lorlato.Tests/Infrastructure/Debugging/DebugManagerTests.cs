@@ -1,0 +1,56 @@
+using System.Collections.Concurrent;
+using Lorlato.Core.Models;
+using Lorlato.Infrastructure.Debugging;
+using Xunit;
+
+namespace Lorlato.Tests.Infrastructure.Debugging;
+
+/// <summary>Debugs a Python script through the real debugpy adapter (Debian's python3-debugpy).</summary>
+public class DebugManagerTests
+{
+    [Fact]
+    public async Task A_breakpoint_is_hit_a_variable_read_a_step_taken_and_the_script_runs_to_its_end()
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
+        var ct = timeout.Token;
+        var folder = Directory.CreateTempSubdirectory("lorlato-dap").FullName;
+        // Under pyenv this folder uses the system Python, the one Debian's debugpy is installed for.
+        File.WriteAllText(Path.Combine(folder, ".python-version"), "system\n");
+        var script = Path.Combine(folder, "calc.py");
+        File.WriteAllText(script, "def add(a, b):\n    total = a + b\n    return total\n\nx = add(2, 3)\nprint('result', x)\n");
+
+        await using var debugger = new DebugManager(new DebugAdapterRegistry());
+        var output = new ConcurrentQueue<string>();
+        debugger.OutputReceived += output.Enqueue;
+        var breakpoint = new DebugBreakpoint { FilePath = script, Line = 2 };
+
+        Assert.True(await debugger.StartAsync(script, [breakpoint], cancellationToken: ct), debugger.StatusText);
+        Assert.Equal(DebugSessionState.Paused, await debugger.WaitForPauseOrEndAsync(ct));
+        Assert.True(breakpoint.IsVerified);
+        var frame = (await debugger.GetStackTraceAsync(ct))[0];
+        Assert.Equal(("add", 2), (frame.Name, frame.Line));
+        var locals = (await debugger.GetScopesAsync(frame.Id, ct))[0];
+        Assert.Contains(await debugger.GetVariablesAsync(locals.VariablesReference, ct), v => v.Name == "a" && v.Value == "2");
+
+        await debugger.StepOverAsync(ct);
+        Assert.Equal(DebugSessionState.Paused, await debugger.WaitForPauseOrEndAsync(ct));
+        frame = (await debugger.GetStackTraceAsync(ct))[0];
+        Assert.Equal(3, frame.Line);
+        locals = (await debugger.GetScopesAsync(frame.Id, ct))[0];
+        Assert.Contains(await debugger.GetVariablesAsync(locals.VariablesReference, ct), v => v.Name == "total" && v.Value == "5");
+
+        await debugger.ContinueAsync(ct);
+        Assert.Equal(DebugSessionState.Stopped, await debugger.WaitForPauseOrEndAsync(ct));
+        Assert.Contains("result 5", string.Concat(output));
+    }
+
+    [Fact]
+    public async Task A_dotnet_program_reports_its_adapter_as_not_installed()
+    {
+        var debugger = new DebugManager(new DebugAdapterRegistry());
+
+        Assert.False(await debugger.StartAsync("/tmp/Program.cs", []));
+        Assert.Equal(DebugSessionState.Failed, debugger.State);
+        Assert.StartsWith("adapter not installed: netcoredbg", debugger.StatusText);
+    }
+}

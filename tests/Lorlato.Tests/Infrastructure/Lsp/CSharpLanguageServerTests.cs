@@ -61,6 +61,16 @@ public class CSharpLanguageServerTests
         Assert.Contains("public int Sum(int a, int b)", renamed);
         Assert.Contains("=> Sum(x, x);", renamed);
 
+        var published = new TaskCompletionSource<IReadOnlyList<LspDiagnostic>>();
+        client.DiagnosticsPublished += (_, list) => { if (list.Count > 0) published.TrySetResult(list); };
+        var broken = Source.Replace("a + b", "a + \"b\"");
+        await client.ChangeDocumentAsync(file, broken, ct);
+        var error = Assert.Single(await published.Task.WaitAsync(ct));
+        var mapper = new DiagnosticMapper();
+        var range = mapper.MapToRange(error, 7, broken.Split('\n')[4].Length);
+        Assert.Equal((5, 37, 7, DiagnosticSeverity.Error), (range.Line, range.StartColumn, range.Length, error.Severity));
+        Assert.Same(error, mapper.FindAt(await client.GetDiagnosticsAsync(file, ct), 5, 40));
+
         await client.StopAsync();
         Assert.False(client.IsRunning);
     }

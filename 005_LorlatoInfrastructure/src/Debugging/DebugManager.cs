@@ -43,12 +43,13 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
     public event Action<string>? OutputReceived;
 
     /// <summary>
-    /// Launches <paramref name="program"/> under its adapter with the given breakpoints set before
-    /// it runs; false (with <see cref="StatusText"/> saying why) when no adapter can.
+    /// Launches <paramref name="program"/> under <paramref name="adapter"/> (by default the one its
+    /// file type names) with the given breakpoints set before it runs; false (with
+    /// <see cref="StatusText"/> saying why) when no adapter can.
     /// </summary>
-    public async Task<bool> StartAsync(string program, IEnumerable<DebugBreakpoint> breakpoints, string? workingDirectory = null, CancellationToken cancellationToken = default)
+    public async Task<bool> StartAsync(string program, IEnumerable<DebugBreakpoint> breakpoints, string? workingDirectory = null, DebugAdapterDefinition? adapter = null, CancellationToken cancellationToken = default)
     {
-        var adapter = registry.FindForFile(program);
+        adapter ??= registry.FindForFile(program);
         if (adapter is null)
             return Fail($"no debug adapter handles {Path.GetExtension(program)} files");
         var executable = ExecutableLocator.Find(adapter.Command);
@@ -225,7 +226,7 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
         foreach (var i in Items(Prop(body, "instructions")))
         {
             var address = Str(i, "address");
-            var marker = string.Equals(address, pointer, StringComparison.OrdinalIgnoreCase) ? "=> " : "   ";
+            var marker = Convert.ToUInt64(address, 16) == Convert.ToUInt64(pointer, 16) ? "=> " : "   ";
             var symbol = Str(i, "symbol");
             listing.Append(marker).Append(address).Append(symbol.Length > 0 ? $" <{symbol}>:" : ":")
                 .Append('\t').AppendLine(Str(i, "instruction"));

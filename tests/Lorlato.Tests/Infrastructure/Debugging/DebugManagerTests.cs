@@ -45,6 +45,32 @@ public class DebugManagerTests
     }
 
     [Fact]
+    public async Task A_native_program_under_lldb_dap_shows_registers_and_disassembly_at_a_breakpoint()
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
+        var ct = timeout.Token;
+        var folder = Directory.CreateTempSubdirectory("lorlato-lldb").FullName;
+        var source = Path.Combine(folder, "calc.c");
+        File.WriteAllText(source, "int add(int a, int b)\n{\n    int total = a + b;\n    return total;\n}\n\nint main(void)\n{\n    return add(2, 3) - 5;\n}\n");
+        var program = Path.Combine(folder, "calc");
+        using (var gcc = System.Diagnostics.Process.Start("gcc", ["-g", "-O0", "-o", program, source]))
+            await gcc.WaitForExitAsync(ct);
+        var registry = new DebugAdapterRegistry();
+
+        await using var debugger = new DebugManager(registry);
+        Assert.True(await debugger.StartAsync(program, [new DebugBreakpoint { FilePath = source, Line = 3 }], adapter: registry.FindForFile(source), cancellationToken: ct), debugger.StatusText);
+        Assert.Equal(DebugSessionState.Paused, await debugger.WaitForPauseOrEndAsync(ct));
+        var frame = (await debugger.GetStackTraceAsync(ct))[0];
+        Assert.Equal(3, frame.Line);
+        Assert.Contains(await debugger.GetRegistersAsync(frame.Id, ct), r => r.Name is "rip" or "pc");
+        Assert.True(DisassemblyParser.CurrentIndex(await debugger.GetDisassemblyAsync(frame.Id, ct)) >= 0);
+
+        await debugger.ContinueAsync(ct);
+        Assert.Equal(DebugSessionState.Stopped, await debugger.WaitForPauseOrEndAsync(ct));
+        Assert.Equal(0, debugger.ExitCode);
+    }
+
+    [Fact]
     public async Task A_dotnet_program_reports_its_adapter_as_not_installed()
     {
         var debugger = new DebugManager(new DebugAdapterRegistry());

@@ -19,7 +19,7 @@ public class CSharpLanguageServerTests
         """;
 
     [Fact]
-    public async Task Completion_hover_definition_symbols_and_rename_come_from_csharp_ls()
+    public async Task Completion_hover_definition_symbols_rename_and_diagnostics_come_from_csharp_ls()
     {
         using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(3));
         var ct = timeout.Token;
@@ -55,6 +55,13 @@ public class CSharpLanguageServerTests
         static IEnumerable<LspDocumentSymbol> All(IEnumerable<LspDocumentSymbol> s) => s.SelectMany(x => All(x.Children).Prepend(x));
         var calc = Assert.Single(All(await client.GetDocumentSymbolsAsync(file, ct)), s => s.Name == "Calc");
         Assert.Equal(["Method", "Method"], calc.Children.Where(c => c.Name.StartsWith("Add") || c.Name.StartsWith("Twice")).Select(c => c.Kind));
+
+        Assert.Equal(2, (await client.GetReferencesAsync(file, 4, 16, ct)).Count);
+        var signature = await client.GetSignatureHelpAsync(file, 5, 35, ct);
+        Assert.Equal(["int a", "int b"], signature.Parameters.Select(p => p.Label));
+        Assert.Contains(await client.GetSemanticTokensAsync(file, ct), t => (t.Line, t.Column, t.EndColumn, t.TokenType) == (6, 32, 35, "method"));
+        var add = Assert.Single(await client.PrepareCallHierarchyAsync(file, 4, 16, ct));
+        Assert.StartsWith("Twice", Assert.Single(await client.GetIncomingCallsAsync(add, ct)).Name);
 
         var rename = await client.GetRenameAsync(file, 4, 16, "Sum", ct);
         var renamed = new TextEditApplier().Apply(Source, rename.Changes[file]);

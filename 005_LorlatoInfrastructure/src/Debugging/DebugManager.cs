@@ -21,7 +21,7 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
     private readonly ConcurrentDictionary<int, string> _instructionPointers = new();
     private readonly StringBuilder _adapterErrors = new();
     private TaskCompletionSource _stateChanged = new(TaskCreationOptions.RunContinuationsAsynchronously);
-    private TaskCompletionSource _initialized = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    private TaskCompletionSource _initialized = new();
     private Process? _process;
     private MessageChannel? _channel;
     private JsonElement _capabilities;
@@ -57,6 +57,8 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
             return Fail($"adapter not installed: {adapter.Name}. {adapter.InstallHint}");
 
         SetState(DebugSessionState.Starting);
+        _initialized = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        ExitCode = null;
         var cwd = workingDirectory ?? Path.GetDirectoryName(Path.GetFullPath(program))!;
         var start = new ProcessStartInfo(executable)
         {

@@ -396,7 +396,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
         _pending[id] = reply;
         try
         {
-            await _channel!.WriteAsync(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = id, ["method"] = method, ["params"] = parameters }, cancellationToken);
+            await _channel!.WriteAsync(Message(method, parameters, id), cancellationToken);
             using (cancellationToken.Register(() => reply.TrySetCanceled(cancellationToken)))
             {
                 var message = await reply.Task;
@@ -420,7 +420,18 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     }
 
     private Task NotifyAsync(string method, JsonNode? parameters, CancellationToken cancellationToken)
-        => _channel!.WriteAsync(new JsonObject { ["jsonrpc"] = "2.0", ["method"] = method, ["params"] = parameters }, cancellationToken);
+        => _channel!.WriteAsync(Message(method, parameters, null), cancellationToken);
+
+    /// <summary>A request (with an id) or notification; params are left out when there are none.</summary>
+    private static JsonObject Message(string method, JsonNode? parameters, int? id)
+    {
+        var message = new JsonObject { ["jsonrpc"] = "2.0", ["method"] = method };
+        if (id is not null)
+            message["id"] = id;
+        if (parameters is not null)
+            message["params"] = parameters;
+        return message;
+    }
 
     private async Task ReadLoopAsync()
     {

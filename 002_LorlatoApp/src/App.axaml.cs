@@ -54,14 +54,15 @@ public partial class App : Avalonia.Application
         // resolves services from it.
         _ = LoadBugTrackerKeyAsync();
         HookGlobalExceptionHandlers();
+        ApplySavedAppearance();
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var recentWorkspacesTask = Services.GetRequiredService<IWorkspaceService>().GetRecentWorkspacesAsync();
             // The wait is capped at 1.5 seconds, so a slow settings store cannot hold up the first
             // window. On timeout or failure the result is treated as null and the welcome screen
-            // is shown.
-            recentWorkspacesTask.Wait(1500);
+            // is shown; WhenAny does not rethrow the lookup's own failure.
+            Task.WhenAny(recentWorkspacesTask, Task.Delay(1500)).Wait();
             var recentWorkspaces = recentWorkspacesTask.IsCompletedSuccessfully ? recentWorkspacesTask.Result : null;
 
             // Only the most recent workspace is reopened, and only if its folder still exists on
@@ -109,6 +110,34 @@ public partial class App : Avalonia.Application
         }
 
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// Applies the saved theme (or the default one) with its light or dark variant, and the default
+    /// font sizes and fonts, before the first window shows. A missing or unreadable setting keeps
+    /// the defaults.
+    /// </summary>
+    private void ApplySavedAppearance()
+    {
+        var appearance = new ViewModels.AppearanceSettings();
+        try
+        {
+            var load = Services.GetRequiredService<IWorkspaceService>().LoadAppSettingAsync(ViewModels.AppearanceSettings.SettingKey);
+            if (Task.WhenAny(load, Task.Delay(1500)).Result == load && load.IsCompletedSuccessfully && load.Result is { } json)
+            {
+                appearance = System.Text.Json.JsonSerializer.Deserialize<ViewModels.AppearanceSettings>(json) ?? appearance;
+            }
+        }
+        catch
+        {
+        }
+
+        Themes.ThemeManager.ApplyTheme(appearance.Theme);
+        RequestedThemeVariant = Themes.ThemeManager.IsLightTheme(appearance.Theme)
+            ? Avalonia.Styling.ThemeVariant.Light
+            : Avalonia.Styling.ThemeVariant.Dark;
+        Themes.FontSizeScaler.Apply(appearance.Zoom);
+        Themes.AppFontManager.Apply(appearance.UiFont, appearance.CodeFont);
     }
 
     /// <summary>

@@ -75,3 +75,15 @@ public static class AgentPersonaManager
 {
     public static AgentCard BuiltInChatAgent { get; } = new(AgentCatalog.Find(AgentCatalog.DefaultAgentId)!) { IsPrimary = true, IsInstalled = true };
 }
+
+/// <summary>The appearance choices saved between runs, as one app setting.</summary>
+public sealed class AppearanceSettings
+{
+    public const string SettingKey = "appearance";
+
+    public string Theme { get; set; } = Themes.ThemeManager.DefaultTheme;
+    public string EditorTheme { get; set; } = string.Empty;
+    public string UiFont { get; set; } = Themes.AppFontManager.DefaultUiFontName;
+    public string CodeFont { get; set; } = Themes.AppFontManager.DefaultCodeFontName;
+    public double Zoom { get; set; } = FontScale.DefaultZoom;
+}

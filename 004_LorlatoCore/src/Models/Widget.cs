@@ -53,6 +53,41 @@ namespace Lorlato.Core.Models
 
     public partial class WidgetPackage : ObservableObject
     {
+        /// <summary>
+        /// Package identity; a manifest without one takes its widget Type.
+        /// </summary>
+        public string Id
+        {
+            get; set;
+        } = string.Empty;
+
+        /// <summary>
+        /// What the package contributes, e.g. "widget"; free text from the manifest.
+        /// </summary>
+        public string WidgetKind
+        {
+            get; set;
+        } = string.Empty;
+
+        /// <summary>
+        /// The .axwidget file the package was read from.
+        /// </summary>
+        public string BundlePath
+        {
+            get; set;
+        } = string.Empty;
+
+        /// <summary>
+        /// Where the package's files were unpacked on install; empty until then.
+        /// </summary>
+        public string BundleDirectory
+        {
+            get; set;
+        } = string.Empty;
+
+        [ObservableProperty]
+        private bool _isInstalling;
+
         public string Type
         {
             get; set;

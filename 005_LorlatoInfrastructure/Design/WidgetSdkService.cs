@@ -27,12 +27,13 @@ public sealed class WidgetSdkService(IWidgetCatalog catalog) : IWidgetSdkService
 
     public IReadOnlyList<WidgetPackage> Packages => _packages.ToList();
 
+    /// <summary>Reads a package, or a bare manifest (.json) of a widget with no bundle files.</summary>
     /// <exception cref="InvalidDataException">The file is not a zip or holds no widget.json.</exception>
     public WidgetPackage LoadPackage(string filePath)
     {
-        using var zip = ZipFile.OpenRead(filePath);
-        var entry = zip.GetEntry(ManifestName) ?? throw new InvalidDataException($"{Path.GetFileName(filePath)} holds no {ManifestName}.");
-        using var stream = entry.Open();
+        using var zip = IsPackage(filePath) ? ZipFile.OpenRead(filePath) : null;
+        var entry = zip is null ? null : zip.GetEntry(ManifestName) ?? throw new InvalidDataException($"{Path.GetFileName(filePath)} holds no {ManifestName}.");
+        using var stream = entry?.Open() ?? File.OpenRead(filePath);
         var package = JsonSerializer.Deserialize<WidgetPackage>(stream, JsonOptions) ?? throw new InvalidDataException($"{ManifestName} is empty.");
         if (string.IsNullOrWhiteSpace(package.Id)) package.Id = package.Type;
         package.SourcePath = package.BundlePath = Path.GetFullPath(filePath);
@@ -78,7 +79,7 @@ public sealed class WidgetSdkService(IWidgetCatalog catalog) : IWidgetSdkService
         try
         {
             var directory = Path.Combine(InstallDirectory, package.Id);
-            if (File.Exists(package.BundlePath))
+            if (IsPackage(package.BundlePath) && File.Exists(package.BundlePath))
             {
                 if (Directory.Exists(directory)) Directory.Delete(directory, recursive: true);
                 ZipFile.ExtractToDirectory(package.BundlePath, directory);
@@ -115,6 +116,8 @@ public sealed class WidgetSdkService(IWidgetCatalog catalog) : IWidgetSdkService
         package.BundleDirectory = string.Empty;
         package.IsInstalled = false;
     }
+
+    private static bool IsPackage(string path) => path.EndsWith(PackageExtension, StringComparison.OrdinalIgnoreCase);
 
     /// <summary>Packages that fail to read or validate are skipped.</summary>
     public IReadOnlyList<WidgetPackage> LoadFromFolder(string folderPath)

@@ -188,9 +188,15 @@ public class DesignServiceTests
         Assert.Single(sdk.Packages);
         Assert.Contains("Unit", sdk.Validate(knob).Warnings.Single());
 
+        var manifestOnly = Path.Combine(folder, "meter.json");
+        File.WriteAllText(manifestOnly, "{\"type\":\"Meter\",\"displayName\":\"Meter\",\"htmlTag\":\"meter\"}");
+        var meter = sdk.LoadPackage(manifestOnly);
+        Assert.True(sdk.Install(meter).IsValid);
+        Assert.Equal(("Meter", ""), (meter.Id, meter.BundleDirectory));
+
         sdk.Uninstall(knob);
         Assert.Null(catalog.Find("Knob"));
-        Assert.Empty(sdk.Packages);
+        Assert.Equal("Meter", sdk.Packages.Single().Type);
         Assert.False(Directory.Exists(Path.Combine(folder, "installed", "acme.knob")));
     }
 }

@@ -42,6 +42,7 @@ public sealed class AvaloniaXamlRenderer(IWidgetCatalog catalog) : IDesignRender
     public string Render(DesignDocument document)
     {
         var root = new XElement(AvaloniaXaml.Avalonia + "UserControl",
+            new XAttribute("xmlns", AvaloniaXaml.Avalonia),
             new XAttribute(XNamespace.Xmlns + "x", AvaloniaXaml.X),
             new XAttribute(XNamespace.Xmlns + "mc", AvaloniaXaml.Mc),
             new XAttribute(XNamespace.Xmlns + "lor", AvaloniaXaml.Lor),

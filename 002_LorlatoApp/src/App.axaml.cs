@@ -156,7 +156,9 @@ public partial class App : Avalonia.Application
             }
 
             var workspaceService = services.GetRequiredService<IWorkspaceService>();
-            var key = await workspaceService.LoadAppSettingAsync("bugtracker-app-key");
+            var keyJson = await workspaceService.LoadAppSettingAsync("bugtracker-app-key");
+            // Settings are stored as JSON text, so the saved key is a JSON string.
+            var key = keyJson is null ? null : System.Text.Json.JsonSerializer.Deserialize<string>(keyJson);
             // The key can only be set on the concrete BugReportService type, so any other
             // registered implementation is skipped.
             if (services.GetRequiredService<IBugReportService>() is BugReportService bugReportService && !string.IsNullOrWhiteSpace(key))

@@ -111,6 +111,9 @@ public partial class ProjectTemplateViewModel : ObservableObject
             Platforms.Add(platform);
         }
 
+        // Cleared first: a new language whose first platform has the same name would otherwise
+        // raise no change, and the kinds and file list would stay those of the old language.
+        SelectedPlatform = null;
         SelectedPlatform = Platforms.FirstOrDefault();
         OnPropertyChanged(nameof(Platforms));
     }

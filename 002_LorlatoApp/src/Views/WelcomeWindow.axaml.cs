@@ -48,6 +48,7 @@ public partial class WelcomeWindow : Window
     private void OnCloneRepoClicked(object? sender, RoutedEventArgs e)
     {
         var dest = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "LorlatoProjects", "Lorlato-IDE-Clone");
+        System.IO.Directory.CreateDirectory(dest);
         if (DataContext is WelcomeViewModel vm)
         {
             vm.OpenFolder(dest);

@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
+using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Lorlato.Client.Sessions;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -141,6 +143,13 @@ public partial class WorkspaceViewModel
         FoldingStatusText = SelectionRangeStatusText = SemanticTokensStatusText = string.Empty;
         InlayHintsStatusText = CallHierarchyStatusText = PathRepairStatus = string.Empty;
         CodeActions = [];
+
+        foreach (var section in Enum.GetValues<NavSection>())
+        {
+            NavToggleRows.Add(new NavSectionToggleViewModel(section, this));
+        }
+
+        RegisterPaletteCommands();
     }
 
     /// <summary>The open workspace; null until one is opened.</summary>
@@ -176,6 +185,8 @@ public partial class WorkspaceViewModel
         {
             CurrentMode = savedMode;
         }
+
+        await LoadShellSettingsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------
@@ -227,13 +238,16 @@ public partial class WorkspaceViewModel
     // ---- Nav strip ------------------------------------------------------------------------
     // The strip opens while hovered; the labels and groups follow the hover flag only.
 
-    public bool ShowNavLabels => IsNavStripHovered;
-    public double NavStripWidth => IsNavStripHovered ? 200 : 48;
-    public bool ShowWorkGroup => IsNavStripHovered;
-    public bool ShowAiGroup => IsNavStripHovered;
-    public bool ShowBuildGroup => IsNavStripHovered;
-    public bool ShowExtendGroup => IsNavStripHovered;
-    public bool ShowRepoGroup => IsNavStripHovered;
+    // Pinning the strip open (IsNavStripExpanded) keeps it open without the pointer; .8's hook
+    // raises the same properties for that flag.
+
+    public bool ShowNavLabels => IsNavStripHovered || IsNavStripExpanded;
+    public double NavStripWidth => ShowNavLabels ? 200 : 48;
+    public bool ShowWorkGroup => ShowNavLabels;
+    public bool ShowAiGroup => ShowNavLabels;
+    public bool ShowBuildGroup => ShowNavLabels;
+    public bool ShowExtendGroup => ShowNavLabels;
+    public bool ShowRepoGroup => ShowNavLabels;
 
     // ---- Zoom and fonts ---------------------------------------------------------------------
 
@@ -384,4 +398,428 @@ public partial class WorkspaceViewModel
     public bool HasContainerDetail => SelectedContainer is not null;
     public string ContainerDetailTitle => SelectedContainer is null ? string.Empty : $"{ContainerDetailMode}: {SelectedContainer.Name}";
     public bool IsContainerShellMode => string.Equals(ContainerDetailMode, "Shell", StringComparison.OrdinalIgnoreCase);
+
+    // ---- Files and tabs ---------------------------------------------------------------------
+
+    /// <summary>The files picked in the project tree, in the order the tree reports them.</summary>
+    public IReadOnlyList<ProjectFileItem> SelectedProjectItems { get; private set; } = [];
+
+    public string ProjectSelectionLabel => ProjectSelection.Label(SelectedProjectItems);
+
+    /// <summary>Unsaved edits after which the next edit saves without waiting for the timer.</summary>
+    public const int AutoSaveEditThreshold = 10;
+
+    /// <summary>Opens a file from the project tree as a tab; a folder only becomes the selection.</summary>
+    public void SelectProjectFile(ProjectFileItem item)
+    {
+        if (!item.IsDirectory)
+        {
+            OpenTab(item.FullPath);
+        }
+    }
+
+    public void SetProjectSelection(IReadOnlyList<ProjectFileItem> items)
+    {
+        SelectedProjectItems = items;
+        OnPropertyChanged(nameof(SelectedProjectItems));
+        OnPropertyChanged(nameof(ProjectSelectionLabel));
+    }
+
+    /// <summary>
+    /// Brings the file's tab to the front, reading the file into a new tab when none shows it yet.
+    /// The open tabs are saved with the workspace, so they come back on the next start.
+    /// </summary>
+    public EditorTab OpenTab(string filePath)
+    {
+        var tab = OpenTabs.FirstOrDefault(t => string.Equals(t.FilePath, filePath, StringComparison.Ordinal));
+        if (tab is null)
+        {
+            tab = new EditorTab
+            {
+                WorkspaceId = Workspace?.Id ?? string.Empty,
+                FilePath = filePath,
+                Content = File.ReadAllText(filePath),
+                TabOrder = OpenTabs.Count,
+            };
+            OpenTabs.Add(tab);
+        }
+
+        SelectFileTab(tab);
+        return tab;
+    }
+
+    public void SelectFileTab(EditorTab tab)
+    {
+        SelectedTab = tab;
+        _ = SaveOpenTabsAsync();
+    }
+
+    /// <summary>Saves unsaved edits, then closes the tab and brings its neighbour to the front.</summary>
+    [RelayCommand]
+    private async Task CloseTabAsync(EditorTab? tab)
+    {
+        tab ??= SelectedTab;
+        if (tab is null) return;
+
+        if (tab.IsDirty)
+        {
+            await SaveTabAsync(tab);
+        }
+
+        var index = OpenTabs.IndexOf(tab);
+        OpenTabs.Remove(tab);
+        if (SelectedTab == tab)
+        {
+            SelectedTab = OpenTabs.Count == 0 ? null : OpenTabs[Math.Min(index, OpenTabs.Count - 1)];
+            if (SelectedTab is null) SelectChatTab();
+        }
+
+        await SaveOpenTabsAsync();
+    }
+
+    [RelayCommand]
+    private async Task SaveActiveTabAsync()
+    {
+        if (SelectedTab is not null) await SaveTabAsync(SelectedTab);
+    }
+
+    /// <summary>Writes the tab's text to its file and clears its unsaved mark.</summary>
+    public async Task SaveTabAsync(EditorTab tab)
+    {
+        await File.WriteAllTextAsync(tab.FilePath, tab.Content ?? string.Empty);
+        tab.IsDirty = false;
+    }
+
+    /// <summary>Records the open tabs, their order and the one in front with the workspace.</summary>
+    public async Task SaveOpenTabsAsync()
+    {
+        if (Workspace is null) return;
+        for (var i = 0; i < OpenTabs.Count; i++)
+        {
+            OpenTabs[i].TabOrder = i;
+            OpenTabs[i].WorkspaceId = Workspace.Id;
+        }
+
+        await _workspaceService.SaveWorkspaceStateAsync(Workspace, OpenTabs.ToList());
+    }
+
+    /// <summary>
+    /// Counts an edit in the editor and marks the tab unsaved; enough edits save at once, the rest
+    /// wait for the window's auto-save timer.
+    /// </summary>
+    public void RegisterEditorChange()
+    {
+        if (SelectedTab is not null) SelectedTab.IsDirty = true;
+        if (++_unsavedEditCount >= AutoSaveEditThreshold)
+        {
+            _ = AutoSaveByScheduleAsync();
+        }
+    }
+
+    /// <summary>Saves every unsaved tab; a save still running makes this call return at once.</summary>
+    public async Task AutoSaveByScheduleAsync()
+    {
+        if (_isAutoSaving) return;
+        _isAutoSaving = true;
+        try
+        {
+            _unsavedEditCount = 0;
+            foreach (var tab in OpenTabs.Where(t => t.IsDirty).ToList())
+            {
+                try
+                {
+                    await SaveTabAsync(tab);
+                }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                {
+                    SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [IO ERROR] Auto-save of {tab.Title} failed: {ex.Message}\n";
+                }
+            }
+        }
+        finally
+        {
+            _isAutoSaving = false;
+        }
+    }
+
+    /// <summary>Brings the chat to the front over the editor.</summary>
+    public void SelectChatTab() => IsChatTabActive = true;
+
+    // ---- View switching ---------------------------------------------------------------------
+
+    public void SwitchToAutoRouter() => ActiveMainView = MainViewMode.AutoRouter;
+    public void SwitchToAutoContinue() => ActiveMainView = MainViewMode.AutoContinue;
+    public void SwitchToUsage() => ActiveMainView = MainViewMode.Usage;
+    public void SwitchToTools() => ActiveMainView = MainViewMode.Tools;
+    public void SwitchToMcp() => ActiveMainView = MainViewMode.Mcp;
+    public void SwitchToContainers() => ActiveMainView = MainViewMode.Containers;
+    public void SwitchToMarketplace() => ActiveMainView = MainViewMode.Marketplace;
+    public void SwitchToSystemLogs() => ActiveMainView = MainViewMode.SystemLogs;
+    public void SwitchToDesign() => ActiveMainView = MainViewMode.Design;
+
+    /// <summary>Shows the named view; the nav strip and the View menu pass the MainViewMode name.</summary>
+    [RelayCommand]
+    private void SwitchView(string viewName)
+    {
+        if (Enum.TryParse<MainViewMode>(viewName, out var view)) ActiveMainView = view;
+    }
+
+    [RelayCommand]
+    private void SetMode(string modeName)
+    {
+        if (Enum.TryParse<AppMode>(modeName, out var mode)) CurrentMode = mode;
+    }
+
+    // ---- Zoom -------------------------------------------------------------------------------
+
+    [RelayCommand]
+    private void ZoomIn() => ZoomLevel = FontScale.ZoomIn(ZoomLevel);
+
+    [RelayCommand]
+    private void ZoomOut() => ZoomLevel = FontScale.ZoomOut(ZoomLevel);
+
+    [RelayCommand]
+    private void ResetZoom() => ZoomLevel = FontScale.DefaultZoom;
+
+    // ---- Appearance -------------------------------------------------------------------------
+
+    public ThemeChoiceViewModel SelectedThemeChoice
+    {
+        get
+        {
+            var (background, accent) = Themes.ThemeManager.ReadSwatch(CurrentThemeName);
+            return new ThemeChoiceViewModel(CurrentThemeName, !IsLightThemeSelected, background, accent);
+        }
+        set => SetTheme(value.ThemeName);
+    }
+
+    public string ThemeDescription => Themes.ThemeManager.DescribeTheme(CurrentThemeName);
+    public bool IsLightThemeSelected => Themes.ThemeManager.IsLightTheme(CurrentThemeName);
+
+    public IReadOnlyList<string> AvailableThemes => Themes.ThemeManager.AvailableThemes;
+    public IReadOnlyList<string> AvailableEditorThemes => Themes.EditorTheme.Available;
+    public IReadOnlyList<string> UiFontNames => Themes.AppFontManager.UiFontNames;
+    public IReadOnlyList<string> CodeFontNames => Themes.AppFontManager.CodeFontNames;
+
+    /// <summary>Applies the theme to the running app and saves it for the next start.</summary>
+    [RelayCommand]
+    private void SetTheme(string themeName)
+    {
+        Themes.ThemeManager.ApplyTheme(themeName);
+        CurrentThemeName = themeName;
+        PersistAppearance();
+    }
+
+    /// <summary>An editor scheme of its own paints the editor; following the UI theme leaves it to the theme.</summary>
+    public bool EditorUsesOwnBackground =>
+        !string.IsNullOrWhiteSpace(EditorThemeChoice) && EditorThemeChoice != Themes.EditorTheme.FollowUi;
+
+    public string EditorBackgroundColor => Themes.EditorTheme.IsLight(EditorThemeChoice, CurrentThemeName) ? "#FFFFFF" : "#1E1E1E";
+    public string EditorForegroundColor => Themes.EditorTheme.IsLight(EditorThemeChoice, CurrentThemeName) ? "#1F2328" : "#D4D4D4";
+
+    /// <summary>Raised when the editor's colour pair or scheme changed; the window repaints the editor.</summary>
+    public event EventHandler? EditorRecolourRequested;
+
+    public void RequestEditorRecolour()
+    {
+        OnPropertyChanged(nameof(EditorUsesOwnBackground));
+        OnPropertyChanged(nameof(EditorBackgroundColor));
+        OnPropertyChanged(nameof(EditorForegroundColor));
+        EditorRecolourRequested?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>Saves theme, editor scheme, fonts and zoom as the app setting App reads at start.</summary>
+    public void PersistAppearance()
+    {
+        if (!_shellSettingsLoaded) return;
+        var appearance = new AppearanceSettings
+        {
+            Theme = CurrentThemeName,
+            EditorTheme = EditorThemeChoice,
+            UiFont = UiFontName,
+            CodeFont = CodeFontName,
+            Zoom = ZoomLevel,
+        };
+        _ = _workspaceService.SaveAppSettingAsync(AppearanceSettings.SettingKey, JsonSerializer.Serialize(appearance));
+    }
+
+    /// <summary>False until the saved settings are read, so start-up values never overwrite them.</summary>
+    private bool _shellSettingsLoaded;
+
+    /// <summary>Takes the saved appearance and nav strip into the view model without saving them again.</summary>
+    private async Task LoadShellSettingsAsync()
+    {
+        _shellSettingsLoaded = false;
+        try
+        {
+            if (await _workspaceService.LoadAppSettingAsync(AppearanceSettings.SettingKey) is { } json
+                && JsonSerializer.Deserialize<AppearanceSettings>(json) is { } appearance)
+            {
+                CurrentThemeName = appearance.Theme;
+                EditorThemeChoice = appearance.EditorTheme;
+                UiFontName = appearance.UiFont;
+                CodeFontName = appearance.CodeFont;
+                ZoomLevel = FontScale.ClampZoom(appearance.Zoom);
+            }
+            else
+            {
+                CurrentThemeName = Themes.ThemeManager.DefaultTheme;
+                UiFontName = Themes.AppFontManager.DefaultUiFontName;
+                CodeFontName = Themes.AppFontManager.DefaultCodeFontName;
+            }
+
+            if (await _workspaceService.LoadAppSettingAsync(NavStripSettingKey) is { } navJson
+                && JsonSerializer.Deserialize<NavStripState>(navJson) is { } nav)
+            {
+                IsNavStripExpanded = nav.Expanded;
+                _hiddenNavSections.Clear();
+                foreach (var name in nav.Hidden)
+                {
+                    if (Enum.TryParse<NavSection>(name, out var section) && NavVisibility.CanHide(section)) _hiddenNavSections.Add(section);
+                }
+
+                RaiseNavVisibilityChanged();
+                RefreshNavToggleRows();
+            }
+        }
+        catch (JsonException)
+        {
+            // An unreadable setting keeps the defaults.
+        }
+        finally
+        {
+            _shellSettingsLoaded = true;
+        }
+    }
+
+    partial void OnZoomLevelChanged(double oldValue, double newValue) => PersistAppearance();
+
+    // ---- Nav sections ---------------------------------------------------------------------
+
+    private const string NavStripSettingKey = "nav-strip";
+
+    private sealed class NavStripState
+    {
+        public bool Expanded { get; set; }
+        public List<string> Hidden { get; set; } = [];
+    }
+
+    private readonly HashSet<NavSection> _hiddenNavSections = [];
+
+    /// <summary>One switch row per nav section, for the settings list.</summary>
+    public ObservableCollection<NavSectionToggleViewModel> NavToggleRows { get; } = [];
+
+    /// <summary>Each section's visibility by name, for the nav strip's buttons.</summary>
+    public IReadOnlyDictionary<string, bool> NavSectionVisible =>
+        Enum.GetValues<NavSection>().ToDictionary(s => s.ToString(), IsNavSectionEnabled);
+
+    public bool IsNavSectionEnabled(NavSection section) => !_hiddenNavSections.Contains(section);
+
+    /// <summary>Hides or shows the section; a section that cannot hide stays shown.</summary>
+    public void ToggleNavSection(NavSection section)
+    {
+        if (!_hiddenNavSections.Remove(section))
+        {
+            if (!NavVisibility.CanHide(section)) return;
+            _hiddenNavSections.Add(section);
+        }
+
+        NavSectionStatusText = $"{NavVisibility.DisplayName(section)} {(IsNavSectionEnabled(section) ? "shown" : "hidden")}";
+        RaiseNavVisibilityChanged();
+        _ = PersistNavStripStateAsync();
+    }
+
+    public void RaiseNavVisibilityChanged() => OnPropertyChanged(nameof(NavSectionVisible));
+
+    public void RefreshNavToggleRows()
+    {
+        foreach (var row in NavToggleRows) row.Refresh();
+    }
+
+    [RelayCommand]
+    private void ToggleNavStripPinned()
+    {
+        IsNavStripExpanded = !IsNavStripExpanded;
+        _ = PersistNavStripStateAsync();
+    }
+
+    /// <summary>Saves the pinned strip and the hidden sections, and the appearance with its fonts.</summary>
+    public async Task PersistNavStripStateAsync()
+    {
+        if (!_shellSettingsLoaded) return;
+        PersistAppearance();
+        var state = new NavStripState
+        {
+            Expanded = IsNavStripExpanded,
+            Hidden = _hiddenNavSections.Select(s => s.ToString()).ToList(),
+        };
+        await _workspaceService.SaveAppSettingAsync(NavStripSettingKey, JsonSerializer.Serialize(state));
+    }
+
+    // ---- Command palette ------------------------------------------------------------------------
+
+    /// <summary>The palette rows that match the query, best first.</summary>
+    public ObservableCollection<CommandPaletteItem> PaletteItems { get; } = [];
+
+    [ObservableProperty]
+    private string _commandPaletteQuery = string.Empty;
+
+    public void FilterCommandPalette()
+    {
+        PaletteItems.Clear();
+        foreach (var item in _commandPaletteService.Filter(CommandPaletteQuery))
+        {
+            PaletteItems.Add(item);
+        }
+
+        SelectedCommandPaletteItem = PaletteItems.FirstOrDefault();
+    }
+
+    /// <summary>Opens the palette with every command listed, or closes it.</summary>
+    public void ToggleCommandPalette()
+    {
+        IsCommandPaletteOpen = !IsCommandPaletteOpen;
+        if (!IsCommandPaletteOpen) return;
+        CommandPaletteQuery = string.Empty;
+        FilterCommandPalette();
+    }
+
+    [RelayCommand]
+    private void ToggleCommandPaletteOpen() => ToggleCommandPalette();
+
+    /// <summary>Closes the palette and runs the item, or the selected row when none is given.</summary>
+    [RelayCommand]
+    private async Task RunCommandPaletteItemAsync(CommandPaletteItem? item)
+    {
+        item ??= SelectedCommandPaletteItem;
+        if (item is null) return;
+        IsCommandPaletteOpen = false;
+        item.ExecuteAction?.Invoke();
+        if (item.ExecuteAsyncAction is not null) await item.ExecuteAsyncAction();
+    }
+
+    private void RegisterPaletteCommands()
+    {
+        void Add(string id, string title, string category, Action action, string shortcut = "") =>
+            _commandPaletteService.Register(new CommandPaletteItem
+            {
+                Id = id, Title = title, Category = category, Description = title, Shortcut = shortcut, ExecuteAction = action,
+            });
+
+        foreach (var view in Enum.GetValues<MainViewMode>())
+        {
+            Add($"view.{view}", $"Show {view}", "View", () => ActiveMainView = view);
+        }
+
+        Add("zoom.in", "Zoom in", "Appearance", ZoomIn, "Ctrl++");
+        Add("zoom.out", "Zoom out", "Appearance", ZoomOut, "Ctrl+-");
+        Add("zoom.reset", "Reset zoom", "Appearance", ResetZoom, "Ctrl+0");
+        Add("file.save", "Save file", "File", () => _ = SaveActiveTabAsync(), "Ctrl+S");
+        Add("file.close", "Close file", "File", () => _ = CloseTabAsync(null), "Ctrl+W");
+        Add("nav.pin", "Pin or unpin the navigation strip", "View", ToggleNavStripPinned);
+        foreach (var theme in Themes.ThemeManager.AvailableThemes)
+        {
+            Add($"theme.{theme}", $"Theme: {theme}", "Appearance", () => SetTheme(theme));
+        }
+    }
 }

@@ -1,0 +1,207 @@
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Lorlato.Core.Models;
+
+namespace Lorlato.App.ViewModels;
+
+/// <summary>
+/// The composer (prompt text, recall of earlier prompts, files attached to the AI context), the
+/// reasoning dial, the active model, git status, the terminal line and the marketplace list.
+/// </summary>
+public partial class WorkspaceViewModel
+{
+    /// <summary>The composer's text.</summary>
+    [ObservableProperty] public partial string InputPrompt { get; set; } = string.Empty;
+
+    /// <summary>Prompts sent in this session, walked with Up and Down in the composer.</summary>
+    private readonly PromptHistory _promptHistory = new();
+
+    /// <summary>The files of the project tree marked for the AI context.</summary>
+    [ObservableProperty] public partial ObservableCollection<ProjectFileItem> IncludedContextFiles { get; set; } = [];
+
+    [ObservableProperty] public partial ThinkingMode SelectedThinkingMode { get; set; } = ThinkingMode.Auto;
+
+    [ObservableProperty] public partial ReasoningEffort SelectedReasoningEffort { get; set; } = ReasoningEffort.Medium;
+
+    /// <summary>Every marketplace item, the built-in catalog first; FilteredMarketplaceItems is what the list shows.</summary>
+    public ObservableCollection<MarketplaceItem> MarketplaceItems => _marketplaceItems ??= SeedMarketplace();
+
+    private ObservableCollection<MarketplaceItem>? _marketplaceItems;
+
+    /// <summary>MarketplaceItems narrowed by category and search text; all of them until a filter is set.</summary>
+    public IReadOnlyList<MarketplaceItem> FilteredMarketplaceItems => (IReadOnlyList<MarketplaceItem>?)_filteredMarketplaceItems ?? MarketplaceItems;
+
+    private List<MarketplaceItem>? _filteredMarketplaceItems;
+
+    private ObservableCollection<MarketplaceItem> SeedMarketplace()
+    {
+        var items = new ObservableCollection<MarketplaceItem>(MarketplaceCatalog.SeedMarketplaceItems());
+        items.CollectionChanged += (_, _) => ApplyMarketplaceFilter();
+        return items;
+    }
+
+    [ObservableProperty] public partial string MarketplaceSearchQuery { get; set; } = string.Empty;
+
+    /// <summary>Records a sent prompt so the composer can recall it.</summary>
+    public void RememberPrompt(string prompt) => _promptHistory.Add(prompt);
+
+    /// <summary>The prompt before the one shown (the composer's draft is kept); null at the oldest.</summary>
+    public string? RecallPreviousPrompt() => _promptHistory.Previous(InputPrompt);
+
+    /// <summary>The prompt after the one shown, then the draft; null when not walking.</summary>
+    public string? RecallNextPrompt() => _promptHistory.Next();
+
+    /// <summary>Marks a file for the AI context: in the project tree when it is there, else as a loose entry.</summary>
+    public void AttachFilePathToContext(string path)
+    {
+        var full = Path.GetFullPath(path);
+        var node = ProjectRoot is null ? null : FindProjectItem(ProjectRoot, full);
+        if (node is not null)
+        {
+            node.IsIncludedInContext = true;
+        }
+        else if (IncludedContextFiles.All(f => f.FullPath != full))
+        {
+            IncludedContextFiles.Add(new ProjectFileItem { Name = Path.GetFileName(full), FullPath = full, IsIncludedInContext = true });
+        }
+        RefreshIncludedContextFiles();
+    }
+
+    private static ProjectFileItem? FindProjectItem(ProjectFileItem item, string fullPath)
+        => item.FullPath == fullPath ? item : item.Children.Select(c => FindProjectItem(c, fullPath)).FirstOrDefault(f => f is not null);
+
+    /// <summary>Rebuilds the included list from the tree, keeping attached files from outside it.</summary>
+    private void RefreshIncludedContextFiles()
+    {
+        var included = new List<ProjectFileItem>();
+        ProjectRoot?.CollectIncludedFiles(included);
+        var outside = IncludedContextFiles.Where(f => f.IsIncludedInContext && (ProjectRoot is null || FindProjectItem(ProjectRoot, f.FullPath) is null));
+        IncludedContextFiles = new ObservableCollection<ProjectFileItem>(included.Concat(outside.ToList()));
+    }
+
+    /// <summary>Saves the reasoning dial under its app setting.</summary>
+    private Task PersistReasoningDialAsync() => _workspaceService.SaveAppSettingAsync(ReasoningSettingKey,
+        JsonSerializer.Serialize(new ReasoningSetting { Thinking = SelectedThinkingMode, Effort = SelectedReasoningEffort }));
+
+    /// <summary>
+    /// Picks the model the identity tile shows from the fallback tiers (loading the saved tiers
+    /// when none are set): the first enabled tier, or for LocalGpuOnly the first on this machine.
+    /// </summary>
+    private async Task InitializeActiveModelAsync()
+    {
+        if (FallbackTiers.Count == 0 && await _workspaceService.LoadAppSettingAsync(FallbackSettingKey) is { Length: > 0 } saved)
+        {
+            ImportFallbackConfigJson(saved);
+        }
+        var tiers = FallbackTiers.Where(t => t.IsEnabled);
+        if (SelectedRouterProfile == AiRouterProfile.LocalGpuOnly)
+        {
+            tiers = tiers.Where(t => Uri.TryCreate(t.BaseUrl, UriKind.Absolute, out var uri) && uri.IsLoopback);
+        }
+        var tier = tiers.OrderBy(t => t.TierNumber).FirstOrDefault();
+        ActiveProviderName = tier?.ProviderName ?? string.Empty;
+        ActiveModelName = tier?.Model ?? string.Empty;
+    }
+
+    /// <summary>Reads the branch and the staged and unstaged changes of the workspace's repository.</summary>
+    public async Task RefreshGitStatusAsync()
+    {
+        if (Workspace?.RootPath is not { Length: > 0 } root)
+        {
+            return;
+        }
+        var status = await _gitService.GetRepositoryStatusAsync(root);
+        CurrentBranch = status.Branch;
+        StagedChanges = new ObservableCollection<GitChangeItem>(status.StagedChanges);
+        UnstagedChanges = new ObservableCollection<GitChangeItem>(status.UnstagedChanges);
+    }
+
+    /// <summary>Runs the terminal line through the shell in the workspace folder and appends its output.</summary>
+    [RelayCommand]
+    private async Task SendTerminalInputAsync()
+    {
+        var command = TerminalInput?.Trim();
+        if (string.IsNullOrEmpty(command))
+        {
+            return;
+        }
+        TerminalInput = string.Empty;
+        TerminalOutput += $"$ {command}\n";
+        var start = OperatingSystem.IsWindows()
+            ? new ProcessStartInfo("cmd.exe") { ArgumentList = { "/c", command } }
+            : new ProcessStartInfo("/bin/sh") { ArgumentList = { "-c", command } };
+        start.WorkingDirectory = Workspace?.RootPath ?? Environment.CurrentDirectory;
+        start.RedirectStandardOutput = start.RedirectStandardError = true;
+        try
+        {
+            using var process = Process.Start(start)!;
+            var output = process.StandardOutput.ReadToEndAsync();
+            var error = process.StandardError.ReadToEndAsync();
+            await process.WaitForExitAsync();
+            TerminalOutput += await output + await error;
+        }
+        catch (Exception ex)
+        {
+            TerminalOutput += $"{ex.Message}\n";
+        }
+    }
+
+    /// <summary>Narrows the marketplace list to the chosen category and the search text.</summary>
+    private void ApplyMarketplaceFilter()
+    {
+        var query = MarketplaceSearchQuery?.Trim() ?? string.Empty;
+        _filteredMarketplaceItems = MarketplaceItems.Where(i =>
+            (SelectedMarketplaceCategoryFilter is null || i.Category == SelectedMarketplaceCategoryFilter)
+            && (query.Length == 0
+                || i.Name.Contains(query, StringComparison.OrdinalIgnoreCase)
+                || i.Description.Contains(query, StringComparison.OrdinalIgnoreCase)
+                || i.Tags.Any(t => t.Contains(query, StringComparison.OrdinalIgnoreCase)))).ToList();
+        OnPropertyChanged(nameof(FilteredMarketplaceItems));
+    }
+
+    private const string ContainerRefreshSettingKey = "container-refresh-seconds";
+
+    /// <summary>Lists the containers of the first detected runtime every ContainerRefreshSeconds while the Containers view shows.</summary>
+    private void StartContainerAutoRefresh()
+    {
+        if (!AutoRefreshContainers || _containerRefreshTimer is not null)
+        {
+            return;
+        }
+        var seconds = Math.Clamp(ContainerRefreshSeconds, ContainerRefreshSecondsMin, ContainerRefreshSecondsMax);
+        _containerRefreshTimer = new Avalonia.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
+        _containerRefreshTimer.Tick += async (_, _) => await RefreshLiveContainersAsync();
+        _containerRefreshTimer.Start();
+        _ = RefreshLiveContainersAsync();
+    }
+
+    private async Task RefreshLiveContainersAsync()
+    {
+        if (IsLoadingContainers)
+        {
+            return;
+        }
+        IsLoadingContainers = true;
+        try
+        {
+            if (ContainerRuntimes.Count == 0)
+            {
+                ContainerRuntimes = new ObservableCollection<ContainerRuntime>(await _devContainers.DetectRuntimesAsync());
+            }
+            if (ContainerRuntimes.FirstOrDefault() is { } runtime)
+            {
+                LiveContainers = new ObservableCollection<LiveContainer>(await _devContainers.ListContainersAsync(runtime));
+            }
+        }
+        finally
+        {
+            IsLoadingContainers = false;
+        }
+    }
+
+    private Task PersistContainerRefreshSettingAsync()
+        => _workspaceService.SaveAppSettingAsync(ContainerRefreshSettingKey, ContainerRefreshSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+}

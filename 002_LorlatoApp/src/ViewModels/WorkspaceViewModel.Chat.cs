@@ -90,7 +90,7 @@ public partial class WorkspaceViewModel
     /// Picks the model the identity tile shows from the fallback tiers (loading the saved tiers
     /// when none are set): the first enabled tier, or for LocalGpuOnly the first on this machine.
     /// </summary>
-    private async Task InitializeActiveModelAsync()
+    public async Task InitializeActiveModelAsync()
     {
         if (FallbackTiers.Count == 0 && await _workspaceService.LoadAppSettingAsync(FallbackSettingKey) is { Length: > 0 } saved)
         {

@@ -1,0 +1,170 @@
+using System.Diagnostics;
+using Lorlato.App.ViewModels;
+using Lorlato.Core.Interfaces;
+using Lorlato.Core.Models;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lorlato.Tests.App;
+
+/// <summary>
+/// The features behind the workspace window, through the view model the production container
+/// builds (its settings under a throwaway config folder).
+/// </summary>
+[Collection(nameof(ProgramStartTests))]
+public sealed class WorkspaceFeatureTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("lorlato-features-").FullName;
+    private readonly string? _savedConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+    private readonly ServiceProvider _provider;
+
+    public WorkspaceFeatureTests()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
+        var services = new ServiceCollection();
+        Lorlato.App.App.ConfigureServicesForTesting(services);
+        _provider = services.BuildServiceProvider();
+    }
+
+    public void Dispose()
+    {
+        _provider.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _savedConfigHome);
+    }
+
+    private WorkspaceViewModel NewViewModel() => _provider.GetRequiredService<WorkspaceViewModel>();
+
+    private string NewFolder(string name) => Directory.CreateDirectory(Path.Combine(_root, name)).FullName;
+
+    [Fact]
+    public void Dropped_widget_takes_a_property_edit_that_undoes_and_shows_in_the_preview()
+    {
+        var vm = NewViewModel();
+        vm.HandleWidgetDrop("Button", null);
+        var button = Assert.Single(vm.CurrentDesign.Root.Children);
+        Assert.Same(button, vm.SelectedDesignNode);
+        Assert.Contains(vm.DesignPropertyRows, r => r.Key == "Text");
+
+        vm.ApplyDesignProperty("Text", "Send");
+        Assert.Equal("Send", button.GetProperty("Text"));
+        Assert.Contains("Send", vm.DesignPreviewCode);
+
+        // A palette colour lands on the row it was opened for.
+        var row = new DesignPropertyRow { Key = "Background", IsColor = true, Value = "#336699" };
+        vm.ShowPaletteFor(row);
+        vm.ApplyDesignPaletteColour(vm.DesignPalette.Colours[1], row);
+        Assert.Equal(vm.DesignPalette.Colours[1].Hex, button.GetProperty("Background"));
+
+        var editor = _provider.GetRequiredService<IDesignTreeEditor>();
+        Assert.True(editor.Undo(vm.CurrentDesign));
+        Assert.True(editor.Undo(vm.CurrentDesign));
+        Assert.Equal("Button", button.GetProperty("Text"));
+
+        // An unknown widget type adds nothing.
+        vm.HandleWidgetDrop("NoSuchWidget", null);
+        Assert.Single(vm.CurrentDesign.Root.Children);
+    }
+
+    [Fact]
+    public async Task Fallback_config_exported_and_imported_into_a_new_view_model_is_saved_for_the_next_start()
+    {
+        var vm = NewViewModel();
+        vm.FallbackTiers.Add(new FallbackTierItem { TierNumber = 2, ProviderName = "Local", Model = "small", BaseUrl = "http://127.0.0.1:11434/v1" });
+        vm.FallbackTiers.Add(new FallbackTierItem { TierNumber = 1, ProviderName = "Cloud", Model = "large", IsEnabled = false });
+        vm.ApplyRouterPreset(new WorkspaceViewModel.RouterPreset("Careful", (int)AiRouterProfile.LocalGpuOnly, 5));
+        var json = vm.ExportFallbackConfigJson();
+
+        var other = NewViewModel();
+        other.ImportFallbackConfigJson(json);
+        Assert.Equal(5, other.FallbackMaxRetries);
+        Assert.Equal(["Cloud", "Local"], other.FallbackTiers.Select(t => t.ProviderName));
+        Assert.False(other.FallbackTiers[0].IsEnabled);
+
+        other.ApplyFallbackPreset(new WorkspaceViewModel.FallbackPreset("disabled", "Disabled", string.Empty));
+        Assert.All(other.FallbackTiers, t => Assert.False(t.IsEnabled));
+        Assert.Throws<System.Text.Json.JsonException>(() => other.ImportFallbackConfigJson("not json"));
+
+        // The import was saved: a fresh view model on the local-only profile picks the local tier from it.
+        await Task.Delay(200);
+        var third = NewViewModel();
+        third.SelectedRouterProfile = AiRouterProfile.LocalGpuOnly;
+        await third.InitializeActiveModelAsync();
+        Assert.Equal(("Local", "small"), (third.ActiveProviderName, third.ActiveModelName));
+    }
+
+    [Fact]
+    public void Prompts_are_recalled_newest_first_and_the_draft_comes_back()
+    {
+        var vm = NewViewModel();
+        vm.RememberPrompt("first");
+        vm.RememberPrompt("second");
+        vm.InputPrompt = "draft";
+
+        Assert.Equal("second", vm.RecallPreviousPrompt());
+        Assert.Equal("first", vm.RecallPreviousPrompt());
+        Assert.Null(vm.RecallPreviousPrompt());
+        Assert.Equal("second", vm.RecallNextPrompt());
+        Assert.Equal("draft", vm.RecallNextPrompt());
+    }
+
+    [Fact]
+    public async Task Git_status_and_terminal_line_work_in_the_open_workspace()
+    {
+        var folder = NewFolder("repo");
+        static void Git(string dir, params string[] args)
+        {
+            var start = new ProcessStartInfo("git") { WorkingDirectory = dir };
+            foreach (var a in new[] { "-c", "user.name=t", "-c", "user.email=t@t" }.Concat(args)) start.ArgumentList.Add(a);
+            using var p = Process.Start(start)!;
+            p.WaitForExit();
+        }
+        Git(folder, "init", "-q", "-b", "trunk");
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
+        File.WriteAllText(Path.Combine(folder, "b.txt"), "b");
+        Git(folder, "add", "a.txt");
+
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        await vm.RefreshGitStatusAsync();
+        Assert.Equal("trunk", vm.CurrentBranch);
+        Assert.Contains(vm.StagedChanges, c => c.FileName == "a.txt");
+        Assert.Contains(vm.UnstagedChanges, c => c.FileName == "b.txt");
+
+        vm.TerminalInput = "ls";
+        await vm.SendTerminalInputCommand.ExecuteAsync(null);
+        Assert.Contains("b.txt", vm.TerminalOutput);
+        Assert.Equal(string.Empty, vm.TerminalInput);
+    }
+
+    [Fact]
+    public async Task Completion_from_csharp_ls_is_accepted_into_the_tab()
+    {
+        var folder = NewFolder("tiny");
+        File.WriteAllText(Path.Combine(folder, "Tiny.csproj"),
+            "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
+        const string source = "namespace Tiny;\npublic class Calc\n{\n    public int Add(int a, int b) => a + b;\n    public int Twice(int x) => Ad\n}\n";
+        var file = Path.Combine(folder, "Calc.cs");
+        File.WriteAllText(file, "namespace Tiny;\npublic class Calc\n{\n    public int Add(int a, int b) => a + b;\n    public int Twice(int x) => Add(x, x);\n}\n");
+
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        var tab = new EditorTab { FilePath = file, Content = source, CaretLine = 5, CaretColumn = 34 };
+        vm.OpenTabs.Add(tab);
+        vm.SelectedTab = tab;
+
+        // The server loads the project in the background; completions answer once it has.
+        using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(3));
+        do
+        {
+            await Task.Delay(500, timeout.Token);
+            await vm.RequestCompletionsCommand.ExecuteAsync(null);
+        }
+        while (!vm.IsCompletionPopupOpen);
+        Assert.Equal("Add", vm.SelectedCompletion!.Label);
+
+        vm.AcceptCompletion(null);
+        Assert.Contains("=> Add\n", tab.Content);
+        Assert.Equal(35, tab.CaretColumn);
+        Assert.False(vm.IsCompletionPopupOpen);
+    }
+}

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
 
 namespace Lorlato.App.ViewModels;
@@ -204,4 +205,11 @@ public partial class WorkspaceViewModel
 
     private Task PersistContainerRefreshSettingAsync()
         => _workspaceService.SaveAppSettingAsync(ContainerRefreshSettingKey, ContainerRefreshSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+    /// <summary>The Databases view's model; built on first use from the program's database service.</summary>
+    public DatabaseBrowserViewModel Databases => _databases ??= new DatabaseBrowserViewModel(
+        App.Services?.GetService(typeof(IDatabaseService)) as IDatabaseService ?? new Lorlato.Infrastructure.Databases.DatabaseService(),
+        _workspaceService);
+
+    private DatabaseBrowserViewModel? _databases;
 }

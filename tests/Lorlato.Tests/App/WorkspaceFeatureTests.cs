@@ -167,4 +167,34 @@ public sealed class WorkspaceFeatureTests : IDisposable
         Assert.Equal(35, tab.CaretColumn);
         Assert.False(vm.IsCompletionPopupOpen);
     }
+
+    [Fact]
+    public async Task Saved_sqlite_connection_lists_its_tables_and_runs_a_query()
+    {
+        var file = Path.Combine(_root, "shop.db");
+        var profile = new DatabaseConnectionProfile { Name = "shop", Engine = DatabaseEngine.Sqlite, FilePath = file };
+        await using (var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={file}"))
+        {
+            await connection.OpenAsync();
+            using var create = connection.CreateCommand();
+            create.CommandText = "CREATE TABLE items (id INTEGER PRIMARY KEY, name TEXT); INSERT INTO items (name) VALUES ('pen'), ('ink');";
+            await create.ExecuteNonQueryAsync();
+        }
+        await _provider.GetRequiredService<IWorkspaceService>().SaveAppSettingAsync(DatabaseBrowserViewModel.ConnectionsSettingKey,
+            System.Text.Json.JsonSerializer.Serialize(new[] { DatabaseConnectionFileEntry.FromProfile(profile) }));
+
+        var databases = NewViewModel().Databases;
+        await databases.ReloadConnectionsCommand.ExecuteAsync(null);
+        Assert.Equal("shop", databases.SelectedConnection!.Name);
+        for (var i = 0; i < 50 && databases.Tables.Count == 0; i++) await Task.Delay(100);
+        Assert.Contains("items", databases.Tables);
+
+        databases.QueryText = "SELECT name FROM items ORDER BY name";
+        await databases.RunQueryCommand.ExecuteAsync(null);
+        Assert.Equal(["ink", "pen"], databases.Result!.Rows.Select(r => r[0]));
+
+        databases.QueryText = "SELECT * FROM missing";
+        await databases.RunQueryCommand.ExecuteAsync(null);
+        Assert.Contains("no such table", databases.StatusText);
+    }
 }

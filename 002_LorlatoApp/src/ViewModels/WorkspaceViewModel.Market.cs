@@ -1,0 +1,35 @@
+#if WORKSPACE_VM_8 // compiled once WorkspaceViewModel.8.cs, which declares McpMarketCatalog, McpMarketSearch and ContextBudgetConfig, is in the build
+using System.Collections.ObjectModel;
+using System.Text.Json;
+using Lorlato.Core.Models;
+
+namespace Lorlato.App.ViewModels;
+
+/// <summary>The MCP market's search and the context budget's export and import, over the state WorkspaceViewModel.8.cs declares.</summary>
+public partial class WorkspaceViewModel
+{
+    private const string ContextBudgetSettingKey = "context-budget-config";
+
+    /// <summary>The seeded MCP market narrowed by McpMarketSearch (name, category, description or a tool).</summary>
+    private void ApplyMcpMarketFilter()
+    {
+        var query = McpMarketSearch?.Trim() ?? string.Empty;
+        McpMarketCatalog = new ObservableCollection<McpMarketEntry>(McpMarketSeed.SeedEntries().Where(e => query.Length == 0
+            || e.Name.Contains(query, StringComparison.OrdinalIgnoreCase)
+            || e.Category.Contains(query, StringComparison.OrdinalIgnoreCase)
+            || e.Description.Contains(query, StringComparison.OrdinalIgnoreCase)
+            || e.ExposedTools.Any(t => t.Contains(query, StringComparison.OrdinalIgnoreCase))));
+    }
+
+    public string ExportContextBudgetConfigJson() => JsonSerializer.Serialize(ContextBudgetConfig, ConfigJsonOptions);
+
+    /// <summary>Replaces the context budget; malformed JSON throws and changes nothing.</summary>
+    public void ImportContextBudgetConfigJson(string json)
+    {
+        ContextBudgetConfig = JsonSerializer.Deserialize<ContextBudgetConfiguration>(json)
+            ?? throw new JsonException("The file holds no context budget configuration.");
+        PersistSetting(ContextBudgetSettingKey, ExportContextBudgetConfigJson());
+        SetStatus($"Imported context budget ({ContextBudgetConfig.MaxContextTokens:N0} tokens).");
+    }
+}
+#endif

@@ -87,3 +87,9 @@ public sealed class AppearanceSettings
     public string CodeFont { get; set; } = Themes.AppFontManager.DefaultCodeFontName;
     public double Zoom { get; set; } = FontScale.DefaultZoom;
 }
+
+/// <summary>The program's version, as the assembly carries it.</summary>
+public static class AppVersion
+{
+    public static string Number => typeof(AppVersion).Assembly.GetName().Version?.ToString(3) ?? "0.0.0";
+}

@@ -51,7 +51,9 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private string _modelPickerSearch = string.Empty;
 
+#if MODEL_PICKER // the model picker list comes with the agents view
     partial void OnModelPickerSearchChanged(string value) => ApplyModelPickerFilter();
+#endif
 
     [ObservableProperty]
     private string _newFallbackPresetName = string.Empty;
@@ -153,7 +155,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         _ = RefreshFoldingRangesAsync();
     }
 
-    partial void OnSelectedRouterProfileChanged(AiRouterProfile? value)
+    partial void OnSelectedRouterProfileChanged(AiRouterProfile value)
     {
         // Re-derive the model name shown in the identity tile whenever the user picks
         // a different operational profile.
@@ -239,20 +241,20 @@ public partial class WorkspaceViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// AiOnly and IdeOnly both keep the main view on Chat and differ only in which pane is active.
-    /// Any other mode leaves ActiveMainView as it is but still raises the visibility notifications
-    /// below.
+    /// Assistant (chat only) and Developer (editor first) both keep the main view on the chat and
+    /// editor view and differ only in which pane is active. Design leaves ActiveMainView as it is
+    /// but still raises the visibility notifications below.
     /// </summary>
     partial void OnCurrentModeChanged(AppMode value)
     {
         switch (value)
         {
-            case AppMode.AiOnly:
-                ActiveMainView = MainViewMode.Chat;
+            case AppMode.Assistant:
+                ActiveMainView = MainViewMode.EditorAndChat;
                 SelectChatTab();
                 break;
-            case AppMode.IdeOnly:
-                ActiveMainView = MainViewMode.Chat;
+            case AppMode.Developer:
+                ActiveMainView = MainViewMode.EditorAndChat;
                 IsChatTabActive = false;
                 // Falls back to the first open tab. With no tabs open it opens the right sidebar
                 // so the IDE layout is not empty.
@@ -261,9 +263,6 @@ public partial class WorkspaceViewModel : ViewModelBase
                 {
                     IsRightSidebarVisible = true;
                 }
-                break;
-            case AppMode.Terminal:
-                ActiveMainView = MainViewMode.Terminal;
                 break;
         }
         OnPropertyChanged(nameof(IsEditorPaneVisible));
@@ -336,7 +335,9 @@ public partial class WorkspaceViewModel : ViewModelBase
         OnPropertyChanged(nameof(ShowRepoGroup));
     }
 
+#if USAGE_SUMMARIES // the usage summaries come with the usage view
     partial void OnUsageSearchChanged(string value) => RebuildUsageSummaries();
 
     partial void OnUsageSortModeChanged(string value) => RebuildUsageSummaries();
+#endif
 }

@@ -173,8 +173,13 @@ public partial class WorkspaceViewModel
         ProjectRoot = await _workspaceService.ScanProjectTreeAsync(workspace.RootPath);
 
         OpenTabs.Clear();
+        // The store keeps the tabs without their text: each is read again from its file, and a
+        // file deleted since is left out.
         foreach (var tab in await _workspaceService.GetOpenTabsAsync(workspace.Id))
         {
+            if (!File.Exists(tab.FilePath)) continue;
+            tab.Content = await File.ReadAllTextAsync(tab.FilePath);
+            tab.IsDirty = false;
             OpenTabs.Add(tab);
         }
 
@@ -306,6 +311,20 @@ public partial class WorkspaceViewModel
 
     /// <summary>Reads the sharing flag alone: only that flag notifies it.</summary>
     public bool CanShareRemotely => ShareSessionRemotely;
+
+    // Notified by Workspace (.8's hook); the readiness three also by the server and sharing flags.
+    public bool HasWorkingDirectory => CurrentSessionTarget.HasWorkingDirectory;
+    public bool NeedsWorkingDirectory => !HasWorkingDirectory;
+    public string WorkingFolderLabel => CurrentSessionTarget.FolderLabel;
+    public bool IsSessionReady => CurrentSessionTarget.IsReady;
+    public string SessionReadinessHint => CurrentSessionTarget.MissingRequirement;
+    public string SessionReadyDotColor => IsSessionReady ? "#23D18B" : "#F0A030";
+
+    // ---- Profile ----------------------------------------------------------------------------
+
+    public string ProfileInitials => EditingProfile.Initials;
+    public string CopyrightPreview => EditingProfile.BuildCopyrightLine();
+    public bool HasProfilePhoto => !string.IsNullOrWhiteSpace(EditingProfile.PhotoPath) && File.Exists(EditingProfile.PhotoPath);
 
     // ---- Activity, agents, routing ------------------------------------------------------------
 
@@ -454,11 +473,14 @@ public partial class WorkspaceViewModel
         _ = SaveOpenTabsAsync();
     }
 
-    /// <summary>Saves unsaved edits, then closes the tab and brings its neighbour to the front.</summary>
+    /// <summary>
+    /// Saves unsaved edits, then closes the tab and brings its neighbour to the front. The tab
+    /// chip passes its tab; the menu and Ctrl+W pass nothing of that type and close the one in front.
+    /// </summary>
     [RelayCommand]
-    private async Task CloseTabAsync(EditorTab? tab)
+    private async Task CloseTabAsync(object? parameter)
     {
-        tab ??= SelectedTab;
+        var tab = parameter as EditorTab ?? SelectedTab;
         if (tab is null) return;
 
         if (tab.IsDirty)
@@ -504,12 +526,11 @@ public partial class WorkspaceViewModel
     }
 
     /// <summary>
-    /// Counts an edit in the editor and marks the tab unsaved; enough edits save at once, the rest
-    /// wait for the window's auto-save timer.
+    /// Counts an edit in the editor (the editor marks its tab unsaved itself); enough edits save at
+    /// once, the rest wait for the window's auto-save timer.
     /// </summary>
     public void RegisterEditorChange()
     {
-        if (SelectedTab is not null) SelectedTab.IsDirty = true;
         if (++_unsavedEditCount >= AutoSaveEditThreshold)
         {
             _ = AutoSaveByScheduleAsync();
@@ -540,6 +561,22 @@ public partial class WorkspaceViewModel
         {
             _isAutoSaving = false;
         }
+    }
+
+    /// <summary>Deletes the file or folder, closes the tabs under it and rescans the tree.</summary>
+    public async Task DeleteProjectItemAsync(ProjectFileItem item)
+    {
+        if (item.IsDirectory) Directory.Delete(item.FullPath, recursive: true);
+        else File.Delete(item.FullPath);
+
+        foreach (var tab in OpenTabs.Where(t => t.FilePath == item.FullPath
+                     || t.FilePath.StartsWith(item.FullPath + Path.DirectorySeparatorChar, StringComparison.Ordinal)).ToList())
+        {
+            tab.IsDirty = false;
+            await CloseTabAsync(tab);
+        }
+
+        if (Workspace is not null) ProjectRoot = await _workspaceService.ScanProjectTreeAsync(Workspace.RootPath);
     }
 
     /// <summary>Brings the chat to the front over the editor.</summary>
@@ -610,6 +647,9 @@ public partial class WorkspaceViewModel
         PersistAppearance();
     }
 
+    [RelayCommand]
+    private void SetEditorTheme(string editorTheme) => EditorThemeChoice = editorTheme;
+
     /// <summary>An editor scheme of its own paints the editor; following the UI theme leaves it to the theme.</summary>
     public bool EditorUsesOwnBackground =>
         !string.IsNullOrWhiteSpace(EditorThemeChoice) && EditorThemeChoice != Themes.EditorTheme.FollowUi;
@@ -656,7 +696,7 @@ public partial class WorkspaceViewModel
                 && JsonSerializer.Deserialize<AppearanceSettings>(json) is { } appearance)
             {
                 CurrentThemeName = appearance.Theme;
-                EditorThemeChoice = appearance.EditorTheme;
+                EditorThemeChoice = string.IsNullOrWhiteSpace(appearance.EditorTheme) ? Themes.EditorTheme.FollowUi : appearance.EditorTheme;
                 UiFontName = appearance.UiFont;
                 CodeFontName = appearance.CodeFont;
                 ZoomLevel = FontScale.ClampZoom(appearance.Zoom);
@@ -664,6 +704,7 @@ public partial class WorkspaceViewModel
             else
             {
                 CurrentThemeName = Themes.ThemeManager.DefaultTheme;
+                EditorThemeChoice = Themes.EditorTheme.FollowUi;
                 UiFontName = Themes.AppFontManager.DefaultUiFontName;
                 CodeFontName = Themes.AppFontManager.DefaultCodeFontName;
             }

@@ -124,6 +124,9 @@ namespace Lorlato.App.ViewModels
         [NotifyPropertyChangedFor(nameof(SessionTargetSummary))]
         [NotifyPropertyChangedFor(nameof(SessionStatusLine))]
         [NotifyPropertyChangedFor(nameof(SessionTargetLabel))]
+        [NotifyPropertyChangedFor(nameof(IsSessionReady))]
+        [NotifyPropertyChangedFor(nameof(SessionReadinessHint))]
+        [NotifyPropertyChangedFor(nameof(SessionReadyDotColor))]
         private PairedDevice? _activeServer;
 
         /// <summary>
@@ -147,6 +150,9 @@ namespace Lorlato.App.ViewModels
         [NotifyPropertyChangedFor(nameof(SessionTargetSummary))]
         [NotifyPropertyChangedFor(nameof(SessionStatusLine))]
         [NotifyPropertyChangedFor(nameof(CanShareRemotely))]
+        [NotifyPropertyChangedFor(nameof(IsSessionReady))]
+        [NotifyPropertyChangedFor(nameof(SessionReadinessHint))]
+        [NotifyPropertyChangedFor(nameof(SessionReadyDotColor))]
         private bool _shareSessionRemotely;
 
         [ObservableProperty] private int _fallbackModeIndex = 0;

@@ -10,12 +10,14 @@ namespace Lorlato.App.Views;
 
 public partial class SettingsWindow : Window
 {
+#if SETTINGS_WINDOW_REPEATS // repeats SettingsWindow.axaml.cs's constructor; the generated InitializeComponent is used
     public SettingsWindow()
     {
         InitializeComponent();
     }
 
     private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
+#endif
 
     /// <summary>
     /// Every card shares one template; the factory ignores the item and builds a fresh control

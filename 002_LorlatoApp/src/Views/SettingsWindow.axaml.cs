@@ -25,13 +25,15 @@ public partial class SettingsWindow : Window
         // Initialize theme combo box selection to match the current global theme
         if (DataContext is WorkspaceViewModel viewModel && ThemeComboBox != null)
         {
-            // These indices must match the order of the theme items in the combo box; any other
-            // name, including a null one, falls back to the first item.
+            // These indices must match the order of the theme items in the combo box; a theme the
+            // box does not list (one picked from the Theme menu) leaves it unselected, so opening
+            // the window does not switch the theme.
             ThemeComboBox.SelectedIndex = viewModel.CurrentThemeName switch
             {
+                ThemeManager.DefaultTheme => 0,
                 "Deep Ocean" => 1,
                 "High Contrast Dark" => 2,
-                _ => 0
+                _ => -1
             };
         }
     }
@@ -141,7 +143,7 @@ public partial class SettingsWindow : Window
                     Id = Guid.NewGuid().ToString("N"),
                     Name = folderName,
                     Description = $"Imported from local disk: {localPath}",
-                    Category = Lorlato.Core.Models.MarketplaceCategory.Plugin,
+                    Category = Lorlato.Core.Models.MarketplaceCategory.UiPlugin,
                     Author = "Local User",
                     IsInstalled = true
                 });
@@ -158,7 +160,7 @@ public partial class SettingsWindow : Window
                 Id = Guid.NewGuid().ToString("N"),
                 Name = "Gitingest Git Compactor",
                 Description = "Lightweight prompt extractor cloned from Git repository URL.",
-                Category = Lorlato.Core.Models.MarketplaceCategory.Skill,
+                Category = Lorlato.Core.Models.MarketplaceCategory.AgentSkill,
                 Author = "repo-author",
                 IsInstalled = true
             });

@@ -96,7 +96,7 @@ namespace Lorlato.App.Views
                 // Log timestamps are in UTC, not local time, as in every other log line in this
                 // window.
                 viewModel.SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [ABOUT] Lorlato IDE v{AppVersion.Number} — Next-Gen AI-Native Code Editor.\n";
-                viewModel.ActiveMainView = MainViewMode.Welcome;
+                viewModel.ActiveMainView = MainViewMode.EditorAndChat;
             }
         }
 

@@ -13,8 +13,6 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Lorlato.App.Controls;
-using Lorlato.App.Services;
-using Lorlato.App.Utilities;
 using Lorlato.App.ViewModels;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -85,12 +83,12 @@ public partial class WorkspaceWindow : Window
             return;
         }
 
-        vm.ActiveMainView = MainViewMode.Dag;
+        vm.ActiveMainView = MainViewMode.SubAgentPipeline;
     }
 
     private void OnSidebarDagClicked(object? sender, RoutedEventArgs e)
     {
-        // The DAG button opens the same view as Agents, MainViewMode.Dag.
+        // The DAG button opens the same view as Agents, MainViewMode.SubAgentPipeline.
         OnSidebarAgentsClicked(sender, e);
     }
     private void OnQueryEditorKeyDown(object? sender, KeyEventArgs e)
@@ -111,6 +109,7 @@ public partial class WorkspaceWindow : Window
         // The returned task is not awaited, so a query failure does not surface in this handler.
         vm.Databases.RunQueryCommand.ExecuteAsync(null);
     }
+#if DATABASE_TREE // DatabaseTreeNode and the schema tree come with the databases view
     private void OnSchemaTreeSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         var vm = DataContext as WorkspaceViewModel;
@@ -150,6 +149,7 @@ public partial class WorkspaceWindow : Window
         vm.Databases.CurrentTable = node.TableName;
         vm.Databases.BrowseTableCommand.ExecuteAsync(node.TableName);
     }
+#endif
 
     private void OnSidebarDatabasesClicked(object? sender, RoutedEventArgs e)
     {
@@ -216,7 +216,7 @@ public partial class WorkspaceWindow : Window
             return;
         }
 
-        vm.ActiveMainView = MainViewMode.Plugins;
+        vm.ActiveMainView = MainViewMode.Marketplace;
     }
 
     private void OnSidebarMarketplaceClicked(object? sender, RoutedEventArgs e)
@@ -244,7 +244,7 @@ public partial class WorkspaceWindow : Window
             return;
         }
 
-        vm.ActiveMainView = MainViewMode.Git;
+        vm.ActiveMainView = MainViewMode.SourceControl;
         // Refresh on open so the panel reflects the repo's state right now.
         vm.RefreshGitStatusAsync();
     }
@@ -257,7 +257,7 @@ public partial class WorkspaceWindow : Window
             return;
         }
 
-        vm.ActiveMainView = MainViewMode.Search;
+        vm.ActiveMainView = MainViewMode.GlobalSearch;
     }
 
     private void OnSidebarLogsClicked(object? sender, RoutedEventArgs e)
@@ -268,7 +268,7 @@ public partial class WorkspaceWindow : Window
             return;
         }
 
-        vm.ActiveMainView = MainViewMode.Logs;
+        vm.ActiveMainView = MainViewMode.SystemLogs;
     }
 
     private void OnTerminalInputKeyDown(object? sender, KeyEventArgs e)
@@ -285,6 +285,7 @@ public partial class WorkspaceWindow : Window
         }
     }
 
+#if CHAT_COMPOSER // SendMessageCommand comes with the chat view
     private void OnComposerPromptKeyDown(object? sender, KeyEventArgs e)
     {
         // Ctrl+Enter submits the prompt; the composer is multi-line, so a
@@ -370,6 +371,7 @@ public partial class WorkspaceWindow : Window
         // first walks its lines before recalling again.
         prompt.CaretIndex = recalled.Length;
     }
+#endif
 
     private void OnEditorKeyDown(object? sender, KeyEventArgs e)
     {

@@ -30,7 +30,9 @@ public partial class WorkspaceWindow : Window
         public WorkspaceWindow Window = null!;
         public WorkspaceViewModel ViewModel = null!;
 
+#if DAG_PIPELINE_CONTROL // MainVisualDagControl comes with the sub-agent pipeline view, whose control is not built yet
         internal void OnTaskUpdated(AgentTask task) { Window.MainVisualDagControl?.UpdateRoleStatus(task.AssignedRole, task.Status); }
+#endif
 
         /// <summary>
         /// Work is posted to the UI thread because property changes may be raised from background
@@ -156,6 +158,7 @@ public partial class WorkspaceWindow : Window
         });
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// Binding to the resource observable keeps values current when resources or the theme change
     /// later.
@@ -164,4 +167,5 @@ public partial class WorkspaceWindow : Window
     {
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 }

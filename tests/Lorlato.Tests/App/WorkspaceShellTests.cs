@@ -1,0 +1,197 @@
+using System.Text.Json;
+using Lorlato.App.ViewModels;
+using Lorlato.Core.Interfaces;
+using Lorlato.Core.Models;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lorlato.Tests.App;
+
+/// <summary>
+/// The workspace shell through the view model the program's container builds, with its store
+/// under a throwaway config folder.
+/// </summary>
+[Collection(nameof(ProgramStartTests))]
+public sealed class WorkspaceShellTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("lorlato-shell-").FullName;
+    private readonly string? _savedConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+    private readonly List<ServiceProvider> _providers = [];
+    private readonly string _folder;
+
+    public WorkspaceShellTests()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
+        _folder = Directory.CreateDirectory(Path.Combine(_root, "project")).FullName;
+        File.WriteAllText(Path.Combine(_folder, "main.c"), "int main(void) { return 0; }\n");
+        File.WriteAllText(Path.Combine(_folder, "notes.md"), "# notes\n");
+    }
+
+    public void Dispose()
+    {
+        foreach (var provider in _providers) provider.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _savedConfigHome);
+    }
+
+    /// <summary>A fresh container, as a new start of the program builds it.</summary>
+    private ServiceProvider Start()
+    {
+        var services = new ServiceCollection();
+        Lorlato.App.App.ConfigureServicesForTesting(services);
+        var provider = services.BuildServiceProvider();
+        _providers.Add(provider);
+        return provider;
+    }
+
+    private async Task<WorkspaceViewModel> OpenAsync(ServiceProvider? provider = null)
+    {
+        var viewModel = (provider ?? Start()).GetRequiredService<WorkspaceViewModel>();
+        await viewModel.InitializeWorkspaceAsync(_folder);
+        return viewModel;
+    }
+
+    private ProjectFileItem File_(WorkspaceViewModel viewModel, string name) =>
+        viewModel.ProjectRoot!.Children.Single(f => f.Name == name);
+
+    [Fact]
+    public async Task Workspace_reopens_with_its_tabs_the_one_in_front_and_its_mode()
+    {
+        var first = await OpenAsync();
+        first.SelectProjectFile(File_(first, "main.c"));
+        first.SelectProjectFile(File_(first, "notes.md"));
+        first.SelectFileTab(first.OpenTabs[0]);
+        first.CurrentMode = AppMode.Developer;
+        await first.SaveOpenTabsAsync();
+
+        var second = await OpenAsync();
+
+        Assert.Equal(["main.c", "notes.md"], second.OpenTabs.Select(t => t.Title));
+        Assert.Equal("main.c", second.SelectedTab?.Title);
+        Assert.Equal("int main(void) { return 0; }\n", second.SelectedTab?.Content);
+        Assert.Equal(AppMode.Developer, second.CurrentMode);
+
+        // Closing a tab brings its neighbour to the front and is saved too.
+        await second.CloseTabCommand.ExecuteAsync(second.SelectedTab);
+        Assert.Equal("notes.md", Assert.Single(second.OpenTabs).Title);
+        Assert.Same(second.OpenTabs[0], second.SelectedTab);
+        Assert.Equal(["notes.md"], (await OpenAsync()).OpenTabs.Select(t => t.Title));
+    }
+
+    [Fact]
+    public async Task Switching_views_moves_every_flag_and_notifies_it()
+    {
+        var viewModel = await OpenAsync();
+        var raised = new List<string?>();
+        viewModel.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+        viewModel.SwitchToMcp();
+        Assert.True(viewModel.IsMcpViewActive);
+        Assert.False(viewModel.IsEditorAndChatViewActive);
+        Assert.Contains(nameof(WorkspaceViewModel.IsEditorAndChatViewActive), raised);
+
+        viewModel.SwitchViewCommand.Execute(nameof(MainViewMode.SubAgentPipeline));
+        Assert.True(viewModel.IsDagPipelineViewActive);
+        Assert.False(viewModel.IsMcpViewActive);
+        Assert.Contains(nameof(WorkspaceViewModel.IsDagPipelineViewActive), raised);
+
+        var flags = typeof(WorkspaceViewModel).GetProperties()
+            .Where(p => p.Name.StartsWith("Is") && p.Name.EndsWith("ViewActive") && p.Name != nameof(WorkspaceViewModel.IsPreviewViewActive));
+        foreach (var view in Enum.GetValues<MainViewMode>().Where(v => v != MainViewMode.Server))
+        {
+            viewModel.ActiveMainView = view;
+            Assert.Single(flags, p => (bool)p.GetValue(viewModel)!);
+        }
+
+        // A hidden nav section stays hidden after a restart; Settings cannot be hidden.
+        viewModel.ToggleNavSection(NavSection.Git);
+        viewModel.ToggleNavSection(NavSection.Settings);
+        Assert.False(viewModel.NavSectionVisible[nameof(NavSection.Git)]);
+        Assert.True(viewModel.NavSectionVisible[nameof(NavSection.Settings)]);
+        await viewModel.PersistNavStripStateAsync();
+        Assert.False((await OpenAsync()).IsNavSectionEnabled(NavSection.Git));
+    }
+
+    [Fact]
+    public async Task Zoom_stops_at_its_bounds_and_scales_the_fonts()
+    {
+        var viewModel = await OpenAsync();
+        for (var i = 0; i < 30; i++) viewModel.ZoomInCommand.Execute(null);
+        Assert.Equal(FontScale.MaxZoom, viewModel.ZoomLevel);
+        Assert.False(viewModel.CanZoomIn);
+        Assert.Equal(viewModel.BaseEditorFontSize * 2, viewModel.EditorFontSize);
+
+        for (var i = 0; i < 30; i++) viewModel.ZoomOutCommand.Execute(null);
+        Assert.Equal(FontScale.MinZoom, viewModel.ZoomLevel);
+        Assert.False(viewModel.CanZoomOut);
+
+        viewModel.ResetZoomCommand.Execute(null);
+        Assert.Equal(FontScale.DefaultZoom, viewModel.ZoomLevel);
+        Assert.True(viewModel.CanZoomIn && viewModel.CanZoomOut);
+    }
+
+    [Fact]
+    public async Task Theme_and_fonts_are_saved_as_the_appearance_the_program_reads_at_start()
+    {
+        var provider = Start();
+        var viewModel = await OpenAsync(provider);
+        viewModel.SetThemeCommand.Execute("Nord");
+        viewModel.CodeFontName = Lorlato.App.Themes.AppFontManager.CodeFontNames[^1];
+        viewModel.PersistAppearance();
+
+        var json = await provider.GetRequiredService<IWorkspaceService>().LoadAppSettingAsync(AppearanceSettings.SettingKey);
+        var saved = JsonSerializer.Deserialize<AppearanceSettings>(json!)!;
+        Assert.Equal("Nord", saved.Theme);
+        Assert.Equal(viewModel.CodeFontName, saved.CodeFont);
+
+        var reopened = await OpenAsync();
+        Assert.Equal("Nord", reopened.CurrentThemeName);
+        Assert.False(reopened.IsLightThemeSelected);
+        Assert.Equal(viewModel.CodeFontName, reopened.CodeFontName);
+    }
+
+    [Fact]
+    public async Task Edited_tab_is_saved_to_disk_after_enough_edits_or_by_the_timer()
+    {
+        var viewModel = await OpenAsync();
+        var path = Path.Combine(_folder, "main.c");
+        var tab = viewModel.OpenTab(path);
+
+        // The editor writes the text back and marks the tab, then tells the view model.
+        tab.Content = "int main(void) { return 1; }\n";
+        tab.IsDirty = true;
+        viewModel.RegisterEditorChange();
+        Assert.Equal("int main(void) { return 0; }\n", File.ReadAllText(path));
+
+        await viewModel.AutoSaveByScheduleAsync();
+        Assert.Equal("int main(void) { return 1; }\n", File.ReadAllText(path));
+        Assert.False(tab.IsDirty);
+
+        tab.Content = "// edited\n";
+        tab.IsDirty = true;
+        for (var i = 0; i < WorkspaceViewModel.AutoSaveEditThreshold; i++) viewModel.RegisterEditorChange();
+        await Task.Delay(200);
+        Assert.Equal("// edited\n", File.ReadAllText(path));
+    }
+
+    [Fact]
+    public async Task Palette_finds_an_item_by_its_letters_and_runs_it()
+    {
+        var viewModel = await OpenAsync();
+        viewModel.ToggleCommandPalette();
+        Assert.True(viewModel.IsCommandPaletteOpen);
+        Assert.NotEmpty(viewModel.PaletteItems);
+
+        viewModel.CommandPaletteQuery = "zoom in";
+        Assert.Equal("Zoom in", viewModel.PaletteItems[0].Title);
+        Assert.Same(viewModel.PaletteItems[0], viewModel.SelectedCommandPaletteItem);
+
+        await viewModel.RunCommandPaletteItemCommand.ExecuteAsync(null);
+        Assert.False(viewModel.IsCommandPaletteOpen);
+        Assert.Equal(FontScale.DefaultZoom + FontScale.ZoomStep, viewModel.ZoomLevel);
+
+        viewModel.ToggleCommandPalette();
+        viewModel.CommandPaletteQuery = "Show Usage";
+        await viewModel.RunCommandPaletteItemCommand.ExecuteAsync(null);
+        Assert.True(viewModel.IsUsageViewActive);
+    }
+}

@@ -12,7 +12,7 @@ namespace Lorlato.Tests.App;
 /// builds (its settings under a throwaway config folder).
 /// </summary>
 [Collection(nameof(ProgramStartTests))]
-public sealed class WorkspaceFeatureTests : IDisposable
+public sealed partial class WorkspaceFeatureTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory("lorlato-features-").FullName;
     private readonly string? _savedConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
@@ -29,6 +29,7 @@ public sealed class WorkspaceFeatureTests : IDisposable
     public void Dispose()
     {
         _provider.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        foreach (var started in _startedProviders) started.DisposeAsync().AsTask().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _savedConfigHome);
     }
 

@@ -8,57 +8,51 @@ using Xunit;
 namespace Lorlato.Tests.App;
 
 /// <summary>
-/// The workspace shell through the view model the program's container builds, with its store
-/// under a throwaway config folder.
+/// The workspace shell, on the same fixture: each start is a fresh container over the same config
+/// folder and one project folder, as a restart of the program.
 /// </summary>
-[Collection(nameof(ProgramStartTests))]
-public sealed class WorkspaceShellTests : IDisposable
+public sealed partial class WorkspaceFeatureTests
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("lorlato-shell-").FullName;
-    private readonly string? _savedConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-    private readonly List<ServiceProvider> _providers = [];
-    private readonly string _folder;
+    private string? _shellFolder;
 
-    public WorkspaceShellTests()
+    private string ShellFolder => _shellFolder ??= CreateShellProject();
+
+    private string CreateShellProject()
     {
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
-        _folder = Directory.CreateDirectory(Path.Combine(_root, "project")).FullName;
-        File.WriteAllText(Path.Combine(_folder, "main.c"), "int main(void) { return 0; }\n");
-        File.WriteAllText(Path.Combine(_folder, "notes.md"), "# notes\n");
+        var folder = NewFolder("shell-project");
+        File.WriteAllText(Path.Combine(folder, "main.c"), "int main(void) { return 0; }\n");
+        File.WriteAllText(Path.Combine(folder, "notes.md"), "# notes\n");
+        return folder;
     }
 
-    public void Dispose()
-    {
-        foreach (var provider in _providers) provider.DisposeAsync().AsTask().GetAwaiter().GetResult();
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _savedConfigHome);
-    }
-
-    /// <summary>A fresh container, as a new start of the program builds it.</summary>
+    /// <summary>A fresh container, as a new start of the program builds it; disposed with the test.</summary>
     private ServiceProvider Start()
     {
         var services = new ServiceCollection();
         Lorlato.App.App.ConfigureServicesForTesting(services);
         var provider = services.BuildServiceProvider();
-        _providers.Add(provider);
+        _startedProviders.Add(provider);
         return provider;
     }
+
+    private readonly List<ServiceProvider> _startedProviders = [];
 
     private async Task<WorkspaceViewModel> OpenAsync(ServiceProvider? provider = null)
     {
         var viewModel = (provider ?? Start()).GetRequiredService<WorkspaceViewModel>();
-        await viewModel.InitializeWorkspaceAsync(_folder);
+        await viewModel.InitializeWorkspaceAsync(ShellFolder);
         return viewModel;
     }
 
-    private ProjectFileItem File_(WorkspaceViewModel viewModel, string name) =>
+    private ProjectFileItem ProjectFile(WorkspaceViewModel viewModel, string name) =>
         viewModel.ProjectRoot!.Children.Single(f => f.Name == name);
 
     [Fact]
     public async Task Workspace_reopens_with_its_tabs_the_one_in_front_and_its_mode()
     {
         var first = await OpenAsync();
-        first.SelectProjectFile(File_(first, "main.c"));
-        first.SelectProjectFile(File_(first, "notes.md"));
+        first.SelectProjectFile(ProjectFile(first, "main.c"));
+        first.SelectProjectFile(ProjectFile(first, "notes.md"));
         first.SelectFileTab(first.OpenTabs[0]);
         first.CurrentMode = AppMode.Developer;
         await first.SaveOpenTabsAsync();
@@ -153,7 +147,7 @@ public sealed class WorkspaceShellTests : IDisposable
     public async Task Edited_tab_is_saved_to_disk_after_enough_edits_or_by_the_timer()
     {
         var viewModel = await OpenAsync();
-        var path = Path.Combine(_folder, "main.c");
+        var path = Path.Combine(ShellFolder, "main.c");
         var tab = viewModel.OpenTab(path);
 
         // The editor writes the text back and marks the tab, then tells the view model.

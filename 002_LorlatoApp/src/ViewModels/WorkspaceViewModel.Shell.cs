@@ -207,11 +207,11 @@ public partial class WorkspaceViewModel
     public bool IsDeveloperMode => CurrentMode == AppMode.Developer;
     public bool IsDesignMode => CurrentMode == AppMode.Design;
 
-    /// <summary>The editor shows in Developer and Design mode, when a tab is open and the chat tab is not in front.</summary>
-    public bool IsEditorPaneVisible => CurrentMode != AppMode.Assistant && SelectedTab is not null && !IsChatTabActive;
+    /// <summary>The editor shows while a file tab is in front, that is a tab is selected and the chat tab is not.</summary>
+    public bool IsEditorPaneVisible => SelectedTab is not null && !IsChatTabActive;
 
-    /// <summary>The chat shows in Assistant mode, and in the others while its tab is in front or no file is open.</summary>
-    public bool IsChatPaneVisible => CurrentMode == AppMode.Assistant || IsChatTabActive || SelectedTab is null;
+    /// <summary>The chat shows while its tab is in front or no file is open.</summary>
+    public bool IsChatPaneVisible => IsChatTabActive || SelectedTab is null;
 
     public bool IsEditorAndChatViewActive => ActiveMainView == MainViewMode.EditorAndChat;
     public bool IsHistoryViewActive => ActiveMainView == MainViewMode.History;

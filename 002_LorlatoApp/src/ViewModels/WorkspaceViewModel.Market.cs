@@ -1,4 +1,3 @@
-#if WORKSPACE_VM_8 // compiled once WorkspaceViewModel.8.cs, which declares McpMarketCatalog, McpMarketSearch and ContextBudgetConfig, is in the build
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using Lorlato.Core.Models;
@@ -32,4 +31,3 @@ public partial class WorkspaceViewModel
         SetStatus($"Imported context budget ({ContextBudgetConfig.MaxContextTokens:N0} tokens).");
     }
 }
-#endif

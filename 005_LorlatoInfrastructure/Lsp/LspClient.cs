@@ -645,5 +645,5 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
 
     private static string ToUri(string path) => new Uri(Path.GetFullPath(path)).AbsoluteUri;
 
-    private static string ToPath(string uri) => Uri.TryCreate(uri, UriKind.Absolute, out var parsed) && parsed.IsFile ? parsed.LocalPath : uri;
+    public static string ToPath(string uri) => Uri.TryCreate(uri, UriKind.Absolute, out var parsed) && parsed.IsFile ? parsed.LocalPath : uri;
 }

@@ -9,10 +9,9 @@ using Avalonia.Input;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Lorlato.App.Services;
 using Lorlato.Client;
-using Lorlato.Core.Channels;
 using Lorlato.Core.Models;
+using Lorlato.Infrastructure.Lsp;
 using Lorlato.Server.Contracts;
 using Iciclecreek.Avalonia.Terminal;
 
@@ -23,33 +22,24 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task ApplyRenameAsync()
     {
-        if (SelectedTab is null || IsRenamePanelVisible is false)
+        if (SelectedTab is null || IsRenamePanelOpen is false)
             return;
         if (string.IsNullOrWhiteSpace(RenameNewName))
             return;
 
         try
         {
-            var renameResponse = await rpcClient.LspRenameAsync(
-                SelectedTab.Icon,
+            var workspaceEdit = await (await SelectedTabLspClientAsync()).GetRenameAsync(
                 SelectedTab.FilePath,
-                CaretLine,
-                CaretColumn,
+                SelectedTab.CaretLine - 1,
+                SelectedTab.CaretColumn - 1,
                 RenameNewName!);
 
-            if (renameResponse.Success is false)
-            {
-                TerminalBuffer += $"Rename: {renameResponse.Content}\n";
-                return;
-            }
-
-            var workspaceEdit = System.Text.Json.JsonSerializer.Deserialize<WorkspaceEditContract>(
-                renameResponse.Content);
             // A null edit or an empty change map ends the rename without an error, and the panel
             // stays open.
             if (workspaceEdit?.Changes is null || workspaceEdit.Changes.Count == 0)
             {
-                TerminalBuffer += "Rename: no changes returned.\n";
+                TerminalOutput += "Rename: no changes returned.\n";
                 return;
             }
 
@@ -58,47 +48,44 @@ public partial class WorkspaceViewModel
             {
                 // The server keys changes by document URI, so each key is turned into a file path
                 // before edits are applied.
-                var filePath = LorlatoLanguageServerClient.UriToFilePath(kvp.Key);
-                var edits = new List<TextEdit>();
+                var filePath = LspClient.ToPath(kvp.Key);
+                var edits = new List<LspTextEdit>();
                 foreach (var edit in kvp.Value)
-                    edits.Add(new TextEdit(
-                        edit.Range.Start.Line, edit.Range.Start.Character,
-                        edit.Range.End.Line, edit.Range.End.Character,
-                        edit.NewText));
+                    edits.Add(edit);
                 changeList.Add(new WorkspaceChange(filePath, edits));
             }
 
             // The undo entry goes at the front of the list, keeping the newest entry first. A null
             // entry means nothing was recorded.
-            var undoEntry = await undoRedo.ApplyWorkspaceEditAsync(changeList, "Rename symbol");
+            var undoEntry = await ApplyWorkspaceEditAsync(changeList, "Rename symbol");
             if (undoEntry is not null)
                 UndoEntries.Insert(0, undoEntry);
 
-            IsRenamePanelVisible = false;
+            IsRenamePanelOpen = false;
             RenameNewName = null;
 
-            LspStatus = $"renamed: {RenameCurrentName}";
+            RenameStatusText = $"renamed: {RenameCurrentName}";
         }
         catch (Exception exception)
         {
-            TerminalBuffer += $"Rename failed: {exception.Message}\n";
+            TerminalOutput += $"Rename failed: {exception.Message}\n";
         }
     }
 
     [RelayCommand]
     private void CancelRename()
     {
-        IsRenamePanelVisible = false;
+        IsRenamePanelOpen = false;
         RenameNewName = null;
     }
 
     [RelayCommand]
-    private void OpenRenamePanel()
+    public void OpenRenamePanel()
     {
         if (SelectedTab is null)
             return;
 
-        IsRenamePanelVisible = true;
+        IsRenamePanelOpen = true;
     }
 
     [RelayCommand]
@@ -109,94 +96,85 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var result = await rpcClient.LspCodeActionsAsync(
-                SelectedTab.Icon,
+            var client = await SelectedTabLspClientAsync();
+            var items = await client.GetCodeActionsAsync(
                 SelectedTab.FilePath,
-                SelectedTab.DocumentStart,
-                SelectedTab.DocumentEnd);
+                SelectedTab.CaretLine - 1,
+                SelectedTab.CaretColumn - 1);
 
             // Earlier actions are cleared even when the new request returns nothing, so stale
             // actions are never offered.
             CodeActions.Clear();
-            if (string.IsNullOrWhiteSpace(result))
+            if (items is null || items.Count == 0)
             {
-                IsCodeActionPopupVisible = false;
-                return;
-            }
-
-            var items = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(result);
-            if (items is null || items.Length == 0)
-            {
-                IsCodeActionPopupVisible = false;
+                IsCodeActionsPanelOpen = false;
                 return;
             }
 
             foreach (var item in items)
             {
-                var action = ParseLspCodeActionElement(item);
+                // An action whose edit the server deferred is resolved now, so it can be applied.
+                var action = await client.ResolveCodeActionAsync(item);
                 if (action is not null)
                     CodeActions.Add(action);
             }
 
             // The popup is anchored at the caret position captured when the actions arrived.
-            LspCaretX = CaretColumn;
-            LspCaretY = CaretLine;
-            IsCodeActionPopupVisible = CodeActions.Count > 0;
-            LspStatus = CodeActions.Count > 0
+            LspCaretX = SelectedTab.CaretColumn;
+            LspCaretY = SelectedTab.CaretLine;
+            IsCodeActionsPanelOpen = CodeActions.Count > 0;
+            CodeActionsStatusText = CodeActions.Count > 0
                 ? $"{CodeActions.Count} code action(s)"
                 : "no code actions";
         }
         catch (Exception exception)
         {
-            LspStatus = $"code actions: {exception.Message}";
-            IsCodeActionPopupVisible = false;
+            CodeActionsStatusText = $"code actions: {exception.Message}";
+            IsCodeActionsPanelOpen = false;
         }
     }
 
     [RelayCommand]
     private async Task ApplyCodeActionAsync(LspCodeAction action)
     {
-        IsCodeActionPopupVisible = false;
+        IsCodeActionsPanelOpen = false;
 
         // Actions that carry a command are only logged, so their command is not run and any edit
         // they also hold is not applied.
         if (action.Command is not null)
         {
-            TerminalBuffer += $"Code action: {action.Command}\n";
+            TerminalOutput += $"Code action: {action.Command}\n";
             return;
         }
 
         if (action.Edit is null || action.Edit.Changes.Count == 0)
         {
-            LspStatus = "code action has no edits";
+            CodeActionsStatusText = "code action has no edits";
             return;
         }
 
         var changeList = new List<WorkspaceChange>();
         foreach (var kvp in action.Edit.Changes)
         {
-            var filePath = LorlatoLanguageServerClient.UriToFilePath(kvp.Key);
-            var edits = new List<TextEdit>();
+            var filePath = LspClient.ToPath(kvp.Key);
+            var edits = new List<LspTextEdit>();
             foreach (var edit in kvp.Value)
-                edits.Add(new TextEdit(
-                    edit.Range.Start.Line, edit.Range.Start.Character,
-                    edit.Range.End.Line, edit.Range.End.Character,
-                    edit.NewText));
+                edits.Add(edit);
             changeList.Add(new WorkspaceChange(filePath, edits));
         }
 
-        var undoEntry = await undoRedo.ApplyWorkspaceEditAsync(
+        var undoEntry = await ApplyWorkspaceEditAsync(
             changeList, action.Title ?? "Code action");
         if (undoEntry is not null)
             UndoEntries.Insert(0, undoEntry);
 
-        LspStatus = $"applied: {action.Title}";
+        CodeActionsStatusText = $"applied: {action.Title}";
     }
 
     [RelayCommand]
     private void CloseCodeActionsPanel()
     {
-        IsCodeActionPopupVisible = false;
+        IsCodeActionsPanelOpen = false;
     }
 
     [RelayCommand]
@@ -207,47 +185,14 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var format = await rpcClient.LspFormatDocumentAsync(
-                SelectedTab.Icon, SelectedTab.FilePath);
-
-            if (format.Success is false)
+            var textEdits = await (await SelectedTabLspClientAsync()).GetFormattingAsync(SelectedTab.FilePath);
+            if (textEdits is null || textEdits.Count == 0)
             {
-                LspStatus = $"format: {format.Content}";
+                FormatStatusText = "no format edits";
                 return;
             }
 
-            var edits = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(format.Content);
-            if (edits is null || edits.Length == 0)
-            {
-                LspStatus = "no format edits";
-                return;
-            }
-
-            var textEdits = new List<ProtocolTextEdit>();
-            foreach (var item in edits)
-            {
-                // Entries that are not JSON objects are skipped. A well-formed object that lacks
-                // "range", "start", "end", "line", "character" or "newText" makes GetProperty
-                // throw. That exception aborts the whole format, and the buffer is left untouched
-                // because nothing has been applied yet.
-                if (item.ValueKind != JsonValueKind.Object)
-                    continue;
-                var rangeEl = item.GetProperty("range");
-                var startEl = rangeEl.GetProperty("start");
-                var endEl = rangeEl.GetProperty("end");
-                var start = new ProtocolPosition(
-                    startEl.GetProperty("line").GetInt32(),
-                    startEl.GetProperty("character").GetInt32());
-                var end = new ProtocolPosition(
-                    endEl.GetProperty("line").GetInt32(),
-                    endEl.GetProperty("character").GetInt32());
-                // A null newText is treated as an empty string, so that edit deletes its range.
-                var newText = item.GetProperty("newText").GetString() ?? "";
-                textEdits.Add(new ProtocolTextEdit(
-                    new ProtocolRange(start, end), newText));
-            }
-
-            var changedBuffer = SelectedTab.Buffer;
+            var changedBuffer = SelectedTab.Content;
             // Edits are applied from the last one back to the first so that each edit still sees
             // the line and character positions the server computed against the unmodified buffer.
             // Applying them in forward order would shift every later range by the length change of
@@ -256,7 +201,7 @@ public partial class WorkspaceViewModel
             for (var i = textEdits.Count - 1; i >= 0; --i)
             {
                 var edit = textEdits[i];
-                changedBuffer = ApplyPositionedTextEdit(changedBuffer, edit.Range, edit.NewText);
+                changedBuffer = _textEditApplier.Apply(changedBuffer, [edit]);
             }
 
             var workspaceChanges = new List<WorkspaceChange>();
@@ -267,27 +212,22 @@ public partial class WorkspaceViewModel
             SetBuffer(changedBuffer);
             workspaceChanges.Add(new WorkspaceChange(
                 SelectedTab.FilePath,
-                textEdits.Select(edit => new TextEdit(
-                    edit.Range.Start.Line,
-                    edit.Range.Start.Character,
-                    edit.Range.End.Line,
-                    edit.Range.End.Character,
-                    edit.NewText)).ToList()));
+                textEdits.ToList()));
 
             // Bumping the version tells folding consumers that the text changed under them,
             // because formatting can move or remove the regions they track.
             LspFoldingRangesVersion++;
 
-            var undoEntry = await undoRedo.ApplyWorkspaceEditAsync(
+            var undoEntry = await ApplyWorkspaceEditAsync(
                 workspaceChanges, "Format document");
             if (undoEntry is not null)
                 UndoEntries.Insert(0, undoEntry);
 
-            LspStatus = $"formatted ({textEdits.Count} edit(s))";
+            FormatStatusText = $"formatted ({textEdits.Count} edit(s))";
         }
         catch (Exception exception)
         {
-            LspStatus = $"format: {exception.Message}";
+            FormatStatusText = $"format: {exception.Message}";
         }
     }
 
@@ -299,24 +239,19 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var signature = await rpcClient.LspDocumentSymbolsAsync(
-                SelectedTab.Icon, SelectedTab.FilePath);
+            var items = await (await SelectedTabLspClientAsync()).GetDocumentSymbolsAsync(SelectedTab.FilePath);
             DocumentSymbols.Clear();
             DocumentSymbolFilter = null;
 
-            if (string.IsNullOrWhiteSpace(signature))
-                return;
-
-            var items = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(signature);
             if (items is null)
                 return;
 
             foreach (var item in items)
-                DocumentSymbols.Add(ParseDocumentSymbol(item));
+                DocumentSymbols.Add(item);
         }
         catch (Exception exception)
         {
-            LspStatus = $"document symbols: {exception.Message}";
+            SymbolsStatusText = $"document symbols: {exception.Message}";
         }
     }
 
@@ -327,23 +262,23 @@ public partial class WorkspaceViewModel
             return;
 
         // The line break forms are normalised first so that each break counts as exactly one
-        // character in the offset. For example, with lines "ab" and "cde", line 1 column 2 gives
+        // character in the offset. For example, with lines "ab" and "cde", line 2 column 3 gives
         // offset (2 + 1) + 2 = 5. An offset computed this way matches the raw buffer only when the
         // buffer itself uses single-character line breaks.
-        var lines = SelectedTab.Buffer
+        var lines = SelectedTab.Content
             .Replace("\r\n", "\n")
             .Replace('\r', '\n')
             .Split('\n');
         var offset = 0;
         // A symbol line past the end of the file stops at the last line instead of throwing, so
         // navigation lands near the end of the buffer.
-        for (var i = 0; i < symbol.Line && i < lines.Length; ++i)
+        for (var i = 0; i < symbol.Line - 1 && i < lines.Length; ++i)
             offset += lines[i].Length + 1;
 
         // The column is clamped to the length of the target line. The line index is clamped in the
         // same way, so an out-of-range position from the server cannot index past the array.
-        if (symbol.Column > 0)
-            offset += Math.Min(symbol.Column, lines[Math.Min(symbol.Line, lines.Length - 1)].Length);
+        if (symbol.Column > 1)
+            offset += Math.Min(symbol.Column - 1, lines[Math.Min(symbol.Line - 1, lines.Length - 1)].Length);
 
         GoToOffset(offset);
     }
@@ -354,27 +289,23 @@ public partial class WorkspaceViewModel
         try
         {
             var query = WorkspaceSymbolQuery?.Trim();
-            var json = await rpcClient.LspWorkspaceSymbolsAsync(query);
+            var items = await (await SelectedTabLspClientAsync()).GetWorkspaceSymbolsAsync(query ?? string.Empty);
             WorkspaceSymbols.Clear();
 
-            if (string.IsNullOrWhiteSpace(json))
+            if (items is null || items.Count == 0)
             {
-                LspStatus = "no workspace symbols";
+                WorkspaceSymbolsStatusText = "no workspace symbols";
                 return;
             }
 
-            var items = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(json);
-            if (items is null)
-                return;
-
             foreach (var item in items)
-                WorkspaceSymbols.Add(ParseWorkspaceSymbol(item));
+                WorkspaceSymbols.Add(item);
 
-            LspStatus = $"{WorkspaceSymbols.Count} workspace symbol(s)";
+            WorkspaceSymbolsStatusText = $"{WorkspaceSymbols.Count} workspace symbol(s)";
         }
         catch (Exception exception)
         {
-            LspStatus = $"workspace symbols: {exception.Message}";
+            WorkspaceSymbolsStatusText = $"workspace symbols: {exception.Message}";
         }
     }
 
@@ -383,7 +314,7 @@ public partial class WorkspaceViewModel
     {
         // The path is compared case-insensitively, so a server URI whose casing differs from the
         // open tab still reuses that tab instead of opening a duplicate.
-        var tab = Tabs.FirstOrDefault(candidate =>
+        var tab = OpenTabs.FirstOrDefault(candidate =>
             string.Equals(candidate.FilePath, symbol.FilePath, StringComparison.OrdinalIgnoreCase));
         if (tab is null)
             tab = OpenTab(symbol.FilePath);
@@ -394,13 +325,13 @@ public partial class WorkspaceViewModel
 
         // This uses the same line-to-offset conversion as GoToSymbol, so the two must stay in step
         // if that conversion changes.
-        var lines = tab.Buffer.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+        var lines = tab.Content.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
         var offset = 0;
-        for (var i = 0; i < symbol.Line && i < lines.Length; ++i)
+        for (var i = 0; i < symbol.Line - 1 && i < lines.Length; ++i)
             offset += lines[i].Length + 1;
 
-        if (symbol.Column > 0)
-            offset += Math.Min(symbol.Column, lines[Math.Min(symbol.Line, lines.Length - 1)].Length);
+        if (symbol.Column > 1)
+            offset += Math.Min(symbol.Column - 1, lines[Math.Min(symbol.Line - 1, lines.Length - 1)].Length);
 
         GoToOffset(offset);
     }
@@ -413,22 +344,17 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var json = await rpcClient.LspFoldingRangesAsync(
-                SelectedTab.Icon, SelectedTab.FilePath);
+            var items = await (await SelectedTabLspClientAsync()).GetFoldingRangesAsync(SelectedTab.FilePath);
             FoldingRanges.Clear();
 
-            if (string.IsNullOrWhiteSpace(json))
+            if (items is null || items.Count == 0)
             {
-                LspStatus = "no folding ranges";
+                FoldingStatusText = "no folding ranges";
                 return;
             }
 
-            var items = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(json);
-            if (items is not null)
-            {
-                foreach (var item in items)
-                    FoldingRanges.Add(ParseProtocolFoldingRange(item));
-            }
+            foreach (var item in items)
+                FoldingRanges.Add(item);
 
             // The provider gets the full parsed set before the version is bumped, so listeners
             // that react to the bump read the new ranges. When the response is empty, the method
@@ -436,11 +362,11 @@ public partial class WorkspaceViewModel
             // been cleared.
             FoldingProvider.SetRanges(FoldingRanges);
             FoldingCollapsedVersion++;
-            LspStatus = $"{FoldingProvider.AllFoldingRanges.Count} folding range(s)";
+            FoldingStatusText = $"{FoldingProvider.AllFoldingRanges.Count} folding range(s)";
         }
         catch (Exception exception)
         {
-            LspStatus = $"folding ranges: {exception.Message}";
+            FoldingStatusText = $"folding ranges: {exception.Message}";
         }
     }
 
@@ -451,7 +377,7 @@ public partial class WorkspaceViewModel
         // together.
         FoldingProvider.ToggleFold(foldingRange.StartOffset);
         FoldingCollapsedVersion++;
-        LspStatus = FoldingProvider.IsCollapsed(foldingRange.StartOffset)
+        FoldingStatusText = FoldingProvider.IsCollapsed(foldingRange.StartOffset)
             ? "collapsed"
             : "expanded";
     }
@@ -461,7 +387,7 @@ public partial class WorkspaceViewModel
     {
         FoldingProvider.CollapseAll();
         FoldingCollapsedVersion++;
-        LspStatus = "all collapsed";
+        FoldingStatusText = "all collapsed";
     }
 
     [RelayCommand]
@@ -469,7 +395,7 @@ public partial class WorkspaceViewModel
     {
         FoldingProvider.ExpandAll();
         FoldingCollapsedVersion++;
-        LspStatus = "all expanded";
+        FoldingStatusText = "all expanded";
     }
 
     [RelayCommand]
@@ -485,26 +411,19 @@ public partial class WorkspaceViewModel
         // made. Only selectionStart is sent as the position to expand around.
         if (selectionStart == selectionEnd)
         {
-            LspStatus = "no selection to expand";
+            SelectionRangeStatusText = "no selection to expand";
             return;
         }
 
         try
         {
-            var json = await rpcClient.LspSelectionRangeAsync(
-                SelectedTab.Icon, SelectedTab.FilePath,
-                SelectedTab.Buffer, selectionStart);
+            var (line, column) = PositionAt(SelectedTab.Content, selectionStart);
+            var items = await (await SelectedTabLspClientAsync()).GetSelectionRangesAsync(
+                SelectedTab.FilePath, line, column);
 
-            if (string.IsNullOrWhiteSpace(json))
+            if (items is null || items.Count == 0)
             {
-                LspStatus = "no selection ranges";
-                return;
-            }
-
-            var items = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(json);
-            if (items is null || items.Length == 0)
-            {
-                LspStatus = "no selection ranges";
+                SelectionRangeStatusText = "no selection ranges";
                 return;
             }
 
@@ -515,12 +434,12 @@ public partial class WorkspaceViewModel
                 .Select(ParseProtocolSelectionRange)
                 .Where(range => range.Start <= range.End)
                 .OrderBy(range => range.Start)
-                .Select(range => new LspSelectionRange(range, CreateSelectionLabel(range)))
+                .Select(range => (Range: range, Label: CreateSelectionLabel(range)))
                 .ToList();
 
             if (ranges.Count == 0)
             {
-                LspStatus = "no selection ranges";
+                SelectionRangeStatusText = "no selection ranges";
                 return;
             }
 
@@ -531,17 +450,17 @@ public partial class WorkspaceViewModel
             {
                 var current = ranges[index];
                 var next = index + 1 < ranges.Count ? ranges[index + 1].Range : (LspTextRange?)null;
-                SelectionRangeStack.Add(new LspSelectionRange(current.Range, CreateSelectionLabel(current.Range), next));
+                SelectionRangeStack.Add((current.Range, CreateSelectionLabel(current.Range), next));
             }
 
             var outer = ranges[0].Range;
             SelectionStart = outer.Start;
             SelectionEnd = outer.End;
-            LspStatus = $"selection expanded to {outer.Start}-{outer.End}";
+            SelectionRangeStatusText = $"selection expanded to {outer.Start}-{outer.End}";
         }
         catch (Exception exception)
         {
-            LspStatus = $"selection range: {exception.Message}";
+            SelectionRangeStatusText = $"selection range: {exception.Message}";
         }
     }
 
@@ -552,7 +471,7 @@ public partial class WorkspaceViewModel
         // the one that is then on top.
         if (SelectionRangeStack.Count <= 1)
         {
-            LspStatus = "no further shrink available";
+            SelectionRangeStatusText = "no further shrink available";
             return;
         }
 
@@ -560,7 +479,7 @@ public partial class WorkspaceViewModel
         var selected = SelectionRangeStack[^1];
         SelectionStart = selected.Range.Start;
         SelectionEnd = selected.Range.End;
-        LspStatus = $"shrunk selection to {selected.Range.Start}-{selected.Range.End}";
+        SelectionRangeStatusText = $"shrunk selection to {selected.Range.Start}-{selected.Range.End}";
     }
 
     [RelayCommand]
@@ -571,22 +490,21 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var encoded = await rpcClient.LspSemanticTokensAsync(
-                SelectedTab.Icon, SelectedTab.FilePath);
+            var encoded = await (await SelectedTabLspClientAsync()).GetSemanticTokensAsync(SelectedTab.FilePath);
 
-            if (string.IsNullOrWhiteSpace(encoded))
+            if (encoded is null || encoded.Count == 0)
             {
-                LspStatus = "no semantic tokens";
+                SemanticTokensStatusText = "no semantic tokens";
                 return;
             }
 
-            SemanticTokenProvider.SetEncodedData(encoded);
+            SemanticTokenProvider.SetTokens(encoded);
             LspSemanticTokensVersion++;
-            LspStatus = $"{SemanticTokenProvider.Spans.Count} semantic token(s)";
+            SemanticTokensStatusText = $"{SemanticTokenProvider.TokenCount} semantic token(s)";
         }
         catch (Exception exception)
         {
-            LspStatus = $"semantic tokens: {exception.Message}";
+            SemanticTokensStatusText = $"semantic tokens: {exception.Message}";
         }
     }
 
@@ -598,38 +516,36 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var json = await rpcClient.LspInlayHintsAsync(
-                SelectedTab.Icon, SelectedTab.FilePath);
+            var items = await (await SelectedTabLspClientAsync()).GetInlayHintsAsync(
+                SelectedTab.FilePath, 0, SelectedTab.Content?.Split('\n').Length ?? 0);
 
-            if (string.IsNullOrWhiteSpace(json))
+            if (items is null || items.Count == 0)
             {
                 InlayHints.Clear();
-                LspStatus = "no inlay hints";
+                InlayHintsStatusText = "no inlay hints";
                 return;
             }
 
             InlayHints.Clear();
-            var items = System.Text.Json.JsonSerializer.Deserialize<JsonElement[]>(json);
-            if (items is not null)
-                foreach (var item in items)
-                    InlayHints.Add(ParseProtocolInlayHint(item));
+            foreach (var item in items)
+                InlayHints.Add(item);
 
-            LspStatus = $"{InlayHints.Count} inlay hint(s)";
+            InlayHintsStatusText = $"{InlayHints.Count} inlay hint(s)";
         }
         catch (Exception exception)
         {
-            LspStatus = $"inlay hints: {exception.Message}";
+            InlayHintsStatusText = $"inlay hints: {exception.Message}";
         }
     }
 
     [RelayCommand]
     private async Task ToggleInlayHintsAsync()
     {
-        IsInlayHintsEnabled = !IsInlayHintsEnabled;
+        ShowInlayHints = !ShowInlayHints;
 
         // Hints are fetched only when the feature is switched on and none are cached yet.
         // Switching it off keeps the cached hints for the next time it is switched on.
-        if (IsInlayHintsEnabled && SelectedTab is not null && InlayHints.Count == 0)
+        if (ShowInlayHints && SelectedTab is not null && InlayHints.Count == 0)
             await RefreshInlayHintsCommand.ExecuteAsync(null);
 
         // The version is bumped in both directions so the editor redraws with hints shown or
@@ -645,58 +561,50 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var json = await rpcClient.LspCallHierarchyAsync(
-                SelectedTab.Icon, SelectedTab.FilePath,
-                CaretLine, CaretColumn);
+            var client = await SelectedTabLspClientAsync();
+            var node = (await client.PrepareCallHierarchyAsync(
+                SelectedTab.FilePath,
+                SelectedTab.CaretLine - 1, SelectedTab.CaretColumn - 1)).FirstOrDefault();
 
             // The previous hierarchy is cleared before the response is checked, so an empty or
             // null result leaves no stale entries behind.
             CallHierarchyRoot = null;
             CallHierarchyEntries.Clear();
 
-            if (string.IsNullOrWhiteSpace(json))
-            {
-                IsCallHierarchyVisible = false;
-                LspStatus = "no call hierarchy";
-                return;
-            }
-
-            var node = System.Text.Json.JsonSerializer.Deserialize<CallHierarchyNodeContract>(json);
             if (node is null)
             {
-                IsCallHierarchyVisible = false;
-                LspStatus = "no call hierarchy";
+                HasCallHierarchy = false;
+                CallHierarchyStatusText = "no call hierarchy";
                 return;
             }
 
-            CallHierarchyRoot = new LspCallHierarchyEntry(
+            // The root is the item its calls are asked for; the list shows it first as an entry.
+            CallHierarchyRoot = node;
+
+            CallHierarchyEntries.Add(new LspCallHierarchyEntry(
                 node.Name, node.FilePath, node.Line, node.Column,
-                node.Direction, EntryKindToString(node.Kind), node.Detail);
+                string.Empty, string.Empty, node.Detail));
 
-            CallHierarchyEntries.Add(CallHierarchyRoot);
+            var children = (await client.GetIncomingCallsAsync(node)).Concat(await client.GetOutgoingCallsAsync(node));
+            foreach (var child in children)
+                CallHierarchyEntries.Add(child);
 
-            if (node.Children is not null)
-                foreach (var child in node.Children)
-                    CallHierarchyEntries.Add(new LspCallHierarchyEntry(
-                        child.Name, child.FilePath, child.Line, child.Column,
-                        child.Direction, EntryKindToString(child.Kind), child.Detail));
-
-            IsCallHierarchyVisible = true;
+            HasCallHierarchy = true;
             // The root entry is the first item and is not counted as a call, so the count is the
             // number of children.
-            LspStatus = $"call hierarchy: {CallHierarchyEntries.Count - 1} call(s)";
+            CallHierarchyStatusText = $"call hierarchy: {CallHierarchyEntries.Count - 1} call(s)";
         }
         catch (Exception exception)
         {
-            LspStatus = $"call hierarchy: {exception.Message}";
-            IsCallHierarchyVisible = false;
+            CallHierarchyStatusText = $"call hierarchy: {exception.Message}";
+            HasCallHierarchy = false;
         }
     }
 
     [RelayCommand]
     private void GoToCallHierarchyEntry(LspCallHierarchyEntry entry)
     {
-        var tab = Tabs.FirstOrDefault(candidate =>
+        var tab = OpenTabs.FirstOrDefault(candidate =>
             string.Equals(candidate.FilePath, entry.FilePath, StringComparison.OrdinalIgnoreCase));
         if (tab is null)
             tab = OpenTab(entry.FilePath);
@@ -704,16 +612,16 @@ public partial class WorkspaceViewModel
         SelectedTab = tab;
 
         // This uses the same line-to-offset conversion as GoToSymbol and GoToWorkspaceSymbol.
-        var lines = tab.Buffer
+        var lines = tab.Content
             .Replace("\r\n", "\n")
             .Replace('\r', '\n')
             .Split('\n');
         var offset = 0;
-        for (var i = 0; i < entry.Line && i < lines.Length; ++i)
+        for (var i = 0; i < entry.Line - 1 && i < lines.Length; ++i)
             offset += lines[i].Length + 1;
 
-        if (entry.Column > 0)
-            offset += Math.Min(entry.Column, lines[Math.Min(entry.Line, lines.Length - 1)].Length);
+        if (entry.Column > 1)
+            offset += Math.Min(entry.Column - 1, lines[Math.Min(entry.Line - 1, lines.Length - 1)].Length);
 
         GoToOffset(offset);
     }
@@ -723,7 +631,7 @@ public partial class WorkspaceViewModel
     {
         // Only ready agents can become primary. Exactly one card is flagged, compared by
         // reference.
-        if (agent.Status != AgentStatus.Ready)
+        if (agent.IsUsable is false)
             return;
 
         PrimaryAgent = agent;
@@ -739,21 +647,17 @@ public partial class WorkspaceViewModel
         // unavailable without a server call.
         if (OperatingSystem.IsWindows() is false)
         {
-            agent.Status = AgentStatus.Unavailable;
+            agent.IsInstalled = false;
             return;
         }
 
-        agent.Status = AgentStatus.Installing;
-
         try
         {
-            var response = await rpcClient.InstallRuntimeAsync(agent.RuntimeId);
+            var response = await InstallRuntimeAsync(agent.Definition);
 
             // A runtime binary that is already present counts as ready even when the install call
             // reports failure.
-            agent.Status = response.RuntimeBinaryAvailable || response.Success
-                ? AgentStatus.Ready
-                : AgentStatus.Unavailable;
+            agent.IsInstalled = response.RuntimeBinaryAvailable || response.Success;
 
             // Any failure, including the status refresh, marks the agent unavailable without
             // giving a message.
@@ -761,7 +665,7 @@ public partial class WorkspaceViewModel
         }
         catch
         {
-            agent.Status = AgentStatus.Unavailable;
+            agent.IsInstalled = false;
         }
     }
 
@@ -771,8 +675,8 @@ public partial class WorkspaceViewModel
         if (CanSend is false)
             return;
 
-        var prompt = PromptText.Trim();
-        PromptText = "";
+        var prompt = InputPrompt.Trim();
+        InputPrompt = "";
         await ExecutePromptAsync(prompt);
     }
 
@@ -780,125 +684,74 @@ public partial class WorkspaceViewModel
     {
         // A pending agent question takes priority over a new prompt. The typed text becomes the
         // answer, and the paused task is resumed rather than starting a new one.
-        var pendingTask = PendingAgentQuestion?.TaskReference;
+        var pendingTask = PendingAgentQuestion;
         if (pendingTask is not null)
         {
             FinishPendingQuestion(skipped: false, userResponse: prompt);
-            var answerMessage = new ChatMessage(ChatRole.You, prompt);
-            Messages.Add(answerMessage);
-            TurnAnswers.Add(answerMessage);
 
-            // Progress callbacks are posted to the UI thread because chunks can arrive on other
-            // threads and AppendAssistantChunk touches bound collections.
-            var resumeProgress = new Progress<StreamChunk>(chunk =>
-                Dispatcher.UIThread.Post(() => AppendAssistantChunk(chunk)));
+            // The answer runs through the prompt pipeline, which adds it and the streamed reply
+            // to the chat.
+            await ResumeAfterAnswerAsync(pendingTask, prompt);
 
-            var resumeResult = await taskService.ResumeTaskAsync(
-                pendingTask, prompt, resumeProgress, CurrentCts.Token);
-
-            // When a run needs approval, the method returns before the completion chunk is
-            // appended. The reply therefore stays open until the approval path finishes it.
-            if (resumeResult.RequiresApproval)
+            // When a run needs approval, the method returns before the git state is read again.
+            // The reply therefore stays open until its diff chunks are accepted or rejected.
+            if (PendingApproval is not null)
             {
-                TerminalBuffer = $"{TerminalBuffer}{resumeResult.Message}\n";
-                ApprovalRequest = taskService.PendingApproval;
-                AgentState = AgentState.WaitingApproval;
-                AgentStateLabel = "Waiting for approval";
-                AgentStateSinceUtc = DateTimeOffset.UtcNow;
+                ApprovalRequest = PendingApproval;
+                CurrentActivity = AgentActivity.WaitingForYou;
                 return;
             }
 
-            await UpdateGitBranchAsync();
-            AppendAssistantChunk(StreamChunk.Completed());
+            await RefreshGitStatusAsync();
             ApprovalRequest = null;
-            ReattachQuestionHandler();
             return;
         }
 
-        PromptText = "";
-        IsBusy = true;
-        TracePhase = "planning";
-        TerminalStatus = "running";
-
-        // Preset scripts run in order before the prompt is sent. Their replay output goes to the
-        // terminal, and the terminal is then cleared below.
-        var presetScripts = SelectedPreset?.Scripts ?? Array.Empty<string>();
-        if (presetScripts.Count > 0)
-            foreach (var script in presetScripts)
-                await VfsService.ExecuteScriptAsync(script, replayLines => TerminalBuffer += replayLines);
-
-        TerminalBuffer = "";
-
-        var userMessage = new ChatMessage(ChatRole.You, prompt);
-        Messages.Add(userMessage);
-        TurnAnswers.Add(userMessage);
+        InputPrompt = prompt;
 
         await TryAutoGenerateChatTitleAsync();
 
-        // The empty assistant message is added before the task starts, so streamed chunks have a
-        // message to append to.
-        var agentReply = new ChatMessage(ChatRole.Assistant);
-        Messages.Add(agentReply);
-        TurnAnswers.Add(agentReply);
+        // The prompt pipeline adds the prompt and the reply it streams to the chat.
+        await SendPromptAsync();
 
-        // The token source is disposed when this method returns, while CurrentCts still refers to
-        // it. A later resume that uses CurrentCts.Token then gets a token from a disposed source.
-        using var cts = new CancellationTokenSource();
-        CurrentCts = cts;
-        var progress = new Progress<StreamChunk>(chunk =>
-            Dispatcher.UIThread.Post(() => AppendAssistantChunk(chunk)));
-
-        var result = await taskService.ExecuteTaskAsync(PrimaryAgent.Id, prompt, progress, cts.Token);
-
-        if (result.RequiresApproval)
+        if (PendingApproval is not null)
         {
-            TerminalBuffer = $"{TerminalBuffer}{result.Message}\n";
-            ApprovalRequest = taskService.PendingApproval;
-            AgentState = AgentState.WaitingApproval;
-            AgentStateLabel = "Waiting for approval";
-            AgentStateSinceUtc = DateTimeOffset.UtcNow;
+            ApprovalRequest = PendingApproval;
+            CurrentActivity = AgentActivity.WaitingForYou;
             return;
         }
 
-        await UpdateGitBranchAsync();
-        AppendAssistantChunk(StreamChunk.Completed());
+        await RefreshGitStatusAsync();
         ApprovalRequest = null;
-        ReattachQuestionHandler();
     }
 
     [RelayCommand]
     private async Task AnswerQuestionAsync(AgentQuestionOption option)
     {
-        var pendingTask = PendingAgentQuestion?.TaskReference;
+        var pendingTask = PendingAgentQuestion;
         if (pendingTask is null)
             return;
 
-        var userMessage = new ChatMessage(ChatRole.You, option.Label);
-        Messages.Add(userMessage);
-        TurnAnswers.Add(userMessage);
         // The question is closed before the task is resumed, so a second click cannot find it
-        // still pending. The option's Response is sent if present, otherwise its label is sent.
-        FinishPendingQuestion(skipped: false, userResponse: option.Label);
-        await ResumeAfterAnswerAsync(pendingTask, option.Response ?? option.Label);
+        // still pending. The option's title is sent as the answer.
+        FinishPendingQuestion(skipped: false, userResponse: option.Title);
+        await ResumeAfterAnswerAsync(pendingTask, option.Title);
     }
 
     [RelayCommand]
     private async Task SubmitQuestionTextAsync(ChatMessage message)
     {
-        var pendingTask = PendingAgentQuestion?.TaskReference;
+        var pendingTask = PendingAgentQuestion;
         if (pendingTask is null)
             return;
 
-        var answer = message.QuestionTextInput?.Trim() ?? "";
+        var answer = message.QuestionAnswerText?.Trim() ?? "";
         if (answer.Length is 0)
             return;
 
         // The input box is cleared before awaiting, so the same text cannot be submitted twice
         // while the task resumes.
-        message.QuestionTextInput = "";
-        var userMessage = new ChatMessage(ChatRole.You, answer);
-        Messages.Add(userMessage);
-        TurnAnswers.Add(userMessage);
+        message.QuestionAnswerText = "";
         FinishPendingQuestion(skipped: false, userResponse: answer);
         await ResumeAfterAnswerAsync(pendingTask, answer);
     }
@@ -906,7 +759,7 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void SkipQuestion(ChatMessage message)
     {
-        var pendingTask = PendingAgentQuestion?.TaskReference;
+        var pendingTask = PendingAgentQuestion;
         if (pendingTask is null)
             return;
 
@@ -917,36 +770,15 @@ public partial class WorkspaceViewModel
     }
 
     [RelayCommand]
-    private async Task ApplyDiffChunkAsync(UnifiedDiffChunk chunk)
+    public async Task ApplyDiffChunkAsync(UnifiedDiffChunk chunk)
     {
-        if (SelectedTab is null)
+        if (Workspace is null)
             return;
 
-        var next = ApplyPositionedTextEdit(SelectedTab.Buffer, chunk.Range, chunk.NewCode);
-        // When the chunk leaves the text unchanged, no undo entry is recorded and the panel simply
-        // closes.
-        if (string.Equals(next, SelectedTab.Buffer, StringComparison.Ordinal))
-        {
-            IsDiffPanelVisible = false;
-            return;
-        }
-
-        SetBuffer(next);
-        var workspaceChanges = new List<WorkspaceChange>
-        {
-            new(
-                SelectedTab.FilePath,
-                new List<TextEdit>
-                {
-                    new(
-                        chunk.Range.Start.Line,
-                        chunk.Range.Start.Character,
-                        chunk.Range.End.Line,
-                        chunk.Range.End.Character,
-                        chunk.NewCode)
-                })
-        };
-        var undoEntry = await undoRedo?.ApplyWorkspaceEditAsync(workspaceChanges, $"Accept diff in {SelectedTab.FilePath}")!;
+        // The chunk is written to its own file. When it does not match the file, the text stays
+        // unchanged, no undo entry is recorded and the panel simply closes.
+        var undoEntry = await ApplyFileEditAsync($"Accept diff in {chunk.TargetFilePath}", [chunk.TargetFilePath],
+            () => _diffApplier.ApplyDiffChunkAsync(Workspace.RootPath, chunk));
         if (undoEntry is not null)
             UndoEntries.Insert(0, undoEntry);
 
@@ -954,11 +786,12 @@ public partial class WorkspaceViewModel
     }
 
     [RelayCommand]
-    private async Task RejectDiffChunkAsync(UnifiedDiffChunk chunk)
+    public async Task RejectDiffChunkAsync(UnifiedDiffChunk chunk)
     {
-        // Rejecting a chunk undoes the most recent undo entry, whatever it was, rather than
-        // anything tied to this chunk.
-        var undoEntry = await undoRedo?.UndoAsync()!;
+        // Rejecting a chunk takes it back out of its file when it was applied, and marks it
+        // rejected either way.
+        var undoEntry = await ApplyFileEditAsync($"Reject diff in {chunk.TargetFilePath}", [chunk.TargetFilePath],
+            () => _diffApplier.RejectDiffChunkAsync(chunk));
         if (undoEntry is not null)
             UndoEntries.Insert(0, undoEntry);
 
@@ -968,55 +801,54 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task OptimizePromptAsync()
     {
-        if (string.IsNullOrWhiteSpace(PromptText))
+        if (string.IsNullOrWhiteSpace(InputPrompt))
             return;
 
-        OptimizedPromptText = null;
+        PromptOptimizerDiff = null;
         try
         {
-            var result = await rpcClient.AgentOptimizationAsync(
-                PromptText,
-                ContextPaste,
-                SelectedTab?.FilePath,
-                new[] { "no exposed secrets", "material: material3", "max-width: 44rem" });
-            OptimizedPromptText = result;
+            var result = await _promptOptimizer.OptimizePromptAsync(InputPrompt);
+            PromptOptimizerDiff = result;
         }
         catch (Exception exception)
         {
-            TerminalBuffer += $"Optimizer failed: {exception.Message}\n";
+            TerminalOutput += $"Optimizer failed: {exception.Message}\n";
         }
     }
 
     [RelayCommand]
     private void AcceptPromptOptimization()
     {
-        if (string.IsNullOrWhiteSpace(OptimizedPromptText))
+        if (PromptOptimizerDiff is null)
             return;
 
-        PromptText = OptimizedPromptText;
-        OptimizedPromptText = null;
+        // The rewrite is the diff's new side: its added and unchanged lines.
+        InputPrompt = string.Join("\n", PromptOptimizerDiff.Lines.Where(line => line.Type != DiffLineType.Deletion).Select(line => line.Content));
+        PromptOptimizerDiff = null;
     }
 
     [RelayCommand]
     private void RejectPromptOptimization()
     {
-        OptimizedPromptText = null;
+        PromptOptimizerDiff = null;
     }
 
     [RelayCommand]
-    private async Task UndoAgentRunAsync()
+    public async Task UndoAgentRunAsync()
     {
-        if (taskService is null)
+        // A run is undone by restoring the git checkpoint the prompt pipeline took before it.
+        if (Workspace is null || string.IsNullOrEmpty(ActiveCheckpointStashId))
             return;
 
         try
         {
-            await taskService.UndoLastRunAsync();
-            TerminalBuffer = $"{TerminalBuffer}Reverted last agent batch.\n";
+            if (await _gitService.RollbackToCheckpointAsync(Workspace.RootPath, ActiveCheckpointStashId) is false)
+                throw new InvalidOperationException("the checkpoint could not be restored");
+            TerminalOutput = $"{TerminalOutput}Reverted last agent batch.\n";
         }
         catch (Exception exception)
         {
-            TerminalBuffer = $"{TerminalBuffer}Undo failed: {exception.Message}\n";
+            TerminalOutput = $"{TerminalOutput}Undo failed: {exception.Message}\n";
         }
     }
 
@@ -1032,13 +864,18 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void CloseTab(EditorTab? tab)
     {
-        if (tab is null || Tabs.Contains(tab) is false)
+        if (tab is null || OpenTabs.Contains(tab) is false)
             return;
 
-        Tabs.Remove(tab);
+        // Unsaved edits are written to the file, and the open tabs are saved with the workspace
+        // once the tab is gone.
+        if (tab.IsDirty)
+            _ = SaveTabAsync(tab);
+        OpenTabs.Remove(tab);
         // After closing a tab, the first remaining tab is selected, or none when the list is
         // empty.
-        SelectedTab = Tabs.FirstOrDefault();
+        SelectedTab = OpenTabs.FirstOrDefault();
+        _ = SaveOpenTabsAsync();
     }
 
     [RelayCommand]
@@ -1052,40 +889,42 @@ public partial class WorkspaceViewModel
         var response = TerminalInput ?? "";
         TerminalInput = null;
         IsTerminalInputPending = false;
-        await rpcClient.SendTerminalInputAsync(response);
+        await (await TerminalSessionAsync()).WriteInputAsync(response + "\r");
     }
 
     [RelayCommand]
     private void SwitchTheme(string? theme)
     {
-        if (AgentThemeCatalog.IsKnown(theme) is false)
+        if (Themes.ThemeManager.AvailableThemes.Contains(theme, StringComparer.OrdinalIgnoreCase) is false)
             return;
 
-        ActiveTheme = AgentThemeCatalog.Normalize(theme);
+        CurrentThemeName = Themes.ThemeManager.AvailableThemes.First(name => string.Equals(name, theme, StringComparison.OrdinalIgnoreCase));
+        // The theme is applied to the running app and saved with the appearance for the next start.
+        Themes.ThemeManager.ApplyTheme(CurrentThemeName);
+        PersistAppearance();
     }
 
     [RelayCommand]
     private void CloseAllTabs()
     {
-        if (Tabs.Count is 0)
+        if (OpenTabs.Count is 0)
             return;
 
-        Tabs.Clear();
+        OpenTabs.Clear();
         SelectedTab = null;
     }
 
     [RelayCommand]
     private void ClearChatHistory()
     {
-        Messages.Clear();
-        TurnAnswers.Clear();
+        ChatMessages.Clear();
     }
 
     [RelayCommand]
     private void OpenCommandPalette()
     {
-        PaletteQuery = "";
-        SelectedPaletteItem = PaletteItems.Count > 0 ? PaletteItems[0] : null;
+        CommandPaletteQuery = "";
+        SelectedCommandPaletteItem = PaletteItems.Count > 0 ? PaletteItems[0] : null;
         // The palette opens only when it has items. With an empty list, the query is reset but the
         // palette stays closed.
         IsCommandPaletteOpen = PaletteItems.Count > 0;
@@ -1098,7 +937,7 @@ public partial class WorkspaceViewModel
     }
 
     [RelayCommand]
-    private void ToggleCommandPalette()
+    public void ToggleCommandPalette()
     {
         if (IsCommandPaletteOpen)
         {
@@ -1112,23 +951,15 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task ExecuteSelectedPaletteItemAsync()
     {
-        var selected = SelectedPaletteItem;
+        var selected = SelectedCommandPaletteItem;
         // The selection is captured before the palette closes, so clearing the query, which may
         // rebuild the items, cannot lose the chosen item.
-        PaletteQuery = null;
+        CommandPaletteQuery = null;
         IsCommandPaletteOpen = false;
 
-        switch (selected?.Kind)
-        {
-            case CommandPaletteKind.Tab:
-                // These casts rely on Value holding an EditorTab for Tab items and a
-                // CommandPaletteCommand for Command items.
-                SelectedTab = (EditorTab)selected.Value;
-                break;
-            case CommandPaletteKind.Command:
-                await ((CommandPaletteCommand)selected.Value).Run();
-                break;
-        }
+        // Every palette row is a command that runs its own action.
+        if (selected is not null)
+            await selected.ExecuteAsync();
     }
 
     [RelayCommand]
@@ -1137,10 +968,10 @@ public partial class WorkspaceViewModel
         if (PaletteItems.Count is 0)
             return;
 
-        var currentIndex = SelectedPaletteItem is null ? -1 : PaletteItems.IndexOf(SelectedPaletteItem);
+        var currentIndex = SelectedCommandPaletteItem is null ? -1 : PaletteItems.IndexOf(SelectedCommandPaletteItem);
         // This wraps forward. With no selection the index is -1, so the first item is chosen. From
         // the last item it goes back to index 0.
-        SelectedPaletteItem = PaletteItems[(currentIndex + 1 + PaletteItems.Count) % PaletteItems.Count];
+        SelectedCommandPaletteItem = PaletteItems[(currentIndex + 1 + PaletteItems.Count) % PaletteItems.Count];
     }
 
     [RelayCommand]
@@ -1149,61 +980,53 @@ public partial class WorkspaceViewModel
         if (PaletteItems.Count is 0)
             return;
 
-        var currentIndex = SelectedPaletteItem is null ? -1 : PaletteItems.IndexOf(SelectedPaletteItem);
+        var currentIndex = SelectedCommandPaletteItem is null ? -1 : PaletteItems.IndexOf(SelectedCommandPaletteItem);
         // With no selection, this steps back to the last item. Otherwise it moves back by one, and
         // from index 0 it wraps to Count - 1.
         var normalizedIndex = currentIndex < 0 ? PaletteItems.Count - 1 : currentIndex - 1;
-        SelectedPaletteItem = PaletteItems[(normalizedIndex + PaletteItems.Count) % PaletteItems.Count];
+        SelectedCommandPaletteItem = PaletteItems[(normalizedIndex + PaletteItems.Count) % PaletteItems.Count];
     }
 
     [RelayCommand]
     private void CyclePipelineMode()
     {
-        // This cycles forward through the enum. From QuickFire or PingPong it restarts at
-        // SelfCheck, which relies on the declared order of the enum members. Any other value
+        // This cycles forward through the enum. From Debugger or Custom it restarts at
+        // FullAutonomous, which relies on the declared order of the enum members. Any other value
         // advances by one.
-        PipelineMode = PipelineMode is DagPipelineMode.QuickFire or DagPipelineMode.PingPong
-            ? DagPipelineMode.SelfCheck
-            : PipelineMode + 1;
+        SelectedPipelineMode = SelectedPipelineMode is DagPipelineMode.Debugger or DagPipelineMode.Custom
+            ? DagPipelineMode.FullAutonomous
+            : SelectedPipelineMode + 1;
     }
 
     [RelayCommand]
     private void SetPipelineMode(DagPipelineMode mode)
     {
-        PipelineMode = mode;
+        SelectedPipelineMode = mode;
     }
 
     [RelayCommand]
     private async Task DetectToolchainsAsync()
     {
         IsRepairPanelOpen = true;
-        IsToolchainsLoading = true;
-        RepairOutput = null;
+        IsDetectingToolchains = true;
+        PathRepairStatus = null;
         try
         {
-            var response = await rpcClient.AutoRepairGetToolchainsAsync();
-            if (response.Success is false)
-            {
-                RepairOutput = response.Content;
-                return;
-            }
-
-            // A JSON null body becomes an empty list. The toolchain list is replaced only after
-            // parsing succeeds, so a parse failure keeps the previous entries.
-            var snapshots = System.Text.Json.JsonSerializer.Deserialize<ToolchainSnapshot[]>(response.Content)
-                            ?? Array.Empty<ToolchainSnapshot>();
+            // The toolchain list is replaced only after probing succeeds, so a failure keeps the
+            // previous entries.
+            var snapshots = await ProbeToolchainsAsync();
             Toolchains.Clear();
             foreach (var snapshot in snapshots)
                 Toolchains.Add(snapshot);
-            RepairOutput = Toolchains.Count is 0 ? "No toolchains detected." : $"{Toolchains.Count} toolchains detected.";
+            PathRepairStatus = Toolchains.Count is 0 ? "No toolchains detected." : $"{Toolchains.Count} toolchains detected.";
         }
         catch (Exception exception)
         {
-            RepairOutput = $"Detection failed: {exception.Message}";
+            PathRepairStatus = $"Detection failed: {exception.Message}";
         }
         finally
         {
-            IsToolchainsLoading = false;
+            IsDetectingToolchains = false;
         }
     }
 
@@ -1212,7 +1035,7 @@ public partial class WorkspaceViewModel
     {
         // Repair works on the content of the last chat message. The flag on that message is
         // cleared in finally, even when the repair fails.
-        var lastMessage = Messages.LastOrDefault();
+        var lastMessage = ChatMessages.LastOrDefault();
         if (lastMessage is null)
             return;
 
@@ -1232,7 +1055,7 @@ public partial class WorkspaceViewModel
                     _ => "Auto-repairing with least-privilege path."
                 };
 
-            RepairOutput = execution.Details is null
+            PathRepairStatus = execution.Details is null
                 ? summary
                 : $"{summary}\n\n{execution.Details}";
             // The nonce is bumped only after a successful repair, which makes the file viewer
@@ -1241,7 +1064,7 @@ public partial class WorkspaceViewModel
         }
         catch (Exception exception)
         {
-            RepairOutput = $"Failed to auto-repair: {exception.Message}";
+            PathRepairStatus = $"Failed to auto-repair: {exception.Message}";
         }
         finally
         {

@@ -120,34 +120,120 @@ public partial class WorkspaceViewModel
         UnstagedChanges = new ObservableCollection<GitChangeItem>(status.UnstagedChanges);
     }
 
-    /// <summary>Runs the terminal line through the shell in the workspace folder and appends its output.</summary>
-    [RelayCommand]
-    private async Task SendTerminalInputAsync()
+    /// <summary>True while the terminal waits for a line: before its shell starts, and once the shell has printed since the last line.</summary>
+    [ObservableProperty] public partial bool IsTerminalInputPending { get; set; } = true;
+
+    private IPtyTerminalSession? _terminalSession;
+
+    /// <summary>The workspace's shell, started on first use; what it prints is appended to TerminalOutput.</summary>
+    private async Task<IPtyTerminalSession> TerminalSessionAsync()
     {
-        var command = TerminalInput?.Trim();
-        if (string.IsNullOrEmpty(command))
+        if (_terminalSession is null)
         {
-            return;
+            var context = SynchronizationContext.Current;
+            _terminalSession = await _ptyTerminal.CreateSessionAsync(Workspace?.RootPath);
+            _terminalSession.OutputReceived += text =>
+            {
+                void Append()
+                {
+                    TerminalOutput += text;
+                    IsTerminalInputPending = true;
+                }
+                if (context is null) Append();
+                else context.Post(_ => Append(), null);
+            };
         }
-        TerminalInput = string.Empty;
-        TerminalOutput += $"$ {command}\n";
+        return _terminalSession;
+    }
+
+    /// <summary>Runs a command line through the system shell in the workspace folder and returns its exit code.</summary>
+    private async Task<int> RunShellCommandAsync(string command)
+    {
         var start = OperatingSystem.IsWindows()
             ? new ProcessStartInfo("cmd.exe") { ArgumentList = { "/c", command } }
             : new ProcessStartInfo("/bin/sh") { ArgumentList = { "-c", command } };
         start.WorkingDirectory = Workspace?.RootPath ?? Environment.CurrentDirectory;
         start.RedirectStandardOutput = start.RedirectStandardError = true;
-        try
+        using var process = Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEndAsync();
+        var error = process.StandardError.ReadToEndAsync();
+        await process.WaitForExitAsync();
+        TerminalOutput += await output + await error;
+        return process.ExitCode;
+    }
+
+    // ---- Agents ---------------------------------------------------------------------------
+
+    /// <summary>The agent catalogue; the built-in chat agent is the primary one at start.</summary>
+    public ObservableCollection<AgentCard> Agents => _agents ??=
+        new(AgentCatalog.All().Select(agent => agent.Id == PrimaryAgent.Id ? PrimaryAgent : new AgentCard(agent)));
+
+    private ObservableCollection<AgentCard>? _agents;
+
+    /// <summary>Runs the agent's planned install command; the agent's probe then says whether its runtime is there.</summary>
+    private async Task<(bool Success, bool RuntimeBinaryAvailable)> InstallRuntimeAsync(ExternalAgentDefinition agent)
+    {
+        var (command, _) = AgentInstallPlanner.PlanInstall(agent);
+        var success = command.Length > 0 && await RunShellCommandAsync(command) == 0;
+        return (success, agent.ProbeCommand.Length > 0 && await RunShellCommandAsync(agent.ProbeCommand) == 0);
+    }
+
+    /// <summary>Marks each agent with a probe command installed when the probe succeeds.</summary>
+    private async Task RefreshRuntimeStatusesAsync()
+    {
+        foreach (var card in Agents.Where(card => card.Definition.ProbeCommand.Length > 0))
         {
-            using var process = Process.Start(start)!;
-            var output = process.StandardOutput.ReadToEndAsync();
-            var error = process.StandardError.ReadToEndAsync();
-            await process.WaitForExitAsync();
-            TerminalOutput += await output + await error;
+            card.IsInstalled = await RunShellCommandAsync(card.Definition.ProbeCommand) == 0;
         }
-        catch (Exception ex)
+    }
+
+    // ---- Questions and approvals of the chat ---------------------------------------------------
+
+    /// <summary>True while the composer holds a prompt.</summary>
+    public bool CanSend => !string.IsNullOrWhiteSpace(InputPrompt);
+
+    /// <summary>The reply whose question card still waits for an answer; null when none does.</summary>
+    public ChatMessage? PendingAgentQuestion => ChatMessages.LastOrDefault(message => message.Question is not null && !message.QuestionDismissed);
+
+    /// <summary>The last reply while diff chunks of it wait to be accepted or rejected; null otherwise.</summary>
+    private ChatMessage? PendingApproval => ChatMessages.LastOrDefault() is { } reply && reply.DiffChunks.Any(chunk => !chunk.IsApplied && !chunk.IsRejected) ? reply : null;
+
+    /// <summary>The reply waiting for its diff chunks to be decided; null when none is.</summary>
+    [ObservableProperty] public partial ChatMessage? ApprovalRequest { get; set; }
+
+    /// <summary>Shows the diff review panel; deciding a chunk closes it.</summary>
+    [ObservableProperty] public partial bool IsDiffPanelVisible { get; set; }
+
+    /// <summary>Closes the open question card, with the answer given or as skipped.</summary>
+    private void FinishPendingQuestion(bool skipped, string? userResponse)
+    {
+        if (PendingAgentQuestion is not { } message)
         {
-            TerminalOutput += $"{ex.Message}\n";
+            return;
         }
+        message.QuestionDismissed = true;
+        message.QuestionChosenAnswer = skipped ? string.Empty : userResponse ?? string.Empty;
+    }
+
+    /// <summary>
+    /// Sends the answer through the prompt pipeline as the next turn; a skipped question (null)
+    /// lets the agent pick up where it stopped.
+    /// </summary>
+    private Task ResumeAfterAnswerAsync(ChatMessage question, string? answer)
+    {
+        InputPrompt = answer ?? _autoContinueCoordinator.GetNextContinuationPrompt();
+        return SendPromptAsync();
+    }
+
+    /// <summary>Names the chat tab after the first line of a new chat's first prompt.</summary>
+    private Task TryAutoGenerateChatTitleAsync()
+    {
+        if (ChatMessages.Count == 0 && !string.IsNullOrWhiteSpace(InputPrompt))
+        {
+            var firstLine = InputPrompt.Trim().Split('\n')[0].Trim();
+            ChatTabTitle = firstLine.Length > 40 ? firstLine[..40] + "…" : firstLine;
+        }
+        return Task.CompletedTask;
     }
 
     /// <summary>Narrows the marketplace list to the chosen category and the search text.</summary>

@@ -24,12 +24,6 @@ public partial class WorkspaceViewModel
     /// <summary>The incoming and outgoing calls of CallHierarchyRoot.</summary>
     [ObservableProperty] public partial ObservableCollection<LspCallHierarchyEntry> CallHierarchyEntries { get; set; } = [];
 
-    /// <summary>The selection-ladder step the editor shows; null when no ladder is being walked.</summary>
-    [ObservableProperty] public partial LspSelectionRange? CurrentSelectionRange { get; set; }
-
-    /// <summary>The enclosing ranges at the caret, innermost first, as the server gave them.</summary>
-    private List<LspSelectionRange> _selectionLadder = [];
-
     /// <summary>
     /// The running server for the selected tab's file with the tab's text sent to it; null when
     /// no tab is open or no installed server handles the file.
@@ -232,167 +226,127 @@ public partial class WorkspaceViewModel
 
     public void ClearSignatureHelp() => SignatureHelp = null;
 
-    /// <summary>Opens the rename panel with the identifier under the caret as the new name to edit.</summary>
-    public void OpenRenamePanel()
+    /// <summary>The running server for the selected tab's file, with the tab's text sent to it.</summary>
+    private async Task<ILspClient> SelectedTabLspClientAsync()
+        => (await PrepareLspAsync())?.Client ?? throw new InvalidOperationException("No language server for this file.");
+
+    /// <summary>The identifier under the caret, the name a rename starts from.</summary>
+    public string RenameCurrentName => SelectedTab is { } tab ? WordAtCaret(tab) : string.Empty;
+
+    /// <summary>Where the code-action popup opens: the caret column and line when the actions arrived.</summary>
+    [ObservableProperty] public partial int LspCaretX { get; set; }
+
+    [ObservableProperty] public partial int LspCaretY { get; set; }
+
+    /// <summary>Text that narrows the outline; cleared whenever the outline is reloaded.</summary>
+    [ObservableProperty] public partial string? DocumentSymbolFilter { get; set; }
+
+    /// <summary>The selection in the selected tab, as character offsets.</summary>
+    [ObservableProperty] public partial int SelectionStart { get; set; }
+
+    [ObservableProperty] public partial int SelectionEnd { get; set; }
+
+    /// <summary>The ranges around the selection, outermost first, each with the next inner one.</summary>
+    public List<(LspTextRange Range, string Label, LspTextRange? Next)> SelectionRangeStack { get; } = [];
+
+    /// <summary>The inlay hints of the selected tab's file.</summary>
+    public ObservableCollection<LspInlayHint> InlayHints { get; } = [];
+
+    /// <summary>The folding ranges of the selected tab's file and which of them are collapsed.</summary>
+    public FoldingProvider FoldingProvider { get; } = new();
+
+    /// <summary>Colours the semantic tokens of the selected tab's file; the editor adds it to its line transformers.</summary>
+    public Controls.SemanticTokenRenderer SemanticTokenProvider { get; } = new();
+
+    // Each counter is bumped when the editor must redraw: folds collapsed or expanded, ranges
+    // moved by an edit, new tokens, hints shown or hidden.
+    [ObservableProperty] public partial int FoldingCollapsedVersion { get; set; }
+
+    [ObservableProperty] public partial int LspFoldingRangesVersion { get; set; }
+
+    [ObservableProperty] public partial int LspSemanticTokensVersion { get; set; }
+
+    [ObservableProperty] public partial int LspInlayHintsVersion { get; set; }
+
+    /// <summary>The edits applied to files, newest first, each with the text it replaced.</summary>
+    public ObservableCollection<UndoEntry> UndoEntries { get; } = [];
+
+    /// <summary>The zero-based line and column of a character offset.</summary>
+    private static (int Line, int Column) PositionAt(string? text, int offset)
+    {
+        var before = (text ?? string.Empty)[..Math.Clamp(offset, 0, text?.Length ?? 0)];
+        var line = before.Count(c => c == '\n');
+        return (line, before.Length - before.LastIndexOf('\n') - 1);
+    }
+
+    /// <summary>A selection range of the server as character offsets in the selected tab's text.</summary>
+    private LspTextRange ParseProtocolSelectionRange(LspSelectionRange range)
+    {
+        var text = SelectedTab?.Content ?? string.Empty;
+        return new LspTextRange(
+            _textEditApplier.ToOffset(text, range.StartLine - 1, range.StartColumn - 1),
+            _textEditApplier.ToOffset(text, range.EndLine - 1, range.EndColumn - 1));
+    }
+
+    private static string CreateSelectionLabel(LspTextRange range) => $"{range.Start}–{range.End}";
+
+    /// <summary>Puts the caret of the selected tab at the character offset; the editor follows it.</summary>
+    private void GoToOffset(int offset)
     {
         if (SelectedTab is not { } tab)
         {
             return;
         }
-        RenameNewName = WordAtCaret(tab);
-        RenamePreview = null;
-        RenameStatusText = string.Empty;
-        IsRenamePanelOpen = true;
+        var (line, column) = PositionAt(tab.Content, offset);
+        tab.CaretColumn = column + 1;
+        tab.CaretLine = line + 1;
     }
 
-    [RelayCommand]
-    private async Task RequestCodeActionsAsync()
+    /// <summary>Replaces the selected tab's text, as an edit in the editor does.</summary>
+    private void SetBuffer(string text)
     {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            CodeActionsStatusText = "No language server for this file.";
-            return;
-        }
-        CodeActions = new ObservableCollection<LspCodeAction>(
-            await client.GetCodeActionsAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1));
-        CodeActionsStatusText = CodeActions.Count == 0 ? "No code actions here." : $"{CodeActions.Count} code actions";
-        IsCodeActionsPanelOpen = CodeActions.Count > 0;
+        SelectedTab!.Content = text;
+        SelectedTab.IsDirty = true;
     }
 
-    [RelayCommand]
-    private async Task FormatDocumentAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
+    /// <summary>Applies each change's edits to the saved text of its file.</summary>
+    private Task<UndoEntry?> ApplyWorkspaceEditAsync(IReadOnlyList<WorkspaceChange> changes, string label) =>
+        ApplyFileEditAsync(label, changes.Select(change => change.FilePath).ToList(), async () =>
         {
-            FormatStatusText = "No language server for this file.";
-            return;
-        }
-        var edits = await client.GetFormattingAsync(tab.FilePath);
-        if (edits.Count > 0)
-        {
-            tab.Content = _textEditApplier.Apply(tab.Content ?? string.Empty, edits);
-            tab.IsDirty = true;
-        }
-        FormatStatusText = edits.Count == 0 ? "Already formatted." : $"Formatted ({edits.Count} edits).";
-    }
-
-    [RelayCommand]
-    private async Task SearchWorkspaceSymbolsAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, _))
-        {
-            WorkspaceSymbolsStatusText = "No language server for this file.";
-            return;
-        }
-        IsSearchingWorkspaceSymbols = true;
-        try
-        {
-            WorkspaceSymbols = new ObservableCollection<LspWorkspaceSymbol>(await client.GetWorkspaceSymbolsAsync(WorkspaceSymbolQuery ?? string.Empty));
-            HasWorkspaceSymbols = WorkspaceSymbols.Count > 0;
-            WorkspaceSymbolsStatusText = $"{WorkspaceSymbols.Count} symbols";
-        }
-        finally
-        {
-            IsSearchingWorkspaceSymbols = false;
-        }
-    }
-
-    [RelayCommand]
-    private async Task ShowCallHierarchyAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            CallHierarchyStatusText = "No language server for this file.";
-            return;
-        }
-        var root = (await client.PrepareCallHierarchyAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1)).FirstOrDefault();
-        CallHierarchyRoot = root;
-        CallHierarchyEntries.Clear();
-        if (root is not null)
-        {
-            foreach (var entry in (await client.GetIncomingCallsAsync(root)).Concat(await client.GetOutgoingCallsAsync(root)))
+            foreach (var change in changes)
             {
-                CallHierarchyEntries.Add(entry);
+                var text = File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty;
+                await File.WriteAllTextAsync(change.FilePath, _textEditApplier.Apply(text, change.Edits));
             }
-        }
-        HasCallHierarchy = root is not null;
-        CallHierarchyStatusText = root is null ? "No function at the caret." : $"{root.Name}: {CallHierarchyEntries.Count} calls";
-    }
+            return true;
+        });
 
     /// <summary>
-    /// Widens the selection one step, reusing the ladder already fetched while it has a wider
-    /// step (SelectionLadder decides).
+    /// Runs an edit of files on disk and returns their text from before it; null when the edit
+    /// failed or changed nothing. Open tabs of the files without unsaved edits take the new text.
     /// </summary>
-    [RelayCommand]
-    private async Task ExpandSelectionAsync()
+    private async Task<UndoEntry?> ApplyFileEditAsync(string label, IReadOnlyCollection<string> paths, Func<Task<bool>> edit)
     {
-        if (SelectionLadder.NextExpandAction(_selectionLadder.Count, SelectionRangeIndex) == SelectionLadder.ExpandAction.FetchLadder)
+        var before = new Dictionary<string, string>();
+        foreach (var path in paths.Distinct())
         {
-            if (await PrepareLspAsync() is not var (client, tab))
+            before[path] = File.Exists(path) ? await File.ReadAllTextAsync(path) : string.Empty;
+        }
+        if (!await edit())
+        {
+            return null;
+        }
+        var changed = false;
+        foreach (var (path, text) in before)
+        {
+            var after = File.Exists(path) ? await File.ReadAllTextAsync(path) : string.Empty;
+            changed |= after != text;
+            foreach (var tab in OpenTabs.Where(t => Path.GetFullPath(t.FilePath) == Path.GetFullPath(path) && (!t.IsDirty || t.Content == after)))
             {
-                return;
+                tab.Content = after;
+                tab.IsDirty = false;
             }
-            var innermost = (await client.GetSelectionRangesAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1)).FirstOrDefault();
-            _selectionLadder = [];
-            for (var range = innermost; range is not null; range = range.Parent)
-            {
-                _selectionLadder.Add(range);
-            }
-            HasSelectionRanges = _selectionLadder.Count > 0;
-            if (!HasSelectionRanges)
-            {
-                SelectionRangeStatusText = "No selection ranges here.";
-                return;
-            }
-            SelectionRangeIndex = 0;
-            SelectionRangeStatusText = SelectionLadder.FreshLadderStatus(_selectionLadder.Count);
         }
-        else
-        {
-            SelectionRangeIndex++;
-            SelectionRangeStatusText = SelectionLadder.StepStatus(SelectionRangeIndex, _selectionLadder.Count, _selectionLadder[SelectionRangeIndex]);
-        }
-        CurrentSelectionRange = _selectionLadder[SelectionRangeIndex];
-    }
-
-    [RelayCommand]
-    private void ShrinkSelection()
-    {
-        if (!SelectionLadder.CanShrink(_selectionLadder.Count, SelectionRangeIndex))
-        {
-            SelectionRangeStatusText = SelectionLadder.SmallestStatus;
-            return;
-        }
-        SelectionRangeIndex--;
-        CurrentSelectionRange = _selectionLadder[SelectionRangeIndex];
-        SelectionRangeStatusText = SelectionLadder.StepStatus(SelectionRangeIndex, _selectionLadder.Count, CurrentSelectionRange);
-    }
-
-    /// <summary>Reloads the outline of the selected tab's file.</summary>
-    private async Task RefreshDocumentSymbolsAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            DocumentSymbols.Clear();
-            HasDocumentSymbols = false;
-            return;
-        }
-        DocumentSymbols = new ObservableCollection<LspDocumentSymbol>(await client.GetDocumentSymbolsAsync(tab.FilePath));
-        HasDocumentSymbols = DocumentSymbols.Count > 0;
-        SymbolsStatusText = $"{DocumentSymbols.Count} symbols";
-    }
-
-    /// <summary>Reloads the foldable regions of the selected tab's file.</summary>
-    private async Task RefreshFoldingRangesAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            FoldingRanges.Clear();
-            HasFoldingRanges = false;
-            return;
-        }
-        FoldingRanges = new ObservableCollection<LspFoldingRange>(await client.GetFoldingRangesAsync(tab.FilePath));
-        HasFoldingRanges = LspEditorHelpers.HasFoldableBlocks(FoldingRanges);
-        FoldingStatusText = $"{FoldingRanges.Count} folding ranges";
+        return changed ? new UndoEntry(label, before) : null;
     }
 }

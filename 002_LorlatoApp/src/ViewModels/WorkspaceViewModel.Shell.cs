@@ -59,7 +59,8 @@ public partial class WorkspaceViewModel
         IWidgetSdkService widgetSdk,
         IDesignTreeEditor designTreeEditor,
         ICompletionFilter completionFilter,
-        ITextEditApplier textEditApplier)
+        ITextEditApplier textEditApplier,
+        IPtyTerminalService ptyTerminal)
     {
         _workspaceService = workspaceService;
         _aiRouter = aiRouter;
@@ -98,6 +99,7 @@ public partial class WorkspaceViewModel
         _designTreeEditor = designTreeEditor;
         _completionFilter = completionFilter;
         _textEditApplier = textEditApplier;
+        _ptyTerminal = ptyTerminal;
 
         // The state files declare these without initialisers.
         ZoomLevel = FontScale.DefaultZoom;
@@ -150,7 +152,10 @@ public partial class WorkspaceViewModel
         }
 
         RegisterPaletteCommands();
+        FilterCommandPalette();
     }
+
+    private readonly IPtyTerminalService _ptyTerminal;
 
     /// <summary>The open workspace; null until one is opened.</summary>
     [ObservableProperty]
@@ -473,32 +478,6 @@ public partial class WorkspaceViewModel
         _ = SaveOpenTabsAsync();
     }
 
-    /// <summary>
-    /// Saves unsaved edits, then closes the tab and brings its neighbour to the front. The tab
-    /// chip passes its tab; the menu and Ctrl+W pass nothing of that type and close the one in front.
-    /// </summary>
-    [RelayCommand]
-    private async Task CloseTabAsync(object? parameter)
-    {
-        var tab = parameter as EditorTab ?? SelectedTab;
-        if (tab is null) return;
-
-        if (tab.IsDirty)
-        {
-            await SaveTabAsync(tab);
-        }
-
-        var index = OpenTabs.IndexOf(tab);
-        OpenTabs.Remove(tab);
-        if (SelectedTab == tab)
-        {
-            SelectedTab = OpenTabs.Count == 0 ? null : OpenTabs[Math.Min(index, OpenTabs.Count - 1)];
-            if (SelectedTab is null) SelectChatTab();
-        }
-
-        await SaveOpenTabsAsync();
-    }
-
     [RelayCommand]
     private async Task SaveActiveTabAsync()
     {
@@ -573,7 +552,7 @@ public partial class WorkspaceViewModel
                      || t.FilePath.StartsWith(item.FullPath + Path.DirectorySeparatorChar, StringComparison.Ordinal)).ToList())
         {
             tab.IsDirty = false;
-            await CloseTabAsync(tab);
+            CloseTab(tab);
         }
 
         if (Workspace is not null) ProjectRoot = await _workspaceService.ScanProjectTreeAsync(Workspace.RootPath);
@@ -627,7 +606,7 @@ public partial class WorkspaceViewModel
             var (background, accent) = Themes.ThemeManager.ReadSwatch(CurrentThemeName);
             return new ThemeChoiceViewModel(CurrentThemeName, !IsLightThemeSelected, background, accent);
         }
-        set => SetTheme(value.ThemeName);
+        set => SwitchTheme(value.ThemeName);
     }
 
     public string ThemeDescription => Themes.ThemeManager.DescribeTheme(CurrentThemeName);
@@ -637,15 +616,6 @@ public partial class WorkspaceViewModel
     public IReadOnlyList<string> AvailableEditorThemes => Themes.EditorTheme.Available;
     public IReadOnlyList<string> UiFontNames => Themes.AppFontManager.UiFontNames;
     public IReadOnlyList<string> CodeFontNames => Themes.AppFontManager.CodeFontNames;
-
-    /// <summary>Applies the theme to the running app and saves it for the next start.</summary>
-    [RelayCommand]
-    private void SetTheme(string themeName)
-    {
-        Themes.ThemeManager.ApplyTheme(themeName);
-        CurrentThemeName = themeName;
-        PersistAppearance();
-    }
 
     [RelayCommand]
     private void SetEditorTheme(string editorTheme) => EditorThemeChoice = editorTheme;
@@ -777,6 +747,11 @@ public partial class WorkspaceViewModel
         foreach (var row in NavToggleRows) row.Refresh();
     }
 
+    /// <summary>The phone-sized portrait layout, where the nav strip is shown and hidden as a whole.</summary>
+    [ObservableProperty] public partial bool IsMobilePortrait { get; set; }
+
+    [ObservableProperty] public partial bool IsNavStripVisible { get; set; } = true;
+
     [RelayCommand]
     private void ToggleNavStripPinned()
     {
@@ -816,29 +791,6 @@ public partial class WorkspaceViewModel
         SelectedCommandPaletteItem = PaletteItems.FirstOrDefault();
     }
 
-    /// <summary>Opens the palette with every command listed, or closes it.</summary>
-    public void ToggleCommandPalette()
-    {
-        IsCommandPaletteOpen = !IsCommandPaletteOpen;
-        if (!IsCommandPaletteOpen) return;
-        CommandPaletteQuery = string.Empty;
-        FilterCommandPalette();
-    }
-
-    [RelayCommand]
-    private void ToggleCommandPaletteOpen() => ToggleCommandPalette();
-
-    /// <summary>Closes the palette and runs the item, or the selected row when none is given.</summary>
-    [RelayCommand]
-    private async Task RunCommandPaletteItemAsync(CommandPaletteItem? item)
-    {
-        item ??= SelectedCommandPaletteItem;
-        if (item is null) return;
-        IsCommandPaletteOpen = false;
-        item.ExecuteAction?.Invoke();
-        if (item.ExecuteAsyncAction is not null) await item.ExecuteAsyncAction();
-    }
-
     private void RegisterPaletteCommands()
     {
         void Add(string id, string title, string category, Action action, string shortcut = "") =>
@@ -856,11 +808,67 @@ public partial class WorkspaceViewModel
         Add("zoom.out", "Zoom out", "Appearance", ZoomOut, "Ctrl+-");
         Add("zoom.reset", "Reset zoom", "Appearance", ResetZoom, "Ctrl+0");
         Add("file.save", "Save file", "File", () => _ = SaveActiveTabAsync(), "Ctrl+S");
-        Add("file.close", "Close file", "File", () => _ = CloseTabAsync(null), "Ctrl+W");
+        Add("file.close", "Close file", "File", () => CloseTab(SelectedTab), "Ctrl+W");
         Add("nav.pin", "Pin or unpin the navigation strip", "View", ToggleNavStripPinned);
         foreach (var theme in Themes.ThemeManager.AvailableThemes)
         {
-            Add($"theme.{theme}", $"Theme: {theme}", "Appearance", () => SetTheme(theme));
+            Add($"theme.{theme}", $"Theme: {theme}", "Appearance", () => SwitchTheme(theme));
         }
+    }
+
+    // ---- Toolchains and path repair ---------------------------------------------------------------
+
+    /// <summary>The toolchains found on this machine by the last detection.</summary>
+    public ObservableCollection<ToolchainInfo> Toolchains { get; } = [];
+
+    [ObservableProperty] public partial bool IsRepairPanelOpen { get; set; }
+
+    [ObservableProperty] public partial bool IsRepairInFlight { get; set; }
+
+    /// <summary>Bumped after a repair, so the file views read again what it may have changed.</summary>
+    [ObservableProperty] public partial int FileViewerRefreshNonce { get; set; }
+
+    /// <summary>
+    /// Probes each toolchain of the dev-tool catalogue with its version flag, as ToolProbePlan
+    /// decides, and returns the ones that answer, with the first line they print as the version.
+    /// </summary>
+    private static async Task<IReadOnlyList<ToolchainInfo>> ProbeToolchainsAsync()
+    {
+        var found = new List<ToolchainInfo>();
+        foreach (var entry in DevToolsSeed.SeedEntries().Where(entry => entry.Category == "Toolchain"))
+        {
+            var executable = WorkspaceHelpers.ResolveProbeExecutable(entry.Name, entry.InstallCommand);
+            var decision = ToolProbePlan.For(executable, entry.VersionArgs, entry.IsGuiApplication, entry.ProbeWithoutArguments);
+            if (!decision.ShouldProbe)
+            {
+                continue;
+            }
+            var start = new System.Diagnostics.ProcessStartInfo(executable, decision.Arguments)
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            try
+            {
+                using var process = System.Diagnostics.Process.Start(start)!;
+                var output = process.StandardOutput.ReadToEndAsync();
+                var error = process.StandardError.ReadToEndAsync();
+                await process.WaitForExitAsync();
+                var version = (await output + await error).Trim().Split('\n')[0].Trim();
+                if (process.ExitCode == 0)
+                {
+                    found.Add(new ToolchainInfo
+                    {
+                        Name = entry.Name, Language = entry.Language, Executable = executable, Version = version,
+                        IsDetected = true, InstallCommand = entry.InstallCommand, DocsUrl = entry.DownloadPage,
+                    });
+                }
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // Not on PATH: the toolchain is not there.
+            }
+        }
+        return found;
     }
 }

@@ -53,4 +53,12 @@ public partial class ChatMessage : ObservableObject
     public string? Provider { get; set; }
     public string? Model { get; set; }
     public ObservableCollection<UnifiedDiffChunk> DiffChunks { get; } = new();
+
+    /// <summary>The answer typed into the question card, before it is sent.</summary>
+    [ObservableProperty]
+    public partial string QuestionAnswerText { get; set; } = string.Empty;
+
+    /// <summary>True while a path repair works on this message.</summary>
+    [ObservableProperty]
+    public partial bool IsRepairInFlight { get; set; }
 }

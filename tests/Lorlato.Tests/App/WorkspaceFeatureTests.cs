@@ -131,10 +131,11 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
         Assert.Contains(vm.StagedChanges, c => c.FileName == "a.txt");
         Assert.Contains(vm.UnstagedChanges, c => c.FileName == "b.txt");
 
+        // The line goes to the workspace's shell; what it prints comes back into the output.
         vm.TerminalInput = "ls";
         await vm.SendTerminalInputCommand.ExecuteAsync(null);
-        Assert.Contains("b.txt", vm.TerminalOutput);
-        Assert.Equal(string.Empty, vm.TerminalInput);
+        Assert.True(string.IsNullOrEmpty(vm.TerminalInput));
+        await UntilAsync(() => Task.FromResult(vm.TerminalOutput.Contains("b.txt")));
     }
 
     [Fact]

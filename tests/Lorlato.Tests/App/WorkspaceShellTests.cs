@@ -57,7 +57,8 @@ public sealed partial class WorkspaceFeatureTests
         first.CurrentMode = AppMode.Developer;
         await first.SaveOpenTabsAsync();
 
-        var second = await OpenAsync();
+        var provider = Start();
+        var second = await OpenAsync(provider);
 
         Assert.Equal(["main.c", "notes.md"], second.OpenTabs.Select(t => t.Title));
         Assert.Equal("main.c", second.SelectedTab?.Title);
@@ -65,9 +66,11 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Equal(AppMode.Developer, second.CurrentMode);
 
         // Closing a tab brings its neighbour to the front and is saved too.
-        await second.CloseTabCommand.ExecuteAsync(second.SelectedTab);
+        second.CloseTabCommand.Execute(second.SelectedTab);
         Assert.Equal("notes.md", Assert.Single(second.OpenTabs).Title);
         Assert.Same(second.OpenTabs[0], second.SelectedTab);
+        var store = provider.GetRequiredService<IWorkspaceService>();
+        await UntilAsync(async () => (await store.GetOpenTabsAsync(second.Workspace!.Id)).Count == 1);
         Assert.Equal(["notes.md"], (await OpenAsync()).OpenTabs.Select(t => t.Title));
     }
 
@@ -128,7 +131,8 @@ public sealed partial class WorkspaceFeatureTests
     {
         var provider = Start();
         var viewModel = await OpenAsync(provider);
-        viewModel.SetThemeCommand.Execute("Nord");
+        viewModel.SwitchThemeCommand.Execute("nord");
+        viewModel.SwitchThemeCommand.Execute("No such theme");
         viewModel.CodeFontName = Lorlato.App.Themes.AppFontManager.CodeFontNames[^1];
         viewModel.PersistAppearance();
 
@@ -179,13 +183,16 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Equal("Zoom in", viewModel.PaletteItems[0].Title);
         Assert.Same(viewModel.PaletteItems[0], viewModel.SelectedCommandPaletteItem);
 
-        await viewModel.RunCommandPaletteItemCommand.ExecuteAsync(null);
+        await viewModel.ExecuteSelectedPaletteItemCommand.ExecuteAsync(null);
         Assert.False(viewModel.IsCommandPaletteOpen);
         Assert.Equal(FontScale.DefaultZoom + FontScale.ZoomStep, viewModel.ZoomLevel);
 
         viewModel.ToggleCommandPalette();
+        // Up from the first row wraps to the last.
+        viewModel.SelectPreviousPaletteItemCommand.Execute(null);
+        Assert.Same(viewModel.PaletteItems[^1], viewModel.SelectedCommandPaletteItem);
         viewModel.CommandPaletteQuery = "Show Usage";
-        await viewModel.RunCommandPaletteItemCommand.ExecuteAsync(null);
+        await viewModel.ExecuteSelectedPaletteItemCommand.ExecuteAsync(null);
         Assert.True(viewModel.IsUsageViewActive);
     }
 }

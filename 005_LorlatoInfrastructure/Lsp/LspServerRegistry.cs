@@ -14,7 +14,8 @@ public class LspServerRegistry : ILspServerRegistry
         Server("csharp-ls", "C#", "csharp", [".cs", ".csx"], "csharp-ls", [], "dotnet tool install -g csharp-ls --version 0.28.0"),
         Server("pyright", "Python", "python", [".py", ".pyi"], "pyright-langserver", ["--stdio"], "npm install -g pyright"),
         Server("typescript-language-server", "TypeScript", "typescript", [".ts", ".tsx", ".js", ".jsx", ".mjs"], "typescript-language-server", ["--stdio"], "npm install -g typescript-language-server typescript"),
-        Server("clangd", "C/C++", "cpp", [".c", ".h", ".cpp", ".hpp", ".cc"], "clangd", [], "apt-get install clangd"),
+        // clangd before 15 offers folding ranges only with this flag; later ones ignore it.
+        Server("clangd", "C/C++", "cpp", [".c", ".h", ".cpp", ".hpp", ".cc"], "clangd", ["--folding-ranges"], "apt-get install clangd"),
         Server("bash-language-server", "Shell", "shellscript", [".sh", ".bash"], "bash-language-server", ["start"], "npm install -g bash-language-server"),
     ];
 

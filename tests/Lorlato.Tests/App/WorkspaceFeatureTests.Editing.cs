@@ -20,4 +20,158 @@ public sealed partial class WorkspaceFeatureTests
             await Task.Delay(200, timeout.Token);
         }
     }
+
+    private const string CalcSource = "int add(int a,int b){return a+b;}\nint main(void)\n{\n    int x = add(1, 2);\n    return x;\n}\n";
+
+    /// <summary>A workspace holding calc.c, opened in a tab; clangd answers for it.</summary>
+    private async Task<(WorkspaceViewModel ViewModel, string File)> OpenCalcAsync()
+    {
+        var folder = NewFolder("calc");
+        var file = Path.Combine(folder, "calc.c");
+        File.WriteAllText(file, CalcSource);
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        vm.OpenFileCommand.Execute(file);
+        return (vm, file);
+    }
+
+    [Fact]
+    public async Task Rename_through_csharp_ls_changes_both_files_and_an_empty_name_changes_nothing()
+    {
+        var folder = NewFolder("renamer");
+        File.WriteAllText(Path.Combine(folder, "Tiny.csproj"),
+            "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
+        var calc = Path.Combine(folder, "Calc.cs");
+        var use = Path.Combine(folder, "Use.cs");
+        File.WriteAllText(calc, "namespace Tiny;\npublic static class Calc\n{\n    public static int Add(int a, int b) => a + b;\n}\n");
+        File.WriteAllText(use, "namespace Tiny;\npublic static class Use\n{\n    public static int Twice(int x) => Calc.Add(x, x);\n}\n");
+
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        vm.OpenFileCommand.Execute(calc);
+        var tab = vm.SelectedTab!;
+        tab.CaretLine = 4;
+        tab.CaretColumn = 24;
+        vm.OpenRenamePanel();
+        Assert.Equal("Add", vm.RenameCurrentName);
+
+        vm.RenameNewName = " ";
+        await vm.ApplyRenameCommand.ExecuteAsync(null);
+        Assert.True(vm.IsRenamePanelOpen);
+        Assert.Empty(vm.UndoEntries);
+
+        // The server loads the project in the background; until it has, the rename finds nothing.
+        vm.RenameNewName = "Sum";
+        await UntilAsync(async () =>
+        {
+            await vm.ApplyRenameCommand.ExecuteAsync(null);
+            return !vm.IsRenamePanelOpen;
+        }, seconds: 180);
+        Assert.Contains("public static int Sum(", File.ReadAllText(calc));
+        Assert.Contains("Calc.Sum(x, x)", File.ReadAllText(use));
+        Assert.Equal(File.ReadAllText(calc), tab.Content);
+        Assert.Contains("Calc.Add(x, x)", Assert.Single(vm.UndoEntries).TextBefore[use]);
+    }
+
+    [Fact]
+    public async Task Format_from_clangd_is_written_to_the_file_and_the_tab()
+    {
+        var (vm, file) = await OpenCalcAsync();
+
+        await vm.FormatDocumentCommand.ExecuteAsync(null);
+
+        Assert.StartsWith("int add(int a, int b) { return a + b; }\nint main(void) {\n", File.ReadAllText(file));
+        Assert.Equal(File.ReadAllText(file), vm.SelectedTab!.Content);
+        Assert.False(vm.SelectedTab.IsDirty);
+        Assert.Equal(CalcSource, Assert.Single(vm.UndoEntries).TextBefore[file]);
+    }
+
+    [Fact]
+    public async Task Document_symbol_is_found_and_the_caret_goes_to_it()
+    {
+        var (vm, _) = await OpenCalcAsync();
+
+        await vm.RefreshDocumentSymbolsCommand.ExecuteAsync(null);
+        Assert.Equal(["add", "main"], vm.DocumentSymbols.Select(s => s.Name));
+
+        vm.GoToSymbolCommand.Execute(vm.DocumentSymbols[1]);
+        Assert.Equal((2, 5), (vm.SelectedTab!.CaretLine, vm.SelectedTab.CaretColumn));
+    }
+
+    [Fact]
+    public async Task Folding_range_of_clangd_toggles_between_collapsed_and_expanded()
+    {
+        var (vm, _) = await OpenCalcAsync();
+
+        await vm.RefreshFoldingRangesCommand.ExecuteAsync(null);
+        var body = Assert.Single(vm.FoldingRanges);
+
+        vm.ToggleFoldCommand.Execute(body);
+        Assert.True(vm.FoldingProvider.IsCollapsed(body.StartOffset));
+        Assert.Equal("collapsed", vm.FoldingStatusText);
+        vm.ToggleFoldCommand.Execute(body);
+        Assert.False(vm.FoldingProvider.IsCollapsed(body.StartOffset));
+    }
+
+    [Fact]
+    public async Task Selection_expands_to_the_outermost_range_and_shrinks_back_a_step()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        var addCall = CalcSource.IndexOf("add(1", StringComparison.Ordinal);
+
+        // An empty selection has nothing to expand around.
+        vm.SelectionStart = vm.SelectionEnd = addCall;
+        await vm.ExpandSelectionCommand.ExecuteAsync(null);
+        Assert.Empty(vm.SelectionRangeStack);
+
+        vm.SelectionEnd = addCall + 2;
+        await vm.ExpandSelectionCommand.ExecuteAsync(null);
+        var main = CalcSource.IndexOf("int main", StringComparison.Ordinal);
+        Assert.Equal((main, CalcSource.Length - 1), (vm.SelectionStart, vm.SelectionEnd));
+        var steps = vm.SelectionRangeStack.Count;
+
+        vm.ShrinkSelectionCommand.Execute(null);
+        Assert.Equal(steps - 1, vm.SelectionRangeStack.Count);
+        Assert.Equal(vm.SelectionRangeStack[^1].Range, new LspTextRange(vm.SelectionStart, vm.SelectionEnd));
+    }
+
+    [Fact]
+    public async Task Prompt_rewritten_by_the_ai_provider_replaces_the_draft_when_accepted()
+    {
+        using var aiProvider = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var router = (Lorlato.Infrastructure.Routing.HybridAiRouter)_provider.GetRequiredService<IAiRouter>();
+        router.Configuration.Tiers.Add(new FallbackTierDto { ProviderName = "Stub", Model = "stub-model", BaseUrl = aiProvider.BaseUrl });
+        var vm = NewViewModel();
+        vm.InputPrompt = "fix the bug";
+
+        await vm.OptimizePromptCommand.ExecuteAsync(null);
+        Assert.Equal("prompt", vm.PromptOptimizerDiff!.TargetFilePath);
+
+        vm.AcceptPromptOptimizationCommand.Execute(null);
+        Assert.Equal("You said: fix the bug", vm.InputPrompt);
+        Assert.Null(vm.PromptOptimizerDiff);
+    }
+
+    [Fact]
+    public async Task Diff_chunk_is_written_to_its_file_and_rejecting_it_takes_it_back()
+    {
+        var folder = NewFolder("diffs");
+        var file = Path.Combine(folder, "notes.txt");
+        File.WriteAllText(file, "one\ntwo\n");
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        var tab = vm.OpenTab(file);
+        var chunk = Assert.Single(_provider.GetRequiredService<IDiffApplierService>()
+            .ParseDiffs("--- a/notes.txt\n+++ b/notes.txt\n@@ -1,2 +1,2 @@\n one\n-two\n+three\n", folder));
+
+        await vm.ApplyDiffChunkAsync(chunk);
+        Assert.Equal("one\nthree\n", File.ReadAllText(file));
+        Assert.Equal("one\nthree\n", tab.Content);
+        Assert.True(chunk.IsApplied);
+
+        await vm.RejectDiffChunkAsync(chunk);
+        Assert.Equal("one\ntwo\n", File.ReadAllText(file));
+        Assert.True(chunk.IsRejected);
+        Assert.Equal(["Reject diff in " + chunk.TargetFilePath, "Accept diff in " + chunk.TargetFilePath], vm.UndoEntries.Select(e => e.Label));
+    }
 }

@@ -1,9 +1,10 @@
 # Databases, capture and containers (issue 7): PostgreSQL and MariaDB on loopback with throwaway
-# data folders, libpcap for live capture, and the docker stand-in first on PATH.
+# data folders, Redis and memcached on loopback (issue 25), libpcap for live capture, and the
+# docker stand-in first on PATH.
 # Sourced by .ci/run as root; safe to source again (running servers are left alone).
 
 _lorlato_pkgs=""
-for _p in postgresql mariadb-server mariadb-client libpcap0.8; do
+for _p in postgresql mariadb-server mariadb-client redis-server memcached libpcap0.8; do
   dpkg -s "$_p" >/dev/null 2>&1 || _lorlato_pkgs="$_lorlato_pkgs $_p"
 done
 if [ -n "$_lorlato_pkgs" ]; then
@@ -12,6 +13,8 @@ if [ -n "$_lorlato_pkgs" ]; then
   # The packages' own services (if they started) would hold the ports the throwaway servers use.
   service mariadb stop >/dev/null 2>&1 || true
   service postgresql stop >/dev/null 2>&1 || true
+  service redis-server stop >/dev/null 2>&1 || true
+  service memcached stop >/dev/null 2>&1 || true
 fi
 
 export LORLATO_PG_HOST=127.0.0.1 LORLATO_PG_PORT="${LORLATO_PG_PORT:-5432}"
@@ -41,6 +44,21 @@ if ! (exec 3<>"/dev/tcp/127.0.0.1/$LORLATO_MARIADB_PORT") 2>/dev/null; then
   mariadb --socket="$_mdir/sock" -u root -e "CREATE DATABASE lorlato;
     CREATE USER 'lorlato'@'127.0.0.1' IDENTIFIED BY 'lorlato';
     GRANT ALL ON lorlato.* TO 'lorlato'@'127.0.0.1';"
+fi
+
+export LORLATO_REDIS_HOST=127.0.0.1 LORLATO_REDIS_PORT="${LORLATO_REDIS_PORT:-6379}"
+if ! (exec 3<>"/dev/tcp/127.0.0.1/$LORLATO_REDIS_PORT") 2>/dev/null; then
+  _rdir=$(mktemp -d /tmp/lorlato-redis.XXXXXX)
+  chown redis "$_rdir"
+  runuser -u redis -- redis-server --bind 127.0.0.1 --port "$LORLATO_REDIS_PORT" --dir "$_rdir" \
+    --save '' --appendonly no --daemonize yes --logfile "$_rdir/log" --pidfile "$_rdir/pid"
+  for _i in $(seq 60); do (exec 3<>"/dev/tcp/127.0.0.1/$LORLATO_REDIS_PORT") 2>/dev/null && break; sleep 0.5; done
+fi
+
+export LORLATO_MEMCACHED_HOST=127.0.0.1 LORLATO_MEMCACHED_PORT="${LORLATO_MEMCACHED_PORT:-11211}"
+if ! (exec 3<>"/dev/tcp/127.0.0.1/$LORLATO_MEMCACHED_PORT") 2>/dev/null; then
+  memcached -d -u memcache -l 127.0.0.1 -p "$LORLATO_MEMCACHED_PORT" -U 0
+  for _i in $(seq 60); do (exec 3<>"/dev/tcp/127.0.0.1/$LORLATO_MEMCACHED_PORT") 2>/dev/null && break; sleep 0.5; done
 fi
 
 # The tests' `docker` is the stand-in under stubs/docker (no daemon can run here).

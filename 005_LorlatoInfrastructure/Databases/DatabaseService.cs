@@ -4,27 +4,36 @@ using System.Diagnostics;
 using System.Globalization;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
+using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
 using MySqlConnector;
 using Npgsql;
 using NpgsqlTypes;
+using Oracle.ManagedDataAccess.Client;
 
 namespace Lorlato.Infrastructure.Databases;
 
 /// <summary>
 /// Runs connection tests, catalogue listings, table browsing, queries and row edits against
-/// SQLite (Microsoft.Data.Sqlite), PostgreSQL (Npgsql) and MySQL or MariaDB (MySqlConnector).
-/// Every other engine answers a "not supported" failure. A password, when the server wants one,
-/// travels in <see cref="DatabaseConnectionProfile.AdditionalOptions"/> as a connection-string
-/// option (<c>Password=…</c>) or, for PostgreSQL, in the usual <c>PGPASSWORD</c>/pgpass places.
+/// SQLite (Microsoft.Data.Sqlite), PostgreSQL and CockroachDB (Npgsql), MySQL or MariaDB
+/// (MySqlConnector), SQL Server (Microsoft.Data.SqlClient) and Oracle (ODP.NET); the document,
+/// key-value and search engines are tested, listed and browsed in DatabaseService.Stores.cs.
+/// A password, when the server wants one, travels in <see cref="DatabaseConnectionProfile.AdditionalOptions"/>
+/// as a connection-string option (<c>Password=…</c>) or, for PostgreSQL, in the usual
+/// <c>PGPASSWORD</c>/pgpass places.
 /// </summary>
-public sealed class DatabaseService : IDatabaseService
+public sealed partial class DatabaseService : IDatabaseService
 {
     public async Task<DatabaseConnectionResult> TestConnectionAsync(DatabaseConnectionProfile profile)
     {
         var clock = Stopwatch.StartNew();
         try
         {
+            if (DatabaseConnectionProfile.Family(profile.Engine) != DatabaseFamily.Relational)
+            {
+                return DatabaseConnectionResult.Ok(await StoreVersionAsync(profile, CancellationToken.None), clock.Elapsed);
+            }
+
             await using var connection = await OpenAsync(profile, CancellationToken.None);
             return DatabaseConnectionResult.Ok(connection.ServerVersion, clock.Elapsed);
         }
@@ -45,17 +54,27 @@ public sealed class DatabaseService : IDatabaseService
 
     public Task<DatabaseQueryResult> ListTablesAsync(DatabaseConnectionProfile profile, string? schema = null, CancellationToken cancellationToken = default)
     {
+        if (DatabaseConnectionProfile.Family(profile.Engine) != DatabaseFamily.Relational) return ListStoreAsync(profile, cancellationToken);
         var sql = SqlDialect.For(profile.Engine).ListTablesSql;
         if (sql is null) return Task.FromResult(Failure($"{profile.Engine} has no table catalogue."));
-        // PostgreSQL's tables live in "public" unless told otherwise; MySQL's schema is the database.
-        schema ??= profile.Engine == DatabaseEngine.PostgreSql ? "public" : profile.Database;
-        var parameters = sql.Contains("@schema") ? new Dictionary<string, object?> { ["schema"] = schema } : null;
+        // PostgreSQL's and CockroachDB's tables live in "public" unless told otherwise, SQL Server's in
+        // "dbo", Oracle's in the user's own schema; MySQL's schema is the database.
+        schema ??= profile.Engine switch
+        {
+            DatabaseEngine.PostgreSql or DatabaseEngine.CockroachDb => "public",
+            DatabaseEngine.SqlServer => "dbo",
+            DatabaseEngine.Oracle => profile.Username.ToUpperInvariant(),
+            _ => profile.Database,
+        };
+        var parameters = sql.Contains("@schema") || sql.Contains(":schema") ? new Dictionary<string, object?> { ["schema"] = schema } : null;
         return ExecuteQueryAsync(profile, sql, parameters, null, cancellationToken);
     }
 
     public async Task<DatabaseQueryResult> BrowseTableAsync(DatabaseConnectionProfile profile, DatabaseTableBrowseRequest request, CancellationToken cancellationToken = default)
     {
+        if (DatabaseConnectionProfile.Family(profile.Engine) != DatabaseFamily.Relational) return await BrowseStoreAsync(profile, request, cancellationToken);
         var dialect = SqlDialect.For(profile.Engine);
+        var p = ParameterMark(profile.Engine);
         var table = dialect.QuoteTable(request.Table, request.Schema);
         var parameters = new Dictionary<string, object?>
         {
@@ -68,16 +87,26 @@ public sealed class DatabaseService : IDatabaseService
             // The filter is a text search: a row matches when any of its cells contains it.
             var shape = await ExecuteQueryAsync(profile, $"SELECT * FROM {table} WHERE 1 = 0", null, null, cancellationToken);
             if (shape.Failed) return shape;
-            var text = profile.Engine is DatabaseEngine.MySql or DatabaseEngine.MariaDb ? "CHAR" : "TEXT";
-            where = " WHERE " + string.Join(" OR ", shape.Columns.Select(c => $"CAST({dialect.Quote(c.Name)} AS {text}) LIKE @filter"));
+            var text = profile.Engine switch
+            {
+                DatabaseEngine.MySql or DatabaseEngine.MariaDb => "CHAR",
+                DatabaseEngine.SqlServer => "NVARCHAR(MAX)",
+                DatabaseEngine.Oracle => "VARCHAR2(4000)",
+                _ => "TEXT",
+            };
+            where = " WHERE " + string.Join(" OR ", shape.Columns.Select(c => $"CAST({dialect.Quote(c.Name)} AS {text}) LIKE {p}filter"));
             parameters["filter"] = "%" + request.Filter.Trim() + "%";
         }
 
         var order = string.IsNullOrWhiteSpace(request.SortColumn)
             ? string.Empty
             : $" ORDER BY {dialect.Quote(request.SortColumn)}{(request.SortDescending ? " DESC" : string.Empty)}";
+        // SQL Server and Oracle page with OFFSET … FETCH, and SQL Server's needs an ORDER BY.
+        var page = !dialect.UsesTopForLimit && !dialect.UsesFetchFirst
+            ? $" LIMIT {p}limit OFFSET {p}offset"
+            : $"{(order.Length == 0 && dialect.UsesTopForLimit ? " ORDER BY (SELECT NULL)" : string.Empty)} OFFSET {p}offset ROWS FETCH NEXT {p}limit ROWS ONLY";
         var options = new DatabaseQueryOptions { RowLimit = Math.Max(1, request.PageSize) };
-        return await ExecuteQueryAsync(profile, $"SELECT * FROM {table}{where}{order} LIMIT @limit OFFSET @offset", parameters, options, cancellationToken);
+        return await ExecuteQueryAsync(profile, $"SELECT * FROM {table}{where}{order}{page}", parameters, options, cancellationToken);
     }
 
     public async Task<DatabaseQueryResult> ExecuteQueryAsync(DatabaseConnectionProfile profile, string sql, IReadOnlyDictionary<string, object?>? parameters = null, DatabaseQueryOptions? options = null, CancellationToken cancellationToken = default)
@@ -90,6 +119,7 @@ public sealed class DatabaseService : IDatabaseService
             await using var connection = await OpenAsync(profile, cancellationToken);
             await using var transaction = options.WrapInTransaction ? await connection.BeginTransactionAsync(cancellationToken) : null;
             await using var command = connection.CreateCommand();
+            if (command is OracleCommand oracle) oracle.BindByName = true;
             command.CommandText = sql;
             command.Transaction = transaction;
             command.CommandTimeout = (int)Math.Max(1, options.Timeout.TotalSeconds);
@@ -146,7 +176,7 @@ public sealed class DatabaseService : IDatabaseService
         {
             var name = prefix + parameters.Count;
             parameters[name] = new EditValue(value);
-            return "@" + name;
+            return ParameterMark(profile.Engine) + name;
         }
 
         // A row is found by its primary key, or by every original value where the table has none.
@@ -182,7 +212,7 @@ public sealed class DatabaseService : IDatabaseService
     /// <summary>Opens a connection for the profile's engine, or throws <see cref="NotSupportedException"/>.</summary>
     private static async Task<DbConnection> OpenAsync(DatabaseConnectionProfile profile, CancellationToken cancellationToken)
     {
-        var port = profile.Port > 0 ? profile.Port : DatabaseConnectionProfile.DefaultPort(profile.Engine);
+        var port = Port(profile);
         DbConnection connection = profile.Engine switch
         {
             DatabaseEngine.Sqlite => new SqliteConnection(WithOptions(new SqliteConnectionStringBuilder
@@ -191,7 +221,7 @@ public sealed class DatabaseService : IDatabaseService
                 // Only an existing file is opened: a mistyped path fails instead of creating an empty database.
                 Mode = profile.ReadOnly ? SqliteOpenMode.ReadOnly : SqliteOpenMode.ReadWrite,
             }, profile)),
-            DatabaseEngine.PostgreSql => new NpgsqlConnection(WithOptions(new NpgsqlConnectionStringBuilder
+            DatabaseEngine.PostgreSql or DatabaseEngine.CockroachDb => new NpgsqlConnection(WithOptions(new NpgsqlConnectionStringBuilder
             {
                 Host = profile.Host,
                 Port = port,
@@ -207,7 +237,22 @@ public sealed class DatabaseService : IDatabaseService
                 UserID = profile.Username,
                 SslMode = !profile.UseSsl ? MySqlSslMode.Preferred : profile.TrustServerCertificate ? MySqlSslMode.Required : MySqlSslMode.VerifyFull,
             }, profile)),
-            _ => throw new NotSupportedException($"{profile.Engine} is not supported: connections are made to SQLite, PostgreSQL, MySQL and MariaDB."),
+            DatabaseEngine.SqlServer => new SqlConnection(WithOptions(new SqlConnectionStringBuilder
+            {
+                DataSource = $"{profile.Host},{port}",
+                InitialCatalog = profile.Database ?? string.Empty,
+                UserID = profile.Username,
+                Encrypt = profile.UseSsl ? SqlConnectionEncryptOption.Mandatory : SqlConnectionEncryptOption.Optional,
+                TrustServerCertificate = profile.TrustServerCertificate,
+            }, profile)),
+            // Oracle's database is the service name of an Easy Connect address.
+            DatabaseEngine.Oracle => new OracleConnection(WithOptions(new OracleConnectionStringBuilder
+            {
+                DataSource = $"{(profile.UseSsl ? "tcps" : "tcp")}://{profile.Host}:{port}/{profile.Database}",
+                UserID = profile.Username,
+            }, profile)),
+            DatabaseEngine.Cassandra => throw NoCassandraClient(),
+            _ => throw new NotSupportedException($"{profile.Engine} runs no SQL: its connections are browsed through their table list."),
         };
 
         try
@@ -221,6 +266,11 @@ public sealed class DatabaseService : IDatabaseService
             throw;
         }
     }
+
+    private static int Port(DatabaseConnectionProfile profile) => profile.Port > 0 ? profile.Port : DatabaseConnectionProfile.DefaultPort(profile.Engine);
+
+    /// <summary>Oracle names its parameters <c>:name</c>, the others <c>@name</c>.</summary>
+    private static char ParameterMark(DatabaseEngine engine) => engine == DatabaseEngine.Oracle ? ':' : '@';
 
     /// <summary>Appends the profile's extra <c>key=value;…</c> options to the built connection string.</summary>
     private static string WithOptions(DbConnectionStringBuilder builder, DatabaseConnectionProfile profile)
@@ -236,7 +286,7 @@ public sealed class DatabaseService : IDatabaseService
     private static void AddParameter(DbCommand command, string name, object? value)
     {
         var parameter = command.CreateParameter();
-        parameter.ParameterName = "@" + name.TrimStart('@', ':');
+        parameter.ParameterName = (command is OracleCommand ? string.Empty : "@") + name.TrimStart('@', ':');
         parameter.Value = (value is EditValue edit ? edit.Text : value) ?? DBNull.Value;
         // Edited cells arrive as text; PostgreSQL is told to infer their type from the column.
         if (value is EditValue && parameter is NpgsqlParameter npgsql) npgsql.NpgsqlDbType = NpgsqlDbType.Unknown;

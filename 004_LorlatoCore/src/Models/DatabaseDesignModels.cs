@@ -90,6 +90,15 @@ public sealed class DatabaseConnectionProfile
         DatabaseEngine.Elasticsearch => 9200,
         _ => 0,
     };
+
+    /// <summary>The family an engine is browsed as (the groups of <see cref="DatabaseEngine"/>).</summary>
+    public static DatabaseFamily Family(DatabaseEngine engine) => engine switch
+    {
+        DatabaseEngine.MongoDb or DatabaseEngine.CouchDb => DatabaseFamily.Document,
+        DatabaseEngine.Redis or DatabaseEngine.Memcached => DatabaseFamily.KeyValue,
+        DatabaseEngine.Cassandra or DatabaseEngine.Elasticsearch => DatabaseFamily.WideColumn,
+        _ => DatabaseFamily.Relational,
+    };
 }
 
 /// <summary>Sorts a column's declared SQL type into the category a cell is edited and quoted as.</summary>

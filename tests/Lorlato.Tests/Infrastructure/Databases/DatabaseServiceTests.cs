@@ -1,18 +1,29 @@
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
 using Lorlato.Infrastructure.Databases;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Lorlato.Tests.Infrastructure.Databases;
 
-/// <summary>Against a SQLite file and the PostgreSQL and MariaDB servers .ci/setup/40-databases.sh starts.</summary>
+/// <summary>
+/// Against a SQLite file and the PostgreSQL and MariaDB servers .ci/setup/40-databases.sh starts
+/// (CockroachDB's path against the PostgreSQL server), through the service the App's container builds.
+/// </summary>
 public class DatabaseServiceTests
 {
-    private readonly DatabaseService _service = new();
+    private readonly IDatabaseService _service = FromContainer();
+
+    internal static IDatabaseService FromContainer()
+    {
+        var services = new ServiceCollection();
+        Lorlato.App.App.ConfigureServicesForTesting(services);
+        return services.BuildServiceProvider().GetRequiredService<IDatabaseService>();
+    }
 
     internal static DatabaseConnectionProfile Server(DatabaseEngine engine, string? password = null)
     {
-        var prefix = engine == DatabaseEngine.PostgreSql ? "LORLATO_PG_" : "LORLATO_MARIADB_";
+        var prefix = engine is DatabaseEngine.PostgreSql or DatabaseEngine.CockroachDb ? "LORLATO_PG_" : "LORLATO_MARIADB_";
         string Env(string name, string fallback) => Environment.GetEnvironmentVariable(prefix + name) ?? fallback;
         return new DatabaseConnectionProfile
         {
@@ -37,6 +48,7 @@ public class DatabaseServiceTests
     [InlineData(DatabaseEngine.Sqlite)]
     [InlineData(DatabaseEngine.PostgreSql)]
     [InlineData(DatabaseEngine.MariaDb)]
+    [InlineData(DatabaseEngine.CockroachDb)]
     public async Task Connects_lists_browses_queries_and_edits_a_table(DatabaseEngine engine)
     {
         var profile = Profile(engine);
@@ -92,9 +104,6 @@ public class DatabaseServiceTests
 
         var missingFile = await _service.TestConnectionAsync(new DatabaseConnectionProfile { Engine = DatabaseEngine.Sqlite, FilePath = "/nonexistent/x.db" });
         Assert.False(missingFile.Success);
-
-        var redis = await _service.TestConnectionAsync(new DatabaseConnectionProfile { Engine = DatabaseEngine.Redis });
-        Assert.Contains("not supported", redis.Message);
 
         var badSql = await _service.ExecuteQueryAsync(Server(DatabaseEngine.MariaDb), "SELEC 1");
         Assert.True(badSql.Failed);

@@ -23,9 +23,6 @@ namespace Lorlato.Infrastructure.Databases;
 /// </summary>
 public sealed partial class DatabaseService
 {
-    /// <summary>The key-value family's one browse view.</summary>
-    private const string KeysView = "keys";
-
     /// <summary>The server's version, which only a working connection can tell.</summary>
     private static async Task<string> StoreVersionAsync(DatabaseConnectionProfile profile, CancellationToken cancellationToken)
     {
@@ -65,7 +62,7 @@ public sealed partial class DatabaseService
                     return Flat(names.Order(StringComparer.Ordinal).Select(n => new[] { ("name", (string?)n) }));
                 }
             case DatabaseEngine.Redis or DatabaseEngine.Memcached:
-                return Flat([[("name", KeysView)]]);
+                return Flat([[("name", "keys")]]);
             case DatabaseEngine.CouchDb:
                 var databases = await HttpJsonAsync(profile, "_all_dbs", null, cancellationToken);
                 return Flat(databases.EnumerateArray().Select(d => new[] { ("name", d.GetString()) }));

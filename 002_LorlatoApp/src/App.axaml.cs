@@ -338,6 +338,8 @@ public partial class App : Avalonia.Application
         // ── ViewModels ──
         services.AddTransient<ViewModels.WelcomeViewModel>();
         services.AddTransient<ViewModels.WorkspaceViewModel>();
+        // Live capture from the registered source; the page builds Core's simulated one itself.
+        services.AddTransient(sp => new ViewModels.NetworkViewModel(sp.GetService<IPacketCaptureSource>()));
     }
 
     /// <summary>

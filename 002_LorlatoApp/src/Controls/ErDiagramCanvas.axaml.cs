@@ -180,8 +180,9 @@ public partial class ErDiagramCanvas : UserControl
         var line = new Border
         {
             Background = new SolidColorBrush(Color.Parse("#58A6FF"), 1.0),
-            Width = 1,
-            Height = 1,
+            Width = 8,
+            Height = 8,
+            CornerRadius = new CornerRadius(4),
             IsHitTestVisible = false,
         };
 
@@ -235,8 +236,11 @@ public partial class ErDiagramCanvas : UserControl
     private void OnSurfaceReleased(object? sender, PointerReleasedEventArgs e)
     {
         // Released on any pointer release over the surface, which also ends a drag begun on a box
-        // because that box holds the capture.
+        // because that box holds the capture. The markers are drawn again beside the moved box.
+        var moved = _dragging != null;
         _dragging = null;
         e.Pointer?.Capture(null);
+        if (moved)
+            Rebuild();
     }
 }

@@ -24,7 +24,7 @@ public partial class DatabaseDesignerViewModel : ObservableObject
             Name = $"table_{Tables.Count + 1}",
             Columns =
             {
-                new DatabaseColumnDesign { Name = "id", DataType = "serial", IsPrimaryKey = true, IsAutoIncrement = true }
+                new DatabaseColumnDesign { Name = "id", DataType = SqlDialect.For(Engine).AutoIncrementType, IsPrimaryKey = true, IsAutoIncrement = true }
             }
         };
         var vm = new ErTableViewModel(design)

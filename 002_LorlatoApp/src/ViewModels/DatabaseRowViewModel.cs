@@ -91,7 +91,7 @@ public partial class DatabaseCellViewModel : ObservableObject
     public string DisplayText => IsNull && !IsDirty ? NullDisplay : Text;
 
     /// <summary>Whether the declared column type is numeric (right-aligned in the grid).</summary>
-    public bool IsNumeric => DatabaseTypeMapper.Categorize(DataType) == DatabaseValueCategory.Numeric;
+    public bool IsNumeric => DatabaseTypeMapper.Categorize(DataType) is DatabaseValueCategory.Number or DatabaseValueCategory.Integer or DatabaseValueCategory.Decimal;
 
     /// <summary>True when an unchanged cell is SQL NULL (drives the italic "(null)" styling).</summary>
     public bool IsNullDisplayed => IsNull && !IsDirty;

@@ -130,13 +130,19 @@ public partial class NetworkViewModel : ObservableObject
     /// <summary>
     /// Builds a page with an unavailable real source and a simulated source unless
     /// pre-built sources are injected (tests do this). The refresh timer starts ticking
-    /// every 400 ms right away; ticks with no new packets do nothing.
+    /// every 400 ms right away; ticks with no new packets do nothing. Each tick runs on the
+    /// thread that built the page (the UI thread, where the bound collections live).
     /// </summary>
     public NetworkViewModel(IPacketCaptureSource? realSource = null, IPacketCaptureSource? simulatedSource = null)
     {
         _realSource = realSource ?? new UnavailablePacketCaptureSource(kind: CaptureUnavailableReason.DriverMissing);
         _simulatedSource = simulatedSource ?? new SimulatedPacketCaptureSource(42);
-        _refreshTimer = new System.Threading.Timer(_ => RefreshGraphs(), null,
+        var pageThread = SynchronizationContext.Current;
+        _refreshTimer = new System.Threading.Timer(_ =>
+            {
+                if (pageThread is null) RefreshGraphs();
+                else pageThread.Post(__ => RefreshGraphs(), null);
+            }, null,
             TimeSpan.FromMilliseconds(400), TimeSpan.FromMilliseconds(400));
     }
 

@@ -206,10 +206,10 @@ public partial class WorkspaceViewModel
     private Task PersistContainerRefreshSettingAsync()
         => _workspaceService.SaveAppSettingAsync(ContainerRefreshSettingKey, ContainerRefreshSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
-    /// <summary>The Databases view's model; built on first use from the program's database service.</summary>
-    public DatabaseBrowserViewModel Databases => _databases ??= new DatabaseBrowserViewModel(
-        App.Services?.GetService(typeof(IDatabaseService)) as IDatabaseService ?? new Lorlato.Infrastructure.Databases.DatabaseService(),
-        _workspaceService);
+    /// <summary>The Databases view's model; built on first use from the program's database services.</summary>
+    public DatabaseBrowserViewModel Databases => _databases ??= new DatabaseBrowserViewModel(_databaseService, _workspaceService, _databaseDiscovery);
 
     private DatabaseBrowserViewModel? _databases;
+    private readonly IDatabaseService _databaseService;
+    private readonly Lorlato.Infrastructure.Databases.DatabaseDiscoveryService _databaseDiscovery;
 }

@@ -59,7 +59,9 @@ public partial class WorkspaceViewModel
         IWidgetSdkService widgetSdk,
         IDesignTreeEditor designTreeEditor,
         ICompletionFilter completionFilter,
-        ITextEditApplier textEditApplier)
+        ITextEditApplier textEditApplier,
+        IDatabaseService databaseService,
+        Lorlato.Infrastructure.Databases.DatabaseDiscoveryService databaseDiscovery)
     {
         _workspaceService = workspaceService;
         _aiRouter = aiRouter;
@@ -98,6 +100,8 @@ public partial class WorkspaceViewModel
         _designTreeEditor = designTreeEditor;
         _completionFilter = completionFilter;
         _textEditApplier = textEditApplier;
+        _databaseService = databaseService;
+        _databaseDiscovery = databaseDiscovery;
 
         // The state files declare these without initialisers.
         ZoomLevel = FontScale.DefaultZoom;

@@ -5,7 +5,6 @@ using Lorlato.App;
 using Lorlato.Client;
 using Lorlato.Server.Contracts;
 using Lorlato.McpServer;
-using Lorlato.App.Services;
 using Lorlato.App.ViewModels;
 using AvaloniaEdit;
 using Avalonia.Controls;
@@ -26,5 +25,7 @@ public partial class NetworkWorkspaceScreen : UserControl
         // Builds the screen from its XAML; anything touching named controls must come after this
         // call.
         InitializeComponent();
+        // The capture page's model comes from the program's container, with its live source.
+        DataContext = App.Services?.GetService(typeof(NetworkViewModel));
     }
 }

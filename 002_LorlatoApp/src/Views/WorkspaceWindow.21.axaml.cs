@@ -68,10 +68,12 @@ public partial class WorkspaceWindow : Window
         return cell;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // Follows the resource by key, so the property updates if the resource changes or the
         // control moves to a tree where the key resolves differently.
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 }

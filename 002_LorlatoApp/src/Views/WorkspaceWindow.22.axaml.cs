@@ -15,7 +15,6 @@ using Avalonia.Styling;
 using Avalonia.Threading;
 using AvaloniaEdit;
 using Lorlato.App;
-using Lorlato.App.Services;
 using Lorlato.App.ViewModels;
 using Lorlato.Client;
 using Lorlato.Core.Models;
@@ -27,10 +26,12 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
     public WorkspaceWindow()
     {
         InitializeComponent();
     }
+#endif
 
     // Connection row: address, sent/received byte counts and packet count.
     private static Control BuildConnectionRow()
@@ -125,6 +126,7 @@ public partial class WorkspaceWindow : Window
         return row;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// Subscribes the property to the resource looked up from the control's position in the tree,
     /// so the value follows the nearest resource dictionary in scope.
@@ -133,4 +135,5 @@ public partial class WorkspaceWindow : Window
     {
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 }

@@ -99,6 +99,7 @@ public partial class WorkspaceWindow : Window
         return panel;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// The value follows the resource key, so a theme or resource change updates the control while
     /// it stays bound.
@@ -107,5 +108,6 @@ public partial class WorkspaceWindow : Window
     {
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 }
 }

@@ -57,7 +57,7 @@ public partial class WorkspaceWindow : Window
             var row = new ItemsControl();
             row.Bind(ItemsControl.ItemsSourceProperty, new ReflectionBinding("Cells"));
             row.ItemsPanel = new FuncTemplate<Panel?>(() => BuildCellRowPanel(services));
-            row.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildCell(services) as Control);
+            row.ItemTemplate = new FuncDataTemplate<object>((item, scope) => BuildValueCell());
             return row;
         }
 

@@ -109,7 +109,6 @@ public partial class WorkspaceWindow : Window
         // The returned task is not awaited, so a query failure does not surface in this handler.
         vm.Databases.RunQueryCommand.ExecuteAsync(null);
     }
-#if DATABASE_TREE // DatabaseTreeNode and the schema tree come with the databases view
     private void OnSchemaTreeSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         var vm = DataContext as WorkspaceViewModel;
@@ -149,7 +148,6 @@ public partial class WorkspaceWindow : Window
         vm.Databases.CurrentTable = node.TableName;
         vm.Databases.BrowseTableCommand.ExecuteAsync(node.TableName);
     }
-#endif
 
     private void OnSidebarDatabasesClicked(object? sender, RoutedEventArgs e)
     {

@@ -72,6 +72,16 @@ public sealed class DatabaseResultColumn
     public DatabaseValueCategory Category => DatabaseTypeMapper.Categorize(DataType);
 }
 
+/// <summary>One column of a table as its catalogue describes it; the primary key finds a row to edit.</summary>
+public sealed class DatabaseColumnInfo
+{
+    public string Name { get; set; } = string.Empty;
+
+    public string DataType { get; set; } = string.Empty;
+
+    public bool IsPrimaryKey { get; set; }
+}
+
 /// <summary>Server-level facts shown in the inspector and used by the connection editor.</summary>
 public sealed class DatabaseServerInfo
 {

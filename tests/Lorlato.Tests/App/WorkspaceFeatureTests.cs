@@ -186,16 +186,16 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
 
         var databases = NewViewModel().Databases;
         await databases.ReloadConnectionsCommand.ExecuteAsync(null);
-        Assert.Equal("shop", databases.SelectedConnection!.Name);
-        for (var i = 0; i < 50 && databases.Tables.Count == 0; i++) await Task.Delay(100);
-        Assert.Contains("items", databases.Tables);
+        await databases.OpenConnectionCommand.ExecuteAsync(Assert.Single(databases.Connections, c => c.Name == "shop"));
+        var items = Assert.Single(databases.Tables, t => t.TableName == "items");
+        Assert.Contains(items.Children, c => c.Column!.Name == "id" && c.Column.IsPrimaryKey);
 
         databases.QueryText = "SELECT name FROM items ORDER BY name";
         await databases.RunQueryCommand.ExecuteAsync(null);
-        Assert.Equal(["ink", "pen"], databases.Result!.Rows.Select(r => r[0]));
+        Assert.Equal(["ink", "pen"], databases.Grid.Rows.Select(r => r.Cells[0].Text));
 
         databases.QueryText = "SELECT * FROM missing";
         await databases.RunQueryCommand.ExecuteAsync(null);
-        Assert.Contains("no such table", databases.StatusText);
+        Assert.Contains("no such table", databases.Grid.Error);
     }
 }

@@ -60,6 +60,8 @@ public partial class WorkspaceViewModel
         IDesignTreeEditor designTreeEditor,
         ICompletionFilter completionFilter,
         ITextEditApplier textEditApplier,
+        IDatabaseService databaseService,
+        Lorlato.Infrastructure.Databases.DatabaseDiscoveryService databaseDiscovery,
         IPtyTerminalService ptyTerminal)
     {
         _workspaceService = workspaceService;
@@ -99,6 +101,8 @@ public partial class WorkspaceViewModel
         _designTreeEditor = designTreeEditor;
         _completionFilter = completionFilter;
         _textEditApplier = textEditApplier;
+        _databaseService = databaseService;
+        _databaseDiscovery = databaseDiscovery;
         _ptyTerminal = ptyTerminal;
 
         // The state files declare these without initialisers.

@@ -3,11 +3,12 @@
 
 # debugpy and pytest come as Debian packages for the system Python (/usr/bin/python3); the tests
 # pick that Python under pyenv with a .python-version file in their folders. lldb-19 brings the
-# lldb-dap-19 adapter, gcc the native program it debugs.
-if ! /usr/bin/python3 -c "import debugpy, pytest" 2>/dev/null || ! command -v lldb-dap-19 >/dev/null || ! command -v gcc >/dev/null; then
+# lldb-dap-19 adapter, gcc the native program it debugs; clangd answers the workspace's C files.
+if ! /usr/bin/python3 -c "import debugpy, pytest" 2>/dev/null || ! command -v lldb-dap-19 >/dev/null || ! command -v gcc >/dev/null \
+  || ! command -v clangd >/dev/null; then
   apt-get update -qq >/dev/null
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq -o DPkg::Lock::Timeout=600 \
-    python3-debugpy python3-pytest lldb-19 gcc >/dev/null
+    python3-debugpy python3-pytest lldb-19 gcc clangd >/dev/null
 fi
 
 # csharp-ls as a dotnet tool; 0.28.0 is pinned because the newest release does not install here.

@@ -1,7 +1,7 @@
 namespace Lorlato.Infrastructure.Lsp;
 
 /// <summary>Finds a command on PATH, or in ~/.dotnet/tools where dotnet tools install.</summary>
-internal static class ExecutableLocator
+public static class ExecutableLocator
 {
     public static string? Find(string command)
     {

@@ -58,6 +58,10 @@ public partial class TestRunnerService : ITestRunner
                 var result = ParseOutputLine(line, framework.Name);
                 if (result is not null)
                 {
+                    // pytest names each test by its file, so the explorer can open it there.
+                    var file = Path.Combine(workspaceRoot, result.SuiteName.Split("::")[0]);
+                    if (framework.Name == "pytest" && File.Exists(file))
+                        result.FilePath = file;
                     summary.Results.Add(result);
                     lastFailed = result.IsFailed ? result : null;
                     section = string.Empty;

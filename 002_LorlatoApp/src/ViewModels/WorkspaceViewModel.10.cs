@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http.Json;
@@ -10,23 +11,12 @@ using Avalonia.Platform.Storage;
 using Avalonia.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Lorlato.App.Editor;
-using Lorlato.App.Git;
-using Lorlato.App.Terminal;
+using Lorlato.App.Services;
 using Lorlato.Client;
-using Lorlato.Core.Analysis;
 using Lorlato.Core.Build;
-using Lorlato.Core.Container;
-using Lorlato.Core.Debug;
-using Lorlato.Core.Lsp;
 using Lorlato.Core.Models;
-using Lorlato.Core.Services;
-using Lorlato.Core.Testing;
-using Lorlato.Infrastructure.Container;
-using Lorlato.Infrastructure.Extensions;
 using Lorlato.Infrastructure.Git;
-using Lorlato.Infrastructure.OAI;
-using Lorlato.Widget.Sdk.Tools;
+using Lorlato.Infrastructure.Lsp;
 
 namespace Lorlato.App.ViewModels;
 
@@ -36,29 +26,29 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private async Task GoToProblemAsync(LspDiagnostic? diagnostic)
     {
-        if (diagnostic is null || string.IsNullOrWhiteSpace(diagnostic.Uri)) return;
-        var filePath = UriToFilePath(diagnostic.Uri);
-        if (filePath is null) return;
-        var file = EditorFiles.FirstOrDefault(candidate =>
+        if (diagnostic is null || string.IsNullOrWhiteSpace(diagnostic.FilePath)) return;
+        var filePath = diagnostic.FilePath;
+        var file = OpenTabs.FirstOrDefault(candidate =>
             string.Equals(candidate.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
         // Reuses an already-open file (paths compared case-insensitively) and opens the file only
         // when it is not already open.
-        file ??= await OpenTextFileAsync(filePath);
-        SelectedFile = file;
-        StatusMessage = $"Opened {Path.GetFileName(filePath)}:{diagnostic.StartLine}:{diagnostic.StartColumn}.";
+        file ??= OpenTab(filePath);
+        SelectedTab = file;
+        (file.CaretLine, file.CaretColumn) = (diagnostic.Line, diagnostic.Column);
+        StatusMessage = $"Opened {Path.GetFileName(filePath)}:{diagnostic.Line}:{diagnostic.Column}.";
     }
 
     [RelayCommand] private void ClearProblems()
     {
-        LspDiagnostics.Clear();
-        LspDiagnosticSummary = "Problems cleared.";
+        Problems.Clear();
+        StatusMessage = "Problems cleared.";
     }
 
     // ── LSP autocomplete (v0.122) ──────────────────────────────────────────
 
     [RelayCommand] private async Task RequestCompletionsAsync()
     {
-        if (EditorFiles.FirstOrDefault(candidate => string.Equals(candidate.FilePath, CompletionFilePath, StringComparison.OrdinalIgnoreCase)) is NativeTextEditorDocument document)
+        if (OpenTabs.FirstOrDefault(candidate => string.Equals(candidate.FilePath, CompletionFilePath, StringComparison.OrdinalIgnoreCase)) is not null)
         {
             var len = WordBoundaryStart(CompletionContent);
             await LoadCompletionsAsync(CompletionFilePath!, CompletionContent![..len]);
@@ -70,12 +60,14 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private void AcceptCompletion(LspCompletionItem? item)
     {
-        if (item is null || SelectedFile is null) return;
-        var content = SelectedFile.Content;
+        if (item is null || SelectedTab is null) return;
+        // The word before the caret is replaced; the text after the caret stays.
+        var content = CompletionContent!;
         var len = WordBoundaryStart(content);
-        SelectedFile.Content = content[..len] + item.InsertedText;
-        ActiveCompletions.Clear();
-        LspCompletionSummary = "Completion accepted.";
+        SelectedTab.Content = content[..len] + item.Label + SelectedTab.Content![content.Length..];
+        CompletionItems.Clear();
+        IsCompletionPopupOpen = false;
+        CompletionStatusText = "Completion accepted.";
     }
 
     [RelayCommand] private void CompletionSelectNext()
@@ -83,9 +75,9 @@ public partial class WorkspaceViewModel : ViewModelBase
         if (SelectedCompletion is null || CompletionIndex < 0) return;
         // Wraps from the last item back to the first: index 4 of 5 becomes (4 + 1) % 5 = 0. A
         // negative index is rejected above, so the step always starts from a valid position.
-        var next = (CompletionIndex + 1) % ActiveCompletions.Count;
+        var next = (CompletionIndex + 1) % CompletionItems.Count;
         CompletionIndex = next;
-        SelectedCompletion = ActiveCompletions[next];
+        SelectedCompletion = CompletionItems[next];
     }
 
     [RelayCommand] private void CompletionSelectPrevious()
@@ -93,24 +85,25 @@ public partial class WorkspaceViewModel : ViewModelBase
         if (SelectedCompletion is null || CompletionIndex < 0) return;
         // Adding Count before the modulo keeps the result non-negative: index 0 of 5 becomes (0 -
         // 1 + 5) % 5 = 4, the last item. The % operator alone would give -1.
-        var prev = (CompletionIndex - 1 + ActiveCompletions.Count) % ActiveCompletions.Count;
+        var prev = (CompletionIndex - 1 + CompletionItems.Count) % CompletionItems.Count;
         CompletionIndex = prev;
-        SelectedCompletion = ActiveCompletions[prev];
+        SelectedCompletion = CompletionItems[prev];
     }
 
     [RelayCommand] private void CloseCompletionPopup()
     {
-        ActiveCompletions.Clear();
-        LspCompletionSummary = "Completion dismissed.";
+        CompletionItems.Clear();
+        IsCompletionPopupOpen = false;
+        CompletionStatusText = "Completion dismissed.";
     }
 
     // ── LSP go-to-definition + find-references (v0.123) ────────────────────
 
     [RelayCommand] private async Task GoToDefinitionAsync()
     {
-        if (SelectedFile is null) return;
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
-        await LoadDefinitionLocationsAsync(SelectedFile.FilePath, SelectedFile.Content, projectPath);
+        if (SelectedTab is null) return;
+        var projectPath = Workspace?.RootPath;
+        await LoadDefinitionLocationsAsync();
         if (DefinitionLocations.Count == 0)
         {
             StatusMessage = "No definition found.";
@@ -118,55 +111,55 @@ public partial class WorkspaceViewModel : ViewModelBase
         }
 
         var loc = DefinitionLocations[0];
-        var filePath = UriToFilePath(loc.Uri);
-        if (filePath is null) return;
-        var file = EditorFiles.FirstOrDefault(f =>
+        var filePath = loc.FilePath;
+        var file = OpenTabs.FirstOrDefault(f =>
             string.Equals(f.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
         // This only records whether the target is already open. Files already open skip the
-        // workspace and SystemGuard check; only files that still need opening are checked.
-        Func<UnsavedFile?, bool>? openAction = file is not null ? uf => uf == file : null;
+        // workspace and existence check; only files that still need opening are checked.
+        Func<EditorTab?, bool>? openAction = file is not null ? uf => uf == file : null;
         if (openAction is null)
         {
             // A separator is appended so a sibling folder that shares a prefix does not pass. With
             // "/a/proj/", the path "/a/project2/x.cs" is rejected. If no project path is set, the
-            // prefix is empty and every path passes this test, so only SystemGuard decides.
-            var projectPrefix = IDEExecutionContext.ProjectPath is null
+            // prefix is empty and every path passes this test, so only the existence check decides.
+            var projectPrefix = projectPath is null
                 ? string.Empty
-                : Path.GetFullPath(IDEExecutionContext.ProjectPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                : Path.GetFullPath(projectPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             if (!Path.GetFullPath(filePath).StartsWith(projectPrefix, StringComparison.OrdinalIgnoreCase)
-                || !SystemGuard.IsFileAllowed(filePath))
+                || !File.Exists(filePath))
             {
                 StatusMessage = $"Definition is outside the allowed workspace: {filePath}";
                 return;
             }
-            file = await OpenTextFileAsync(filePath);
+            file = OpenTab(filePath);
         }
-        SelectedFile = file;
-        StatusMessage = $"Definition: {Path.GetFileName(filePath)}:{loc.StartLine}:{loc.StartColumn}";
+        SelectedTab = file;
+        (file!.CaretLine, file.CaretColumn) = (loc.Line, loc.Column);
+        StatusMessage = $"Definition: {Path.GetFileName(filePath)}:{loc.Line}:{loc.Column}";
     }
 
     [RelayCommand] private async Task FindReferencesAsync()
     {
-        if (SelectedFile is null) return;
-        await LoadReferenceLocationsAsync(SelectedFile.FilePath, SelectedFile.Content, IncludeDeclarationInReferences);
+        if (SelectedTab is null) return;
+        await LoadReferenceLocationsAsync();
     }
 
     [RelayCommand] private async Task GoToReferenceAsync(LspLocation? loc)
     {
         if (loc is null) return;
-        var filePath = UriToFilePath(loc.Uri);
-        if (filePath is null) return;
-        var file = EditorFiles.FirstOrDefault(f =>
+        var filePath = loc.FilePath;
+        var file = OpenTabs.FirstOrDefault(f =>
             string.Equals(f.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
-        file ??= await OpenTextFileAsync(filePath);
-        SelectedFile = file;
-        StatusMessage = $"Reference: {Path.GetFileName(filePath)}:{loc.StartLine}:{loc.StartColumn}";
+        file ??= OpenTab(filePath);
+        SelectedTab = file;
+        (file.CaretLine, file.CaretColumn) = (loc.Line, loc.Column);
+        StatusMessage = $"Reference: {Path.GetFileName(filePath)}:{loc.Line}:{loc.Column}";
     }
 
     [RelayCommand] private void CloseReferencesPanel()
     {
-        ShowReferencesPanel = false;
-        ReferenceLocations.Clear();
+        IsReferencesPanelOpen = false;
+        References.Clear();
     }
 
     // ── Debug Studio (v0.135-v0.136) ───────────────────────────────────────
@@ -181,157 +174,139 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private async Task StartDebuggingAsync()
     {
-        if (SelectedFile is null)
+        if (SelectedTab is null)
         {
             StatusMessage = "Open a source file before debugging.";
             return;
         }
-        // The breakpoints are copied before the collection is cleared, so the new session still
-        // receives them in its start request.
+        // The new session receives a copy of the breakpoints in its start request; an earlier
+        // session ends first, as the debug manager runs one at a time.
         var breakpoints = DebugBreakpoints.ToList();
-        DebugSessions.Clear();
-        DebugBreakpoints.Clear();
-        DebugStackFrames.Clear();
+        await _debugManager.StopAsync();
+        DebugCallStack.Clear();
         DebugScopes.Clear();
         DebugVariables.Clear();
         DebugConsoleText = string.Empty;
-        DebugSummary = "Debugger initializing.";
+        DebugStatusText = "Debugger initializing.";
         await LoadDebugAdapterCapabilitiesAsync();
 
-        var sessionId = await GetClient().StartDebugSessionAsync(new StartDebugSessionRequest
+        var started = await _debugManager.StartAsync(SelectedTab.FilePath, breakpoints, Workspace?.RootPath);
+        DebugStatusText = _debugManager.StatusText;
+        DebugState = _debugManager.State;
+        // If the session did not start, the stack and scopes stay empty.
+        if (started)
         {
-            WorkspacePath = WorkspacePath,
-            ProjectPath = SolutionManager.Solution?.ProjectPath,
-            Language = Language,
-            AdapterCapabilities = DebugAdapterCapabilities.Split([Environment.NewLine, "\n"], StringSplitOptions.RemoveEmptyEntries).Select(item => item.Trim()).Where(item => item.Length > 0).ToList(),
-            Program = SelectedFile.FilePath,
-            Breakpoints = breakpoints
-        }, CancellationToken.None);
-
-        await LoadDebugSessionsAsync();
-        // The session list is reloaded first and then matched by the returned id. If no match is
-        // found, the stack and scopes stay empty.
-        var session = DebugSessions.FirstOrDefault(item => item.SessionId == sessionId);
-        if (session is not null)
-        {
-            await LoadDebugStackAsync(session.SessionId);
-            var firstFrame = DebugStackFrames.FirstOrDefault();
+            await LoadDebugStackAsync();
+            var firstFrame = DebugCallStack.FirstOrDefault();
             if (firstFrame is not null)
                 await LoadDebugScopesAsync(firstFrame.Id);
         }
-        StatusMessage = DebugSummary;
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task StopDebuggingAsync()
     {
-        var session = SelectedDebugSession ?? DebugSessions.FirstOrDefault();
-        if (session is null) return;
-        var result = await GetClient().StopDebugSessionAsync(session.SessionId);
-        DebugSummary = result.Error ?? result.Message;
-        DebugStackFrames.Clear();
+        DebugState = _debugManager.State;
+        if (!IsDebugActive) return;
+        await _debugManager.StopAsync();
+        DebugStatusText = _debugManager.StatusText;
+        DebugCallStack.Clear();
         DebugScopes.Clear();
         DebugVariables.Clear();
-        await LoadDebugSessionsAsync();
-        StatusMessage = DebugSummary;
+        DebugState = _debugManager.State;
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task DebugContinueAsync()
     {
-        var session = SelectedDebugSession ?? DebugSessions.FirstOrDefault();
-        if (session is null) return;
-        var result = await GetClient().ControlDebugSessionAsync(session.SessionId, "continue");
-        DebugSummary = result.Error ?? result.Message;
+        DebugState = _debugManager.State;
+        if (!IsDebugActive) return;
+        DebugStatusText = await ControlDebugSessionAsync("continue");
         // After "continue" the old frames no longer describe the paused state, so they are cleared
         // rather than reloaded.
-        DebugStackFrames.Clear();
+        DebugCallStack.Clear();
         DebugScopes.Clear();
         DebugVariables.Clear();
-        await LoadDebugSessionsAsync();
-        StatusMessage = DebugSummary;
+        DebugState = _debugManager.State;
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task DebugStepOverAsync()
     {
-        var session = SelectedDebugSession ?? DebugSessions.FirstOrDefault();
-        if (session is null) return;
-        var result = await GetClient().ControlDebugSessionAsync(session.SessionId, "stepOver");
-        DebugSummary = result.Error ?? result.Message;
-        await LoadDebugSessionsAsync();
+        DebugState = _debugManager.State;
+        if (!IsDebugActive) return;
+        DebugStatusText = await ControlDebugSessionAsync("stepOver");
+        DebugState = _debugManager.State;
         // Step commands reload the stack so the top frame and its scopes show the new stop
         // position.
-        await LoadDebugStackAsync(session.SessionId);
-        var firstFrame = DebugStackFrames.FirstOrDefault();
+        await LoadDebugStackAsync();
+        var firstFrame = DebugCallStack.FirstOrDefault();
         if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
-        StatusMessage = DebugSummary;
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task DebugStepIntoAsync()
     {
-        var session = SelectedDebugSession ?? DebugSessions.FirstOrDefault();
-        if (session is null) return;
-        var result = await GetClient().ControlDebugSessionAsync(session.SessionId, "stepInto");
-        DebugSummary = result.Error ?? result.Message;
-        await LoadDebugSessionsAsync();
-        await LoadDebugStackAsync(session.SessionId);
-        var firstFrame = DebugStackFrames.FirstOrDefault();
+        DebugState = _debugManager.State;
+        if (!IsDebugActive) return;
+        DebugStatusText = await ControlDebugSessionAsync("stepInto");
+        DebugState = _debugManager.State;
+        await LoadDebugStackAsync();
+        var firstFrame = DebugCallStack.FirstOrDefault();
         if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
-        StatusMessage = DebugSummary;
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task DebugStepOutAsync()
     {
-        var session = SelectedDebugSession ?? DebugSessions.FirstOrDefault();
-        if (session is null) return;
-        var result = await GetClient().ControlDebugSessionAsync(session.SessionId, "stepOut");
-        DebugSummary = result.Error ?? result.Message;
-        await LoadDebugSessionsAsync();
-        await LoadDebugStackAsync(session.SessionId);
-        var firstFrame = DebugStackFrames.FirstOrDefault();
+        DebugState = _debugManager.State;
+        if (!IsDebugActive) return;
+        DebugStatusText = await ControlDebugSessionAsync("stepOut");
+        DebugState = _debugManager.State;
+        await LoadDebugStackAsync();
+        var firstFrame = DebugCallStack.FirstOrDefault();
         if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
-        StatusMessage = DebugSummary;
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task DebugPauseAsync()
     {
-        var session = SelectedDebugSession ?? DebugSessions.FirstOrDefault();
-        if (session is null) return;
-        var result = await GetClient().ControlDebugSessionAsync(session.SessionId, "pause");
-        DebugSummary = result.Error ?? result.Message;
-        await LoadDebugSessionsAsync();
-        await LoadDebugStackAsync(session.SessionId);
-        StatusMessage = DebugSummary;
+        DebugState = _debugManager.State;
+        if (!IsDebugActive) return;
+        DebugStatusText = await ControlDebugSessionAsync("pause");
+        DebugState = _debugManager.State;
+        await LoadDebugStackAsync();
+        StatusMessage = DebugStatusText;
     }
 
     [RelayCommand] private async Task ToggleBreakpointAsync()
     {
-        if (SelectedFile is null) return;
-        // The line is always 1, so toggling on the same file alternates between creating and
-        // deleting the same breakpoint.
-        var line = 1;
+        if (SelectedTab is null) return;
+        // The breakpoint goes on the caret line of the selected tab.
+        var line = SelectedTab.CaretLine;
         var existing = DebugBreakpoints.FirstOrDefault(b =>
-            string.Equals(b.FilePath, SelectedFile.FilePath, StringComparison.OrdinalIgnoreCase) && b.Line == line);
+            string.Equals(b.FilePath, SelectedTab.FilePath, StringComparison.OrdinalIgnoreCase) && b.Line == line);
         if (existing is not null)
         {
-            await GetClient().DeleteDebugBreakpointAsync(existing.Id);
+            DebugBreakpoints.Remove(existing);
         }
         else
         {
-            var request = new { filePath = SelectedFile.FilePath, line, condition = DebugBreakpointCondition, hitCondition = DebugBreakpointHitCondition };
-            var json = System.Text.Json.JsonSerializer.Serialize(request);
-            await GetClient().CreateDebugBreakpointAsync(json);
+            DebugBreakpoints.Add(new DebugBreakpoint { FilePath = SelectedTab.FilePath, Line = line, Condition = DebugBreakpointCondition });
         }
-        // The breakpoint list is reloaded from the server, so both branches of the toggle show the
-        // server's state.
-        await LoadDebugBreakpointsAsync(DebugSessions.FirstOrDefault()?.SessionId);
-        StatusMessage = $"Breakpoint toggled at {Path.GetFileName(SelectedFile.FilePath)}:{line}";
+        // A running session gets the file's breakpoints again, so both branches of the toggle
+        // reach the adapter.
+        if (_debugManager.State is DebugSessionState.Running or DebugSessionState.Paused)
+            await _debugManager.SetBreakpointsAsync(SelectedTab.FilePath, DebugBreakpoints.Where(b => b.FilePath == SelectedTab.FilePath));
+        StatusMessage = $"Breakpoint toggled at {Path.GetFileName(SelectedTab.FilePath)}:{line}";
     }
 
     [RelayCommand] private void ClearBreakpoints()
     {
-        // ToList takes a snapshot. The delete calls are started without being awaited, and the
-        // local collection is cleared at once without waiting for them to finish.
-        foreach (var bp in DebugBreakpoints.ToList())
-            _ = GetClient().DeleteDebugBreakpointAsync(bp.Id);
+        // ToList takes a snapshot. A running session is told each file has none, without waiting,
+        // and the local collection is cleared at once without waiting for those calls to finish.
+        foreach (var bp in _debugManager.State is DebugSessionState.Running or DebugSessionState.Paused ? DebugBreakpoints.ToList() : [])
+            _ = _debugManager.SetBreakpointsAsync(bp.FilePath, []);
         DebugBreakpoints.Clear();
         StatusMessage = "All breakpoints cleared.";
     }
@@ -340,72 +315,70 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private void LoadToolchainConfig()
     {
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
-        var profile = ToolchainConfigService.Instance.LoadProfile(projectPath);
+        var projectPath = Workspace?.RootPath;
+        var configPath = projectPath is null ? null : ToolchainConfigLoader.ProjectConfigPath(projectPath);
+        var profile = File.Exists(configPath) ? ToolchainConfig.Parse(File.ReadAllText(configPath)).Config : null;
         if (profile is null)
         {
-            ToolchainConfigJson = ToolchainConfigService.ExampleJson;
-            ToolchainConfigErrors.Clear();
-            ToolchainConfigWarnings.Clear();
-            ToolchainConfigSummary = "No project.lorlato.toolchains.json found. Insert an example to get started.";
-            StatusMessage = ToolchainConfigSummary;
+            ToolchainConfigJson = ToolchainConfigLoader.ExampleJson;
+            ToolchainConfigProblems.Clear();
+            ToolchainConfigStatus = "No project.lorlato.toolchains.json found. Insert an example to get started.";
+            StatusMessage = ToolchainConfigStatus;
             return;
         }
         ToolchainConfigJson = System.Text.Json.JsonSerializer.Serialize(profile, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
-        ToolchainConfigErrors.Clear();
-        ToolchainConfigWarnings.Clear();
-        ToolchainConfigSummary = "Toolchain config loaded.";
-        StatusMessage = ToolchainConfigSummary;
+        ToolchainConfigProblems.Clear();
+        ToolchainConfigStatus = "Toolchain config loaded.";
+        StatusMessage = ToolchainConfigStatus;
     }
 
     [RelayCommand] private void SaveToolchainConfig()
     {
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
+        var projectPath = Workspace?.RootPath;
         if (string.IsNullOrWhiteSpace(projectPath))
         {
-            ToolchainConfigSummary = "Open a project before saving toolchain configuration.";
-            StatusMessage = ToolchainConfigSummary;
+            ToolchainConfigStatus = "Open a project before saving toolchain configuration.";
+            StatusMessage = ToolchainConfigStatus;
             return;
         }
 
         try
         {
-            var profile = ToolchainConfigService.Instance.ParseProfile(ToolchainConfigJson ?? ToolchainConfigService.ExampleJson);
-            ToolchainConfigService.Instance.SaveProfile(projectPath, profile);
+            var (profile, warnings) = ToolchainConfig.Parse(ToolchainConfigJson ?? ToolchainConfigLoader.ExampleJson);
+            if (profile is null) throw new FormatException(string.Join(" ", warnings));
+            File.WriteAllText(ToolchainConfigLoader.ProjectConfigPath(projectPath), profile.ToJson());
             ToolchainConfigJson = System.Text.Json.JsonSerializer.Serialize(profile, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
-            ToolchainConfigErrors.Clear();
-            ToolchainConfigWarnings.Clear();
-            ToolchainConfigSummary = $"Toolchain config saved to {projectPath}/{ToolchainConfigService.ConfigFileName}";
+            ToolchainConfigProblems.Clear();
+            ToolchainConfigStatus = $"Toolchain config saved to {projectPath}/{ToolchainConfigLoader.ProjectFileName}";
         }
         catch (Exception ex)
         {
-            ToolchainConfigErrors.Clear();
-            ToolchainConfigErrors.Add(ex.Message);
-            ToolchainConfigSummary = $"Save failed: {ex.Message}";
+            ToolchainConfigProblems.Clear();
+            ToolchainConfigProblems.Add(ex.Message);
+            ToolchainConfigStatus = $"Save failed: {ex.Message}";
         }
-        StatusMessage = ToolchainConfigSummary;
+        StatusMessage = ToolchainConfigStatus;
     }
 
     [RelayCommand] private void InsertToolchainConfigExample()
     {
-        ToolchainConfigJson = ToolchainConfigService.ExampleJson;
-        ToolchainConfigErrors.Clear();
-        ToolchainConfigWarnings.Clear();
-        ToolchainConfigSummary = "Example toolchain configuration inserted.";
-        StatusMessage = ToolchainConfigSummary;
+        ToolchainConfigJson = ToolchainConfigLoader.ExampleJson;
+        ToolchainConfigProblems.Clear();
+        ToolchainConfigStatus = "Example toolchain configuration inserted.";
+        StatusMessage = ToolchainConfigStatus;
     }
 
     [RelayCommand] private Task ExportToolchainConfigAsync()
     {
-        ToolchainExportSummary = "Export requires a Tauri window. Use the v0.147 desktop app to export.";
-        StatusMessage = ToolchainExportSummary;
+        ToolchainConfigStatus = "Export requires a Tauri window. Use the v0.147 desktop app to export.";
+        StatusMessage = ToolchainConfigStatus;
         return Task.CompletedTask;
     }
 
     [RelayCommand] private Task ImportToolchainConfigAsync()
     {
-        ToolchainExportSummary = "Import requires a Tauri window. Use the v0.147 desktop app to import.";
-        StatusMessage = ToolchainExportSummary;
+        ToolchainConfigStatus = "Import requires a Tauri window. Use the v0.147 desktop app to import.";
+        StatusMessage = ToolchainConfigStatus;
         return Task.CompletedTask;
     }
 
@@ -413,58 +386,43 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private void DetectRunProfile()
     {
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
-        if (SolutionManager.Solution is null)
-            SolutionManager.OpenOrCreateWorkspace(projectPath);
         LoadRunProfiles();
-        StatusMessage = RunOutputTitle;
+        StatusMessage = RunStatusText;
     }
 
     [RelayCommand] private async Task RunProgramAsync()
     {
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
-        if (SolutionManager.Solution is null)
-        {
-            SolutionManager.OpenOrCreateWorkspace(projectPath);
+        // Detects the program first when nothing has been detected yet.
+        if (DetectedRunProfile is null)
             LoadRunProfiles();
-            // Waits 100 ms after opening the workspace before checking whether any run profiles
-            // were found. A later detection is not waited for.
-            await Task.Delay(100);
-            if (AvailableRunProfiles.Count == 0)
-            {
-                StatusMessage = "No runnable program profile detected yet.";
-                return;
-            }
-        }
 
-        var profile = SelectedRunProfile ?? AvailableRunProfiles.FirstOrDefault();
+        var profile = DetectedRunProfile;
         if (profile is null)
         {
             StatusMessage = "No runnable program profile detected yet.";
             return;
         }
 
-        // An empty or null text box falls back to the profile's own target or arguments; any
-        // non-empty text overrides them.
-        var target = RunTargetText is { Length: > 0 } ? RunTargetText : profile.Target;
-        var args = RunArgsText is { Length: > 0 } ? RunArgsText : profile.DefaultArgs;
+        // An empty or null arguments box falls back to the profile's own arguments; any non-empty
+        // text overrides them.
+        var target = profile.Program;
+        var args = RunArguments is { Length: > 0 } ? RunArgumentParser.Parse(RunArguments) : profile.Arguments;
 
-        // Every entry from the result replaces the previous run's entries, so the panel shows only
-        // the latest run.
-        var result = await RunService.Instance.RunAsync(profile, target, args, Language);
-        LastRunResult = result;
+        // Every line of the result replaces the previous run's lines, so the panel shows only the
+        // latest run.
+        var result = await RunProcessAsync(target, args, profile.WorkingDirectory);
 
         // Update VM collections
-        RunEntries.Clear();
-        foreach (var entry in result.Entries)
-            RunEntries.Add(entry);
+        RunOutput.Clear();
+        foreach (var entry in result.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries))
+            RunOutput.Add(entry);
 
-        RunOutputSummary = result.Summary;
-        // The first discovered URL takes precedence over the summary in the title.
-        RunOutputTitle = result.DiscoveredUrls.Count > 0
-            ? $"Discovered URL: {result.DiscoveredUrls[0]}"
-            : result.Summary;
-        StatusMessage = result.Success
+        // The first URL the program printed takes precedence over the exit code in the title.
+        var discoveredUrl = System.Text.RegularExpressions.Regex.Match(result.Output, @"https?://\S+");
+        RunStatusText = discoveredUrl.Success
+            ? $"Discovered URL: {discoveredUrl.Value}"
+            : $"Exited with code {result.ExitCode}.";
+        StatusMessage = result.Succeeded
             ? $"Run completed in {result.Duration.TotalMilliseconds:0} ms."
             : $"Run failed (exit {result.ExitCode}).";
     }
@@ -473,29 +431,17 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private void DetectBuildProfile()
     {
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
-        if (SolutionManager.Solution is null)
-            SolutionManager.OpenOrCreateWorkspace(projectPath);
         LoadBuildProfiles();
-        StatusMessage = BuildOutputTitle;
+        StatusMessage = BuildStatusText;
     }
 
     [RelayCommand] private async Task BuildWorkspaceAsync()
     {
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath;
-        if (SolutionManager.Solution is null)
-        {
-            SolutionManager.OpenOrCreateWorkspace(projectPath);
+        var projectPath = Workspace?.RootPath;
+        if (DetectedBuildProfile is null)
             LoadBuildProfiles();
-            await Task.Delay(100);
-            if (AvailableBuildProfiles.Count == 0)
-            {
-                StatusMessage = "No runnable build profile detected yet.";
-                return;
-            }
-        }
 
-        var profile = SelectedBuildProfile ?? AvailableBuildProfiles.FirstOrDefault();
+        var profile = DetectedBuildProfile;
         if (profile is null)
         {
             StatusMessage = "No runnable build profile detected yet.";
@@ -503,65 +449,54 @@ public partial class WorkspaceViewModel : ViewModelBase
         }
 
         // A null path means the profile has no executable to launch, so nothing is started.
-        var executablePath = RunService.Instance.ResolveExecutablePath(profile);
+        var executablePath = ExecutableLocator.Find(profile.Command);
         if (executablePath is null)
         {
             StatusMessage = "Build profile is not runnable or its executable could not be found.";
             return;
         }
 
-        // A relative working directory is resolved against the process's current directory by
-        // GetFullPath.
-        var workingDirectory = Path.GetFullPath(profile.WorkingDirectory ?? projectPath);
-        var result = await SystemProcessTool.RunAsync(
-            new SystemProcessRequest
-            {
-                ExecutablePath = executablePath,
-                Arguments = profile.DefaultArgs,
-                WorkingDirectory = workingDirectory,
-            },
-            CancellationToken.None);
+        // The profile's arguments name the project's files relative to its root, where it runs.
+        var workingDirectory = Path.GetFullPath(projectPath!);
+        var result = await RunProcessAsync(executablePath, profile.Arguments, workingDirectory);
+        LastBuildResult = result;
 
-        BuildEntries.Clear();
-        // Blank output streams are skipped. Trailing newlines are trimmed so entries do not end
-        // with empty lines.
-        if (!string.IsNullOrWhiteSpace(result.StdOut))
-            BuildEntries.Add(new RunOutputEntry { Kind = "stdout", Text = result.StdOut.TrimEnd() });
-        if (!string.IsNullOrWhiteSpace(result.StdErr))
-            BuildEntries.Add(new RunOutputEntry { Kind = "stderr", Text = result.StdErr.TrimEnd() });
+        BuildOutput.Clear();
+        // Blank output is skipped. Trailing newlines are trimmed so the entry does not end with
+        // empty lines.
+        if (!string.IsNullOrWhiteSpace(result.Output))
+            BuildOutput.Add(result.Output.TrimEnd());
 
-        BuildOutputSummary = result.Error ?? $"Build/run completed with exit {result.ExitCode}.";
-        BuildOutputTitle = $"{profile.DisplayName}: {BuildOutputSummary}";
-        StatusMessage = result.Success ? BuildOutputTitle : $"Build failed: {BuildOutputSummary}";
+        var buildSummary = $"Build/run completed with exit {result.ExitCode}.";
+        BuildStatusText = $"{profile.Name}: {buildSummary}";
+        StatusMessage = result.Succeeded ? BuildStatusText : $"Build failed: {buildSummary}";
     }
 
     // ── Test Explorer ──────────────────────────────────────────────────────
 
     [RelayCommand] private void DetectTestFramework()
     {
-        // WorkspacePath is tried first; when it is blank, the selected file's folder is used
+        // The workspace root is tried first; when it is blank, the selected file's folder is used
         // instead.
-        var projectPath = WorkspacePath;
+        var projectPath = Workspace?.RootPath;
         if (string.IsNullOrWhiteSpace(projectPath))
         {
-            var file = SelectedFile;
+            var file = SelectedTab;
             if (file is not null) projectPath = Path.GetDirectoryName(file.FilePath);
         }
 
-        // Without any path, the framework already held by the execution context is shown instead
-        // of detecting again.
+        // Without any path, the framework already detected is kept instead of detecting again.
         DetectedTestFramework = !string.IsNullOrWhiteSpace(projectPath)
-            ? TestService.Instance.Detect(projectPath, Language)
-            : IDEExecutionContext.DetectedFramework;
-        IsTestDetecting = false;
+            ? _testRunner.DetectFramework(projectPath)
+            : DetectedTestFramework;
     }
 
     [RelayCommand] private async Task RunTestsAsync()
     {
-        var projectPath = WorkspacePath;
+        var projectPath = Workspace?.RootPath;
         if (string.IsNullOrWhiteSpace(projectPath))
         {
-            var file = SelectedFile;
+            var file = SelectedTab;
             if (file is not null) projectPath = Path.GetDirectoryName(file.FilePath);
         }
         if (string.IsNullOrWhiteSpace(projectPath))
@@ -570,20 +505,23 @@ public partial class WorkspaceViewModel : ViewModelBase
             return;
         }
 
-        IsTestRunning = true;
-        StatusMessage = $"Running {DetectedTestFramework?.Framework ?? "auto-detected"} tests…";
+        StatusMessage = $"Running {DetectedTestFramework?.Name ?? "auto-detected"} tests…";
+        var framework = DetectedTestFramework ?? _testRunner.DetectFramework(projectPath);
+        if (framework is null)
+        {
+            StatusMessage = "No test framework detected.";
+            return;
+        }
 
-        var report = await TestService.Instance.RunTestsAsync(
-            projectPath,
-            TestFilter,
-            null, // profile
-            Language);
+        IsRunningTests = true;
+        var report = await _testRunner.RunAsync(projectPath, framework);
 
-        LastTestReport = report;
-        IsTestRunning = false;
-        StatusMessage = report.Success
-            ? $"All {report.PassedTests} tests passed."
-            : $"{report.FailedTests} of {report.TotalTests} tests failed.";
+        TestSummary = report;
+        TestResults = new ObservableCollection<TestCaseResult>(report.Results);
+        IsRunningTests = false;
+        StatusMessage = report.Failed == 0 && report.ExitCode == 0
+            ? $"All {report.Passed} tests passed."
+            : $"{report.Failed} of {report.Results.Count} tests failed.";
     }
 
     [RelayCommand] private async Task GoToTestResultAsync(TestCaseResult? item)
@@ -591,39 +529,39 @@ public partial class WorkspaceViewModel : ViewModelBase
         if (item is null || string.IsNullOrWhiteSpace(item.FilePath)) return;
         var filePath = item.FilePath!;
 
-        var file = EditorFiles.FirstOrDefault(f =>
+        var file = OpenTabs.FirstOrDefault(f =>
             string.Equals(f.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
-        file ??= await OpenTextFileAsync(filePath);
-        SelectedFile = file;
+        file ??= OpenTab(filePath);
+        SelectedTab = file;
 
-        // Results without a line number are reported at line 1.
-        var line = item.Line ?? 1;
+        // Results without a line number (0) are reported at line 1.
+        var line = item.Line > 0 ? item.Line : 1;
+        file.CaretLine = line;
         StatusMessage = $"Opened {Path.GetFileName(filePath)}:{line} for '{item.Name}'.";
     }
 
     [RelayCommand] private void ClearTestResults()
     {
-        LastTestReport = null;
-        IsTestRunning = false;
+        TestSummary = new TestRunSummary();
+        TestResults.Clear();
+        IsRunningTests = false;
         StatusMessage = "Test results cleared.";
     }
 
     [RelayCommand] private async Task DetectContainersAsync()
     {
-        // The ?? operator only replaces null. An empty WorkspacePath is kept and passed on as it
+        // The ?? operator only replaces null. An empty workspace root is kept and passed on as it
         // is.
-        var workspacePath = WorkspacePath
-            ?? SolutionManager.Solution?.ProjectPath
+        var workspacePath = Workspace?.RootPath
             ?? Directory.GetCurrentDirectory();
         try
         {
-            var detection = await ContainerEngineDetector.DetectAsync(workspacePath);
-            DetectedContainerEngine = detection.Engine;
-            DetectedDevContainer = detection.DevContainer;
-            ContainerDetectionError = detection.Error;
-            LoadContainerLogOptions();
+            ContainerRuntimes = new ObservableCollection<ContainerRuntime>(await _devContainers.DetectRuntimesAsync());
+            var engine = ContainerRuntimes.FirstOrDefault(runtime => runtime.IsReady);
+            DevContainer = _devContainers.FindDefinition(workspacePath);
+            var detectionError = engine is null ? "No container engine is running." : null;
 
-            var containers = await LiveContainerService.ListAsync();
+            IReadOnlyList<LiveContainer> containers = engine is null ? [] : await _devContainers.ListContainersAsync(engine);
             LiveContainers.Clear();
             foreach (var container in containers)
             {
@@ -634,173 +572,169 @@ public partial class WorkspaceViewModel : ViewModelBase
                     LiveContainerStates[container.Id] = "idle";
             }
 
-            StatusMessage = detection.Error
-                ?? $"Container engine: {detection.Engine}, live containers: {LiveContainers.Count}.";
+            StatusMessage = detectionError
+                ?? $"Container engine: {engine!.Name}, live containers: {LiveContainers.Count}.";
         }
         catch (Exception ex)
         {
-            DetectedContainerEngine = "unavailable";
-            ContainerDetectionError = ex.Message;
+            ContainerRuntimes = [];
             StatusMessage = $"Container detection failed: {ex.Message}";
         }
     }
 
     [RelayCommand] private async Task StartDevContainerAsync()
     {
-        var client = GetClient();
-        var response = await client.OciStartDevContainerAsync();
-        StatusMessage = response.Message ?? (response.Success
+        // The workspace's dev container starts, found first if detection has not run; its build
+        // and start output goes to the dev container log.
+        var engine = await ContainerRuntimeAsync();
+        var workspacePath = Workspace?.RootPath ?? Directory.GetCurrentDirectory();
+        DevContainer ??= _devContainers.FindDefinition(workspacePath);
+        var started = engine is not null && DevContainer is not null && await _devContainers.StartAsync(
+            DevContainer, workspacePath, engine, new Progress<string>(line => DevContainerLogText += line + Environment.NewLine));
+        StatusMessage = started
             ? "Dev container started."
-            : "Dev container start failed.");
-        DetectedContainerEngine = response.Engine ?? DetectedContainerEngine;
-        DetectedDevContainer = response.DevContainer ?? DetectedDevContainer;
-        LiveContainerStatusTitle = "lorlato.devcontainer";
+            : "Dev container start failed.";
+        ContainerActionStatus = "lorlato.devcontainer";
     }
 
     [RelayCommand] private async Task StopDevContainerAsync()
     {
-        var client = GetClient();
-        var response = await client.OciStopDevContainerAsync();
-        StatusMessage = response.Message ?? (response.Success
+        var engine = await ContainerRuntimeAsync();
+        var stopped = engine is not null && DevContainer is not null && await _devContainers.StopAsync(DevContainer, engine);
+        StatusMessage = stopped
             ? "Dev container stopped."
-            : "Dev container stop failed.");
-        DetectedContainerEngine = response.Engine ?? DetectedContainerEngine;
+            : "Dev container stop failed.";
     }
 
     [RelayCommand] private async Task RunInContainerAsync()
     {
-        if (SelectedFile is null)
+        if (SelectedTab is null)
         {
             StatusMessage = "Open a file before running in container.";
             return;
         }
-        var client = GetClient();
-        var request = new ContainerRunRequest
+        var engine = await ContainerRuntimeAsync();
+        if (engine is null || DevContainer is not { IsRunning: true })
         {
-            WorkspacePath = WorkspacePath,
-            ProfileId = IDEExecutionContext.SelectedRunProfile ?? "lorlato-run",
-            ContainerImage = IDEExecutionContext.ContainerImage,
-            Target = SelectedFile.FilePath
-        };
-        var response = await client.OciRunAsync(request);
-        StatusMessage = response.Message;
-        DetectedContainerEngine = response.Engine ?? DetectedContainerEngine;
-        DetectedDevContainer = response.DevContainer ?? DetectedDevContainer;
-        if (!string.IsNullOrWhiteSpace(response.ContainerId))
-            LiveContainerStatusTitle = response.ContainerId;
+            StatusMessage = "Start the dev container before running in it.";
+            return;
+        }
+        // The selected file runs in the dev container's workspace folder, where the workspace is
+        // mounted.
+        var target = Path.GetRelativePath(Workspace?.RootPath ?? Directory.GetCurrentDirectory(), SelectedTab.FilePath);
+        ContainerExecOutput = await _devContainers.ExecAsync(DevContainer, engine, "./" + target);
+        StatusMessage = ContainerExecOutput;
+        if (!string.IsNullOrWhiteSpace(DevContainer.ContainerId))
+            ContainerActionStatus = DevContainer.ContainerId;
     }
 
     [RelayCommand] private async Task RefreshContainersAsync()
     {
-        var client = GetClient();
-        var response = await client.OciListContainersAsync();
+        var engine = await ContainerRuntimeAsync();
+        IReadOnlyList<LiveContainer> containers = engine is null ? [] : await _devContainers.ListContainersAsync(engine);
         LiveContainers.Clear();
-        foreach (var container in response.Containers)
+        foreach (var container in containers)
         {
             LiveContainers.Add(container);
             if (!LiveContainerStates.ContainsKey(container.Id))
                 LiveContainerStates[container.Id] = "idle";
         }
-        LiveContainerStatusTitle = response.Message ?? $"Found {LiveContainers.Count} containers.";
-        StatusMessage = LiveContainerStatusTitle;
+        ContainerActionStatus = engine is null ? "No container engine is running." : $"Found {LiveContainers.Count} containers.";
+        StatusMessage = ContainerActionStatus;
     }
 
     [RelayCommand] private async Task StartLiveContainerAsync(LiveContainer? container)
     {
         if (container is null) return;
         // The state is set before the await so the view shows a transitional state while the call
-        // runs. Success without a reported state falls back to "running" (or "stopped" for stop).
+        // runs. Success shows "running" (or "stopped" for stop).
         LiveContainerStates[container.Id] = "starting";
-        var response = await LiveContainerService.StartAsync(container.Id);
-        LiveContainerStates[container.Id] = response.Success ? (response.State ?? "running") : "failed";
-        LiveContainerStatusTitle = response.Message ?? $"Start {container.Id}: {LiveContainerStates[container.Id]}";
-        StatusMessage = LiveContainerStatusTitle;
+        var engine = await ContainerRuntimeAsync();
+        var success = engine is not null && await _devContainers.StartContainerAsync(engine, container.Id);
+        LiveContainerStates[container.Id] = success ? "running" : "failed";
+        ContainerActionStatus = $"Start {container.Id}: {LiveContainerStates[container.Id]}";
+        StatusMessage = ContainerActionStatus;
     }
 
     [RelayCommand] private async Task StopLiveContainerAsync(LiveContainer? container)
     {
         if (container is null) return;
         LiveContainerStates[container.Id] = "stopping";
-        var response = await LiveContainerService.StopAsync(container.Id);
-        LiveContainerStates[container.Id] = response.Success ? (response.State ?? "stopped") : "failed";
-        LiveContainerStatusTitle = response.Message ?? $"Stop {container.Id}: {LiveContainerStates[container.Id]}";
-        StatusMessage = LiveContainerStatusTitle;
+        var engine = await ContainerRuntimeAsync();
+        var success = engine is not null && await _devContainers.StopContainerAsync(engine, container.Id);
+        LiveContainerStates[container.Id] = success ? "stopped" : "failed";
+        ContainerActionStatus = $"Stop {container.Id}: {LiveContainerStates[container.Id]}";
+        StatusMessage = ContainerActionStatus;
     }
 
     [RelayCommand] private async Task RemoveLiveContainerAsync(LiveContainer? container)
     {
         if (container is null) return;
         LiveContainerStates[container.Id] = "removing";
-        var response = await LiveContainerService.RemoveAsync(container.Id);
-        if (response.Success)
+        var engine = await ContainerRuntimeAsync();
+        if (engine is not null && await _devContainers.RemoveContainerAsync(engine, container.Id))
         {
             // The entry and its state are removed only on success; on failure they stay, marked
             // "failed".
             LiveContainers.Remove(container);
             LiveContainerStates.Remove(container.Id);
-            LiveContainerStatusTitle = $"Removed {container.Id}.";
+            ContainerActionStatus = $"Removed {container.Id}.";
         }
         else
         {
             LiveContainerStates[container.Id] = "failed";
-            LiveContainerStatusTitle = response.Message ?? $"Remove {container.Id} failed.";
+            ContainerActionStatus = $"Remove {container.Id} failed.";
         }
-        StatusMessage = LiveContainerStatusTitle;
+        StatusMessage = ContainerActionStatus;
     }
 
     [RelayCommand] private async Task CreateContainerAsync()
     {
-        var image = RunContainerImage.Trim();
+        var image = NewContainerImage.Trim();
         if (string.IsNullOrWhiteSpace(image))
         {
-            LiveContainerStatusTitle = "Container image is required.";
-            StatusMessage = LiveContainerStatusTitle;
+            ContainerActionStatus = "Container image is required.";
+            StatusMessage = ContainerActionStatus;
             return;
         }
 
-        var projectPath = SolutionManager.Solution?.ProjectPath ?? WorkspacePath ?? Directory.GetCurrentDirectory();
-        var workspaceMount = RunContainerWorkspaceMount.Trim();
+        var workspaceMount = (DevContainer?.WorkspaceFolder ?? string.Empty).Trim();
         // A blank mount falls back to "/workspace", which is also passed to the container as
         // WORKSPACE_MOUNT.
         if (string.IsNullOrWhiteSpace(workspaceMount))
             workspaceMount = "/workspace";
 
-        // The working directory prefers WorkspacePath, then the project path, then RunDirectory,
-        // then the current directory. This order differs from projectPath above, so the two can
-        // point to different folders.
-        var workingDirectory = WorkspacePath
-            ?? SolutionManager.Solution?.ProjectPath
-            ?? RunDirectory
+        // The working directory is the workspace root, else the current directory.
+        var workingDirectory = Workspace?.RootPath
             ?? Directory.GetCurrentDirectory();
 
-        var request = new ContainerRunRequest
+        var environment = new Dictionary<string, string>
         {
-            WorkspacePath = projectPath,
-            ProjectPath = projectPath,
-            ContainerImage = image,
-            Target = workspaceMount,
-            Verification = new VerificationProfile
-            {
-                SandboxMode = "isolated",
-                EnvironmentVariables = new Dictionary<string, string>
-                {
-                    ["HOST_WORKSPACE"] = Path.GetFullPath(workingDirectory),
-                    ["WORKSPACE_MOUNT"] = workspaceMount
-                }
-            }
+            ["HOST_WORKSPACE"] = Path.GetFullPath(workingDirectory),
+            ["WORKSPACE_MOUNT"] = workspaceMount
         };
 
-        var response = await LiveContainerService.CreateAndStartAsync(request);
-        DetectedContainerEngine = response.Engine ?? DetectedContainerEngine;
-        DetectedDevContainer = response.DevContainer ?? DetectedDevContainer;
-        LiveContainerStatusTitle = response.Message ?? (response.Success
-            ? $"Container {response.ContainerId} created."
+        // The container is created, then started.
+        var engine = await ContainerRuntimeAsync();
+        string? containerId = null, message = engine is null ? "No container engine is running." : null;
+        var success = false;
+        try
+        {
+            containerId = engine is null ? null : await _devContainers.CreateContainerAsync(engine, image, NewContainerName.Trim(), [], environment, NewContainerCommand);
+            success = containerId is not null && await _devContainers.StartContainerAsync(engine!, containerId);
+        }
+        catch (InvalidOperationException ex)
+        {
+            message = ex.Message;
+        }
+        ContainerActionStatus = message ?? (success
+            ? $"Container {containerId} created."
             : "Container creation failed.");
-        StatusMessage = LiveContainerStatusTitle;
+        StatusMessage = ContainerActionStatus;
 
         // The list is refreshed even after a reported failure if an id came back, because a
         // container may exist anyway.
-        if (response.Success || !string.IsNullOrWhiteSpace(response.ContainerId))
+        if (success || !string.IsNullOrWhiteSpace(containerId))
             await RefreshContainersCommand.ExecuteAsync(null);
     }
 
@@ -820,36 +754,20 @@ public partial class WorkspaceViewModel : ViewModelBase
     {
         if (container is null) return;
         LiveContainerStates[container.Id] = "loading-logs";
-        var response = await LiveContainerService.GetLogsAsync(new ContainerLogsRequest
-        {
-            ContainerId = container.Id,
-            Tail = 200,
-            Timestamps = true
-        });
-        // A response with no error joins the log lines as "[stream] content", one per line.
-        LiveContainerStates[container.Id] = response.Success ? (response.State ?? "idle") : "logs-failed";
-        LiveContainerDetail = response.Error ?? string.Join(Environment.NewLine,
-            response.Logs.Select(item => $"[{item.Stream}] {item.Content}"));
-        LiveContainerStatusTitle = $"Logs for {container.Id}";
-        StatusMessage = LiveContainerStatusTitle;
+        var engine = await ContainerRuntimeAsync();
+        var logs = engine is null ? null : await _devContainers.GetContainerLogsAsync(engine, container.Id, 200);
+        // Without an engine the state records the failure.
+        LiveContainerStates[container.Id] = logs is not null ? "idle" : "logs-failed";
+        ContainerDetailText = logs ?? "No container engine is running.";
+        ContainerActionStatus = $"Logs for {container.Id}";
+        StatusMessage = ContainerActionStatus;
 
-        if (IDEExecutionContext.IsDevcontainersConfigured)
+        if (engine is not null && DevContainer is { IsRunning: true })
         {
-            // When the server has no entries or the request fails, the live log view mirrors the
-            // detail text gathered above.
-            var fetchedLogs = await TryGetJsonAsync<VmLogsRequest>(http,
-                $"http://127.0.0.1:{IDEExecutionContext.DevcontainersPort}/v1/instances/{container.Id}/logs?tail=200");
-            if (fetchedLogs?.Entries is { Count: > 0 } vmLogsFromServer)
-            {
-                var sb = new System.Text.StringBuilder();
-                foreach (var entry in vmLogsFromServer)
-                    sb.AppendLine($"[{entry.Timestamp:HH:mm:ss}][{entry.Stream}] {entry.Content}");
-                VmLiveLogsDetail = sb.ToString();
-            }
-            else
-            {
-                VmLiveLogsDetail = LiveContainerDetail;
-            }
+            // When the dev container's log is empty, the dev container log mirrors the detail
+            // text gathered above.
+            var fetchedLogs = await _devContainers.GetContainerLogsAsync(engine, DevContainer.ContainerId, 200);
+            DevContainerLogText = string.IsNullOrWhiteSpace(fetchedLogs) ? ContainerDetailText : fetchedLogs;
         }
     }
 
@@ -857,56 +775,15 @@ public partial class WorkspaceViewModel : ViewModelBase
     {
         if (container is null) return;
         LiveContainerStates[container.Id] = "shelled";
-        var response = await LiveContainerService.ExecShellAsync(new ContainerShellRequest
-        {
-            ContainerId = container.Id,
-            WorkingDirectory = WorkspacePath,
-            TimeoutMs = 120_000
-        });
-        // On success, the state records the exit code, for example "shell:0".
-        LiveContainerStates[container.Id] = response.Success ? ($"shell:{response.ExitCode}") : "shell-failed";
-        LiveContainerDetail = response.Error ?? response.CombinedOutput;
-        LiveContainerStatusTitle = $"Shell: {container.Id}";
-        StatusMessage = LiveContainerStatusTitle;
+        ContainerActionStatus = $"Shell: {container.Id}";
+        StatusMessage = ContainerActionStatus;
 
-        // The extra exec and log fetch run only when devcontainers is configured and a command has
-        // been entered.
-        if (IDEExecutionContext.IsDevcontainersConfigured && !string.IsNullOrWhiteSpace(LiveContainerShellCommand))
+        // The exec runs only when a command has been entered; on success the state records it.
+        var engine = await ContainerRuntimeAsync();
+        if (engine is not null && !string.IsNullOrWhiteSpace(ContainerShellCommand))
         {
-            var execParams = new Dictionary<string, object?>
-            {
-                ["command"] = QuoteShellCommand(LiveContainerShellCommand),
-                ["workingDir"] = WorkspacePath ?? IDEExecutionContext.WorkspacePath
-            };
-            var execResp = await http.PostAsJsonAsync(
-                $"http://127.0.0.1:{IDEExecutionContext.DevcontainersPort}/v1/instances/{container.Id}/exec", execParams);
-            if (execResp.IsSuccessStatusCode)
-            {
-                var execJson = await execResp.Content.ReadAsStringAsync();
-                var execResult = System.Text.Json.JsonSerializer.Deserialize<VmExecResponse>(execJson,
-                    new System.Text.Json.JsonSerializerOptions { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase });
-                if (execResult?.Output is not null)
-                {
-                    VmLiveLogsDetail = execResult.Output;
-                    LiveContainerStates[container.Id] = execResult.Success ? ($"shell:{execResult.ExitCode}") : "shell-failed";
-                }
-            }
-
-            var logsResp = await http.GetAsync(
-                $"http://127.0.0.1:{IDEExecutionContext.DevcontainersPort}/v1/instances/{container.Id}/logs?tail=200");
-            if (logsResp.IsSuccessStatusCode)
-            {
-                var logsJson = await logsResp.Content.ReadAsStringAsync();
-                var vmLogs = System.Text.Json.JsonSerializer.Deserialize<VmLogsRequest>(logsJson,
-                    new System.Text.Json.JsonSerializerOptions { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase });
-                if (vmLogs?.Entries is { Count: > 0 } entries)
-                {
-                    var sb = new System.Text.StringBuilder();
-                    foreach (var entry in entries)
-                        sb.AppendLine($"[{entry.Timestamp:HH:mm:ss}][{entry.Stream}] {entry.Content}");
-                    VmLiveLogsDetail = sb.ToString();
-                }
-            }
+            ContainerDetailText = await _devContainers.ExecInContainerAsync(engine, container.Id, ContainerShellCommand);
+            LiveContainerStates[container.Id] = "shell";
         }
     }
 
@@ -927,89 +804,71 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     [RelayCommand] private async Task RunContainerShellCommandAsync()
     {
-        if (string.IsNullOrWhiteSpace(LiveContainerShellCommand))
+        if (string.IsNullOrWhiteSpace(ContainerShellCommand))
         {
             StatusMessage = "Enter a shell command before running it in a container.";
             return;
         }
 
-        if (!IDEExecutionContext.IsDevcontainersConfigured)
+        var engine = await ContainerRuntimeAsync();
+        if (engine is null || DevContainer is not { IsRunning: true })
         {
-            LiveContainerDetail = "No VM instance selected. Use dc start first.";
-            StatusMessage = LiveContainerDetail;
+            ContainerDetailText = "No dev container is running. Start the dev container first.";
+            StatusMessage = ContainerDetailText;
             return;
         }
 
-        var execParams = new Dictionary<string, object?>
-        {
-            ["command"] = QuoteShellCommand(LiveContainerShellCommand),
-            ["workingDir"] = WorkspacePath ?? IDEExecutionContext.WorkspacePath
-        };
-        // The command is sent to GuestBoxId, not to a selected container.
-        var response = await http.PostAsJsonAsync(
-            $"http://127.0.0.1:{IDEExecutionContext.DevcontainersPort}/v1/instances/{IDEExecutionContext.GuestBoxId}/exec", execParams);
+        // The command runs in the dev container's workspace folder, not in a selected container.
+        var output = await _devContainers.ExecAsync(DevContainer, engine, ContainerShellCommand);
 
-        if (!response.IsSuccessStatusCode)
-        {
-            var errorText = await response.Content.ReadAsStringAsync();
-            LiveContainerDetail = $"Container exec failed: {errorText}";
-            StatusMessage = LiveContainerDetail;
-            return;
-        }
-
-        var responseJson = await response.Content.ReadAsStringAsync();
-        var execResult = System.Text.Json.JsonSerializer.Deserialize<VmExecResponse>(responseJson,
-            new System.Text.Json.JsonSerializerOptions { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase });
-
-        LiveContainerDetail = execResult?.Output is not null ? execResult.Output : "(no output)";
-        // When nothing was parsed, the exit code shown is -1.
-        StatusMessage = $"Shell exec exit {execResult?.ExitCode ?? -1}: {execResult?.Output}";
+        ContainerDetailText = output.Length > 0 ? output : "(no output)";
+        StatusMessage = $"Shell exec: {output}";
     }
 
     [RelayCommand] private void CloseContainerDetail()
     {
-        LiveContainerDetail = null;
-        if (SelectedLiveContainer is not null)
-            LiveContainerStates[SelectedLiveContainer.Id] = "idle";
+        ContainerDetailText = string.Empty;
+        if (SelectedContainer is not null)
+            LiveContainerStates[SelectedContainer.Id] = "idle";
         StatusMessage = "Container detail closed.";
     }
 
     [RelayCommand] private void LoadWidgetPackages()
     {
-        var client = WidgetSdkClient;
-        var allWidgets = client.ListAll();
-        InstalledWidgetPackages.Clear();
+        var allWidgets = _widgetSdk.Packages;
+        WidgetPackages.Clear();
         foreach (var d in allWidgets)
         {
-            var bundleDir = client.GetWidgetBundleDirectory(d.Id);
-            InstalledWidgetPackages.Add(new WidgetPackage
+            var bundleDir = d.BundleDirectory;
+            WidgetPackages.Add(new WidgetPackage
             {
                 Id = d.Id,
-                WidgetKind = d.Kind,
+                Type = d.Type,
+                WidgetKind = d.WidgetKind,
                 DisplayName = d.DisplayName,
                 Description = d.Description,
                 Version = d.Version,
                 IsInstalled = true,
-                BundlePath = client.GetWidgetBundlePath(d.Id),
+                BundlePath = d.BundlePath,
                 BundleDirectory = bundleDir
             });
         }
-        if (WidgetRegistryClient.IsAvailable)
+        if (Directory.Exists(WidgetRegistryDirectory))
         {
-            var registryWidgets = WidgetRegistryClient.ListPackages();
+            var registryWidgets = Directory.EnumerateFiles(WidgetRegistryDirectory, "*.axwidget").Select(_widgetSdk.LoadPackage);
             AvailableWidgetRegistryPackages.Clear();
             foreach (var d in registryWidgets)
             {
-                var bundleDir = WidgetRegistryClient.GetWidgetBundleDirectory(d.Id);
+                var bundleDir = d.BundleDirectory;
                 AvailableWidgetRegistryPackages.Add(new WidgetPackage
                 {
                     Id = d.Id,
-                    WidgetKind = d.Kind,
+                    WidgetKind = d.WidgetKind,
                     DisplayName = d.DisplayName,
                     Description = d.Description,
                     Version = d.Version,
-                    IsInstalled = true,
-                    BundlePath = WidgetRegistryClient.GetWidgetBundlePath(d.Id),
+                    IsInstalled = false,
+                    BundlePath = d.BundlePath,
                     BundleDirectory = bundleDir
                 });
             }
@@ -1020,44 +879,47 @@ public partial class WorkspaceViewModel : ViewModelBase
     {
         if (item is null) return;
         item.IsInstalling = true;
-        var bundleDir = WidgetRegistryClient.GetWidgetBundleDirectory(item.Id);
-        if (string.IsNullOrWhiteSpace(bundleDir))
+        var bundleDir = item.BundlePath;
+        if (!File.Exists(bundleDir))
         {
             item.IsInstalled = false;
             item.IsInstalling = false;
             StatusMessage = $"{item.DisplayName} bundle not found.";
             return;
         }
-        // Goes up two folders from the bundle directory and then into "widgets": "/r/pkgs/foo"
-        // gives "/r/widgets".
-        var target = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(bundleDir)!)!, "widgets");
-        var copiedDir = WidgetRegistryClient.CopyWidgetBundlesTo(target);
-        // The item is marked installed regardless of what CopyWidgetBundlesTo returned.
-        item.IsInstalled = true;
+        // The widget SDK unpacks the package into its widgets folder and registers its widget.
+        var package = _widgetSdk.LoadPackage(bundleDir);
+        var result = _widgetSdk.Install(package);
+        var copiedDir = package.BundleDirectory;
+        // The item is marked installed only when the package validated and installed.
+        item.IsInstalled = result.IsValid;
         item.IsInstalling = false;
-        StatusMessage = $"{item.DisplayName} installed at {copiedDir}.";
+        StatusMessage = result.IsValid
+            ? $"{item.DisplayName} installed at {copiedDir}."
+            : $"{item.DisplayName} was not installed: {string.Join("; ", result.Errors)}";
     }
 
     [RelayCommand] private void UninstallWidgetPackage(WidgetPackage? item)
     {
         if (item is null) return;
         item.IsInstalled = false;
-        // Only the list entry and its flag change; no files are touched here.
-        InstalledWidgetPackages.Remove(item);
+        // The widget SDK removes the widget from the catalog and deletes its unpacked files.
+        _widgetSdk.Uninstall(item);
+        WidgetPackages.Remove(item);
         StatusMessage = $"{item.DisplayName} uninstalled.";
     }
 
     [RelayCommand] private void ToggleWidgetSdkPanel()
     {
-        WidgetSdkVisible = !WidgetSdkVisible;
+        IsWidgetSdkPanelOpen = !IsWidgetSdkPanelOpen;
         // The list is reloaded each time the panel opens, so it reflects the current state.
-        if (WidgetSdkVisible)
+        if (IsWidgetSdkPanelOpen)
             LoadWidgetPackages();
     }
 
     [RelayCommand] private async Task RequestRenameAsync()
     {
-        var filePath = SelectedTreeEntry?.FilePath ?? SelectedFile?.FilePath;
+        var filePath = SelectedProjectItems.FirstOrDefault()?.FullPath ?? SelectedTab?.FilePath;
         if (filePath is null) return;
         var name = await DialogService.Instance.RequestInputAsync("Rename", "New name:", Path.GetFileName(filePath));
         // A null name means the dialog was cancelled. An unchanged name is ignored as well.

@@ -174,33 +174,9 @@ public partial class WorkspaceViewModel
         }
         var seconds = Math.Clamp(ContainerRefreshSeconds, ContainerRefreshSecondsMin, ContainerRefreshSecondsMax);
         _containerRefreshTimer = new Avalonia.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
-        _containerRefreshTimer.Tick += async (_, _) => await RefreshLiveContainersAsync();
+        _containerRefreshTimer.Tick += async (_, _) => await RefreshContainersCommand.ExecuteAsync(null);
         _containerRefreshTimer.Start();
-        _ = RefreshLiveContainersAsync();
-    }
-
-    private async Task RefreshLiveContainersAsync()
-    {
-        if (IsLoadingContainers)
-        {
-            return;
-        }
-        IsLoadingContainers = true;
-        try
-        {
-            if (ContainerRuntimes.Count == 0)
-            {
-                ContainerRuntimes = new ObservableCollection<ContainerRuntime>(await _devContainers.DetectRuntimesAsync());
-            }
-            if (ContainerRuntimes.FirstOrDefault() is { } runtime)
-            {
-                LiveContainers = new ObservableCollection<LiveContainer>(await _devContainers.ListContainersAsync(runtime));
-            }
-        }
-        finally
-        {
-            IsLoadingContainers = false;
-        }
+        _ = RefreshContainersCommand.ExecuteAsync(null);
     }
 
     private Task PersistContainerRefreshSettingAsync()

@@ -32,7 +32,8 @@ public partial class WorkspaceViewModel
 
     /// <summary>
     /// The running server for the selected tab's file with the tab's text sent to it; null when
-    /// no tab is open or no installed server handles the file.
+    /// no tab is open or no installed server handles the file. The problems become the ones the
+    /// server last published for the file.
     /// </summary>
     private async Task<(ILspClient Client, EditorTab Tab)?> PrepareLspAsync()
     {
@@ -55,23 +56,11 @@ public partial class WorkspaceViewModel
         {
             await client.ChangeDocumentAsync(tab.FilePath, text);
         }
+        Problems = new ObservableCollection<LspDiagnostic>(await client.GetDiagnosticsAsync(tab.FilePath));
         return (client, tab);
     }
 
     private readonly HashSet<string> _lspOpenedDocuments = new(StringComparer.Ordinal);
-
-    /// <summary>The identifier characters that end at the caret, e.g. "Ad" in "x.Ad|".</summary>
-    private static string WordBeforeCaret(EditorTab tab)
-    {
-        var line = LineAt(tab.Content ?? string.Empty, tab.CaretLine);
-        var end = Math.Clamp(tab.CaretColumn - 1, 0, line.Length);
-        var start = end;
-        while (start > 0 && (char.IsLetterOrDigit(line[start - 1]) || line[start - 1] == '_'))
-        {
-            start--;
-        }
-        return line[start..end];
-    }
 
     /// <summary>The whole identifier under the caret, or empty.</summary>
     private static string WordAtCaret(EditorTab tab)
@@ -95,118 +84,6 @@ public partial class WorkspaceViewModel
         var lines = text.Split('\n');
         return line >= 1 && line <= lines.Length ? lines[line - 1].TrimEnd('\r') : string.Empty;
     }
-
-    [RelayCommand]
-    private async Task RequestCompletionsAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            CompletionStatusText = "No language server for this file.";
-            return;
-        }
-        var items = await client.GetCompletionsAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1);
-        var filtered = _completionFilter.Filter(items, WordBeforeCaret(tab));
-        CompletionItems = new ObservableCollection<LspCompletionItem>(filtered);
-        SelectedCompletion = CompletionItems.FirstOrDefault();
-        IsCompletionPopupOpen = CompletionItems.Count > 0;
-        CompletionStatusText = CompletionItems.Count == 0 ? "No completions." : $"{CompletionItems.Count} completions";
-    }
-
-    /// <summary>
-    /// Replaces the word typed before the caret with the item's label (null takes the selected
-    /// item) and closes the popup.
-    /// </summary>
-    public void AcceptCompletion(LspCompletionItem? item)
-    {
-        item ??= SelectedCompletion;
-        if (item is null || SelectedTab is not { } tab)
-        {
-            return;
-        }
-        var text = tab.Content ?? string.Empty;
-        var prefix = WordBeforeCaret(tab);
-        var caret = _textEditApplier.ToOffset(text, tab.CaretLine - 1, tab.CaretColumn - 1);
-        tab.Content = text[..(caret - prefix.Length)] + item.Label + text[caret..];
-        tab.CaretColumn += item.Label.Length - prefix.Length;
-        tab.IsDirty = true;
-        CloseCompletionPopup();
-        CompletionStatusText = "Completion accepted.";
-    }
-
-    public void CloseCompletionPopup()
-    {
-        IsCompletionPopupOpen = false;
-        CompletionItems.Clear();
-        SelectedCompletion = null;
-    }
-
-    /// <summary>Moves the selection down, wrapping from the last item to the first.</summary>
-    public void CompletionSelectNext() => StepCompletion(1);
-
-    /// <summary>Moves the selection up, wrapping from the first item to the last.</summary>
-    public void CompletionSelectPrevious() => StepCompletion(-1);
-
-    private void StepCompletion(int step)
-    {
-        if (CompletionItems.Count == 0)
-        {
-            return;
-        }
-        var index = SelectedCompletion is null ? -1 : CompletionItems.IndexOf(SelectedCompletion);
-        SelectedCompletion = CompletionItems[(index + step + CompletionItems.Count) % CompletionItems.Count];
-    }
-
-    /// <summary>Selects the file's tab (opening it if need be) and puts the caret on the location.</summary>
-    private async Task RevealLocationAsync(LspLocation location)
-    {
-        if (string.IsNullOrEmpty(location.FilePath))
-        {
-            return;
-        }
-        var tab = OpenTabs.FirstOrDefault(t => string.Equals(t.FilePath, location.FilePath, StringComparison.Ordinal));
-        if (tab is null)
-        {
-            tab = new EditorTab
-            {
-                WorkspaceId = Workspace?.Id ?? string.Empty,
-                FilePath = location.FilePath,
-                Content = await File.ReadAllTextAsync(location.FilePath),
-                TabOrder = OpenTabs.Count,
-            };
-            OpenTabs.Add(tab);
-        }
-        tab.CaretLine = location.Line;
-        tab.CaretColumn = location.Column;
-        SelectedTab = tab;
-    }
-
-    [RelayCommand]
-    private async Task GoToDefinitionAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            return;
-        }
-        var location = await client.GetDefinitionAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1);
-        await RevealLocationAsync(location);
-    }
-
-    [RelayCommand]
-    private async Task FindReferencesAsync()
-    {
-        if (await PrepareLspAsync() is not var (client, tab))
-        {
-            ReferencesStatusText = "No language server for this file.";
-            return;
-        }
-        References = new ObservableCollection<LspLocation>(
-            await client.GetReferencesAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1));
-        ReferencesStatusText = References.Count == 0 ? "No references found." : $"{References.Count} references";
-        IsReferencesPanelOpen = true;
-    }
-
-    [RelayCommand]
-    private Task GoToReferenceAsync(LspLocation? location) => location is null ? Task.CompletedTask : RevealLocationAsync(location);
 
     /// <summary>The hover text of the symbol at the caret; null when there is no server.</summary>
     public async Task<LspHover?> GetHoverAtCaretAsync()

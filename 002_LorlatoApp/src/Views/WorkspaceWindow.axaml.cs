@@ -481,22 +481,22 @@ public partial class WorkspaceWindow : Window
         {
             case Key.Escape:
                 e.Handled = true;
-                vm.CloseCompletionPopup();
+                vm.CloseCompletionPopupCommand.Execute(null);
                 break;
             case Key.Down:
                 e.Handled = true;
-                vm.CompletionSelectNext();
+                vm.CompletionSelectNextCommand.Execute(null);
                 break;
             case Key.Up:
                 e.Handled = true;
-                vm.CompletionSelectPrevious();
+                vm.CompletionSelectPreviousCommand.Execute(null);
                 break;
             case Key.Enter:
             case Key.Tab:
                 e.Handled = true;
-                // Null accepts the currently selected completion. The double-tap path instead
-                // passes the tapped item.
-                vm.AcceptCompletion(null);
+                // The selected completion is accepted. The double-tap path instead passes the
+                // tapped item.
+                vm.AcceptCompletionCommand.Execute(vm.SelectedCompletion);
                 break;
         }
     }
@@ -735,7 +735,7 @@ public partial class WorkspaceWindow : Window
 
         if (sender is ListBox list && list.SelectedItem is LspCompletionItem item)
         {
-            vm.AcceptCompletion(item);
+            vm.AcceptCompletionCommand.Execute(item);
         }
     }
 

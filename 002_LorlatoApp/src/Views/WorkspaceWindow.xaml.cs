@@ -52,6 +52,10 @@ public partial class WorkspaceWindow : Window
             {
                 Dispatcher.UIThread.Post(Window.RefreshDesignCanvas);
             }
+            if (args.PropertyName == nameof(WorkspaceViewModel.Problems))
+            {
+                OnDiagnosticsChanged();
+            }
         }
 
         internal void ApplyRightSidebarVisibility() { Window.SetRightSidebarVisible(ViewModel.IsRightSidebarVisible); }

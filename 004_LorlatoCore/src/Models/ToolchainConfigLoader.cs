@@ -12,6 +12,20 @@ public static class ToolchainConfigLoader
 
     public const string UserFileName = "toolchains.json";
 
+    /// <summary>A starting point for a project's file: a compiler, a language server and the run settings.</summary>
+    public const string ExampleJson = """
+        {
+          "version": 1,
+          "toolchains": {
+            "c": { "command": "gcc", "arguments": ["-g", "-O0"] }
+          },
+          "lsp": {
+            "python": { "command": "pyright-langserver", "arguments": ["--stdio"], "extensions": [".py"] }
+          },
+          "run": { "program": "build/app", "args": [], "cwd": "." }
+        }
+        """;
+
     public static string UserConfigPath() =>
         Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), UserFolderName, UserFileName);
 

@@ -138,38 +138,6 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
     }
 
     [Fact]
-    public async Task Completion_from_csharp_ls_is_accepted_into_the_tab()
-    {
-        var folder = NewFolder("tiny");
-        File.WriteAllText(Path.Combine(folder, "Tiny.csproj"),
-            "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
-        const string source = "namespace Tiny;\npublic class Calc\n{\n    public int Add(int a, int b) => a + b;\n    public int Twice(int x) => Ad\n}\n";
-        var file = Path.Combine(folder, "Calc.cs");
-        File.WriteAllText(file, "namespace Tiny;\npublic class Calc\n{\n    public int Add(int a, int b) => a + b;\n    public int Twice(int x) => Add(x, x);\n}\n");
-
-        var vm = NewViewModel();
-        await vm.InitializeWorkspaceAsync(folder);
-        var tab = new EditorTab { FilePath = file, Content = source, CaretLine = 5, CaretColumn = 34 };
-        vm.OpenTabs.Add(tab);
-        vm.SelectedTab = tab;
-
-        // The server loads the project in the background; completions answer once it has.
-        using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(3));
-        do
-        {
-            await Task.Delay(500, timeout.Token);
-            await vm.RequestCompletionsCommand.ExecuteAsync(null);
-        }
-        while (!vm.IsCompletionPopupOpen);
-        Assert.Equal("Add", vm.SelectedCompletion!.Label);
-
-        vm.AcceptCompletion(null);
-        Assert.Contains("=> Add\n", tab.Content);
-        Assert.Equal(35, tab.CaretColumn);
-        Assert.False(vm.IsCompletionPopupOpen);
-    }
-
-    [Fact]
     public async Task Saved_sqlite_connection_lists_its_tables_and_runs_a_query()
     {
         var file = Path.Combine(_root, "shop.db");

@@ -7,6 +7,8 @@ using Xunit;
 namespace Lorlato.Tests.Infrastructure.Containers;
 
 /// <summary>Through the docker stand-in (stubs/docker), put first on PATH with its own record folder.</summary>
+/// <remarks>In the App tests' collection: both point the stand-in's record folder elsewhere for a while.</remarks>
+[Collection(nameof(Lorlato.Tests.App.ProgramStartTests))]
 public class ContainerTests : IDisposable
 {
     private static readonly string StandIn = Path.Combine(RepoRoot(), "stubs", "docker");

@@ -1,0 +1,43 @@
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Input;
+using Avalonia.Layout;
+
+namespace Lorlato.App.Services;
+
+/// <summary>Small modal prompts the view models ask for, shown over the program's main window.</summary>
+public sealed class DialogService
+{
+    public static DialogService Instance { get; } = new();
+
+    /// <summary>Asks for one line of text; null when the prompt is cancelled or no window can own it.</summary>
+    public async Task<string?> RequestInputAsync(string title, string prompt, string defaultValue)
+    {
+        if ((Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow is not { } owner)
+        {
+            return null;
+        }
+
+        string? result = null;
+        var dialog = new Window { Title = title, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+        var input = new TextBox { Text = defaultValue, MinWidth = 320 };
+        var ok = new Button { Content = "OK", IsDefault = true };
+        var cancel = new Button { Content = "Cancel", IsCancel = true };
+        ok.Click += (_, _) => { result = input.Text; dialog.Close(); };
+        cancel.Click += (_, _) => dialog.Close();
+        dialog.Content = new StackPanel
+        {
+            Margin = new Avalonia.Thickness(16),
+            Spacing = 12,
+            Children =
+            {
+                new TextBlock { Text = prompt },
+                input,
+                new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { ok, cancel } },
+            },
+        };
+        dialog.Opened += (_, _) => input.Focus(NavigationMethod.Tab);
+        await dialog.ShowDialog(owner);
+        return result;
+    }
+}

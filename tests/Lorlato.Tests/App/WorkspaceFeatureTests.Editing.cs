@@ -32,6 +32,9 @@ public sealed partial class WorkspaceFeatureTests
         var vm = NewViewModel();
         await vm.InitializeWorkspaceAsync(folder);
         vm.OpenFileCommand.Execute(file);
+        // Selecting the tab loads its outline and folds in the background; the tests start once
+        // that is done, so no two loads fill the same list at once.
+        await UntilAsync(() => Task.FromResult(vm.DocumentSymbols.Count == 2 && vm.FoldingStatusText.Length > 0));
         return (vm, file);
     }
 

@@ -47,7 +47,7 @@ public partial class AgentModelAssignment : ObservableObject
     public bool NeedsMediaInput { get; set; }
     public MediaInputKind MediaKinds { get; set; } = MediaInputKind.Any;
     public bool NeedsPrivateModel { get; set; }
-    public string ReasoningSummary { get; set; } = "Inherit";
+    [ObservableProperty] private string _reasoningSummary = "Inherit";
 
     public string WantsMedia => NeedsMediaInput ? MediaCapability.Label(MediaKinds) : string.Empty;
 
@@ -92,4 +92,72 @@ public sealed class AppearanceSettings
 public static class AppVersion
 {
     public static string Number => typeof(AppVersion).Assembly.GetName().Version?.ToString(3) ?? "0.0.0";
+}
+
+/// <summary>One row of the spend breakdown: a provider's or model's calls, tokens, cost and credits.</summary>
+public sealed class SpendSummaryRow
+{
+    public string Name { get; init; } = string.Empty;
+    public int Calls { get; init; }
+    public int InputTokens { get; init; }
+    public int OutputTokens { get; init; }
+    public decimal CostUsd { get; init; }
+    public decimal CreditsUsd { get; init; }
+}
+
+/// <summary>Credit the user bought from a provider, counted against that provider's spend.</summary>
+public sealed class ProviderCredit
+{
+    public string Provider { get; init; } = string.Empty;
+    public decimal AmountUsd { get; init; }
+    public DateTime Timestamp { get; init; } = DateTime.UtcNow;
+}
+
+/// <summary>A TODO, FIXME, HACK or NOTE marker found in a source file.</summary>
+public sealed class TodoItem
+{
+    public string Tag { get; init; } = string.Empty;
+}
+
+/// <summary>A file a queued message carries, attached to the AI context when the message is sent.</summary>
+public sealed record AttachmentDraft(string FilePath)
+{
+    public static AttachmentDraft FromQueueAttachment(string filePath) => new(filePath);
+}
+
+/// <summary>The auto-continue limits as the settings view saves them.</summary>
+public sealed record AutoContinueConfig(int MaxTurns, int StuckThreshold);
+
+/// <summary>Whose fallback chain a config is.</summary>
+public enum FallbackScope
+{
+    User
+}
+
+/// <summary>One tier of a saved fallback chain, in chain order.</summary>
+public sealed record FallbackTierConfigEntry(
+    int Order, string Provider, string Model, ReasoningSetting? Reasoning, bool Enabled, int MaxAttempts,
+    string BaseUrl, string ApiKey, int TimeoutSeconds);
+
+/// <summary>A fallback chain as the fallback view saves it; PipelineName names a custom pipeline's chain.</summary>
+public sealed record FallbackScopeConfig(
+    FallbackScope Scope, bool Enabled, int MaxTotalSteps, FallbackTerminalStrategy TerminalStrategy,
+    IReadOnlyList<FallbackTierConfigEntry> Tiers, string? PipelineName = null);
+
+/// <summary>One step of a custom fallback pipeline: the model that leads it, its turn budget and attempts.</summary>
+public sealed class FallbackPipelineItem
+{
+    public int Order { get; set; }
+    public bool Enabled { get; set; }
+    public ModelTemplate LeaderTemplate { get; set; } = new();
+    public int TurnBudgetPerTurn { get; set; }
+    public int MaxAttempts { get; set; }
+}
+
+/// <summary>A provider's model with the reasoning effort it runs at.</summary>
+public sealed class ModelTemplate
+{
+    public string ProviderId { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string ReasoningEffort { get; set; } = string.Empty;
 }

@@ -113,15 +113,15 @@ public static class WorkspaceHelpers
     public static string MapRoleToAssignmentName(AgentRole role) => role switch
     {
         AgentRole.Architect => "Architect",
-        AgentRole.Planner => "Planner",
+        AgentRole.ContextPlanner => "Planner",
         AgentRole.Coder => "Coder",
-        AgentRole.Analyzer => "Analyzer",
+        AgentRole.StaticAnalyzer => "Analyzer",
         AgentRole.Tester => "Tester",
-        AgentRole.Security => "Security",
+        AgentRole.SecurityAuditor => "Security",
         AgentRole.DocSynthesizer => "Docs",
         AgentRole.Benchmarker => "Benchmark",
         AgentRole.Debugger => "Debugger",
-        AgentRole.Stager => "Stager",
+        AgentRole.GitStager => "Stager",
         _ => "Analyzer"
     };
 
@@ -265,15 +265,15 @@ public static class WorkspaceHelpers
         var rolePrompt = task.AssignedRole switch
         {
             AgentRole.Architect => "You are the Architect sub-agent. Produce a concise architecture plan: components, interfaces, and project topology. Bullet points only.",
-            AgentRole.Planner => "You are the Planner sub-agent. Break the goal into minimal ordered steps and note the files each step will touch.",
+            AgentRole.ContextPlanner => "You are the Planner sub-agent. Break the goal into minimal ordered steps and note the files each step will touch.",
             AgentRole.Coder => "You are the Coder sub-agent. Produce complete unified diffs (with --- a/file, +++ b/file and @@ hunks) for every change you propose. No prose beyond short explanations.",
-            AgentRole.Analyzer => "You are the Static Analyzer sub-agent. List issues with file and line references and a severity for each.",
+            AgentRole.StaticAnalyzer => "You are the Static Analyzer sub-agent. List issues with file and line references and a severity for each.",
             AgentRole.Tester => "You are the Tester sub-agent. Produce xUnit test code covering the goal and state the expected pass/fail outcomes.",
-            AgentRole.Security => "You are the Security Auditor sub-agent. Scan for OWASP issues, secret leakage, and injection risks; report file and line references.",
+            AgentRole.SecurityAuditor => "You are the Security Auditor sub-agent. Scan for OWASP issues, secret leakage, and injection risks; report file and line references.",
             AgentRole.DocSynthesizer => "You are the Docs sub-agent. Produce the README section, changelog entry, and API notes for the goal.",
             AgentRole.Benchmarker => "You are the Benchmarker sub-agent. Report expected token throughput, memory notes, and cost estimates.",
             AgentRole.Debugger => "You are the Debugger sub-agent. Parse the stack trace, localize the fault to a file and line, and propose a surgical fix as a unified diff.",
-            AgentRole.Stager => "You are the Stager sub-agent. Propose atomic commit groupings with conventional commit messages.",
+            AgentRole.GitStager => "You are the Stager sub-agent. Propose atomic commit groupings with conventional commit messages.",
             _ => "You are a software engineering sub-agent. Complete the task precisely and concisely."
         };
 
@@ -619,7 +619,7 @@ public static class WorkspaceHelpers
     {
         var opts = new AiRouterOptions
         {
-            Profile = autoRouterEnabled ? selectedProfile : AiRouterProfile.Efficiency,
+            Profile = autoRouterEnabled ? selectedProfile : AiRouterProfile.CheapestFromTheBest,
             Reasoning = reasoning,
             Tiers = tierData.Select(kv => new RouteCandidate
             {

@@ -19,16 +19,10 @@ using AvaloniaEdit.Highlighting;
 using Iciclecreek.Avalonia.Terminal;
 
 using Avalonia.Platform.Storage;
-using Lorlato.App.Models;
-using Lorlato.App.Services;
 using Lorlato.Client;
-using Lorlato.Core.Abstractions;
 using Lorlato.Core.Models;
-using Lorlato.Core.Services;
-using Lorlato.Infrastructure.Hooks;
 using Lorlato.McpServer;
 using Lorlato.Server.Contracts;
-using Lorlato.Server.Services;
 using AvaloniaEdit.TextMate;
 using TextMateSharp.Grammars;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -57,7 +51,7 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void SelectAllForContext()
     {
-        foreach (var message in Messages)
+        foreach (var message in ChatMessages)
         {
             message.IsSelectedForContext = true;
         }
@@ -68,7 +62,7 @@ public partial class WorkspaceViewModel
     // Git integration
 
     [RelayCommand]
-    private async Task RefreshGitStatusAsync()
+    public async Task RefreshGitStatusAsync()
     {
         if (_gitService is null)
         {
@@ -90,10 +84,10 @@ public partial class WorkspaceViewModel
         var directory = ResolveGitWorkingDirectory();
         // Both sides of the diff are read before any property is set, so the selected path and the
         // two contents change together and never show a half-loaded diff.
-        var originalText = await _gitService.GetFileContentAsync(directory, GitDiffRevision.HeadCommit, change.Path);
-        var modifiedText = await _gitService.GetFileContentAsync(directory, GitDiffRevision.WorkingTree, change.Path);
+        var originalText = await _gitService.GetFileContentAsync(directory, GitDiffRevision.HeadCommit, change.FilePath);
+        var modifiedText = await _gitService.GetFileContentAsync(directory, GitDiffRevision.WorkingTree, change.FilePath);
 
-        SelectedGitFilePath = change.Path;
+        SelectedGitFilePath = change.FilePath;
         OriginalGitDiffContent = originalText;
         ModifiedGitDiffContent = modifiedText;
     }
@@ -107,7 +101,7 @@ public partial class WorkspaceViewModel
         }
 
         var directory = ResolveGitWorkingDirectory();
-        await _gitService.StageFileAsync(directory, change.Path);
+        await _gitService.StageFileAsync(directory, change.FilePath);
         await RefreshGitStatusAsync();
     }
 
@@ -120,7 +114,7 @@ public partial class WorkspaceViewModel
         }
 
         var directory = ResolveGitWorkingDirectory();
-        await _gitService.UnstageFileAsync(directory, change.Path);
+        await _gitService.UnstageFileAsync(directory, change.FilePath);
         await RefreshGitStatusAsync();
     }
 
@@ -159,12 +153,12 @@ public partial class WorkspaceViewModel
         }
 
         var directory = ResolveGitWorkingDirectory();
-        await _gitService.DiscardChangesAsync(directory, change.Path);
+        await _gitService.DiscardChangesAsync(directory, change.FilePath);
         await RefreshGitStatusAsync();
 
         // The diff pane is cleared only when the discarded file is the one on show; a diff of
         // another file stays open.
-        if (string.Equals(SelectedGitFilePath, change.Path, StringComparison.Ordinal))
+        if (string.Equals(SelectedGitFilePath, change.FilePath, StringComparison.Ordinal))
         {
             SelectedGitFilePath = null;
             OriginalGitDiffContent = string.Empty;
@@ -175,18 +169,18 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task CommitChangesAsync()
     {
-        if (_gitService is null || string.IsNullOrWhiteSpace(CommitMessage))
+        if (_gitService is null || string.IsNullOrWhiteSpace(GitCommitMessage))
         {
             return;
         }
 
         var directory = ResolveGitWorkingDirectory();
-        var success = await _gitService.CommitAsync(directory, CommitMessage);
+        var success = await _gitService.CommitAsync(directory, GitCommitMessage);
         // On a failed commit the message and the diff stay in place so the user can retry without
         // retyping.
         if (success)
         {
-            CommitMessage = string.Empty;
+            GitCommitMessage = string.Empty;
             SelectedGitFilePath = null;
             OriginalGitDiffContent = string.Empty;
             ModifiedGitDiffContent = string.Empty;
@@ -260,17 +254,17 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void SetRouterProfile(int value)
     {
-        RouterProfileQuota = value;
+        RouterProfileIndex = value;
     }
 
     [RelayCommand]
     private void SetCompactorType(CompactorType value)
     {
-        CompactorType = value;
+        SelectedCompactorType = value;
     }
 
     [RelayCommand]
-    private void ApplyAutoContinuePreset(AutoContinuePreset? preset)
+    public void ApplyAutoContinuePreset(AutoContinuePreset? preset)
     {
         // An unknown or null preset id matches no case and leaves every setting and the status
         // untouched.
@@ -307,66 +301,66 @@ public partial class WorkspaceViewModel
     }
 
     [RelayCommand]
-    private void ApplyRouterPreset(RouterPreset? preset)
+    public void ApplyRouterPreset(RouterPreset? preset)
     {
         if (preset is not null)
         {
-            RouterProfileQuota = preset.ProfileQuota;
-            RouterMaxRetries = preset.MaxRetries;
+            RouterProfileIndex = preset.ProfileQuota;
+            FallbackMaxRetries = preset.MaxRetries;
             SetStatus($"Applied router preset '{preset.Label}'.");
         }
     }
 
     [RelayCommand]
-    private void ApplyFallbackPreset(FallbackPreset? preset)
+    public void ApplyFallbackPreset(FallbackPreset? preset)
     {
         // Every preset except disabled sets all tiers to enabled; disabled sets the step count to
         // zero and turns every tier off but leaves the terminal strategy as it was.
         switch (preset?.Id)
         {
             case "escalate_on_exhaust":
-                FallbackMaxTotalSteps = 8;
+                FallbackMaxRetries = 8;
                 FallbackTerminalStrategy = FallbackTerminalStrategy.Stop;
                 foreach (var tier in FallbackTiers)
                 {
-                    tier.Enabled = true;
+                    tier.IsEnabled = true;
                 }
                 SetStatus("Applied escalate-on-exhaust preset.");
                 break;
             case "rescue_on_failure":
-                FallbackMaxTotalSteps = 3;
+                FallbackMaxRetries = 3;
                 FallbackTerminalStrategy = FallbackTerminalStrategy.UserChoice;
                 foreach (var tier in FallbackTiers)
                 {
-                    tier.Enabled = true;
+                    tier.IsEnabled = true;
                 }
                 SetStatus("Applied rescue-on-failure preset.");
                 break;
             case "downgrade_as_needed":
-                FallbackMaxTotalSteps = 32;
+                FallbackMaxRetries = 32;
                 FallbackTerminalStrategy = FallbackTerminalStrategy.Stop;
                 foreach (var tier in FallbackTiers)
                 {
-                    tier.Enabled = true;
+                    tier.IsEnabled = true;
                 }
                 SetStatus("Applied downgrade-as-needed preset.");
                 break;
             case "proactive_rescue":
-                FallbackMaxTotalSteps = 2;
+                FallbackMaxRetries = 2;
                 FallbackTerminalStrategy = FallbackTerminalStrategy.UserChoice;
                 foreach (var tier in FallbackTiers)
                 {
-                    tier.Enabled = true;
+                    tier.IsEnabled = true;
                 }
                 SetStatus("Applied proactive-rescue preset.");
                 break;
             case "disabled":
                 // The terminal strategy is not touched here, so it keeps whatever the previous
                 // preset or user chose.
-                FallbackMaxTotalSteps = 0;
+                FallbackMaxRetries = 0;
                 foreach (var tier in FallbackTiers)
                 {
-                    tier.Enabled = false;
+                    tier.IsEnabled = false;
                 }
                 SetStatus("Applied disabled preset.");
                 break;
@@ -397,13 +391,13 @@ public partial class WorkspaceViewModel
         // removed it.
         lock (queueLock)
         {
-            if (!queuedMessages.Remove(message))
+            if (!QueuedMessages.Remove(message))
             {
                 return;
             }
         }
 
-        InputText = message.Content;
+        InputPrompt = message.Content;
         AddAttachments(message.Attachments.Select(AttachmentDraft.FromQueueAttachment));
     }
 
@@ -417,7 +411,7 @@ public partial class WorkspaceViewModel
 
         lock (queueLock)
         {
-            if (!queuedMessages.Remove(message))
+            if (!QueuedMessages.Remove(message))
             {
                 return;
             }
@@ -431,7 +425,7 @@ public partial class WorkspaceViewModel
     {
         lock (queueLock)
         {
-            if (queuedMessages.Count == 0)
+            if (QueuedMessages.Count == 0)
             {
                 return;
             }
@@ -439,9 +433,9 @@ public partial class WorkspaceViewModel
             // Reading and removing the last entry inside the lock keeps another thread from taking
             // the same message between the two steps; on an empty queue nothing changes and no
             // status is set.
-            var last = queuedMessages[^1];
-            queuedMessages.RemoveAt(queuedMessages.Count - 1);
-            InputText = last.Content;
+            var last = QueuedMessages[^1];
+            QueuedMessages.RemoveAt(QueuedMessages.Count - 1);
+            InputPrompt = last.Content;
             AddAttachments(last.Attachments.Select(AttachmentDraft.FromQueueAttachment));
         }
 
@@ -458,7 +452,7 @@ public partial class WorkspaceViewModel
 
         lock (queueLock)
         {
-            if (!queuedMessages.Remove(message))
+            if (!QueuedMessages.Remove(message))
             {
                 return;
             }
@@ -483,7 +477,7 @@ public partial class WorkspaceViewModel
         // fails to parse, no credit is added and the input is kept.
         if (double.TryParse(ProviderCreditInput, NumberStyles.Float, CultureInfo.InvariantCulture, out var amount))
         {
-            await SelectedProvider.AddCreditAsync(DateTimeOffset.UtcNow, amount);
+            await AddCreditAsync(SelectedProvider, DateTimeOffset.UtcNow, amount);
             ProviderCreditInput = string.Empty;
         }
     }
@@ -499,12 +493,12 @@ public partial class WorkspaceViewModel
     {
         // The in-memory lists are cleared at once, while the service reset runs without being
         // awaited, so a failure there is not reported and the status still says cleared.
-        UsageRecords.Clear();
-        ContextUsageHistory.Clear();
+        ModelActivity.Clear();
+        AutoContinueActivity.Clear();
         ProviderCosts.Clear();
-        if (_usageMetricsService is not null)
+        if (_activityLog is not null)
         {
-            _ = _usageMetricsService.ResetAsync();
+            _ = _activityLog.ResetAsync();
         }
 
         SetStatus("Usage metrics cleared.");
@@ -564,11 +558,11 @@ public partial class WorkspaceViewModel
         // keeps the orders in sequence with the list.
         FallbackTiers.Add(new FallbackTierItem
         {
-            Order = FallbackTiers.Count + 1,
-            Enabled = true,
-            Provider = SelectedProvider?.ProviderKind ?? ProviderKind.OpenAI,
-            Model = SelectedModel?.Id ?? "gpt-5.5",
-            Reasoning = ReasoningEffort.Medium
+            TierNumber = FallbackTiers.Count + 1,
+            IsEnabled = true,
+            ProviderName = SelectedProvider ?? "OpenAI",
+            Model = SelectedModel ?? "gpt-5.5",
+            Reasoning = new ReasoningSetting { Effort = ReasoningEffort.Medium }
         });
         ReindexFallbackTierOrders();
         // The new tier is always last, so it becomes the selection.
@@ -595,8 +589,8 @@ public partial class WorkspaceViewModel
         // After removal the selection moves to the first tier matching the current provider and
         // model, or to null when none matches.
         SelectedFallbackTier = FallbackTiers.FirstOrDefault(t =>
-            t.Provider == (SelectedProvider?.ProviderKind ?? ProviderKind.OpenAI) &&
-            t.Model == (SelectedModel?.Id ?? "gpt-5.5"));
+            t.ProviderName == (SelectedProvider ?? "OpenAI") &&
+            t.Model == (SelectedModel ?? "gpt-5.5"));
     }
 
     [RelayCommand]
@@ -620,17 +614,20 @@ public partial class WorkspaceViewModel
             // in the list is saved even if the stored numbers are stale.
             var tiers = FallbackTiers.Select((t, index) => new FallbackTierConfigEntry(
                 Order: index + 1,
-                Provider: t.Provider,
+                Provider: t.ProviderName,
                 Model: t.Model,
                 Reasoning: t.Reasoning,
-                Enabled: t.Enabled,
-                MaxAttempts: t.MaxAttempts)).ToList();
+                Enabled: t.IsEnabled,
+                MaxAttempts: t.MaxAttempts,
+                BaseUrl: t.BaseUrl,
+                ApiKey: t.ApiKey,
+                TimeoutSeconds: t.TimeoutSeconds)).ToList();
 
             var pipeline = FallbackSelectedPipelineName;
             var config = new FallbackScopeConfig(
                 FallbackScope.User,
                 FallbackEnabled,
-                FallbackMaxTotalSteps,
+                FallbackMaxRetries,
                 FallbackTerminalStrategy,
                 tiers,
                 PipelineName: IsCustomPipeline ? pipeline : null);
@@ -658,10 +655,10 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void ToggleCustomPipelineEditor()
     {
-        FallbackCustomPipelineExpanded = !FallbackCustomPipelineExpanded;
+        IsCustomPipelineEditorOpen = !IsCustomPipelineEditorOpen;
         // The pipeline list is loaded only on expanding and only while empty, so an already filled
         // list is not reloaded.
-        if (FallbackCustomPipelineExpanded && FallbackPipelineEntries.Count == 0)
+        if (IsCustomPipelineEditorOpen && FallbackPipelineEntries.Count == 0)
         {
             RefreshPipelinesList();
         }
@@ -670,8 +667,8 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void CreateCustomPipeline()
     {
-        FallbackCustomPipelineExpanded = false;
-        SelectPipeline(FallbackCustomPipelineName);
+        IsCustomPipelineEditorOpen = false;
+        SelectPipeline(NewCustomPipelineName);
         // The entries are cleared first, so the count check that follows is always true and
         // exactly one default entry of order 1 is added.
         FallbackPipelineEntries.Clear();
@@ -692,17 +689,17 @@ public partial class WorkspaceViewModel
         // and named.
         SyncActiveFallbackWithPipeline();
         HasUnsavedFallbackChanges = true;
-        FallbackSelectedPipelineName = FallbackCustomPipelineName;
-        SetStatus($"Custom pipeline '{FallbackCustomPipelineName}' created.");
+        FallbackSelectedPipelineName = NewCustomPipelineName;
+        SetStatus($"Custom pipeline '{NewCustomPipelineName}' created.");
     }
 
     [RelayCommand]
     private void ToggleInstallMcpPanel()
     {
-        IsInstallPanelExpanded = !IsInstallPanelExpanded;
-        if (IsInstallPanelExpanded)
+        IsInstallMcpPanelOpen = !IsInstallMcpPanelOpen;
+        if (IsInstallMcpPanelOpen)
         {
-            RefreshMcpMarketItems();
+            ApplyMcpMarketFilter();
         }
     }
 
@@ -750,6 +747,6 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private void CancelModelPick()
     {
-        ModelPickRequested = null;
+        PendingModelAssignment = null;
     }
 }

@@ -73,7 +73,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         IsThinking = true;
         ThinkingStatus = $"Compacting repository context via {SelectedCompactorType}...";
         StartActivityTicker();
-        SetActivity(AgentActivity.Analyzing);
+        SetActivity(AgentActivity.Thinking);
 
         try
         {
@@ -95,7 +95,7 @@ public partial class WorkspaceViewModel : ViewModelBase
 
             var compactorInput = new CompactorInput
             {
-                WorkspaceRoot = Workspace.RootPath,
+                WorkspaceRoot = Workspace?.RootPath ?? string.Empty,
                 SelectedFilePaths = contextPaths.ToList()
             };
 
@@ -106,7 +106,7 @@ public partial class WorkspaceViewModel : ViewModelBase
 
             // 3. Take automatic pre-action git stash checkpoint snapshot
             ActiveCheckpointStashId = await _gitService.CreateCheckpointStashAsync(
-                Workspace.RootPath,
+                Workspace?.RootPath ?? string.Empty,
                 $"Pre-run snapshot for prompt: {WorkspaceHelpers.SafeTruncate(userPrompt, 30)}");
 
             // 4. Execute fallback resilient cloud/local tiered router
@@ -121,7 +121,7 @@ public partial class WorkspaceViewModel : ViewModelBase
             // is selected.
             var routerOptions = new AiRouterOptions
             {
-                Profile = AutoRouterEnabled ? SelectedRouterProfile : AiRouterProfile.LocalOnly,
+                Profile = AutoRouterEnabled ? SelectedRouterProfile : AiRouterProfile.LocalGpuOnly,
                 // The chain the user configured on this page IS the tier list.
                 Tiers = FallbackTiers.Where(t => t.IsEnabled).Select(t => new RouteCandidate
                 {
@@ -129,10 +129,10 @@ public partial class WorkspaceViewModel : ViewModelBase
                     Model = t.Model,
                     BaseUrl = t.BaseUrl,
                     ApiKey = t.ApiKey ?? string.Empty,
-                    IsLocal = IsLocalProvider(t.ProviderName, t.BaseUrl),
+                    IsLocal = WorkspaceHelpers.IsLocalProvider(t.ProviderName, t.BaseUrl),
                     // Rank inside a tier by known price, cheapest first.
-                    PromptCostPerMillion = KnownPromptCost(t.Model),
-                    CompletionCostPerMillion = KnownCompletionCost(t.Model),
+                    PromptCostPerMillion = ModelPricing.PromptCostPerMillion(t.Model),
+                    CompletionCostPerMillion = ModelPricing.CompletionCostPerMillion(t.Model),
                     IsEnabled = true
                 }).ToList(),
                 // The cloud fallback is only the first enabled tier + FallbackEnabled.
@@ -165,7 +165,7 @@ public partial class WorkspaceViewModel : ViewModelBase
 
             // Inject enabled AGENT and PROMPT-category marketplace items, excluding the selected agent itself.
             var activeDirectives = MarketplaceItems
-                .Where(m => (m.Category == MarketplaceCategory.Agent || m.Category == MarketplaceCategory.Prompt) && m.IsInstalled && m.IsEnabledInPrompt)
+                .Where(m => (m.Category == MarketplaceCategory.AutonomousAgent || m.Category == MarketplaceCategory.AgentSkill) && m.IsInstalled && m.IsEnabledInPrompt)
                 .Where(m => !string.Equals(m.Id, PrimaryAgent?.Id, StringComparison.OrdinalIgnoreCase))
                 .ToList();
 
@@ -197,7 +197,7 @@ public partial class WorkspaceViewModel : ViewModelBase
 
             var decision = await _aiRouter.RouteRequestAsync(aiRequest, routerOptions, CancellationToken.None);
             ThinkingStatus = $"Streaming from {decision.SelectedProvider} ({decision.SelectedModel})...";
-            SetActivity(AgentActivity.Streaming);
+            SetActivity(AgentActivity.Writing);
 
             // Start empty assistant message and begin live token streaming
             var assistantMsg = new ChatMessage
@@ -310,9 +310,8 @@ public partial class WorkspaceViewModel : ViewModelBase
                     nextPrompt += "\n\n" + ActiveWorkflow.BuildDirective();
 
                 SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [AUTO-CONTINUE] Step {_autoContinueCoordinator.CurrentIteration}/{_autoContinueCoordinator.MaxIterations} queued.\n";
-                // ContainerRefreshSecondsMax is used here as the truncation length for the
-                // directives text.
-                await RecordAutoContinueStepAsync($"Step {_autoContinueCoordinator.CurrentIteration}/{_autoContinueCoordinator.MaxIterations} queued — {WorkspaceHelpers.SafeTruncate(AutoContinueConfig.CustomDirectives, ContainerRefreshSecondsMax)}…");
+                // The directives text is cut to 80 characters for the log line.
+                await RecordAutoContinueStepAsync($"Step {_autoContinueCoordinator.CurrentIteration}/{_autoContinueCoordinator.MaxIterations} queued — {WorkspaceHelpers.SafeTruncate(AutoContinueConfig.CustomDirectives, 80)}…");
 
                 // The next step is fire-and-forget. The 500 ms delay gives this turn's finally
                 // block time to clear IsThinking; otherwise the recursive call would only queue
@@ -346,7 +345,7 @@ public partial class WorkspaceViewModel : ViewModelBase
                 // reply just added. A raised question card turns into WaitingForApproval instead
                 // of Done.
                 var asked = ChatMessages.LastOrDefault()?.Question != null;
-                SetActivity(asked ? AgentActivity.WaitingForApproval : AgentActivity.Done);
+                SetActivity(asked ? AgentActivity.WaitingForYou : AgentActivity.Done);
             }
             UpdateTokenGauge();
 

@@ -51,9 +51,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     [ObservableProperty]
     private string _modelPickerSearch = string.Empty;
 
-#if MODEL_PICKER // the model picker list comes with the agents view
     partial void OnModelPickerSearchChanged(string value) => ApplyModelPickerFilter();
-#endif
 
     [ObservableProperty]
     private string _newFallbackPresetName = string.Empty;
@@ -335,9 +333,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         OnPropertyChanged(nameof(ShowRepoGroup));
     }
 
-#if USAGE_SUMMARIES // the usage summaries come with the usage view
     partial void OnUsageSearchChanged(string value) => RebuildUsageSummaries();
 
     partial void OnUsageSortModeChanged(string value) => RebuildUsageSummaries();
-#endif
 }

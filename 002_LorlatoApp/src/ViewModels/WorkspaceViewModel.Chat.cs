@@ -10,7 +10,7 @@ namespace Lorlato.App.ViewModels;
 
 /// <summary>
 /// The composer (prompt text, recall of earlier prompts, files attached to the AI context), the
-/// reasoning dial, the active model, git status, the terminal line and the marketplace list.
+/// reasoning dial, the active model, the terminal line and the marketplace list.
 /// </summary>
 public partial class WorkspaceViewModel
 {
@@ -105,19 +105,6 @@ public partial class WorkspaceViewModel
         var tier = tiers.OrderBy(t => t.TierNumber).FirstOrDefault();
         ActiveProviderName = tier?.ProviderName ?? string.Empty;
         ActiveModelName = tier?.Model ?? string.Empty;
-    }
-
-    /// <summary>Reads the branch and the staged and unstaged changes of the workspace's repository.</summary>
-    public async Task RefreshGitStatusAsync()
-    {
-        if (Workspace?.RootPath is not { Length: > 0 } root)
-        {
-            return;
-        }
-        var status = await _gitService.GetRepositoryStatusAsync(root);
-        CurrentBranch = status.Branch;
-        StagedChanges = new ObservableCollection<GitChangeItem>(status.StagedChanges);
-        UnstagedChanges = new ObservableCollection<GitChangeItem>(status.UnstagedChanges);
     }
 
     /// <summary>Runs the terminal line through the shell in the workspace folder and appends its output.</summary>

@@ -5,20 +5,12 @@ using Lorlato.Core.Models;
 namespace Lorlato.App.ViewModels;
 
 /// <summary>
-/// Export and import of the auto-continue, fallback, MCP and pipeline settings as JSON files,
-/// and the presets the settings views offer. An imported configuration replaces the current one
-/// and is saved as an app setting, so it holds on the next start.
+/// Export and import of the auto-continue, fallback, MCP and pipeline settings as JSON files, and
+/// where the settings views save them. An imported configuration replaces the current one and is
+/// saved as an app setting, so it holds on the next start.
 /// </summary>
 public partial class WorkspaceViewModel
 {
-    // The preset shapes of WorkspaceViewModel.12.cs (out of the build), which the settings views
-    // put in their buttons' Tag.
-    public sealed record AutoContinuePreset(string Id, string Label);
-
-    public sealed record RouterPreset(string Label, int ProfileQuota, int MaxRetries);
-
-    public sealed record FallbackPreset(string Id, string Label, string Description);
-
     private const string AutoContinueSettingKey = "auto-continue-config";
     private const string FallbackSettingKey = "fallback-config";
     private const string McpServersSettingKey = "mcp-servers";
@@ -31,6 +23,53 @@ public partial class WorkspaceViewModel
 
     private void PersistSetting(string key, string json) => _ = _workspaceService.SaveAppSettingAsync(key, json);
 
+    /// <summary>Where SaveAutoContinueConfig and SaveFallbackConfig (WorkspaceViewModel.12.cs) save.</summary>
+    private readonly ConfigStore _autoContinueConfigService, _fallbackConfigService;
+
+    /// <summary>
+    /// Saves the settings views' configs as the app settings the imports write: the auto-continue
+    /// limits into the running configuration, the fallback chain in the export's shape, which the
+    /// next start reads back; a custom pipeline's chain under a key of its own.
+    /// </summary>
+    private sealed class ConfigStore(WorkspaceViewModel owner)
+    {
+        public Task SaveAsync(AutoContinueConfig config)
+        {
+            owner.AutoContinueConfig.MaxIterations = owner._autoContinueCoordinator.MaxIterations = config.MaxTurns;
+            owner.AutoContinueConfig.StuckThreshold = config.StuckThreshold;
+            return owner._workspaceService.SaveAppSettingAsync(AutoContinueSettingKey, owner.ExportAutoContinueConfigJson());
+        }
+
+        public Task SaveAsync(FallbackScopeConfig config) => SaveAsync(FallbackSettingKey, config);
+
+        public Task SavePipelineAsync(FallbackScope scope, string name, FallbackScopeConfig config) =>
+            SaveAsync($"{FallbackSettingKey}:{scope}:{name}", config);
+
+        private Task SaveAsync(string key, FallbackScopeConfig config)
+        {
+            owner.HasUnsavedFallbackChanges = false;
+            return owner._workspaceService.SaveAppSettingAsync(key, JsonSerializer.Serialize(new FallbackConfiguration
+            {
+                ProfileName = config.PipelineName ?? new FallbackConfiguration().ProfileName,
+                Enabled = config.Enabled,
+                MaxRetries = config.MaxTotalSteps,
+                TerminalStrategy = config.TerminalStrategy,
+                Tiers = config.Tiers.Select(t => new FallbackTierDto
+                {
+                    TierNumber = t.Order,
+                    ProviderName = t.Provider,
+                    Model = t.Model,
+                    BaseUrl = t.BaseUrl,
+                    ApiKey = t.ApiKey,
+                    TimeoutSeconds = t.TimeoutSeconds,
+                    IsEnabled = t.Enabled,
+                    Reasoning = t.Reasoning,
+                    MaxAttempts = t.MaxAttempts,
+                }).ToList(),
+            }, ConfigJsonOptions));
+        }
+    }
+
     public string ExportAutoContinueConfigJson() => JsonSerializer.Serialize(AutoContinueConfig, ConfigJsonOptions);
 
     /// <summary>Replaces the auto-continue configuration; malformed JSON throws and changes nothing.</summary>
@@ -39,7 +78,8 @@ public partial class WorkspaceViewModel
         var config = JsonSerializer.Deserialize<AutoContinueConfiguration>(json)
             ?? throw new JsonException("The file holds no auto-continue configuration.");
         AutoContinueConfig = config;
-        _autoContinueCoordinator.MaxIterations = config.MaxIterations;
+        _autoContinueCoordinator.MaxIterations = AutoContinueMaxTurns = config.MaxIterations;
+        AutoContinueStuckThreshold = config.StuckThreshold;
         PersistSetting(AutoContinueSettingKey, ExportAutoContinueConfigJson());
         SetStatus($"Imported auto-continue configuration ({config.MaxIterations} turns).");
     }
@@ -47,6 +87,8 @@ public partial class WorkspaceViewModel
     public string ExportFallbackConfigJson() => JsonSerializer.Serialize(new FallbackConfiguration
     {
         MaxRetries = FallbackMaxRetries,
+        Enabled = FallbackEnabled,
+        TerminalStrategy = FallbackTerminalStrategy,
         Tiers = FallbackTiers.Select(t => new FallbackTierDto
         {
             TierNumber = t.TierNumber,
@@ -57,6 +99,7 @@ public partial class WorkspaceViewModel
             TimeoutSeconds = t.TimeoutSeconds,
             IsEnabled = t.IsEnabled,
             Reasoning = t.Reasoning,
+            MaxAttempts = t.MaxAttempts,
         }).ToList(),
     }, ConfigJsonOptions);
 
@@ -66,6 +109,8 @@ public partial class WorkspaceViewModel
         var config = JsonSerializer.Deserialize<FallbackConfiguration>(json)
             ?? throw new JsonException("The file holds no fallback configuration.");
         FallbackMaxRetries = config.MaxRetries;
+        FallbackEnabled = config.Enabled;
+        FallbackTerminalStrategy = config.TerminalStrategy;
         FallbackTiers = new ObservableCollection<FallbackTierItem>(config.Tiers.OrderBy(t => t.TierNumber).Select(t => new FallbackTierItem
         {
             TierNumber = t.TierNumber,
@@ -76,8 +121,9 @@ public partial class WorkspaceViewModel
             TimeoutSeconds = t.TimeoutSeconds,
             IsEnabled = t.IsEnabled,
             Reasoning = t.Reasoning,
+            MaxAttempts = t.MaxAttempts,
         }));
-        PersistSetting(FallbackSettingKey, ExportFallbackConfigJson());
+        SaveFallbackConfig();
         SetStatus($"Imported fallback configuration ({FallbackTiers.Count} tiers).");
     }
 
@@ -91,14 +137,8 @@ public partial class WorkspaceViewModel
         foreach (var server in servers.Where(s => !string.IsNullOrWhiteSpace(s.ServerName)))
         {
             server.IsConnected = false;
-            if (McpServers.FirstOrDefault(s => s.ServerName == server.ServerName) is { } existing)
-            {
-                McpServers.Remove(existing);
-            }
-            McpServers.Add(server);
+            AddMcpServer(server);
         }
-        OnPropertyChanged(nameof(FilteredMcpServers));
-        PersistSetting(McpServersSettingKey, ExportMcpConfigJson());
         SetStatus($"Imported {servers.Count} MCP servers.");
     }
 
@@ -119,72 +159,5 @@ public partial class WorkspaceViewModel
         }
         PersistSetting(CustomPipelinesSettingKey, ExportCustomPipelinesJson());
         SetStatus($"Imported {pipelines.Count} pipelines.");
-    }
-
-    /// <summary>
-    /// Sets the auto-continue turn limit from a preset; 0 means no limit (unlimited) or, for
-    /// "off", no auto-continue. An unknown preset changes nothing.
-    /// </summary>
-    public void ApplyAutoContinuePreset(AutoContinuePreset? preset)
-    {
-        int? turns = preset?.Id switch
-        {
-            "normal" => 50,
-            "long-haul" => 150,
-            "short" => 8,
-            "unlimited" or "off" => 0,
-            _ => null,
-        };
-        if (turns is null)
-        {
-            return;
-        }
-        AutoContinueConfig.MaxIterations = turns.Value;
-        _autoContinueCoordinator.MaxIterations = turns.Value;
-        OnPropertyChanged(nameof(AutoContinueConfig));
-        SetStatus(preset!.Id == "off"
-            ? "Auto-continue disabled. Save config when ready."
-            : $"Applied {preset.Id} auto-continue preset. Save config when ready.");
-    }
-
-    /// <summary>Sets the router profile (by index) and the retry count from a preset.</summary>
-    public void ApplyRouterPreset(RouterPreset? preset)
-    {
-        if (preset is null)
-        {
-            return;
-        }
-        RouterProfileIndex = preset.ProfileQuota;
-        FallbackMaxRetries = preset.MaxRetries;
-        SetStatus($"Applied router preset '{preset.Label}'.");
-    }
-
-    /// <summary>
-    /// Sets the fallback step budget and turns every tier on, or, for "disabled", turns the
-    /// chain and every tier off.
-    /// </summary>
-    public void ApplyFallbackPreset(FallbackPreset? preset)
-    {
-        int? steps = preset?.Id switch
-        {
-            "escalate_on_exhaust" => 8,
-            "rescue_on_failure" => 3,
-            "downgrade_as_needed" => 32,
-            "proactive_rescue" => 2,
-            "disabled" => 0,
-            _ => null,
-        };
-        if (steps is null)
-        {
-            return;
-        }
-        var enabled = preset!.Id != "disabled";
-        FallbackMaxRetries = steps.Value;
-        FallbackEnabled = enabled;
-        foreach (var tier in FallbackTiers)
-        {
-            tier.IsEnabled = enabled;
-        }
-        SetStatus($"Applied {preset.Label} preset.");
     }
 }

@@ -150,6 +150,8 @@ public partial class WorkspaceViewModel
         }
 
         RegisterPaletteCommands();
+        _autoContinueConfigService = _fallbackConfigService = new ConfigStore(this);
+        HookSubAgentOrchestrator();
     }
 
     /// <summary>The open workspace; null until one is opened.</summary>
@@ -192,6 +194,9 @@ public partial class WorkspaceViewModel
         }
 
         await LoadShellSettingsAsync();
+        await RefreshConversationHistoryAsync();
+        await FetchLiveBalanceCoreAsync();
+        await LoadModelAssignmentsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

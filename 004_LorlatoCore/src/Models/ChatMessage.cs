@@ -49,6 +49,10 @@ public partial class ChatMessage : ObservableObject
     [ObservableProperty]
     public partial string QuestionChosenAnswer { get; set; } = string.Empty;
 
+    /// <summary>Picked by the user to count as the context of the next prompt.</summary>
+    [ObservableProperty]
+    public partial bool IsSelectedForContext { get; set; }
+
     public DateTime Timestamp { get; set; } = DateTime.UtcNow;
     public string? Provider { get; set; }
     public string? Model { get; set; }

@@ -15,6 +15,17 @@ public class FallbackConfiguration
     public bool SafeRollbackOnError { get; set; } = true;
 
     public bool OfflineLocalModeOnly { get; set; } = false;
+
+    public bool Enabled { get; set; }
+
+    public FallbackTerminalStrategy TerminalStrategy { get; set; }
+}
+
+/// <summary>What happens once every tier of the chain has failed: stop, or let the user choose.</summary>
+public enum FallbackTerminalStrategy
+{
+    Stop,
+    UserChoice
 }
 
 public class FallbackTierDto
@@ -32,6 +43,8 @@ public class FallbackTierDto
     public int TimeoutSeconds { get; set; } = 30;
 
     public bool IsEnabled { get; set; } = true;
+
+    public int MaxAttempts { get; set; } = 1;
 
     // Optional reasoning/thinking override for this specific tier.
     // Null means that the tier inherits the app-wide ReasoningSetting.

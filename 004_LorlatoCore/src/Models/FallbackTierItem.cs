@@ -29,6 +29,9 @@ public partial class FallbackTierItem : ObservableObject
     [ObservableProperty]
     public partial string Status { get; set; } = "Standby";
 
+    [ObservableProperty]
+    public partial int MaxAttempts { get; set; } = 1;
+
     partial void OnBaseUrlChanged(string value)
     {
         OnPropertyChanged(nameof(IsPrivate));

@@ -37,6 +37,14 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
 
     private string NewFolder(string name) => Directory.CreateDirectory(Path.Combine(_root, name)).FullName;
 
+    private static void Git(string dir, params string[] args)
+    {
+        var start = new ProcessStartInfo("git") { WorkingDirectory = dir };
+        foreach (var a in new[] { "-c", "user.name=t", "-c", "user.email=t@t" }.Concat(args)) start.ArgumentList.Add(a);
+        using var p = Process.Start(start)!;
+        p.WaitForExit();
+    }
+
     [Fact]
     public void Dropped_widget_takes_a_property_edit_that_undoes_and_shows_in_the_preview()
     {
@@ -112,13 +120,6 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
     public async Task Git_status_and_terminal_line_work_in_the_open_workspace()
     {
         var folder = NewFolder("repo");
-        static void Git(string dir, params string[] args)
-        {
-            var start = new ProcessStartInfo("git") { WorkingDirectory = dir };
-            foreach (var a in new[] { "-c", "user.name=t", "-c", "user.email=t@t" }.Concat(args)) start.ArgumentList.Add(a);
-            using var p = Process.Start(start)!;
-            p.WaitForExit();
-        }
         Git(folder, "init", "-q", "-b", "trunk");
         File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
         File.WriteAllText(Path.Combine(folder, "b.txt"), "b");

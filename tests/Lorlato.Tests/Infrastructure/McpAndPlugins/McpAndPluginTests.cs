@@ -7,7 +7,7 @@ namespace Lorlato.Tests.Infrastructure.McpAndPlugins;
 
 public class McpAndPluginTests
 {
-    private static string Script(string code)
+    internal static string Script(string code)
     {
         var path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "script.py");
         File.WriteAllText(path, code);
@@ -34,7 +34,7 @@ public class McpAndPluginTests
         await Assert.ThrowsAsync<KeyNotFoundException>(() => bridge.ReadResourceAsync("lorlato://other"));
     }
 
-    private const string McpServer = """
+    internal const string McpServer = """
         import sys, json
         for line in sys.stdin:
             m = json.loads(line)

@@ -1,0 +1,13 @@
+// TEMPORARY until WorkspaceViewModel.11 lands: the .11 member WorkspaceViewModel.13.cs calls.
+using Lorlato.Core.Models;
+
+namespace Lorlato.App.ViewModels;
+
+public partial class WorkspaceViewModel
+{
+    /// <summary>Writes the chunk to its file in the workspace.</summary>
+    private async Task ApplyDiffChunkAsync(UnifiedDiffChunk chunk)
+    {
+        chunk.IsApplied = await _diffApplier.ApplyDiffChunkAsync(Workspace?.RootPath ?? string.Empty, chunk);
+    }
+}

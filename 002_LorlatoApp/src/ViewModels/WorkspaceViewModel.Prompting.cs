@@ -1,0 +1,338 @@
+using System.Collections.ObjectModel;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Lorlato.Core.Models;
+
+namespace Lorlato.App.ViewModels;
+
+/// <summary>
+/// What the chat pipeline of WorkspaceViewModel.13.cs and the chat commands of .12 work on: the
+/// conversation and its saving, the activity badge, the token gauge, the queue, context selection
+/// and compaction, the paired remote session, and the usage records with their spend rows.
+/// </summary>
+public partial class WorkspaceViewModel
+{
+    /// <summary>The messages of the conversation on show.</summary>
+    public ObservableCollection<ChatMessage> ChatMessages { get; } = [];
+
+    [ObservableProperty] private string _thinkingStatus = "Ready";
+
+    /// <summary>Off routes every prompt to models on this machine.</summary>
+    [ObservableProperty] private bool _autoRouterEnabled = true;
+
+    /// <summary>Chains further steps after a reply while the coordinator allows it.</summary>
+    [ObservableProperty] private bool _autoContinue;
+
+    /// <summary>The auto-continue limits as edited; SaveAutoContinueConfig puts them in force.</summary>
+    [ObservableProperty] private int _autoContinueMaxTurns = new AutoContinueConfiguration().MaxIterations;
+
+    [ObservableProperty] private int _autoContinueStuckThreshold = new AutoContinueConfiguration().StuckThreshold;
+
+    /// <summary>A served conversation this window is paired to; prompts go there instead.</summary>
+    [ObservableProperty] private DesktopRemoteSession? _remoteSession;
+
+    [ObservableProperty] private string _compactedContextPreview = string.Empty;
+
+    /// <summary>The conversation the messages are saved under; null until the first save.</summary>
+    private ConversationSessionItem? _currentConversation;
+
+    private readonly object queueLock = new();
+
+    private readonly CancellationTokenSource compactContextCts = new();
+
+    /// <summary>The app-wide reasoning dial.</summary>
+    private ReasoningSetting EffectiveReasoning() => new() { Thinking = SelectedThinkingMode, Effort = SelectedReasoningEffort };
+
+    private void SetActivity(AgentActivity activity)
+    {
+        CurrentActivity = activity;
+        if (!ChatStatusAnimator.IsBusy(activity))
+        {
+            _activityTimer?.Stop();
+        }
+    }
+
+    /// <summary>Animates the activity text while a turn runs; SetActivity stops it once the turn ends.</summary>
+    private void StartActivityTicker()
+    {
+        _activityTimer ??= new Avalonia.Threading.DispatcherTimer(TimeSpan.FromMilliseconds(400),
+            Avalonia.Threading.DispatcherPriority.Background, (_, _) => ActivityStep++);
+        _activityTimer.Start();
+    }
+
+    private void SetActiveModel(string provider, string model)
+    {
+        ActiveProviderName = provider;
+        ActiveModelName = model;
+    }
+
+    /// <summary>
+    /// Measures the next prompt against the context budget: the agent's directive, the compacted
+    /// context, the history (the messages picked for context, or all of them when none is picked)
+    /// and the composer's draft.
+    /// </summary>
+    private void UpdateTokenGauge()
+    {
+        var history = ChatMessages.Any(m => m.IsSelectedForContext) ? ChatMessages.Where(m => m.IsSelectedForContext) : ChatMessages;
+        TokenBudget = _tokenizer.CalculateBreakdown(PrimaryAgent.Definition.PromptDirective, CompactedContextPreview,
+            string.Join("\n", history.Select(m => m.Content)), InputPrompt, ContextBudgetConfig.MaxContextTokens);
+    }
+
+    private void ClearContextSelectionCore()
+    {
+        foreach (var message in ChatMessages)
+        {
+            message.IsSelectedForContext = false;
+        }
+
+        UpdateContextSelectionState();
+    }
+
+    private void UpdateContextSelectionState() => UpdateTokenGauge();
+
+    // ---- Queue ------------------------------------------------------------------------------
+
+    private void NotifyQueueChanged() => OnPropertyChanged(nameof(QueuedMessages));
+
+    /// <summary>Sends the oldest queued message once no turn runs.</summary>
+    private void TryDrainQueuedMessages()
+    {
+        QueuedMessage next;
+        lock (queueLock)
+        {
+            if (IsThinking || QueuedMessages.Count == 0)
+            {
+                return;
+            }
+
+            next = QueuedMessages[0];
+            QueuedMessages.RemoveAt(0);
+        }
+
+        NotifyQueueChanged();
+        _ = ExecuteTurnAsync(next.Content, next.Attachments);
+    }
+
+    /// <summary>Runs a turn for the text and files given; the composer keeps its draft.</summary>
+    private Task ExecuteTurnAsync(string content, IEnumerable<string> attachments)
+    {
+        AddAttachments(attachments.Select(AttachmentDraft.FromQueueAttachment));
+        var draft = InputPrompt;
+        InputPrompt = content;
+        // SendPromptAsync takes the prompt out of the composer before its first await.
+        var turn = SendPromptAsync();
+        InputPrompt = draft;
+        return turn;
+    }
+
+    private void AddAttachments(IEnumerable<AttachmentDraft> attachments)
+    {
+        foreach (var attachment in attachments)
+        {
+            AttachFilePathToContext(attachment.FilePath);
+        }
+    }
+
+    // ---- Conversations ------------------------------------------------------------------------
+
+    /// <summary>Saves the messages under the current conversation, starting one on the first save.</summary>
+    private async Task SaveCurrentConversationAsync()
+    {
+        if (Workspace is null || ChatMessages.Count == 0)
+        {
+            return;
+        }
+
+        var session = _currentConversation ??= new ConversationSessionItem
+        {
+            Title = WorkspaceHelpers.SafeTruncate(ChatMessages[0].Content, 60),
+        };
+        session.LastUpdatedAt = DateTime.UtcNow;
+        session.MessageCount = ChatMessages.Count;
+        session.PreviewSnippet = WorkspaceHelpers.SafeTruncate(ChatMessages[^1].Content, 120);
+        session.CheckpointStashSha = ActiveCheckpointStashId;
+        await _workspaceService.SaveConversationSessionAsync(Workspace.Id, session, ChatMessages.ToList());
+        await RefreshConversationHistoryAsync();
+    }
+
+    private async Task RefreshConversationHistoryAsync()
+    {
+        if (Workspace is not null)
+        {
+            ConversationHistory = new ObservableCollection<ConversationSessionItem>(await _workspaceService.GetConversationSessionsAsync(Workspace.Id));
+        }
+    }
+
+    private async Task StartNewConversationAsync()
+    {
+        ChatMessages.Clear();
+        _currentConversation = null;
+        SelectedConversationSession = null;
+        ActiveCheckpointStashId = null;
+        _autoContinueCoordinator.Reset();
+        UpdateTokenGauge();
+        await RefreshConversationHistoryAsync();
+    }
+
+    private async Task LoadConversationSessionAsync(ConversationSessionItem? session)
+    {
+        if (session is null)
+        {
+            return;
+        }
+
+        var messages = await _workspaceService.GetConversationMessagesAsync(session.Id);
+        ChatMessages.Clear();
+        foreach (var message in messages)
+        {
+            ChatMessages.Add(message);
+        }
+
+        _currentConversation = session;
+        SelectedConversationSession = session;
+        ActiveCheckpointStashId = session.CheckpointStashSha;
+        UpdateTokenGauge();
+    }
+
+    // ---- Context compaction ---------------------------------------------------------------------
+
+    private Task RunActiveCompactorNowCoreAsync() => CompactContextAsync(compactContextCts.Token);
+
+    /// <summary>Compacts the files picked for context and the open tabs with the chosen compactor.</summary>
+    private async Task CompactContextAsync(CancellationToken cancellationToken)
+    {
+        IsCompactingContextNow = true;
+        try
+        {
+            var paths = IncludedContextFiles.Select(f => f.FullPath).Concat(OpenTabs.Select(t => t.FilePath))
+                .Where(p => !string.IsNullOrWhiteSpace(p)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            var result = await _compactorPipeline.ExecuteCompactionAsync(SelectedCompactorType, new CompactorInput
+            {
+                WorkspaceRoot = Workspace?.RootPath ?? string.Empty,
+                SelectedFilePaths = paths,
+                MaxTokenTarget = ContextBudgetConfig.MaxContextTokens,
+            }, cancellationToken);
+            CompactedContextPreview = result.CompactedContent;
+            LastCompactionSummary = result.Success
+                ? $"{result.CompactorUsed}: {result.OriginalTokenCount:N0} → {result.CompactedTokenCount:N0} tokens ({result.SavingsPercentage:F0}% saved)"
+                : $"Compaction failed: {result.ErrorMessage}";
+            UpdateTokenGauge();
+        }
+        finally
+        {
+            IsCompactingContextNow = false;
+        }
+    }
+
+    // ---- Remote session -------------------------------------------------------------------------
+
+    /// <summary>Approves or denies the tool call the paired session waits on.</summary>
+    private async Task RespondToPendingToolCallAsync(bool isApproved)
+    {
+        if (RemoteSession is null)
+        {
+            return;
+        }
+
+        _pendingRemoteApproval = PendingRemoteApproval.FromSessionState(RemoteSession.State.PendingApprovalId, RemoteSession.State.Rows);
+        if (_pendingRemoteApproval is null)
+        {
+            return;
+        }
+
+        await RemoteSession.RespondToApprovalAsync(_pendingRemoteApproval.ApprovalId, isApproved);
+        _pendingRemoteApproval = null;
+    }
+
+    private async Task DetachRemoteSessionCoreAsync()
+    {
+        if (RemoteSession is null)
+        {
+            return;
+        }
+
+        await RemoteSession.DetachAsync();
+        RemoteSession = null;
+    }
+
+    // ---- Usage and credits --------------------------------------------------------------------
+
+    private const string ProviderCreditsSettingKey = "provider-credits";
+
+    /// <summary>The provider the credit form and new fallback tiers use.</summary>
+    [ObservableProperty] private string? _selectedProvider;
+
+    [ObservableProperty] private string _providerCreditInput = string.Empty;
+
+    /// <summary>One spend row per provider of the model calls that match UsageSearch, in UsageSortMode order.</summary>
+    public ObservableCollection<SpendSummaryRow> ProviderCosts { get; } = [];
+
+    private List<ProviderCredit> _providerCredits = [];
+
+    /// <summary>Logs the model call of the turn just answered, with its tokens and estimated cost.</summary>
+    private async Task RecordModelCallAsync(string provider, string model, string prompt)
+    {
+        var reply = ChatMessages.LastOrDefault(m => m.Role == ChatRole.Assistant)?.Content ?? string.Empty;
+        var inputTokens = _tokenizer.CountTokens(prompt);
+        var outputTokens = _tokenizer.CountTokens(reply);
+        var local = WorkspaceHelpers.IsLocalProvider(provider, FallbackTiers.FirstOrDefault(t => t.ProviderName == provider)?.BaseUrl);
+        ModelActivity.Insert(0, await _activityLog.RecordAsync(new ActivityRecord
+        {
+            Kind = ActivityKind.ModelCall,
+            Provider = provider,
+            Model = model,
+            InputTokens = inputTokens,
+            OutputTokens = outputTokens,
+            CostUsd = WorkspaceHelpers.EstimateCostUsd(model, inputTokens, outputTokens),
+            ExecutionMode = local ? "Local" : "Cloud",
+            Description = WorkspaceHelpers.SafeTruncate(prompt, 80),
+        }));
+        RebuildUsageSummaries();
+    }
+
+    private async Task RecordAutoContinueStepAsync(string description)
+    {
+        AutoContinueActivity.Insert(0, await _activityLog.RecordAsync(new ActivityRecord
+        {
+            Kind = ActivityKind.AutoContinueStep,
+            ExecutionMode = "Auto-continue",
+            Description = description,
+        }));
+    }
+
+    private void RebuildUsageSummaries()
+    {
+        var records = ModelActivity.Where(r => WorkspaceHelpers.MatchesSearch(UsageSearch, r.Provider, r.Model, r.Description));
+        ProviderCosts.Clear();
+        foreach (var group in WorkspaceHelpers.SortUsageGroups(records.GroupBy(r => r.Provider), UsageSortMode))
+        {
+            ProviderCosts.Add(WorkspaceHelpers.BuildSpendRow(group.Key, group, _providerCredits));
+        }
+    }
+
+    /// <summary>Records credit bought from the provider; it counts on the provider's spend row.</summary>
+    private async Task AddCreditAsync(string provider, DateTimeOffset at, double amountUsd)
+    {
+        _providerCredits.Add(new ProviderCredit { Provider = provider, AmountUsd = (decimal)amountUsd, Timestamp = at.UtcDateTime });
+        await _workspaceService.SaveAppSettingAsync(ProviderCreditsSettingKey, JsonSerializer.Serialize(_providerCredits));
+        RebuildUsageSummaries();
+    }
+
+    /// <summary>
+    /// Reads the logged calls, steps and credits again and reports what is left of the selected
+    /// provider's credit after its spend.
+    /// </summary>
+    private async Task FetchLiveBalanceCoreAsync()
+    {
+        ModelActivity = new ObservableCollection<ActivityRecord>(await _activityLog.GetRecordsAsync(ActivityKind.ModelCall));
+        AutoContinueActivity = new ObservableCollection<ActivityRecord>(await _activityLog.GetRecordsAsync(ActivityKind.AutoContinueStep));
+        _providerCredits = await _workspaceService.LoadAppSettingAsync(ProviderCreditsSettingKey) is { } json
+            ? JsonSerializer.Deserialize<List<ProviderCredit>>(json) ?? []
+            : [];
+        RebuildUsageSummaries();
+        if (SelectedProvider is not null && ProviderCosts.FirstOrDefault(r => WorkspaceHelpers.CreditMatchesProvider(r.Name, SelectedProvider)) is { } row)
+        {
+            SetStatus($"{row.Name}: ${row.CreditsUsd - row.CostUsd:N2} left of ${row.CreditsUsd:N2} credit.");
+        }
+    }
+}

@@ -1,0 +1,271 @@
+using Lorlato.App.ViewModels;
+using Lorlato.Core.Interfaces;
+using Lorlato.Core.Models;
+using Lorlato.Infrastructure.Services;
+using Lorlato.Stubs.AiProvider;
+using Lorlato.Tests.Infrastructure.McpAndPlugins;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lorlato.Tests.App;
+
+/// <summary>
+/// The prompt pipeline and the commands around it (WorkspaceViewModel.12 and .13), on the same
+/// fixture, with the AI provider stand-in as the one fallback tier.
+/// </summary>
+public sealed partial class WorkspaceFeatureTests
+{
+    private static async Task WaitUntil(Func<bool> condition)
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        while (!condition()) await Task.Delay(50, timeout.Token);
+    }
+
+    private static async Task<WorkspaceViewModel> OpenAsync(ServiceProvider provider, string folder)
+    {
+        var viewModel = provider.GetRequiredService<WorkspaceViewModel>();
+        await viewModel.InitializeWorkspaceAsync(folder);
+        return viewModel;
+    }
+
+    /// <summary>A started view model on the folder whose only tier is the stand-in.</summary>
+    private async Task<WorkspaceViewModel> ChatAsync(AiProviderServer ai, string folder)
+    {
+        var viewModel = await OpenAsync(Start(), folder);
+        viewModel.FallbackTiers.Add(new FallbackTierItem { ProviderName = "OpenAI", Model = "gpt-4o", BaseUrl = ai.BaseUrl });
+        return viewModel;
+    }
+
+    [Fact]
+    public async Task Prompt_streams_answer_and_thinking_into_the_chat_is_saved_and_counted_in_usage()
+    {
+        using var ai = new AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("chat"));
+        vm.SelectedThinkingMode = ThinkingMode.On;
+
+        // A blank prompt starts no turn.
+        vm.InputPrompt = "   ";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        Assert.Empty(vm.ChatMessages);
+        Assert.Empty(ai.Requests);
+
+        vm.InputPrompt = "rename Foo";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+
+        Assert.Equal(string.Empty, vm.InputPrompt);
+        Assert.Equal([ChatRole.User, ChatRole.Assistant], vm.ChatMessages.Select(m => m.Role));
+        var answer = vm.ChatMessages[1];
+        Assert.Equal("You said: rename Foo", answer.Content);
+        Assert.Equal("Thinking (medium) about: rename Foo", answer.ThinkingContent);
+        Assert.Equal(("OpenAI", "gpt-4o"), (answer.Provider, answer.Model));
+        Assert.Equal((false, AgentActivity.Done), (vm.IsThinking, vm.CurrentActivity));
+
+        Assert.Equal(2, Assert.Single(vm.ConversationHistory).MessageCount);
+        var call = Assert.Single(vm.ModelActivity);
+        Assert.Equal(("OpenAI", "gpt-4o", "Local"), (call.Provider, call.Model, call.ExecutionMode));
+        Assert.Equal(("OpenAI", 1), (Assert.Single(vm.ProviderCosts).Name, vm.ProviderCosts[0].Calls));
+    }
+
+    [Fact]
+    public async Task Prompt_sent_while_a_turn_runs_is_queued_and_sent_after_it()
+    {
+        using var ai = new AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("queue"));
+
+        vm.InputPrompt = "first";
+        var first = vm.SendPromptAsync();
+        vm.InputPrompt = "second";
+        await vm.SendPromptAsync();
+        Assert.Equal("second", Assert.Single(vm.QueuedMessages).Content);
+        Assert.Equal(string.Empty, vm.InputPrompt);
+
+        await first;
+        await WaitUntil(() => vm.ChatMessages.Count == 4 && !vm.IsThinking);
+        Assert.Equal(["first", "You said: first", "second", "You said: second"], vm.ChatMessages.Select(m => m.Content));
+        Assert.Empty(vm.QueuedMessages);
+    }
+
+    [Fact]
+    public async Task Diff_in_the_answer_is_written_to_disk_under_auto_apply()
+    {
+        using var ai = new AiProviderServer();
+        var folder = NewFolder("apply");
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "one\n");
+        var vm = await ChatAsync(ai, folder);
+        vm.PermissionMode = PermissionMode.AutoApply;
+
+        vm.InputPrompt = "change it\n```diff\n--- a/a.txt\n+++ b/a.txt\n@@ -1 +1 @@\n-one\n+two\n```";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+
+        Assert.True(Assert.Single(vm.ChatMessages[1].DiffChunks).IsApplied);
+        Assert.Equal("two\n", File.ReadAllText(Path.Combine(folder, "a.txt")));
+    }
+
+    [Fact]
+    public async Task Question_block_in_the_answer_becomes_a_question_card_and_waits_for_the_user()
+    {
+        using var ai = new AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("question"));
+
+        vm.InputPrompt = "pick\n```lorlato-question\n{\"question\":\"Which one?\",\"options\":[{\"title\":\"A\"},{\"title\":\"B\"}]}\n```";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+
+        var answer = vm.ChatMessages[1];
+        Assert.Equal("Which one?", answer.Question!.Question);
+        Assert.Equal(["A", "B"], answer.Question.Options.Select(o => o.Title));
+        Assert.DoesNotContain("lorlato-question", answer.Content);
+        Assert.Equal(AgentActivity.WaitingForYou, vm.CurrentActivity);
+    }
+
+    [Fact]
+    public async Task Saved_conversation_reloads_and_a_new_one_starts_empty()
+    {
+        var folder = NewFolder("history");
+        var provider = Start();
+        var workspace = await provider.GetRequiredService<IWorkspaceService>().OpenWorkspaceAsync(folder);
+        await provider.GetRequiredService<IWorkspaceService>().SaveConversationSessionAsync(workspace.Id,
+            new ConversationSessionItem { Title = "earlier" },
+            [new ChatMessage { Role = ChatRole.User, Content = "hi" }, new ChatMessage { Role = ChatRole.Assistant, Content = "hello" }]);
+
+        var vm = provider.GetRequiredService<WorkspaceViewModel>();
+        await vm.InitializeWorkspaceAsync(folder);
+        var session = Assert.Single(vm.ConversationHistory);
+        vm.LoadConversationSessionCommand.Execute(session);
+        await WaitUntil(() => vm.ChatMessages.Count == 2);
+        Assert.Equal(["hi", "hello"], vm.ChatMessages.Select(m => m.Content));
+
+        vm.StartNewConversationCommand.Execute(null);
+        Assert.Empty(vm.ChatMessages);
+        Assert.Null(vm.SelectedConversationSession);
+    }
+
+    [Fact]
+    public async Task Context_files_are_compacted_into_the_preview_and_the_token_gauge()
+    {
+        var folder = NewFolder("compact");
+        File.WriteAllText(Path.Combine(folder, "Calc.cs"), "public class Calc { public int Add(int a, int b) => a + b; }\n");
+        var vm = await OpenAsync(Start(), folder);
+        vm.AttachFilePathToContext(Path.Combine(folder, "Calc.cs"));
+
+        vm.SetCompactorTypeCommand.Execute(CompactorType.Gitingest);
+        await vm.CompactContextNowCommand.ExecuteAsync(null);
+
+        Assert.Contains("public int Add", vm.CompactedContextPreview);
+        Assert.StartsWith("Gitingest:", vm.LastCompactionSummary);
+        Assert.True(vm.TokenBudget.ContextTokens > 0);
+        Assert.False(vm.IsCompactingContextNow);
+    }
+
+    [Fact]
+    public async Task Git_changes_are_staged_committed_and_discarded()
+    {
+        var folder = NewFolder("git");
+        Git(folder, "init", "-q", "-b", "trunk");
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "a\n");
+        Git(folder, "add", "a.txt");
+        Git(folder, "commit", "-q", "-m", "first");
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "changed\n");
+        File.WriteAllText(Path.Combine(folder, "b.txt"), "b\n");
+        var vm = await OpenAsync(Start(), folder);
+        await vm.RefreshGitStatusAsync();
+
+        await vm.SelectGitChangeCommand.ExecuteAsync(vm.UnstagedChanges.Single(c => c.FileName == "a.txt"));
+        Assert.Equal(("a\n", "changed\n"), (vm.OriginalGitDiffContent, vm.ModifiedGitDiffContent));
+
+        await vm.StageFileCommand.ExecuteAsync(vm.UnstagedChanges.Single(c => c.FileName == "b.txt"));
+        Assert.Equal("b.txt", Assert.Single(vm.StagedChanges).FileName);
+        vm.GitCommitMessage = "add b";
+        await vm.CommitChangesCommand.ExecuteAsync(null);
+        Assert.Empty(vm.StagedChanges);
+        Assert.Equal(string.Empty, vm.GitCommitMessage);
+
+        await vm.DiscardFileChangesCommand.ExecuteAsync(Assert.Single(vm.UnstagedChanges));
+        Assert.Equal("a\n", File.ReadAllText(Path.Combine(folder, "a.txt")));
+        Assert.Empty(vm.UnstagedChanges);
+    }
+
+    [Fact]
+    public async Task Outside_mcp_server_on_stdio_is_installed_connected_and_its_tool_run()
+    {
+        var vm = NewViewModel();
+        vm.NewMcpName = "t";
+        vm.NewMcpCommand = $"python3 {McpAndPluginTests.Script(McpAndPluginTests.McpServer)}";
+        vm.InstallCustomMcpServerCommand.Execute(null);
+        var card = Assert.Single(vm.McpServers);
+
+        vm.ToggleMcpServerConnectionCommand.Execute(card);
+        await WaitUntil(() => card.IsConnected);
+        vm.SelectMcpServerCommand.Execute(card);
+        Assert.Equal("t.shout", vm.McpTestToolName);
+        vm.McpTestArguments = "{\"text\":\"hi\"}";
+        await vm.TestSelectedMcpToolCommand.ExecuteAsync(null);
+        Assert.Equal("HI", vm.McpTestResult);
+
+        vm.ToggleMcpServerConnectionCommand.Execute(card);
+        await WaitUntil(() => !card.IsConnected);
+        Assert.Equal(0, card.ToolCount);
+    }
+
+    [Fact]
+    public async Task Fallback_tiers_added_moved_and_saved_are_read_back_after_a_restart()
+    {
+        var vm = NewViewModel();
+        vm.AddFallbackTierCommand.Execute(null);
+        vm.SelectedProvider = "Local";
+        vm.SelectedModel = "small";
+        vm.AddFallbackTierCommand.Execute(null);
+        vm.FallbackTiers[1].BaseUrl = "http://127.0.0.1:11434/v1";
+        vm.MoveTierUpCommand.Execute(vm.FallbackTiers[1]);
+        vm.MoveTierUpCommand.Execute(vm.FallbackTiers[0]);
+        Assert.Equal([("Local", 1), ("OpenAI", 2)], vm.FallbackTiers.Select(t => (t.ProviderName, t.TierNumber)));
+        vm.SaveFallbackConfigCommand.Execute(null);
+
+        var restarted = Start().GetRequiredService<WorkspaceViewModel>();
+        await restarted.InitializeActiveModelAsync();
+        Assert.Equal([("Local", "small", "http://127.0.0.1:11434/v1"), ("OpenAI", "gpt-5.5", "https://openrouter.ai/api/v1")],
+            restarted.FallbackTiers.Select(t => (t.ProviderName, t.Model, t.BaseUrl)));
+        Assert.Equal(("Local", "small"), (restarted.ActiveProviderName, restarted.ActiveModelName));
+    }
+
+    [Fact]
+    public async Task Credit_added_to_a_provider_shows_on_its_spend_row_and_in_its_balance()
+    {
+        var provider = Start();
+        await provider.GetRequiredService<IActivityLogService>().RecordAsync(
+            new ActivityRecord { Kind = ActivityKind.ModelCall, Provider = "OpenAI", Model = "gpt-4o", CostUsd = 0.5m });
+        var vm = await OpenAsync(provider, NewFolder("credit"));
+        Assert.Equal(0.5m, Assert.Single(vm.ProviderCosts).CostUsd);
+
+        vm.SelectedProvider = "OpenAI";
+        vm.ProviderCreditInput = "12,5";
+        await vm.AddProviderCreditCommand.ExecuteAsync(null);
+        Assert.Equal(("12,5", 0m), (vm.ProviderCreditInput, vm.ProviderCosts[0].CreditsUsd));
+
+        vm.ProviderCreditInput = "12.5";
+        await vm.AddProviderCreditCommand.ExecuteAsync(null);
+        Assert.Equal(12.5m, vm.ProviderCosts[0].CreditsUsd);
+        await vm.FetchLiveBalanceCommand.ExecuteAsync(null);
+        Assert.Contains("OpenAI: $12.00 left of $12.50 credit.", vm.SystemLogsText);
+    }
+
+    [Fact]
+    public async Task Model_assigned_to_a_role_pins_its_sub_agent_tasks_and_is_kept()
+    {
+        var provider = Start();
+        var vm = provider.GetRequiredService<WorkspaceViewModel>();
+        var coder = vm.ModelAssignments.Single(a => a.RoleName == "Coder");
+        vm.BeginModelPickCommand.Execute(coder);
+        vm.SelectedModel = "gpt-4o";
+        vm.AssignModelToModeCommand.Execute(null);
+        vm.CycleRoleReasoningEffortCommand.Execute(coder);
+
+        Assert.Equal(("gpt-4o", "Minimal"), (coder.ModelName, coder.ReasoningSummary));
+        Assert.Null(vm.PendingModelAssignment);
+        var orchestrator = (SubAgentOrchestrator)provider.GetRequiredService<ISubAgentOrchestrator>();
+        var options = orchestrator.RouterOptionsFor(new AgentTask { AssignedRole = AgentRole.Coder });
+        Assert.Equal(("gpt-4o", ReasoningEffort.Minimal), (options.ForcedModel, options.Reasoning!.Effort));
+
+        var restarted = await OpenAsync(Start(), NewFolder("roles"));
+        Assert.Equal("gpt-4o", restarted.ModelAssignments.Single(a => a.RoleName == "Coder").ModelName);
+    }
+}

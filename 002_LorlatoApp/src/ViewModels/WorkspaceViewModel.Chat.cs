@@ -100,7 +100,7 @@ public partial class WorkspaceViewModel
         var tiers = FallbackTiers.Where(t => t.IsEnabled);
         if (SelectedRouterProfile == AiRouterProfile.LocalGpuOnly)
         {
-            tiers = tiers.Where(t => Uri.TryCreate(t.BaseUrl, UriKind.Absolute, out var uri) && uri.IsLoopback);
+            tiers = tiers.Where(t => WorkspaceHelpers.IsLocalProvider(t.ProviderName, t.BaseUrl));
         }
         var tier = tiers.OrderBy(t => t.TierNumber).FirstOrDefault();
         ActiveProviderName = tier?.ProviderName ?? string.Empty;
@@ -143,10 +143,7 @@ public partial class WorkspaceViewModel
         var query = MarketplaceSearchQuery?.Trim() ?? string.Empty;
         _filteredMarketplaceItems = MarketplaceItems.Where(i =>
             (SelectedMarketplaceCategoryFilter is null || i.Category == SelectedMarketplaceCategoryFilter)
-            && (query.Length == 0
-                || i.Name.Contains(query, StringComparison.OrdinalIgnoreCase)
-                || i.Description.Contains(query, StringComparison.OrdinalIgnoreCase)
-                || i.Tags.Any(t => t.Contains(query, StringComparison.OrdinalIgnoreCase)))).ToList();
+            && WorkspaceHelpers.MatchesSearchWithTags(query, i.Tags, i.Name, i.Description)).ToList();
         OnPropertyChanged(nameof(FilteredMarketplaceItems));
     }
 

@@ -171,10 +171,7 @@ public partial class WorkspaceViewModel
             ? own.Concat(_widgetCatalog.All.Where(w => own.All(o => o.Type != w.Type) && _widgetSdk.Packages.Any(p => p.Type == w.Type)))
             : _widgetCatalog.All;
         var query = WidgetSearchQuery?.Trim() ?? string.Empty;
-        var widgets = toolbox.Where(w => query.Length == 0
-            || w.DisplayName.Contains(query, StringComparison.OrdinalIgnoreCase)
-            || w.Type.Contains(query, StringComparison.OrdinalIgnoreCase)
-            || w.Category.Contains(query, StringComparison.OrdinalIgnoreCase)).ToList();
+        var widgets = toolbox.Where(w => WorkspaceHelpers.MatchesSearch(query, w.DisplayName, w.Type, w.Category)).ToList();
         FilteredWidgets = new ObservableCollection<WidgetDefinition>(widgets);
         WidgetGroups = new ObservableCollection<WidgetCategoryGroup>(widgets
             .GroupBy(w => w.Category)

@@ -13,11 +13,8 @@ public partial class WorkspaceViewModel
     private void ApplyMcpMarketFilter()
     {
         var query = McpMarketSearch?.Trim() ?? string.Empty;
-        McpMarketCatalog = new ObservableCollection<McpMarketEntry>(McpMarketSeed.SeedEntries().Where(e => query.Length == 0
-            || e.Name.Contains(query, StringComparison.OrdinalIgnoreCase)
-            || e.Category.Contains(query, StringComparison.OrdinalIgnoreCase)
-            || e.Description.Contains(query, StringComparison.OrdinalIgnoreCase)
-            || e.ExposedTools.Any(t => t.Contains(query, StringComparison.OrdinalIgnoreCase))));
+        McpMarketCatalog = new ObservableCollection<McpMarketEntry>(McpMarketSeed.SeedEntries()
+            .Where(e => WorkspaceHelpers.MatchesSearchWithTags(query, e.ExposedTools, e.Name, e.Category, e.Description)));
     }
 
     public string ExportContextBudgetConfigJson() => JsonSerializer.Serialize(ContextBudgetConfig, ConfigJsonOptions);

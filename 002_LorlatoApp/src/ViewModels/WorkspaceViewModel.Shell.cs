@@ -387,17 +387,17 @@ public partial class WorkspaceViewModel
     // ---- Language features ------------------------------------------------------------------------
 
     public bool HasProblems => Problems.Count > 0;
-    public string ProblemCountText => Problems.Count == 1 ? "1 problem" : $"{Problems.Count} problems";
+    public string ProblemCountText => ProblemSummary.Describe(Problems);
     public bool HasCompletions => CompletionItems.Count > 0;
     public bool HasReferences => References.Count > 0;
-    public string ReferenceCountText => References.Count == 1 ? "1 reference" : $"{References.Count} references";
+    public string ReferenceCountText => WorkspaceHelpers.CountedText(References.Count, "reference", "references");
     public bool HasRenamePreview => RenamePreview is not null;
     public bool HasSignatureHelp => SignatureHelp is not null;
     public bool HasCodeActions => CodeActions.Count > 0;
 
     // ---- Debug, build, run, tests ----------------------------------------------------------------
 
-    public string BreakpointCountText => DebugBreakpoints.Count == 1 ? "1 breakpoint" : $"{DebugBreakpoints.Count} breakpoints";
+    public string BreakpointCountText => WorkspaceHelpers.CountedText(DebugBreakpoints.Count, "breakpoint", "breakpoints");
     public bool IsDebugPaused => DebugState == DebugSessionState.Paused;
     public bool IsDebugActive => DebugState is DebugSessionState.Starting or DebugSessionState.Running or DebugSessionState.Paused;
     public string DebugStateText => DebugState switch

@@ -86,6 +86,23 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Auto_continue_chains_the_saved_number_of_steps_and_logs_them()
+    {
+        using var ai = new AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("continue"));
+        vm.AutoContinue = true;
+        vm.AutoContinueMaxTurns = 1;
+        vm.SaveAutoContinueConfigCommand.Execute(null);
+
+        vm.InputPrompt = "build it";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        await WaitUntil(() => vm.ChatMessages.Count == 4 && !vm.IsThinking);
+
+        Assert.StartsWith("Continue with the next feature (step 1 of 1)", vm.ChatMessages[2].Content);
+        Assert.StartsWith("Step 1/1 queued", Assert.Single(vm.AutoContinueActivity).Description);
+    }
+
+    [Fact]
     public async Task Diff_in_the_answer_is_written_to_disk_under_auto_apply()
     {
         using var ai = new AiProviderServer();

@@ -6,8 +6,6 @@ namespace Lorlato.App.ViewModels;
 public partial class WorkspaceViewModel
 {
     /// <summary>Writes the chunk to its file in the workspace.</summary>
-    private async Task ApplyDiffChunkAsync(UnifiedDiffChunk chunk)
-    {
-        chunk.IsApplied = await _diffApplier.ApplyDiffChunkAsync(Workspace?.RootPath ?? string.Empty, chunk);
-    }
+    private Task ApplyDiffChunkAsync(UnifiedDiffChunk chunk) =>
+        _diffApplier.ApplyDiffChunkAsync(Workspace?.RootPath ?? string.Empty, chunk);
 }

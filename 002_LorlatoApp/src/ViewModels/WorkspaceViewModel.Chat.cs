@@ -158,42 +158,18 @@ public partial class WorkspaceViewModel
         }
         var seconds = Math.Clamp(ContainerRefreshSeconds, ContainerRefreshSecondsMin, ContainerRefreshSecondsMax);
         _containerRefreshTimer = new Avalonia.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
-        _containerRefreshTimer.Tick += async (_, _) => await RefreshLiveContainersAsync();
+        _containerRefreshTimer.Tick += async (_, _) => await RefreshContainersCommand.ExecuteAsync(null);
         _containerRefreshTimer.Start();
-        _ = RefreshLiveContainersAsync();
-    }
-
-    private async Task RefreshLiveContainersAsync()
-    {
-        if (IsLoadingContainers)
-        {
-            return;
-        }
-        IsLoadingContainers = true;
-        try
-        {
-            if (ContainerRuntimes.Count == 0)
-            {
-                ContainerRuntimes = new ObservableCollection<ContainerRuntime>(await _devContainers.DetectRuntimesAsync());
-            }
-            if (ContainerRuntimes.FirstOrDefault() is { } runtime)
-            {
-                LiveContainers = new ObservableCollection<LiveContainer>(await _devContainers.ListContainersAsync(runtime));
-            }
-        }
-        finally
-        {
-            IsLoadingContainers = false;
-        }
+        _ = RefreshContainersCommand.ExecuteAsync(null);
     }
 
     private Task PersistContainerRefreshSettingAsync()
         => _workspaceService.SaveAppSettingAsync(ContainerRefreshSettingKey, ContainerRefreshSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
-    /// <summary>The Databases view's model; built on first use from the program's database service.</summary>
-    public DatabaseBrowserViewModel Databases => _databases ??= new DatabaseBrowserViewModel(
-        App.Services?.GetService(typeof(IDatabaseService)) as IDatabaseService ?? new Lorlato.Infrastructure.Databases.DatabaseService(),
-        _workspaceService);
+    /// <summary>The Databases view's model; built on first use from the program's database services.</summary>
+    public DatabaseBrowserViewModel Databases => _databases ??= new DatabaseBrowserViewModel(_databaseService, _workspaceService, _databaseDiscovery);
 
     private DatabaseBrowserViewModel? _databases;
+    private readonly IDatabaseService _databaseService;
+    private readonly Lorlato.Infrastructure.Databases.DatabaseDiscoveryService _databaseDiscovery;
 }

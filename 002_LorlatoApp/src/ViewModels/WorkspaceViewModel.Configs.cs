@@ -37,6 +37,7 @@ public partial class WorkspaceViewModel
         {
             owner.AutoContinueConfig.MaxIterations = owner._autoContinueCoordinator.MaxIterations = config.MaxTurns;
             owner.AutoContinueConfig.StuckThreshold = config.StuckThreshold;
+            owner.OnPropertyChanged(nameof(AutoContinueConfig));
             return owner._workspaceService.SaveAppSettingAsync(AutoContinueSettingKey, owner.ExportAutoContinueConfigJson());
         }
 

@@ -10,7 +10,7 @@ namespace Lorlato.App.ViewModels;
 
 /// <summary>
 /// The composer (prompt text, recall of earlier prompts, files attached to the AI context), the
-/// reasoning dial, the active model, git status, the terminal line and the marketplace list.
+/// reasoning dial, the active model, the terminal line and the marketplace list.
 /// </summary>
 public partial class WorkspaceViewModel
 {
@@ -100,24 +100,11 @@ public partial class WorkspaceViewModel
         var tiers = FallbackTiers.Where(t => t.IsEnabled);
         if (SelectedRouterProfile == AiRouterProfile.LocalGpuOnly)
         {
-            tiers = tiers.Where(t => Uri.TryCreate(t.BaseUrl, UriKind.Absolute, out var uri) && uri.IsLoopback);
+            tiers = tiers.Where(t => WorkspaceHelpers.IsLocalProvider(t.ProviderName, t.BaseUrl));
         }
         var tier = tiers.OrderBy(t => t.TierNumber).FirstOrDefault();
         ActiveProviderName = tier?.ProviderName ?? string.Empty;
         ActiveModelName = tier?.Model ?? string.Empty;
-    }
-
-    /// <summary>Reads the branch and the staged and unstaged changes of the workspace's repository.</summary>
-    public async Task RefreshGitStatusAsync()
-    {
-        if (Workspace?.RootPath is not { Length: > 0 } root)
-        {
-            return;
-        }
-        var status = await _gitService.GetRepositoryStatusAsync(root);
-        CurrentBranch = status.Branch;
-        StagedChanges = new ObservableCollection<GitChangeItem>(status.StagedChanges);
-        UnstagedChanges = new ObservableCollection<GitChangeItem>(status.UnstagedChanges);
     }
 
     /// <summary>True while the terminal waits for a line: before its shell starts, and once the shell has printed since the last line.</summary>
@@ -242,10 +229,7 @@ public partial class WorkspaceViewModel
         var query = MarketplaceSearchQuery?.Trim() ?? string.Empty;
         _filteredMarketplaceItems = MarketplaceItems.Where(i =>
             (SelectedMarketplaceCategoryFilter is null || i.Category == SelectedMarketplaceCategoryFilter)
-            && (query.Length == 0
-                || i.Name.Contains(query, StringComparison.OrdinalIgnoreCase)
-                || i.Description.Contains(query, StringComparison.OrdinalIgnoreCase)
-                || i.Tags.Any(t => t.Contains(query, StringComparison.OrdinalIgnoreCase)))).ToList();
+            && WorkspaceHelpers.MatchesSearchWithTags(query, i.Tags, i.Name, i.Description)).ToList();
         OnPropertyChanged(nameof(FilteredMarketplaceItems));
     }
 

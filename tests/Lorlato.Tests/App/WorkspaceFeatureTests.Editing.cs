@@ -177,4 +177,86 @@ public sealed partial class WorkspaceFeatureTests
         Assert.True(chunk.IsRejected);
         Assert.Equal(["Reject diff in " + chunk.TargetFilePath, "Accept diff in " + chunk.TargetFilePath], vm.UndoEntries.Select(e => e.Label));
     }
+
+    [Fact]
+    public async Task Chat_message_comes_back_from_the_ai_provider_and_names_the_chat()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("send"));
+
+        vm.InputPrompt = "  ";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        Assert.Empty(ai.Requests);
+
+        vm.InputPrompt = "hello there\nsecond line";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+
+        Assert.Equal(["hello there\nsecond line", "You said: hello there\nsecond line"], vm.ChatMessages.Select(m => m.Content));
+        Assert.Equal("hello there", vm.ChatTabTitle);
+        Assert.Equal(string.Empty, vm.InputPrompt);
+    }
+
+    [Fact]
+    public async Task Question_is_answered_by_an_option_or_by_the_next_message_typed()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("answer"));
+        const string ask = "pick\n```lorlato-question\n{\"question\":\"Which one?\",\"options\":[{\"title\":\"A\"},{\"title\":\"B\"}]}\n```";
+        vm.InputPrompt = ask;
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        var card = vm.ChatMessages[1];
+        Assert.Same(card, vm.PendingAgentQuestion);
+
+        await vm.AnswerQuestionCommand.ExecuteAsync(card.Question!.Options[1]);
+        Assert.Equal((true, "B"), (card.QuestionDismissed, card.QuestionChosenAnswer));
+        Assert.Equal(["B", "You said: B"], vm.ChatMessages.Skip(2).Select(m => m.Content));
+
+        // While a question waits, a message typed in the composer is its answer.
+        vm.InputPrompt = ask;
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        vm.InputPrompt = "neither";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        Assert.Equal("neither", vm.ChatMessages[5].QuestionChosenAnswer);
+        Assert.Null(vm.PendingAgentQuestion);
+        Assert.Equal("You said: neither", vm.ChatMessages[^1].Content);
+    }
+
+    [Fact]
+    public async Task Diff_chunk_from_the_ai_provider_waits_for_approval_is_applied_and_the_run_undone()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var folder = NewFolder("undo-run");
+        var file = Path.Combine(folder, "a.txt");
+        Git(folder, "init", "-q", "-b", "trunk");
+        File.WriteAllText(file, "one\n");
+        Git(folder, "add", "a.txt");
+        Git(folder, "commit", "-q", "-m", "first");
+        var vm = await ChatAsync(ai, folder);
+
+        vm.InputPrompt = "change it\n```diff\n--- a/a.txt\n+++ b/a.txt\n@@ -1 +1 @@\n-one\n+two\n```";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        var reply = vm.ChatMessages[1];
+        Assert.Same(reply, vm.ApprovalRequest);
+        Assert.Equal(AgentActivity.WaitingForYou, vm.CurrentActivity);
+        Assert.Equal("one\n", File.ReadAllText(file));
+
+        await vm.ApplyDiffChunkCommand.ExecuteAsync(Assert.Single(reply.DiffChunks));
+        Assert.Equal("two\n", File.ReadAllText(file));
+
+        await vm.UndoAgentRunCommand.ExecuteAsync(null);
+        Assert.Equal("one\n", File.ReadAllText(file));
+    }
+
+    [Fact]
+    public async Task Toolchains_on_this_machine_are_detected_with_their_versions()
+    {
+        var vm = NewViewModel();
+
+        await vm.DetectToolchainsCommand.ExecuteAsync(null);
+
+        var dotnet = Assert.Single(vm.Toolchains, t => t.Executable == "dotnet");
+        Assert.Matches(@"^\d+\.\d+\.\d+", dotnet.Version);
+        Assert.Equal($"{vm.Toolchains.Count} toolchains detected.", vm.PathRepairStatus);
+        Assert.False(vm.IsDetectingToolchains);
+    }
 }

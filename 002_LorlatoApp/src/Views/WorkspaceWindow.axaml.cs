@@ -283,7 +283,7 @@ public partial class WorkspaceWindow : Window
         }
     }
 
-#if CHAT_COMPOSER // SendMessageCommand comes with the chat view
+#if CHAT_COMPOSER // the composer comes with the chat view
     private void OnComposerPromptKeyDown(object? sender, KeyEventArgs e)
     {
         // Ctrl+Enter submits the prompt; the composer is multi-line, so a

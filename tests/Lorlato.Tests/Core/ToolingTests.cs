@@ -3,6 +3,8 @@ using Xunit;
 
 namespace Lorlato.Tests.Core;
 
+// The user config path follows XDG_CONFIG_HOME, which the App tests set: run with them, not beside them.
+[Collection(nameof(Lorlato.Tests.App.ProgramStartTests))]
 public class ToolingTests
 {
     private static string TempDir() => Directory.CreateTempSubdirectory("lorlato-test-").FullName;

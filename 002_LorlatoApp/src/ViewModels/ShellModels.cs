@@ -63,6 +63,14 @@ public sealed class QueuedMessage
     public List<string> Attachments { get; set; } = [];
 }
 
+/// <summary>A prompt of the conversation on show, as the request history card lists it.</summary>
+public sealed record UserRequestRow(string Sender, DateTime Timestamp, string Content)
+{
+    public string FormattedTimestamp => Timestamp.ToLocalTime().ToString("MMM dd HH:mm");
+
+    public static UserRequestRow From(ChatMessage message) => new("You", message.Timestamp, message.Content);
+}
+
 /// <summary>The toolbox widgets of one category.</summary>
 public sealed class WidgetCategoryGroup
 {

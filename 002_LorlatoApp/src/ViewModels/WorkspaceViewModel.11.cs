@@ -669,7 +669,7 @@ public partial class WorkspaceViewModel
         }
     }
 
-    [RelayCommand]
+    [RelayCommand(AllowConcurrentExecutions = true)]
     private async Task SendMessageAsync()
     {
         if (CanSend is false)
@@ -677,6 +677,7 @@ public partial class WorkspaceViewModel
 
         var prompt = InputPrompt.Trim();
         InputPrompt = "";
+        RememberPrompt(prompt);
         await ExecutePromptAsync(prompt);
     }
 

@@ -71,6 +71,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         // IsThinking must be set before the first await; a prompt sent during any later await is
         // then queued instead of starting a second turn.
         IsThinking = true;
+        _turnCancellation = new CancellationTokenSource();
         ThinkingStatus = $"Compacting repository context via {SelectedCompactorType}...";
         StartActivityTicker();
         SetActivity(AgentActivity.Thinking);
@@ -195,7 +196,7 @@ public partial class WorkspaceViewModel : ViewModelBase
                 Reasoning = EffectiveReasoning()
             };
 
-            var decision = await _aiRouter.RouteRequestAsync(aiRequest, routerOptions, CancellationToken.None);
+            var decision = await _aiRouter.RouteRequestAsync(aiRequest, routerOptions, _turnCancellation.Token);
             ThinkingStatus = $"Streaming from {decision.SelectedProvider} ({decision.SelectedModel})...";
             SetActivity(AgentActivity.Writing);
 
@@ -212,7 +213,7 @@ public partial class WorkspaceViewModel : ViewModelBase
             var thinkingBuilder = new StringBuilder();
             // Thinking tokens and answer tokens go to separate builders, so reasoning text never
             // reaches Content, which is what the diffs and questions are parsed from.
-            await foreach (var token in _aiRouter.StreamResponseAsync(aiRequest, decision, CancellationToken.None))
+            await foreach (var token in _aiRouter.StreamResponseAsync(aiRequest, decision, _turnCancellation.Token))
             {
                 if (token.IsThinking)
                 {

@@ -1,6 +1,8 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Text.Json;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Input.Platform;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Interfaces;
@@ -66,9 +68,30 @@ public partial class WorkspaceViewModel
         }
         else if (IncludedContextFiles.All(f => f.FullPath != full))
         {
-            IncludedContextFiles.Add(new ProjectFileItem { Name = Path.GetFileName(full), FullPath = full, IsIncludedInContext = true });
+            IncludedContextFiles.Add(new ProjectFileItem { Name = Path.GetFileName(full), FullPath = full, RelativePath = full, IsIncludedInContext = true });
         }
         RefreshIncludedContextFiles();
+    }
+
+    /// <summary>Takes a file out of the AI context (its chip's remove button).</summary>
+    [RelayCommand]
+    private void RemoveFromContext(ProjectFileItem? file)
+    {
+        if (file is null) return;
+        file.IsIncludedInContext = false;
+        RefreshIncludedContextFiles();
+    }
+
+    /// <summary>Puts a message's text on the clipboard of the window showing this view model.</summary>
+    [RelayCommand]
+    private async Task CopyChatMessageAsync(ChatMessage? message)
+    {
+        var window = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?
+            .Windows.FirstOrDefault(w => w.DataContext == this);
+        if (message is not null && window?.Clipboard is { } clipboard)
+        {
+            await clipboard.SetTextAsync(message.Content);
+        }
     }
 
     private static ProjectFileItem? FindProjectItem(ProjectFileItem item, string fullPath)

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Models;
 
 namespace Lorlato.App.ViewModels;
@@ -39,6 +40,13 @@ public partial class WorkspaceViewModel
     private readonly object queueLock = new();
 
     private readonly CancellationTokenSource compactContextCts = new();
+
+    /// <summary>Cancels the turn in flight; a new one is made for each turn.</summary>
+    private CancellationTokenSource? _turnCancellation;
+
+    /// <summary>Stops the reply that streams; what has come so far stays in the chat.</summary>
+    [RelayCommand]
+    private void StopPrompt() => _turnCancellation?.Cancel();
 
     /// <summary>The app-wide reasoning dial.</summary>
     private ReasoningSetting EffectiveReasoning() => new() { Thinking = SelectedThinkingMode, Effort = SelectedReasoningEffort };

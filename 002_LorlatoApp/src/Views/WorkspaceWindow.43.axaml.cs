@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Media;
+using Lorlato.App.ViewModels;
 
 namespace Lorlato.App.Views;
 

@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
@@ -141,7 +142,7 @@ public partial class WorkspaceWindow : Window
 
             var segments = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<ChatSegment>((_, _) => (Control)Build_9(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<ChatSegment>((_, _) => BuildChatItemContent())
             };
             body.Children.Add(segments);
             segments.Bind(ItemsControl.ItemsSourceProperty, new Binding("Segments"));
@@ -173,7 +174,7 @@ public partial class WorkspaceWindow : Window
             Grid.SetColumn(tasksTitle, 0);
             tasksHeader.Children.Add(tasksTitle);
 
-            var tasksIcon = new Path
+            var tasksIcon = new Avalonia.Controls.Shapes.Path
             {
                 Width = 12,
                 Height = 12,
@@ -206,14 +207,14 @@ public partial class WorkspaceWindow : Window
 
             var tasks = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<ChatTaskItem>((_, _) => (Control)Build_10(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<ChatTaskItem>((_, _) => BuildActivityRow())
             };
             tasksStack.Children.Add(tasks);
             tasks.Bind(ItemsControl.ItemsSourceProperty, new Binding("Tasks"));
 
             var diffChunks = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<UnifiedDiffChunk>((_, _) => (Control)Build_11(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<UnifiedDiffChunk>((_, _) => BuildDiffView())
             };
             body.Children.Add(diffChunks);
             diffChunks.Bind(ItemsControl.ItemsSourceProperty, new Binding("DiffChunks"));
@@ -269,7 +270,8 @@ public partial class WorkspaceWindow : Window
 
             var options = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<AgentQuestionOption>((_, _) => (Control)Build_12(serviceProvider))
+                ItemTemplate = new FuncDataTemplate<AgentQuestionOption>((_, _) => BuildQuestionOption()),
+                ItemsPanel = new FuncTemplate<Panel?>(BuildQuestionOptionsPanel)
             };
             answerStack.Children.Add(options);
             options.Bind(ItemsControl.ItemsSourceProperty, new Binding("Question.Options"));
@@ -472,12 +474,14 @@ public partial class WorkspaceWindow : Window
             return button;
         }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.53.axaml.cs, whose copy is built
         /// <summary>
         /// Resources are bound as observables instead of read once, so theme or font-size resource
         /// changes reach controls that already exist.
         /// </summary>
         private static void BindResource(Control control, AvaloniaProperty property, string key) =>
             control.Bind(property, control.GetResourceObservable(key));
+#endif
 
         /// <summary>
         /// Item templates are built outside the window's own DataContext, so window-level commands

@@ -5,19 +5,24 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Lorlato.App.Controls;
+#if ORDERED_CHAT_ITEMS // the newest-first view over ChatItems and its types; the chat view lists ChatMessages in order
 using Lorlato.App.Models;
 using Lorlato.App.ViewModels;
 using Lorlato.Infrastructure.Code;
+#endif
 
 namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
     public WorkspaceWindow()
     {
         InitializeComponent();
     }
+#endif
 
+#if ORDERED_CHAT_ITEMS // see the usings above
     /// <summary>
     /// Newest-first view over the view model's ChatItems; null when DataContext is not a
     /// WorkspaceViewModel. A new wrapper is built on every read, so cache it where reads repeat.
@@ -30,6 +35,7 @@ public partial class WorkspaceWindow : Window
             return itemModels is null ? null : new ReversedChatItemsView(itemModels);
         }
     }
+#endif
 
     // Content of a single chat entry: plain text, a code block or an image preview.
     private static Control BuildChatItemContent()

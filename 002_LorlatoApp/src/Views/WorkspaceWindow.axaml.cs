@@ -283,7 +283,6 @@ public partial class WorkspaceWindow : Window
         }
     }
 
-#if CHAT_COMPOSER // the composer comes with the chat view
     private void OnComposerPromptKeyDown(object? sender, KeyEventArgs e)
     {
         // Ctrl+Enter submits the prompt; the composer is multi-line, so a
@@ -369,7 +368,6 @@ public partial class WorkspaceWindow : Window
         // first walks its lines before recalling again.
         prompt.CaretIndex = recalled.Length;
     }
-#endif
 
     private void OnEditorKeyDown(object? sender, KeyEventArgs e)
     {

@@ -34,8 +34,14 @@ public partial class ChatMessage : ObservableObject
 {
     public ChatRole Role { get; set; }
 
+    public bool IsUser => Role == ChatRole.User;
+
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(Segments))]
     public partial string Content { get; set; } = string.Empty;
+
+    /// <summary>The content as text, code and image pieces, parsed again as it streams in.</summary>
+    public IReadOnlyList<ChatSegment> Segments => ChatContentParser.Parse(Content);
 
     [ObservableProperty]
     public partial string? ThinkingContent { get; set; }
@@ -47,16 +53,34 @@ public partial class ChatMessage : ObservableObject
     public partial bool QuestionDismissed { get; set; }
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(QuestionStatusText))]
     public partial string QuestionChosenAnswer { get; set; } = string.Empty;
+
+    /// <summary>What became of the question card once it is dismissed.</summary>
+    public string QuestionStatusText => QuestionChosenAnswer.Length > 0 ? $"Answered: {QuestionChosenAnswer}" : "Skipped";
 
     /// <summary>Picked by the user to count as the context of the next prompt.</summary>
     [ObservableProperty]
     public partial bool IsSelectedForContext { get; set; }
 
     public DateTime Timestamp { get; set; } = DateTime.UtcNow;
-    public string? Provider { get; set; }
-    public string? Model { get; set; }
+
+    /// <summary>Known once the reply has streamed.</summary>
+    [ObservableProperty]
+    public partial string? Provider { get; set; }
+
+    [ObservableProperty]
+    public partial string? Model { get; set; }
+
     public ObservableCollection<UnifiedDiffChunk> DiffChunks { get; } = new();
+
+    /// <summary>The agent's steps for this reply; the checklist shows while there are any.</summary>
+    public ObservableCollection<ChatTaskItem> Tasks { get; } = new();
+    public bool HasTasks => Tasks.Count > 0;
+    public string TaskProgressText => $"{Tasks.Count(t => t.IsDone)}/{Tasks.Count}";
+
+    /// <summary>True while a remote session waits for the user to approve a tool call of this message.</summary>
+    public bool HasPendingRemoteApproval { get; set; }
 
     /// <summary>The answer typed into the question card, before it is sent.</summary>
     [ObservableProperty]

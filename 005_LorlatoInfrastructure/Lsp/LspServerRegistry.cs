@@ -4,8 +4,8 @@ using Lorlato.Core.Models;
 namespace Lorlato.Infrastructure.Lsp;
 
 /// <summary>
-/// The language servers the IDE knows, each found by file extension; a server counts as installed
-/// when its command is on PATH (or in ~/.dotnet/tools).
+/// The language servers the IDE knows, each found by file extension (an added one first); a server
+/// counts as installed when its command is on PATH (or in ~/.dotnet/tools).
 /// </summary>
 public class LspServerRegistry : ILspServerRegistry
 {
@@ -25,6 +25,15 @@ public class LspServerRegistry : ILspServerRegistry
         var extension = Path.GetExtension(filePath);
         return _servers.FirstOrDefault(s => s.Extensions.Contains(extension, StringComparer.OrdinalIgnoreCase));
     }
+
+    /// <summary>Adds a server (an installed extension's) ahead of the built-in ones, replacing one of the same name.</summary>
+    public void Add(LspServerDefinition server)
+    {
+        _servers.RemoveAll(s => s.Name == server.Name);
+        _servers.Insert(0, server);
+    }
+
+    public void Remove(LspServerDefinition server) => _servers.RemoveAll(s => s.Name == server.Name);
 
     public Task<bool> IsInstalledAsync(LspServerDefinition definition, CancellationToken cancellationToken = default)
         => Task.FromResult(ExecutableLocator.Find(definition.Command) is not null);

@@ -22,12 +22,9 @@ public sealed class OpenVsxMarketplaceService(HttpClient http, IExternalExtensio
     {
         var result = await GetJsonAsync($"-/search?query={Uri.EscapeDataString(query)}&size={size}", cancellationToken);
         var items = (result["extensions"] as JsonArray ?? []).OfType<JsonObject>().Select(Item).ToList();
-        if (!supportedOnly) return items;
-        var supported = new List<ExternalMarketplaceItem>();
         foreach (var item in items)
-            if (await IsSupportedAsync(item, cancellationToken))
-                supported.Add(item);
-        return supported;
+            item.Compatibility = await AnalyseAsync(item, cancellationToken);
+        return supportedOnly ? items.Where(i => i.IsSupported).ToList() : items;
     }
 
     public async Task<ExternalMarketplaceItem> GetExtensionAsync(string namespaceName, string extensionName, CancellationToken cancellationToken = default) =>
@@ -46,18 +43,17 @@ public sealed class OpenVsxMarketplaceService(HttpClient http, IExternalExtensio
         return path;
     }
 
-    /// <summary>Whether the analyzer finds anything usable in the version's package.json.</summary>
-    private async Task<bool> IsSupportedAsync(ExternalMarketplaceItem item, CancellationToken cancellationToken)
+    /// <summary>What the analyzer finds in the version's package.json; null when it cannot be read.</summary>
+    private async Task<ExternalCompatibilityReport?> AnalyseAsync(ExternalMarketplaceItem item, CancellationToken cancellationToken)
     {
         try
         {
             var manifest = await http.GetStringAsync(Url($"{item.NamespaceName}/{item.Name}/{item.Version}/file/package.json"), cancellationToken);
-            var report = analyzer.Analyze(manifest);
-            return report.Items.Count > 0 || report.ThemeCount > 0;
+            return analyzer.Analyze(manifest);
         }
         catch (Exception e) when (e is HttpRequestException or System.Text.Json.JsonException)
         {
-            return false;
+            return null;
         }
     }
 
@@ -78,5 +74,6 @@ public sealed class OpenVsxMarketplaceService(HttpClient http, IExternalExtensio
         Rating = ((double?)json["averageRating"] ?? 0).ToString("0.00", CultureInfo.InvariantCulture),
         ReviewCount = ((long?)json["reviewCount"] ?? 0).ToString(CultureInfo.InvariantCulture),
         DownloadUrl = (string?)json["files"]?["download"],
+        License = (string?)json["license"] ?? string.Empty,
     };
 }

@@ -116,6 +116,7 @@ public sealed class OpenVsxServer : IDisposable
             ["downloadCount"] = _downloads.GetValueOrDefault(Key(e)),
             ["averageRating"] = null,
             ["reviewCount"] = 0,
+            ["license"] = (string?)e.Manifest["license"],
             ["files"] = new JsonObject
             {
                 ["download"] = $"{root}/{e.Version}/file/{FileName(e)}",

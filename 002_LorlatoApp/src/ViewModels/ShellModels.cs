@@ -68,6 +68,20 @@ public sealed class WidgetCategoryGroup
 {
     public string Category { get; init; } = string.Empty;
     public IReadOnlyList<WidgetDefinition> Widgets { get; init; } = [];
+    public string CountText => Widgets.Count.ToString(System.Globalization.CultureInfo.InvariantCulture);
+}
+
+/// <summary>A plugin found in a plugin folder, started and stopped through the plugin host.</summary>
+public partial class LocalPluginRow(PluginManifest manifest) : ObservableObject
+{
+    public PluginManifest Manifest { get; } = manifest;
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ActionText), nameof(StatusText))]
+    public partial bool IsRunning { get; set; }
+
+    public string ActionText => IsRunning ? "Stop" : "Start";
+    public string StatusText => IsRunning ? "Running" : "Stopped";
 }
 
 /// <summary>The agent personas the chat can run as; the built-in one is the IDE's own agent.</summary>

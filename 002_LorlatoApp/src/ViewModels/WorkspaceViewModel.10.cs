@@ -894,6 +894,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         // The item is marked installed only when the package validated and installed.
         item.IsInstalled = result.IsValid;
         item.IsInstalling = false;
+        RefreshWidgetPalette();
         StatusMessage = result.IsValid
             ? $"{item.DisplayName} installed at {copiedDir}."
             : $"{item.DisplayName} was not installed: {string.Join("; ", result.Errors)}";
@@ -906,6 +907,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         // The widget SDK removes the widget from the catalog and deletes its unpacked files.
         _widgetSdk.Uninstall(item);
         WidgetPackages.Remove(item);
+        RefreshWidgetPalette();
         StatusMessage = $"{item.DisplayName} uninstalled.";
     }
 

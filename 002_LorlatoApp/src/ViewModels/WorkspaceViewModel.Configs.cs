@@ -18,8 +18,12 @@ public partial class WorkspaceViewModel
 
     private static readonly JsonSerializerOptions ConfigJsonOptions = new() { WriteIndented = true };
 
-    /// <summary>Writes a settings line to the system log, where the settings views report.</summary>
-    private void SetStatus(string text) => SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [CONFIG] {text}\n";
+    /// <summary>Writes a settings line to the system log, where the settings views report, and to the status bar.</summary>
+    private void SetStatus(string text)
+    {
+        SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [CONFIG] {text}\n";
+        StatusMessage = text;
+    }
 
     private void PersistSetting(string key, string json) => _ = _workspaceService.SaveAppSettingAsync(key, json);
 

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Models;
 
@@ -6,7 +7,8 @@ namespace Lorlato.App.ViewModels;
 
 /// <summary>
 /// The design canvas: selection, property edits (through IDesignTreeEditor, so each can be
-/// undone), the colour palette, dropped widgets, the widget palette and the code preview.
+/// undone), the colour palette, dropped widgets, the widget palette, the layers, the code
+/// preview, and saving the design into its project.
 /// </summary>
 public partial class WorkspaceViewModel
 {
@@ -42,6 +44,92 @@ public partial class WorkspaceViewModel
         }
         SelectedDesignNode = SelectedDesignNodes.Contains(node) ? node : SelectedDesignNodes.LastOrDefault();
         RebuildDesignPanels();
+    }
+
+    /// <summary>A layer row clicked: its node becomes the selection.</summary>
+    [RelayCommand]
+    private void SelectDesignLayer(DesignLayerRow? row) => SelectDesignNode(row?.Node);
+
+    /// <summary>A palette widget added with its "+": under the selected node when that takes children, else under the root.</summary>
+    [RelayCommand]
+    private void AddWidgetToDesign(WidgetDefinition? widget)
+    {
+        if (widget is not null)
+        {
+            HandleWidgetDrop(widget.Type, SelectedDesignNode);
+        }
+    }
+
+    [RelayCommand]
+    private void UndoDesignEdit() => OnDesignUndoneOrRedone(_designTreeEditor.Undo(CurrentDesign), "Undone");
+
+    [RelayCommand]
+    private void RedoDesignEdit() => OnDesignUndoneOrRedone(_designTreeEditor.Redo(CurrentDesign), "Redone");
+
+    private void OnDesignUndoneOrRedone(bool changed, string status)
+    {
+        if (!changed)
+        {
+            return;
+        }
+
+        DesignStatusText = status;
+
+        // An undone add takes its node out of the tree, and so out of the selection.
+        var tree = CurrentDesign.Root.Flatten().ToList();
+        SelectDesignGroup(SelectedDesignNodes.Where(tree.Contains).ToList());
+        OnPropertyChanged(nameof(DesignWidgetCountText));
+        RefreshDesignPreview();
+    }
+
+    /// <summary>The frameworks a design can target; each has its designer adapter.</summary>
+    public IReadOnlyList<string> DesignFrameworks => DesignerAdapters.Frameworks;
+
+    /// <summary>The designs saved in the open project.</summary>
+    [ObservableProperty] public partial IReadOnlyList<ManifestDesignRef> SavedDesigns { get; set; } = [];
+
+    /// <summary>Saves the design as designs/&lt;id&gt;/design.json in the project and records it as the active one.</summary>
+    [RelayCommand]
+    private async Task SaveDesignAsync()
+    {
+        if (Workspace is null)
+        {
+            return;
+        }
+
+        CurrentDesign.TargetFramework = DesignTargetFramework;
+        var saved = _designLibrary.Save(Workspace.RootPath, CurrentDesign);
+        var manifest = await _projectStore.LoadWorkspaceManifestAsync(Workspace.RootPath);
+        manifest.OpenDesigns.RemoveAll(d => d.Id == saved.Id);
+        manifest.OpenDesigns.Add(saved);
+        manifest.ActiveDesignId = saved.Id;
+        await _projectStore.SaveWorkspaceManifestAsync(Workspace.RootPath, manifest);
+        SavedDesigns = _designLibrary.List(Workspace.RootPath);
+        DesignStatusText = $"Saved {saved.Path}";
+    }
+
+    [RelayCommand]
+    private void OpenDesign(ManifestDesignRef? reference)
+    {
+        if (Workspace is null || reference is null || _designLibrary.Load(Workspace.RootPath, reference.Id) is not { } design)
+        {
+            return;
+        }
+
+        CurrentDesign = design;
+        DesignTargetFramework = design.TargetFramework;
+        SelectDesignNode(null);
+        RefreshDesignPreview();
+        DesignStatusText = $"Opened {design.Name}";
+    }
+
+    /// <summary>Lists the project's designs and opens the one that was active.</summary>
+    private async Task RestoreDesignAsync()
+    {
+        SavedDesigns = _designLibrary.List(Workspace!.RootPath);
+        var manifest = await _projectStore.LoadWorkspaceManifestAsync(Workspace.RootPath);
+        SelectDesignNode(null);
+        OpenDesign(SavedDesigns.FirstOrDefault(d => d.Id == manifest.ActiveDesignId));
     }
 
     /// <summary>A marquee selection replaces the selection with the nodes inside it.</summary>
@@ -203,6 +291,10 @@ public partial class WorkspaceViewModel
             }
         }
         DesignPropertyRows = rows;
+        foreach (var n in CurrentDesign.Root.Flatten())
+        {
+            n.IsSelected = SelectedDesignNodes.Contains(n);
+        }
         DesignLayers = new ObservableCollection<DesignLayerRow>(CurrentDesign.Root.Flatten().Select(n => new DesignLayerRow(
             n, Depth(CurrentDesign.Root, n), n.Name, n.Type, SelectedDesignNodes.Contains(n), _widgetCatalog.Find(n.Type)?.CanContainChildren ?? ReferenceEquals(n, CurrentDesign.Root))));
     }

@@ -1,13 +1,20 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
+using CommunityToolkit.Mvvm.Input;
+using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
 
 namespace Lorlato.App.ViewModels;
 
-/// <summary>The MCP market's search and the context budget's export and import, over the state WorkspaceViewModel.8.cs declares.</summary>
+/// <summary>
+/// The marketplace (the built-in catalogue, Open VSX extensions and local plugins), the MCP market's
+/// search, and the context budget's export and import, over the state WorkspaceViewModel.4 and .8 declare.
+/// </summary>
 public partial class WorkspaceViewModel
 {
     private const string ContextBudgetSettingKey = "context-budget-config";
+
+    private readonly IPluginHost _pluginHost;
 
     /// <summary>The seeded MCP market narrowed by McpMarketSearch (name, category, description or a tool).</summary>
     private void ApplyMcpMarketFilter()
@@ -27,4 +34,206 @@ public partial class WorkspaceViewModel
         PersistSetting(ContextBudgetSettingKey, ExportContextBudgetConfigJson());
         SetStatus($"Imported context budget ({ContextBudgetConfig.MaxContextTokens:N0} tokens).");
     }
+
+    // ---- Built-in catalogue ---------------------------------------------------------------------
+
+    /// <summary>The category filter's choices; null shows every category.</summary>
+    public IReadOnlyList<MarketplaceCategory?> MarketplaceCategoryFilters { get; } =
+        [null, .. Enum.GetValues<MarketplaceCategory>().Select(c => (MarketplaceCategory?)c)];
+
+    /// <summary>Installs or removes the item; an installed skill or agent gives its directive to the next prompts.</summary>
+    [RelayCommand]
+    private void ToggleMarketplaceItemInstall(MarketplaceItem? item)
+    {
+        if (item is null)
+        {
+            return;
+        }
+
+        item.IsInstalled = !item.IsInstalled;
+        item.IsEnabledInPrompt = item.IsInstalledPromptItem;
+        SetStatus($"{item.Name} {(item.IsInstalled ? "installed" : "uninstalled")}.");
+    }
+
+    /// <summary>Makes the item's compactor the one prompts are compacted with.</summary>
+    [RelayCommand]
+    private void SetPrimaryCompactor(MarketplaceItem? item)
+    {
+        if (item?.AssociatedCompactorType is not { } compactor)
+        {
+            return;
+        }
+
+        SetCompactorType(compactor);
+        SetStatus($"{item.Name} compacts the workspace context.");
+    }
+
+    // ---- Open VSX -------------------------------------------------------------------------------
+
+    /// <summary>The extensions installed from the registry, as saved under InstalledExtensionsSettingKey.</summary>
+    private List<ExternalMarketplaceItem> _installedExtensions = [];
+
+    [RelayCommand]
+    private async Task SearchExternalMarketplaceAsync()
+    {
+        IsSearchingExternalMarketplace = true;
+        ExternalMarketplaceStatus = $"Searching {_externalMarketplace.SourceName}…";
+        try
+        {
+            var found = await _externalMarketplace.SearchAsync(ExternalMarketplaceQuery?.Trim() ?? string.Empty, supportedOnly: ExternalMarketplaceSupportedOnly);
+            foreach (var item in found)
+            {
+                item.IsInstalled = _installedExtensions.Any(e => string.Equals(e.ExtensionId, item.ExtensionId, StringComparison.OrdinalIgnoreCase));
+            }
+
+            ExternalMarketplaceItems = new ObservableCollection<ExternalMarketplaceItem>(found);
+            ExternalMarketplaceStatus = $"{found.Count} extensions on {_externalMarketplace.SourceName}";
+        }
+        catch (Exception e) when (e is HttpRequestException or TaskCanceledException or JsonException)
+        {
+            ExternalMarketplaceStatus = $"{_externalMarketplace.SourceName} could not be searched: {e.Message}";
+        }
+        finally
+        {
+            IsSearchingExternalMarketplace = false;
+        }
+    }
+
+    /// <summary>
+    /// Downloads, analyses and installs the extension, or uninstalls it; the language servers it
+    /// brings serve the files of their language, and the list is saved for the next start.
+    /// </summary>
+    [RelayCommand]
+    private async Task ToggleExternalMarketplaceInstallAsync(ExternalMarketplaceItem? item)
+    {
+        if (item is null)
+        {
+            return;
+        }
+
+        try
+        {
+            if (item.IsInstalled)
+            {
+                foreach (var server in _externalInstaller.Uninstall(item.Compatibility?.ExtensionId ?? item.ExtensionId))
+                {
+                    _lspServerRegistry.Remove(server);
+                }
+
+                _installedExtensions.RemoveAll(e => string.Equals(e.ExtensionId, item.ExtensionId, StringComparison.OrdinalIgnoreCase));
+                item.IsInstalled = false;
+                ExternalMarketplaceStatus = $"{item.DisplayName} uninstalled.";
+            }
+            else
+            {
+                ExternalMarketplaceStatus = $"Installing {item.DisplayName}…";
+                item.Compatibility = await _externalInstaller.InstallAsync(item);
+                TakeInExtensionLanguageServers();
+                _installedExtensions.Add(item);
+                item.IsInstalled = true;
+                ExternalMarketplaceStatus = $"{item.DisplayName} installed. {item.CompatibilityReason}";
+            }
+
+            await _workspaceService.SaveAppSettingAsync(InstalledExtensionsSettingKey, JsonSerializer.Serialize(_installedExtensions));
+        }
+        catch (Exception e) when (e is HttpRequestException or IOException or InvalidDataException or JsonException or UnauthorizedAccessException)
+        {
+            ExternalMarketplaceStatus = $"{item.DisplayName} failed: {e.Message}";
+        }
+    }
+
+    private void TakeInExtensionLanguageServers()
+    {
+        foreach (var server in _externalInstaller.LanguageServers)
+        {
+            _lspServerRegistry.Add(server);
+        }
+    }
+
+    // ---- Local plugins --------------------------------------------------------------------------
+
+    /// <summary>The plugins of the plugin folders: "plugins" beside the program and those lorlato.json names.</summary>
+    public ObservableCollection<LocalPluginRow> LocalPlugins { get; } = [];
+
+    [RelayCommand]
+    private async Task ToggleLocalPluginAsync(LocalPluginRow? row)
+    {
+        if (row is null)
+        {
+            return;
+        }
+
+        if (row.IsRunning)
+        {
+            await _pluginHost.StopPluginAsync(row.Manifest.Id);
+            row.IsRunning = false;
+        }
+        else
+        {
+            row.IsRunning = await _pluginHost.StartPluginAsync(row.Manifest);
+        }
+
+        SetStatus($"Plugin {row.Manifest.Name}: {(row.IsRunning ? "running" : "stopped")}.");
+    }
+
+    /// <summary>
+    /// What the extension surfaces keep between runs: the installed Open VSX extensions (their
+    /// language servers taken in again), the saved MCP servers, and the plugins of the plugin folders,
+    /// each a folder holding its plugin.json.
+    /// </summary>
+    private async Task LoadExtensionsAsync()
+    {
+        try
+        {
+            if (await _workspaceService.LoadAppSettingAsync(InstalledExtensionsSettingKey) is { } installed)
+            {
+                var saved = JsonSerializer.Deserialize<List<ExternalMarketplaceItem>>(installed) ?? [];
+                foreach (var extension in saved)
+                {
+                    extension.Compatibility = _externalInstaller.LoadInstalled(extension.Compatibility?.ExtensionId ?? extension.ExtensionId);
+                    extension.IsInstalled = true;
+                }
+
+                // An extension whose folder is gone is no longer installed.
+                _installedExtensions = saved.Where(e => e.Compatibility is not null).ToList();
+                ExternalMarketplaceItems = new ObservableCollection<ExternalMarketplaceItem>(_installedExtensions);
+                TakeInExtensionLanguageServers();
+            }
+
+            if (await _workspaceService.LoadAppSettingAsync(McpServersSettingKey) is { } servers)
+            {
+                McpServers = new ObservableCollection<McpServerCard>(JsonSerializer.Deserialize<List<McpServerCard>>(servers) ?? []);
+                foreach (var server in McpServers)
+                {
+                    server.IsConnected = false;
+                    server.ToolCount = 0;
+                }
+
+                OnPropertyChanged(nameof(FilteredMcpServers));
+            }
+
+            var config = await _projectStore.LoadInstallationConfigAsync();
+            LocalPlugins.Clear();
+            foreach (var folder in config.PluginDirectories.Prepend(Path.Combine(AppContext.BaseDirectory, "plugins")).Where(Directory.Exists))
+            {
+                foreach (var pluginFolder in Directory.EnumerateDirectories(folder).Where(d => File.Exists(Path.Combine(d, "plugin.json"))))
+                {
+                    var manifest = JsonSerializer.Deserialize<PluginManifest>(File.ReadAllText(Path.Combine(pluginFolder, "plugin.json")), PluginJsonOptions);
+                    if (manifest is not { Id.Length: > 0 })
+                    {
+                        continue;
+                    }
+
+                    manifest.WorkingDirectory = string.IsNullOrEmpty(manifest.WorkingDirectory) ? pluginFolder : manifest.WorkingDirectory;
+                    LocalPlugins.Add(new LocalPluginRow(manifest) { IsRunning = _pluginHost.GetActivePlugins().Any(p => p.Id == manifest.Id) });
+                }
+            }
+        }
+        catch (JsonException e)
+        {
+            SetStatus($"An extension setting could not be read: {e.Message}");
+        }
+    }
+
+    private static readonly JsonSerializerOptions PluginJsonOptions = new() { PropertyNameCaseInsensitive = true };
 }

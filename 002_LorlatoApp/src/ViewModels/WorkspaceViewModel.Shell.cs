@@ -61,7 +61,8 @@ public partial class WorkspaceViewModel
         ICompletionFilter completionFilter,
         ITextEditApplier textEditApplier,
         IDatabaseService databaseService,
-        Lorlato.Infrastructure.Databases.DatabaseDiscoveryService databaseDiscovery)
+        Lorlato.Infrastructure.Databases.DatabaseDiscoveryService databaseDiscovery,
+        IPluginHost pluginHost)
     {
         _workspaceService = workspaceService;
         _aiRouter = aiRouter;
@@ -102,6 +103,7 @@ public partial class WorkspaceViewModel
         _textEditApplier = textEditApplier;
         _databaseService = databaseService;
         _databaseDiscovery = databaseDiscovery;
+        _pluginHost = pluginHost;
 
         // The state files declare these without initialisers.
         ZoomLevel = FontScale.DefaultZoom;
@@ -120,11 +122,11 @@ public partial class WorkspaceViewModel
         ExternalMarketplaceItems = [];
         CurrentDesign = new DesignDocument();
         DesignPreviewCode = WidgetSearchQuery = DesignStatusText = string.Empty;
-        DesignTargetFramework = DesignerAdapters.DefaultFramework;
         FilteredWidgets = [];
         WidgetGroups = [];
         DesignPropertyRows = [];
         DesignLayers = [];
+        DesignTargetFramework = DesignerAdapters.DefaultFramework;
         DesignGridCellSize = 8;
         Problems = [];
         LspServerStatuses = [];
@@ -201,6 +203,8 @@ public partial class WorkspaceViewModel
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();
+        await LoadExtensionsAsync();
+        await RestoreDesignAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

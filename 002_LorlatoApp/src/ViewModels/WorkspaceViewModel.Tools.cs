@@ -41,14 +41,17 @@ public partial class WorkspaceViewModel
     partial void OnMcpTestToolNameChanged(string value) =>
         _selectedMcpTool = _mcpBridge.GetRegisteredTools().FirstOrDefault(t => t.Name == value);
 
+    /// <summary>The tools of the selected server, while it is connected.</summary>
+    public IReadOnlyList<string> SelectedMcpServerTools => SelectedMcpServer is { } card
+        ? _mcpBridge.GetRegisteredTools().Where(t => t.Name.StartsWith(card.ServerName + ".", StringComparison.Ordinal)).Select(t => t.Name).ToList()
+        : [];
+
     /// <summary>Shows the server and puts its first tool up for a test.</summary>
     private void SelectMcpServerCore(McpServerCard? card)
     {
         SelectedMcpServer = card;
-        if (card is not null)
-        {
-            McpTestToolName = _mcpBridge.GetRegisteredTools().FirstOrDefault(t => t.Name.StartsWith(card.ServerName + ".", StringComparison.Ordinal))?.Name ?? string.Empty;
-        }
+        OnPropertyChanged(nameof(SelectedMcpServerTools));
+        McpTestToolName = SelectedMcpServerTools.FirstOrDefault() ?? string.Empty;
     }
 
     /// <summary>Connects the server (registering it from its card) and lists its tools, or disconnects it.</summary>
@@ -67,17 +70,24 @@ public partial class WorkspaceViewModel
                 card.IsConnected = false;
                 card.ToolCount = 0;
                 SetStatus($"MCP server '{card.ServerName}' disconnected.");
-                return;
             }
-
-            _mcpBridge.RegisterServer(ToServerDefinition(card));
-            card.ToolCount = (await _mcpBridge.ConnectServerAsync(card.ServerName)).Count;
-            card.IsConnected = true;
-            SetStatus($"MCP server '{card.ServerName}' connected ({card.ToolCount} tools).");
+            else
+            {
+                _mcpBridge.RegisterServer(ToServerDefinition(card));
+                card.ToolCount = (await _mcpBridge.ConnectServerAsync(card.ServerName)).Count;
+                card.IsConnected = true;
+                SetStatus($"MCP server '{card.ServerName}' connected ({card.ToolCount} tools).");
+            }
         }
         catch (Exception ex)
         {
             SetStatus($"MCP server '{card.ServerName}' failed: {ex.Message}");
+        }
+
+        // The selected server's tool list follows its connection.
+        if (ReferenceEquals(card, SelectedMcpServer))
+        {
+            SelectMcpServerCore(card);
         }
     }
 

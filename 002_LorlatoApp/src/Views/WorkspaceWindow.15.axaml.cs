@@ -6,13 +6,14 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
     // Widget palette row: icon, name and type, plus a button that adds the widget to the design.
-    private Border BuildPaletteWidgetRow()
+    private static Border BuildPaletteWidgetRow()
     {
         var row = new Border
         {
@@ -92,5 +93,11 @@ public partial class WorkspaceWindow : Window
         grid.Children.Add(addButton);
 
         return row;
+    }
+
+    private partial class XamlClosure_41
+    {
+        /// <summary>A widget row of a palette category (Build_22): the palette row above.</summary>
+        public static object Build_23(IServiceProvider serviceProvider) => BuildPaletteWidgetRow();
     }
 }

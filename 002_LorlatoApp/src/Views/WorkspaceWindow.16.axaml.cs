@@ -23,7 +23,10 @@ public partial class WorkspaceWindow : Window
             Background = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(0xFFFFFF),
             BorderThickness = new Avalonia.Thickness(0),
             [!Avalonia.Controls.ToolTip.TipProperty] = new Avalonia.Data.ReflectionBinding("Tooltip"),
-            [!Button.CommandProperty] = new Avalonia.Data.ReflectionBinding("$parent[ItemsControl].((vm:WorkspaceViewModel)DataContext).SelectDesignLayerCommand"),
+            [!Button.CommandProperty] = new Avalonia.Data.ReflectionBinding("DataContext.SelectDesignLayerCommand")
+            {
+                RelativeSource = new Avalonia.Data.RelativeSource(Avalonia.Data.RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
+            },
             [!Button.CommandParameterProperty] = new Avalonia.Data.ReflectionBinding(),
             Content = new StackPanel
             {

@@ -120,7 +120,7 @@ namespace Lorlato.App.Views
             }
         }
 
-        private async void OnPaletteWidgetPointerPressed(object? sender, PointerPressedEventArgs e)
+        private static async void OnPaletteWidgetPointerPressed(object? sender, PointerPressedEventArgs e)
         {
             if (sender is not Control { DataContext: WidgetDefinition widget })
             {

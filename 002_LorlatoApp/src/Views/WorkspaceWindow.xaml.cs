@@ -46,9 +46,9 @@ public partial class WorkspaceWindow : Window
                 // latest value.
                 Dispatcher.UIThread.Post(ApplyRightSidebarVisibility);
             }
-            // Any change to design state, selection, grid visibility or cell size redraws the
-            // whole canvas.
-            if (args.PropertyName is "CurrentDesign" or "SelectedDesignNode" or "IsDesignViewActive" or "IsDesignGridVisible" or "DesignGridCellSize")
+            // Any change to design state, selection, grid visibility, cell size or the markup an
+            // edit rewrites redraws the whole canvas.
+            if (args.PropertyName is "CurrentDesign" or "SelectedDesignNode" or "IsDesignViewActive" or "IsDesignGridVisible" or "DesignGridCellSize" or "DesignPreviewCode")
             {
                 Dispatcher.UIThread.Post(Window.RefreshDesignCanvas);
             }

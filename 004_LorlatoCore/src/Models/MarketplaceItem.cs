@@ -24,11 +24,14 @@ public partial class MarketplaceItem : ObservableObject
     public List<string> Tags { get; set; } = [];
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(StatusActionText), nameof(StatusBadgeText), nameof(StatusBadgeBackground), nameof(StatusBadgeForeground))]
+    [NotifyPropertyChangedFor(nameof(StatusActionText), nameof(StatusBadgeText), nameof(StatusBadgeBackground), nameof(StatusBadgeForeground), nameof(IsInstalledPromptItem))]
     public partial bool IsInstalled { get; set; }
 
     [ObservableProperty]
     public partial bool IsEnabledInPrompt { get; set; }
+
+    /// <summary>An installed skill or agent, whose directive the prompt takes while it is enabled.</summary>
+    public bool IsInstalledPromptItem => IsInstalled && Category is MarketplaceCategory.AgentSkill or MarketplaceCategory.AutonomousAgent;
 
     /// <summary>The name's first letter, shown as the card's badge.</summary>
     public string Monogram => string.IsNullOrEmpty(Name) ? "?" : Name[..1].ToUpperInvariant();

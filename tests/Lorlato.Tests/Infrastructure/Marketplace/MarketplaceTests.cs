@@ -12,7 +12,7 @@ namespace Lorlato.Tests.Infrastructure.Marketplace;
 
 public class MarketplaceTests
 {
-    private static readonly object YamlTools = new
+    internal static readonly object YamlTools = new
     {
         name = "yaml-tools", publisher = "acme", version = "1.2.0", displayName = "YAML Tools", description = "YAML language support",
         main = "./out/extension.js",
@@ -33,7 +33,7 @@ public class MarketplaceTests
         contributes = new { commands = new[] { new { command = "lint.run" } }, languages = new[] { new { aliases = new[] { "none" } } } },
     };
 
-    private static void WriteVsix(string path, object manifest)
+    internal static void WriteVsix(string path, object manifest)
     {
         using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
         foreach (var (name, text) in new[] { ("extension/package.json", JsonSerializer.Serialize(manifest)), ("extension/snippets/yaml.json", "{}"), ("extension/server/yaml-ls", "#!/bin/sh") })
@@ -43,7 +43,7 @@ public class MarketplaceTests
         }
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();

@@ -62,7 +62,8 @@ public partial class WorkspaceViewModel
         ITextEditApplier textEditApplier,
         IDatabaseService databaseService,
         Lorlato.Infrastructure.Databases.DatabaseDiscoveryService databaseDiscovery,
-        IPtyTerminalService ptyTerminal)
+        IPtyTerminalService ptyTerminal,
+        IPluginHost pluginHost)
     {
         _workspaceService = workspaceService;
         _aiRouter = aiRouter;
@@ -104,6 +105,7 @@ public partial class WorkspaceViewModel
         _databaseService = databaseService;
         _databaseDiscovery = databaseDiscovery;
         _ptyTerminal = ptyTerminal;
+        _pluginHost = pluginHost;
 
         // The state files declare these without initialisers.
         ZoomLevel = FontScale.DefaultZoom;
@@ -122,11 +124,11 @@ public partial class WorkspaceViewModel
         ExternalMarketplaceItems = [];
         CurrentDesign = new DesignDocument();
         DesignPreviewCode = WidgetSearchQuery = DesignStatusText = string.Empty;
-        DesignTargetFramework = DesignerAdapters.DefaultFramework;
         FilteredWidgets = [];
         WidgetGroups = [];
         DesignPropertyRows = [];
         DesignLayers = [];
+        DesignTargetFramework = DesignerAdapters.DefaultFramework;
         DesignGridCellSize = 8;
         Problems = [];
         LspServerStatuses = [];
@@ -206,6 +208,8 @@ public partial class WorkspaceViewModel
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();
+        await LoadExtensionsAsync();
+        await RestoreDesignAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

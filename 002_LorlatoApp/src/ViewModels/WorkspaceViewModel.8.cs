@@ -58,7 +58,7 @@ public partial class WorkspaceViewModel : ViewModelBase
 
     // Server-owned git: provider accounts
     [ObservableProperty]
-    private string _selectedGitProvider = "github";
+    private string _selectedGitProvider = "github.com";
 
     [ObservableProperty]
     private string _newGitProviderHost = string.Empty;

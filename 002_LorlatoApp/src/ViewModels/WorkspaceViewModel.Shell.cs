@@ -201,6 +201,7 @@ public partial class WorkspaceViewModel
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();
+        await LoadGitProviderAccountsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

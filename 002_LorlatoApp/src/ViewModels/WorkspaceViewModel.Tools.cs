@@ -15,7 +15,7 @@ public partial class WorkspaceViewModel
 {
     // ---- Source control -------------------------------------------------------------------------
 
-    /// <summary>The last read of the repository; the branch and change lists follow it.</summary>
+    /// <summary>The last read of the repository; the branch, the change lists and a log line follow it.</summary>
     [ObservableProperty] private GitStatus? _gitStatus;
 
     partial void OnGitStatusChanged(GitStatus? value)
@@ -23,6 +23,7 @@ public partial class WorkspaceViewModel
         CurrentBranch = value?.Branch ?? string.Empty;
         StagedChanges = new ObservableCollection<GitChangeItem>(value?.StagedChanges ?? []);
         UnstagedChanges = new ObservableCollection<GitChangeItem>(value?.UnstagedChanges ?? []);
+        SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [GIT] {CurrentBranch}: staged [{string.Join(", ", StagedChanges.Select(c => c.FilePath))}], changed [{string.Join(", ", UnstagedChanges.Select(c => c.FilePath))}]\n";
     }
 
     [ObservableProperty] private string? _selectedGitFilePath;

@@ -115,6 +115,7 @@ public partial class WorkspaceWindow : Window
         return grid;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control target, AvaloniaProperty property, string key)
     {
         // Resource lookups stay live through an observable, so theme or resource changes restyle
@@ -122,4 +123,5 @@ public partial class WorkspaceWindow : Window
         // appear only once the row is attached.
         target.Bind(property, target.GetResourceObservable(key));
     }
+#endif
 }

@@ -187,6 +187,7 @@ public partial class WorkspaceWindow : Window
         return card;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control target, AvaloniaProperty property, string key)
     {
         // Binding to the resource observable rather than reading the value once keeps the property
@@ -194,4 +195,5 @@ public partial class WorkspaceWindow : Window
         // the target, so values resolve only once the control sits in a tree that defines the key.
         target.Bind(property, target.GetResourceObservable(key));
     }
+#endif
 }

@@ -140,6 +140,7 @@ public partial class WorkspaceWindow : Window
         return root;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// Binds through a resource observable instead of a one-time lookup, so the value follows theme
     /// or resource changes after the row is built.
@@ -150,6 +151,7 @@ public partial class WorkspaceWindow : Window
         // once the control is attached to a tree that defines it.
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 
     /// <summary>
     /// Resolves a command on the hosting window's DataContext rather than the row's, so each row's

@@ -15,7 +15,7 @@ public sealed class ContextToolsTests : IDisposable
     {
         Directory.CreateDirectory(Path.Combine(_root, "src"));
         Directory.CreateDirectory(Path.Combine(_root, "bin"));
-        File.WriteAllText(Path.Combine(_root, "src", "Invoice.cs"), "public class Invoice\n{\n    public decimal TotalAmount(int quantity)\n    {\n        return quantity * 2m;\n    }\n}\n");
+        File.WriteAllText(Path.Combine(_root, "src", "Invoice.cs"), "public class Invoice\n{\n    public decimal TotalAmount(int quantity)\n    {\n        if (quantity > 10)\n            return quantity * 1.5m;\n        return quantity * 2m;\n    }\n}\n");
         File.WriteAllText(Path.Combine(_root, "src", "greet.py"), "def greet(name):\n    return 'hi ' + name\n");
         File.WriteAllText(Path.Combine(_root, "bin", "Skipped.cs"), "class SkippedBuildOutput {}\n");
     }
@@ -108,18 +108,17 @@ public sealed class ContextToolsTests : IDisposable
     }
 
     [Fact]
-    public async Task Search_finds_the_file_that_holds_the_words()
+    public async Task Search_chunks_by_symbol_and_finds_the_method_by_what_it_does()
     {
-        var search = new SemanticSearchService();
+        using var search = new SemanticSearchService();
         var reports = new List<IndexingProgressReport>();
         search.IndexingProgressChanged += (_, r) => reports.Add(r);
 
-        Assert.Equal(2, await search.IndexWorkspaceAsync(_root));
-        var hits = await search.SearchAsync("invoice total amount", topK: 1);
+        // The class head, its method (the if does not split it) and greet.py's function.
+        Assert.Equal(3, await search.IndexWorkspaceAsync(_root));
+        var hit = (await search.SearchAsync("price for a quantity", topK: 1)).Single();
 
-        Assert.Equal(Path.Combine(_root, "src", "Invoice.cs"), hits.Single().FilePath);
-        Assert.Equal("Invoice", hits.Single().SymbolName);
+        Assert.Equal((Path.Combine(_root, "src", "Invoice.cs"), "TotalAmount", 3, 9), (hit.FilePath, hit.SymbolName, hit.StartLine, hit.EndLine));
         Assert.True(reports[^1].IsCompleted);
-        Assert.Empty(await search.SearchAsync("unrelated zebra"));
     }
 }

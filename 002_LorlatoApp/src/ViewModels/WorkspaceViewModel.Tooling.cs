@@ -220,7 +220,11 @@ public partial class WorkspaceViewModel
     {
         var target = Path.Combine(Path.GetDirectoryName(filePath)!, newName);
         var tab = OpenTabs.FirstOrDefault(t => t.FilePath == filePath);
-        if (tab is not null) await CloseTabAsync(tab);
+        if (tab is not null)
+        {
+            await SaveTabAsync(tab);
+            CloseTab(tab);
+        }
         File.Move(filePath, target);
         if (tab is not null) OpenTab(target);
         if (Workspace is not null) ProjectRoot = await _workspaceService.ScanProjectTreeAsync(Workspace.RootPath);

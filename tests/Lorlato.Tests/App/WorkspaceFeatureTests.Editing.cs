@@ -1,0 +1,262 @@
+using Lorlato.App.ViewModels;
+using Lorlato.Core.Interfaces;
+using Lorlato.Core.Models;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lorlato.Tests.App;
+
+/// <summary>
+/// The editing, chat and tool jobs of WorkspaceViewModel.11, on the workspace feature tests' fixture.
+/// </summary>
+public sealed partial class WorkspaceFeatureTests
+{
+    /// <summary>Waits until the condition holds, checking every 200 ms; fails after the timeout.</summary>
+    private static async Task UntilAsync(Func<Task<bool>> condition, int seconds = 60)
+    {
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(seconds));
+        while (!await condition())
+        {
+            await Task.Delay(200, timeout.Token);
+        }
+    }
+
+    private const string CalcSource = "int add(int a,int b){return a+b;}\nint main(void)\n{\n    int x = add(1, 2);\n    return x;\n}\n";
+
+    /// <summary>A workspace holding calc.c, opened in a tab; clangd answers for it.</summary>
+    private async Task<(WorkspaceViewModel ViewModel, string File)> OpenCalcAsync()
+    {
+        var folder = NewFolder("calc");
+        var file = Path.Combine(folder, "calc.c");
+        File.WriteAllText(file, CalcSource);
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        vm.OpenFileCommand.Execute(file);
+        // Selecting the tab loads its outline and folds in the background; the tests start once
+        // that is done, so no two loads fill the same list at once.
+        await UntilAsync(() => Task.FromResult(vm.DocumentSymbols.Count == 2 && vm.FoldingStatusText.Length > 0));
+        return (vm, file);
+    }
+
+    [Fact]
+    public async Task Rename_through_csharp_ls_changes_both_files_and_an_empty_name_changes_nothing()
+    {
+        var folder = NewFolder("renamer");
+        File.WriteAllText(Path.Combine(folder, "Tiny.csproj"),
+            "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
+        var calc = Path.Combine(folder, "Calc.cs");
+        var use = Path.Combine(folder, "Use.cs");
+        File.WriteAllText(calc, "namespace Tiny;\npublic static class Calc\n{\n    public static int Add(int a, int b) => a + b;\n}\n");
+        File.WriteAllText(use, "namespace Tiny;\npublic static class Use\n{\n    public static int Twice(int x) => Calc.Add(x, x);\n}\n");
+
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        vm.OpenFileCommand.Execute(calc);
+        var tab = vm.SelectedTab!;
+        tab.CaretLine = 4;
+        tab.CaretColumn = 24;
+        vm.OpenRenamePanel();
+        Assert.Equal("Add", vm.RenameCurrentName);
+
+        vm.RenameNewName = " ";
+        await vm.ApplyRenameCommand.ExecuteAsync(null);
+        Assert.True(vm.IsRenamePanelOpen);
+        Assert.Empty(vm.UndoEntries);
+
+        // The server loads the project in the background; until it has, the rename finds nothing.
+        vm.RenameNewName = "Sum";
+        await UntilAsync(async () =>
+        {
+            await vm.ApplyRenameCommand.ExecuteAsync(null);
+            return !vm.IsRenamePanelOpen;
+        }, seconds: 180);
+        Assert.Contains("public static int Sum(", File.ReadAllText(calc));
+        Assert.Contains("Calc.Sum(x, x)", File.ReadAllText(use));
+        Assert.Equal(File.ReadAllText(calc), tab.Content);
+        Assert.Contains("Calc.Add(x, x)", Assert.Single(vm.UndoEntries).TextBefore[use]);
+    }
+
+    [Fact]
+    public async Task Format_from_clangd_is_written_to_the_file_and_the_tab()
+    {
+        var (vm, file) = await OpenCalcAsync();
+
+        await vm.FormatDocumentCommand.ExecuteAsync(null);
+
+        Assert.StartsWith("int add(int a, int b) { return a + b; }\nint main(void) {\n", File.ReadAllText(file));
+        Assert.Equal(File.ReadAllText(file), vm.SelectedTab!.Content);
+        Assert.False(vm.SelectedTab.IsDirty);
+        Assert.Equal(CalcSource, Assert.Single(vm.UndoEntries).TextBefore[file]);
+    }
+
+    [Fact]
+    public async Task Document_symbol_is_found_and_the_caret_goes_to_it()
+    {
+        var (vm, _) = await OpenCalcAsync();
+
+        await vm.RefreshDocumentSymbolsCommand.ExecuteAsync(null);
+        Assert.Equal(["add", "main"], vm.DocumentSymbols.Select(s => s.Name));
+
+        vm.GoToSymbolCommand.Execute(vm.DocumentSymbols[1]);
+        Assert.Equal((2, 5), (vm.SelectedTab!.CaretLine, vm.SelectedTab.CaretColumn));
+    }
+
+    [Fact]
+    public async Task Folding_range_of_clangd_toggles_between_collapsed_and_expanded()
+    {
+        var (vm, _) = await OpenCalcAsync();
+
+        await vm.RefreshFoldingRangesCommand.ExecuteAsync(null);
+        var body = Assert.Single(vm.FoldingRanges);
+
+        vm.ToggleFoldCommand.Execute(body);
+        Assert.True(vm.FoldingProvider.IsCollapsed(body.StartOffset));
+        Assert.Equal("collapsed", vm.FoldingStatusText);
+        vm.ToggleFoldCommand.Execute(body);
+        Assert.False(vm.FoldingProvider.IsCollapsed(body.StartOffset));
+    }
+
+    [Fact]
+    public async Task Selection_expands_to_the_outermost_range_and_shrinks_back_a_step()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        var addCall = CalcSource.IndexOf("add(1", StringComparison.Ordinal);
+
+        // An empty selection has nothing to expand around.
+        vm.SelectionStart = vm.SelectionEnd = addCall;
+        await vm.ExpandSelectionCommand.ExecuteAsync(null);
+        Assert.Empty(vm.SelectionRangeStack);
+
+        vm.SelectionEnd = addCall + 2;
+        await vm.ExpandSelectionCommand.ExecuteAsync(null);
+        var main = CalcSource.IndexOf("int main", StringComparison.Ordinal);
+        Assert.Equal((main, CalcSource.Length - 1), (vm.SelectionStart, vm.SelectionEnd));
+        var steps = vm.SelectionRangeStack.Count;
+
+        vm.ShrinkSelectionCommand.Execute(null);
+        Assert.Equal(steps - 1, vm.SelectionRangeStack.Count);
+        Assert.Equal(vm.SelectionRangeStack[^1].Range, new LspTextRange(vm.SelectionStart, vm.SelectionEnd));
+    }
+
+    [Fact]
+    public async Task Prompt_rewritten_by_the_ai_provider_replaces_the_draft_when_accepted()
+    {
+        using var aiProvider = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var router = (Lorlato.Infrastructure.Routing.HybridAiRouter)_provider.GetRequiredService<IAiRouter>();
+        router.Configuration.Tiers.Add(new FallbackTierDto { ProviderName = "Stub", Model = "stub-model", BaseUrl = aiProvider.BaseUrl });
+        var vm = NewViewModel();
+        vm.InputPrompt = "fix the bug";
+
+        await vm.OptimizePromptCommand.ExecuteAsync(null);
+        Assert.Equal("prompt", vm.PromptOptimizerDiff!.TargetFilePath);
+
+        vm.AcceptPromptOptimizationCommand.Execute(null);
+        Assert.Equal("You said: fix the bug", vm.InputPrompt);
+        Assert.Null(vm.PromptOptimizerDiff);
+    }
+
+    [Fact]
+    public async Task Diff_chunk_is_written_to_its_file_and_rejecting_it_takes_it_back()
+    {
+        var folder = NewFolder("diffs");
+        var file = Path.Combine(folder, "notes.txt");
+        File.WriteAllText(file, "one\ntwo\n");
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        var tab = vm.OpenTab(file);
+        var chunk = Assert.Single(_provider.GetRequiredService<IDiffApplierService>()
+            .ParseDiffs("--- a/notes.txt\n+++ b/notes.txt\n@@ -1,2 +1,2 @@\n one\n-two\n+three\n", folder));
+
+        await vm.ApplyDiffChunkAsync(chunk);
+        Assert.Equal("one\nthree\n", File.ReadAllText(file));
+        Assert.Equal("one\nthree\n", tab.Content);
+        Assert.True(chunk.IsApplied);
+
+        await vm.RejectDiffChunkAsync(chunk);
+        Assert.Equal("one\ntwo\n", File.ReadAllText(file));
+        Assert.True(chunk.IsRejected);
+        Assert.Equal(["Reject diff in " + chunk.TargetFilePath, "Accept diff in " + chunk.TargetFilePath], vm.UndoEntries.Select(e => e.Label));
+    }
+
+    [Fact]
+    public async Task Chat_message_comes_back_from_the_ai_provider_and_names_the_chat()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("send"));
+
+        vm.InputPrompt = "  ";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        Assert.Empty(ai.Requests);
+
+        vm.InputPrompt = "hello there\nsecond line";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+
+        Assert.Equal(["hello there\nsecond line", "You said: hello there\nsecond line"], vm.ChatMessages.Select(m => m.Content));
+        Assert.Equal("hello there", vm.ChatTabTitle);
+        Assert.Equal(string.Empty, vm.InputPrompt);
+    }
+
+    [Fact]
+    public async Task Question_is_answered_by_an_option_or_by_the_next_message_typed()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("answer"));
+        const string ask = "pick\n```lorlato-question\n{\"question\":\"Which one?\",\"options\":[{\"title\":\"A\"},{\"title\":\"B\"}]}\n```";
+        vm.InputPrompt = ask;
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        var card = vm.ChatMessages[1];
+        Assert.Same(card, vm.PendingAgentQuestion);
+
+        await vm.AnswerQuestionCommand.ExecuteAsync(card.Question!.Options[1]);
+        Assert.Equal((true, "B"), (card.QuestionDismissed, card.QuestionChosenAnswer));
+        Assert.Equal(["B", "You said: B"], vm.ChatMessages.Skip(2).Select(m => m.Content));
+
+        // While a question waits, a message typed in the composer is its answer.
+        vm.InputPrompt = ask;
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        vm.InputPrompt = "neither";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        Assert.Equal("neither", vm.ChatMessages[5].QuestionChosenAnswer);
+        Assert.Null(vm.PendingAgentQuestion);
+        Assert.Equal("You said: neither", vm.ChatMessages[^1].Content);
+    }
+
+    [Fact]
+    public async Task Diff_chunk_from_the_ai_provider_waits_for_approval_is_applied_and_the_run_undone()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var folder = NewFolder("undo-run");
+        var file = Path.Combine(folder, "a.txt");
+        Git(folder, "init", "-q", "-b", "trunk");
+        File.WriteAllText(file, "one\n");
+        Git(folder, "add", "a.txt");
+        Git(folder, "commit", "-q", "-m", "first");
+        var vm = await ChatAsync(ai, folder);
+
+        vm.InputPrompt = "change it\n```diff\n--- a/a.txt\n+++ b/a.txt\n@@ -1 +1 @@\n-one\n+two\n```";
+        await vm.SendMessageCommand.ExecuteAsync(null);
+        var reply = vm.ChatMessages[1];
+        Assert.Same(reply, vm.ApprovalRequest);
+        Assert.Equal(AgentActivity.WaitingForYou, vm.CurrentActivity);
+        Assert.Equal("one\n", File.ReadAllText(file));
+
+        await vm.ApplyDiffChunkCommand.ExecuteAsync(Assert.Single(reply.DiffChunks));
+        Assert.Equal("two\n", File.ReadAllText(file));
+
+        await vm.UndoAgentRunCommand.ExecuteAsync(null);
+        Assert.Equal("one\n", File.ReadAllText(file));
+    }
+
+    [Fact]
+    public async Task Toolchains_on_this_machine_are_detected_with_their_versions()
+    {
+        var vm = NewViewModel();
+
+        await vm.DetectToolchainsCommand.ExecuteAsync(null);
+
+        var dotnet = Assert.Single(vm.Toolchains, t => t.Executable == "dotnet");
+        Assert.Matches(@"^\d+\.\d+\.\d+", dotnet.Version);
+        Assert.Equal($"{vm.Toolchains.Count} toolchains detected.", vm.PathRepairStatus);
+        Assert.False(vm.IsDetectingToolchains);
+    }
+}

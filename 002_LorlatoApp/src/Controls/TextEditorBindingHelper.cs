@@ -88,7 +88,7 @@ public static class TextEditorBindingHelper
         // Captured per editor so the previous tab's handler can be removed when the context
         // switches; without it, old tabs keep moving this editor's caret.
         EditorTab? subscribedTab = null;
-        editor.DataContextChanged += (_, _) =>
+        EventHandler onDataContextChanged = (_, _) =>
         {
             if (subscribedTab != null && tabPropHandler != null)
             {
@@ -114,6 +114,9 @@ public static class TextEditorBindingHelper
                 JumpToCaret(editor);
             }
         };
+        editor.DataContextChanged += onDataContextChanged;
+        // The tab the editor already holds when it is first hooked is followed the same way.
+        onDataContextChanged(editor, EventArgs.Empty);
     }
     
     /// <summary>

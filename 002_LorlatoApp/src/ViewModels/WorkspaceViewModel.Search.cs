@@ -60,11 +60,11 @@ public partial class WorkspaceViewModel
     private void OpenSearchMatch(CodeChunkMatch? match)
     {
         if (match is null || !File.Exists(match.FilePath)) return;
-        // The editor shows first, so the caret's jump can scroll it into view; the editor jumps
-        // when the line changes, so a tab already on that line is reset first.
+        // The editor shows first, so the caret's jump can scroll it into view. The editor jumps
+        // when the line changes and then restores a stored top line, so both are reset first.
         ActiveMainView = MainViewMode.EditorAndChat;
         var tab = OpenTab(match.FilePath);
-        tab.CaretLine = 0;
+        tab.FirstVisibleLine = tab.CaretLine = 0;
         (tab.CaretLine, tab.CaretColumn) = (match.StartLine, 1);
         SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [SEARCH] Opened {Path.GetFileName(match.FilePath)}:{match.StartLine} ({match.DisplaySymbol}).\n";
     }

@@ -210,6 +210,7 @@ public partial class WorkspaceViewModel
         await LoadModelAssignmentsAsync();
         await LoadExtensionsAsync();
         await RestoreDesignAsync();
+        await LoadGitProviderAccountsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

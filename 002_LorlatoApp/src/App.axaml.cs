@@ -328,6 +328,8 @@ public partial class App : Avalonia.Application
         services.AddSingleton<IDebugAdapterRegistry>(sp => sp.GetRequiredService<DebugAdapterRegistry>());
         services.AddSingleton<DebugManager>();
         services.AddSingleton<ITestRunner, TestRunnerService>();
+        // One bridge to the Terminal view's shell, for the terminal line and background commands.
+        services.AddSingleton<Lorlato.App.Services.TerminalBridge>();
         services.AddSingleton<IDevContainerService, DevContainerService>();
         services.AddSingleton<IWidgetSdkService, WidgetSdkService>();
         services.AddSingleton<IDesignTreeEditor, DesignTreeEditor>();

@@ -78,7 +78,12 @@ public partial class TestRunnerService : ITestRunner
                 else if (section == "Error Message:")
                     lastFailed.FailureMessage = (lastFailed.FailureMessage + "\n" + trimmed).Trim();
                 else if (section == "Stack Trace:")
+                {
                     lastFailed.FailureStackTrace = (lastFailed.FailureStackTrace + "\n" + trimmed).Trim();
+                    // The first frame with a source line is the test's, so the explorer can open it there.
+                    if (lastFailed.FilePath.Length == 0 && DotnetFrameSource().Match(trimmed) is { Success: true } frame)
+                        (lastFailed.FilePath, lastFailed.Line) = (frame.Groups["file"].Value, int.Parse(frame.Groups["line"].Value, CultureInfo.InvariantCulture));
+                }
             }
         }
 
@@ -149,6 +154,10 @@ public partial class TestRunnerService : ITestRunner
     // "  Passed Tiny.CalcTests.Adds [3 ms]"; the run's closing "Passed!  - Failed: 0" has no space after the word.
     [GeneratedRegex(@"^\s*(?<outcome>Passed|Failed|Skipped)\s+(?<name>\S+(\(.*\))?)(\s+\[<?\s*(?<time>[\d.]+)\s*(?<unit>ms|s)\])?\s*$")]
     private static partial Regex DotnetLine();
+
+    // "at Tiny.CalcTests.Subtracts() in /src/CalcTests.cs:line 5"
+    [GeneratedRegex(@"^at .+ in (?<file>.+):line (?<line>\d+)$")]
+    private static partial Regex DotnetFrameSource();
 
     // "test_calc.py::test_add PASSED    [ 50%]"
     [GeneratedRegex(@"^(?<name>\S+::\S+)\s+(?<outcome>PASSED|FAILED|SKIPPED|ERROR|XFAIL|XPASS)\b")]

@@ -2,10 +2,11 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input;
 using Avalonia.Layout;
+using Avalonia.Platform.Storage;
 
 namespace Lorlato.App.Services;
 
-/// <summary>Small modal prompts the view models ask for, shown over the program's main window.</summary>
+/// <summary>Small modal prompts and file pickers the view models ask for, shown over the program's window.</summary>
 public sealed class DialogService
 {
     public static DialogService Instance { get; } = new();
@@ -13,7 +14,7 @@ public sealed class DialogService
     /// <summary>Asks for one line of text; null when the prompt is cancelled or no window can own it.</summary>
     public async Task<string?> RequestInputAsync(string title, string prompt, string defaultValue)
     {
-        if ((Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow is not { } owner)
+        if (Owner is not { } owner)
         {
             return null;
         }
@@ -40,4 +41,21 @@ public sealed class DialogService
         await dialog.ShowDialog(owner);
         return result;
     }
+
+    /// <summary>Asks where to save a file; null when the picker is cancelled or no window can own it.</summary>
+    public async Task<IStorageFile?> PickSaveFileAsync(string title, string suggestedFileName)
+        => Owner is { } owner
+            ? await owner.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions { Title = title, SuggestedFileName = suggestedFileName })
+            : null;
+
+    /// <summary>Asks for one file to open; null when the picker is cancelled or no window can own it.</summary>
+    public async Task<IStorageFile?> PickOpenFileAsync(string title)
+        => Owner is { } owner
+            ? (await owner.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions { Title = title })).FirstOrDefault()
+            : null;
+
+    /// <summary>The program's main window while it shows (the welcome window closes once a workspace opens), else the first window showing.</summary>
+    private static Window? Owner => Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop
+        ? desktop.MainWindow is { IsVisible: true } main ? main : desktop.Windows.FirstOrDefault(window => window.IsVisible)
+        : null;
 }

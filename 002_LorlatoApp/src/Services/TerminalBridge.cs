@@ -139,9 +139,10 @@ namespace Lorlato.App.Services
 
         /// <summary>
         /// Tell the terminal to launch a shell process in the given cwd,
-        /// falling back to the current directory when none is given.
+        /// falling back to the current directory when none is given. Without a named
+        /// shell it is PowerShell on Windows and the terminal's own process (bash) elsewhere.
         /// </summary>
-        public void LaunchIn(string workingDirectory, string shell = "powershell.exe")
+        public void LaunchIn(string workingDirectory, string? shell = null)
         {
             TerminalControl? t;
             lock (_gate)
@@ -151,11 +152,12 @@ namespace Lorlato.App.Services
             }
             try
             {
-                t.LaunchProcess(workingDirectory: string.IsNullOrWhiteSpace(workingDirectory)
+                shell ??= OperatingSystem.IsWindows() ? "powershell.exe" : t.Process;
+                _ = t.LaunchProcess(startingDirectory: string.IsNullOrWhiteSpace(workingDirectory)
                                                     ? Environment.CurrentDirectory
                                                     : workingDirectory,
-                                fileName: shell,
-                                arguments: new[] { "-NoLogo" });
+                                process: shell,
+                                args: shell.EndsWith("powershell.exe", StringComparison.OrdinalIgnoreCase) ? new[] { "-NoLogo" } : []);
             }
             catch
             {

@@ -222,12 +222,14 @@ public partial class WorkspaceViewModel : ViewModelBase
         DebugState = _debugManager.State;
         if (!IsDebugActive) return;
         DebugStatusText = await ControlDebugSessionAsync("continue");
-        // After "continue" the old frames no longer describe the paused state, so they are cleared
-        // rather than reloaded.
+        // After "continue" the old frames no longer describe the paused state, so they are cleared;
+        // the program's next pause, if it pauses before it ends, shows its own.
         DebugCallStack.Clear();
         DebugScopes.Clear();
         DebugVariables.Clear();
-        DebugState = _debugManager.State;
+        await LoadDebugStackAsync();
+        var firstFrame = DebugCallStack.FirstOrDefault();
+        if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
         StatusMessage = DebugStatusText;
     }
 
@@ -368,18 +370,29 @@ public partial class WorkspaceViewModel : ViewModelBase
         StatusMessage = ToolchainConfigStatus;
     }
 
-    [RelayCommand] private Task ExportToolchainConfigAsync()
+    [RelayCommand] private async Task ExportToolchainConfigAsync()
     {
-        ToolchainConfigStatus = "Export requires a Tauri window. Use the v0.147 desktop app to export.";
+        // The editor's text is written to the file the save picker names; a cancelled picker writes nothing.
+        var file = await DialogService.Instance.PickSaveFileAsync("Export toolchain configuration", ToolchainConfigLoader.ProjectFileName);
+        if (file is null) return;
+        await using (var stream = await file.OpenWriteAsync())
+        await using (var writer = new StreamWriter(stream))
+            await writer.WriteAsync(ToolchainConfigJson);
+        ToolchainConfigStatus = $"Toolchain config exported to {file.Name}.";
         StatusMessage = ToolchainConfigStatus;
-        return Task.CompletedTask;
     }
 
-    [RelayCommand] private Task ImportToolchainConfigAsync()
+    [RelayCommand] private async Task ImportToolchainConfigAsync()
     {
-        ToolchainConfigStatus = "Import requires a Tauri window. Use the v0.147 desktop app to import.";
+        // The picked file's text goes into the editor; Save writes it to the project.
+        var file = await DialogService.Instance.PickOpenFileAsync("Import toolchain configuration");
+        if (file is null) return;
+        await using (var stream = await file.OpenReadAsync())
+        using (var reader = new StreamReader(stream))
+            ToolchainConfigJson = await reader.ReadToEndAsync();
+        ToolchainConfigProblems.Clear();
+        ToolchainConfigStatus = $"Toolchain config imported from {file.Name}. Save writes it to the project.";
         StatusMessage = ToolchainConfigStatus;
-        return Task.CompletedTask;
     }
 
     // ── Run Output (v0.142) ────────────────────────────────────────────────────
@@ -533,6 +546,7 @@ public partial class WorkspaceViewModel : ViewModelBase
             string.Equals(f.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
         file ??= OpenTab(filePath);
         SelectedTab = file;
+        ActiveMainView = MainViewMode.EditorAndChat;
 
         // Results without a line number (0) are reported at line 1.
         var line = item.Line > 0 ? item.Line : 1;

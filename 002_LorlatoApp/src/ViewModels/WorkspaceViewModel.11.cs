@@ -889,7 +889,8 @@ public partial class WorkspaceViewModel
         var response = TerminalInput ?? "";
         TerminalInput = null;
         IsTerminalInputPending = false;
-        await (await TerminalSessionAsync()).WriteInputAsync(response + "\r");
+        await _terminalBridge.SendAsync(response);
+        IsTerminalInputPending = true;
     }
 
     [RelayCommand]

@@ -107,31 +107,8 @@ public partial class WorkspaceViewModel
         ActiveModelName = tier?.Model ?? string.Empty;
     }
 
-    /// <summary>True while the terminal waits for a line: before its shell starts, and once the shell has printed since the last line.</summary>
+    /// <summary>True while the terminal line takes a line: false only while one is handed to the Terminal view's shell.</summary>
     [ObservableProperty] public partial bool IsTerminalInputPending { get; set; } = true;
-
-    private IPtyTerminalSession? _terminalSession;
-
-    /// <summary>The workspace's shell, started on first use; what it prints is appended to TerminalOutput.</summary>
-    private async Task<IPtyTerminalSession> TerminalSessionAsync()
-    {
-        if (_terminalSession is null)
-        {
-            var context = SynchronizationContext.Current;
-            _terminalSession = await _ptyTerminal.CreateSessionAsync(Workspace?.RootPath);
-            _terminalSession.OutputReceived += text =>
-            {
-                void Append()
-                {
-                    TerminalOutput += text;
-                    IsTerminalInputPending = true;
-                }
-                if (context is null) Append();
-                else context.Post(_ => Append(), null);
-            };
-        }
-        return _terminalSession;
-    }
 
     /// <summary>Runs a command line through the system shell in the workspace folder and returns its exit code.</summary>
     private async Task<int> RunShellCommandAsync(string command)
@@ -247,6 +224,14 @@ public partial class WorkspaceViewModel
         _containerRefreshTimer.Tick += async (_, _) => await RefreshContainersCommand.ExecuteAsync(null);
         _containerRefreshTimer.Start();
         _ = RefreshContainersCommand.ExecuteAsync(null);
+    }
+
+    /// <summary>Turning auto-refresh on in the Containers view starts the timer; turning it off stops it.</summary>
+    partial void OnAutoRefreshContainersChanged(bool value)
+    {
+        _containerRefreshTimer?.Stop();
+        _containerRefreshTimer = null;
+        if (value && IsContainersViewActive) StartContainerAutoRefresh();
     }
 
     private Task PersistContainerRefreshSettingAsync()

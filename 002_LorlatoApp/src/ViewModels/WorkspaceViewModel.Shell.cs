@@ -62,7 +62,7 @@ public partial class WorkspaceViewModel
         ITextEditApplier textEditApplier,
         IDatabaseService databaseService,
         Lorlato.Infrastructure.Databases.DatabaseDiscoveryService databaseDiscovery,
-        IPtyTerminalService ptyTerminal)
+        Services.TerminalBridge terminalBridge)
     {
         _workspaceService = workspaceService;
         _aiRouter = aiRouter;
@@ -103,7 +103,7 @@ public partial class WorkspaceViewModel
         _textEditApplier = textEditApplier;
         _databaseService = databaseService;
         _databaseDiscovery = databaseDiscovery;
-        _ptyTerminal = ptyTerminal;
+        _terminalBridge = terminalBridge;
 
         // The state files declare these without initialisers.
         ZoomLevel = FontScale.DefaultZoom;
@@ -161,7 +161,7 @@ public partial class WorkspaceViewModel
         HookSubAgentOrchestrator();
     }
 
-    private readonly IPtyTerminalService _ptyTerminal;
+    private readonly Services.TerminalBridge _terminalBridge;
 
     /// <summary>The open workspace; null until one is opened.</summary>
     [ObservableProperty]
@@ -852,30 +852,14 @@ public partial class WorkspaceViewModel
             {
                 continue;
             }
-            var start = new System.Diagnostics.ProcessStartInfo(executable, decision.Arguments)
+            var (ok, version) = await ProbeToolAsync(executable, decision.Arguments);
+            if (ok)
             {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            try
-            {
-                using var process = System.Diagnostics.Process.Start(start)!;
-                var output = process.StandardOutput.ReadToEndAsync();
-                var error = process.StandardError.ReadToEndAsync();
-                await process.WaitForExitAsync();
-                var version = (await output + await error).Trim().Split('\n')[0].Trim();
-                if (process.ExitCode == 0)
+                found.Add(new ToolchainInfo
                 {
-                    found.Add(new ToolchainInfo
-                    {
-                        Name = entry.Name, Language = entry.Language, Executable = executable, Version = version,
-                        IsDetected = true, InstallCommand = entry.InstallCommand, DocsUrl = entry.DownloadPage,
-                    });
-                }
-            }
-            catch (System.ComponentModel.Win32Exception)
-            {
-                // Not on PATH: the toolchain is not there.
+                    Name = entry.Name, Language = entry.Language, Executable = executable, Version = version,
+                    IsDetected = true, InstallCommand = entry.InstallCommand, DocsUrl = entry.DownloadPage,
+                });
             }
         }
         return found;

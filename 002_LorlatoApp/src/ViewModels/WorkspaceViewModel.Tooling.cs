@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Build;
 using Lorlato.Core.Models;
 using Lorlato.Infrastructure.Containers;
@@ -11,7 +12,7 @@ namespace Lorlato.App.ViewModels;
 /// <summary>
 /// What the feature commands of WorkspaceViewModel.10 read and call beside the state files: the
 /// status line, the language-server, debugger, build and container calls behind the commands,
-/// and the file rename.
+/// the file rename, and the developer-tool cards with their install and download commands.
 /// </summary>
 public partial class WorkspaceViewModel
 {
@@ -144,17 +145,36 @@ public partial class WorkspaceViewModel
             DebugState == DebugSessionState.Paused ? await _debugManager.GetStackTraceAsync() : []);
     }
 
+    /// <summary>The frame's scopes, registers and disassembly; the last two are empty where the adapter has none.</summary>
     private async Task LoadDebugScopesAsync(int frameId)
-        => DebugScopes = new ObservableCollection<DebugScope>(await _debugManager.GetScopesAsync(frameId));
+    {
+        DebugScopes = new ObservableCollection<DebugScope>(await _debugManager.GetScopesAsync(frameId));
+        DebugRegisters = new ObservableCollection<RegisterParser.Register>(RegisterParser.Prioritise(await _debugManager.GetRegistersAsync(frameId)));
+        DebugDisassembly = new ObservableCollection<DisassemblyParser.Instruction>(await _debugManager.GetDisassemblyAsync(frameId));
+    }
+
+    /// <summary>Registers and disassembly describe a paused program only.</summary>
+    partial void OnDebugStateChanged(DebugSessionState value)
+    {
+        if (value != DebugSessionState.Paused)
+        {
+            DebugRegisters = [];
+            DebugDisassembly = [];
+        }
+    }
 
     /// <summary>Reference 0 names no variables, so it shows none.</summary>
     private async Task LoadDebugVariablesAsync(int variablesReference)
         => DebugVariables = new ObservableCollection<DebugVariable>(
             variablesReference == 0 ? [] : await _debugManager.GetVariablesAsync(variablesReference));
 
-    /// <summary>Lists the known debug adapters, each as installed or with how to install it.</summary>
+    /// <summary>
+    /// Lists the known debug adapters, each as installed or with how to install it, and the
+    /// language servers started so far.
+    /// </summary>
     private async Task LoadDebugAdapterCapabilitiesAsync()
     {
+        LspServerStatuses = new ObservableCollection<LspServerStatus>(_lspManager.GetStatuses());
         DebugAdapterStatuses.Clear();
         foreach (var adapter in _debugAdapterRegistry.All)
         {
@@ -179,7 +199,7 @@ public partial class WorkspaceViewModel
 
     /// <summary>
     /// The program to run (RunProfileDetector): among the executables the build left in its
-    /// output folder, with the run arguments.
+    /// output folder and the folders below it (.NET's bin/Debug/net10.0), with the run arguments.
     /// </summary>
     private void LoadRunProfiles()
     {
@@ -187,7 +207,7 @@ public partial class WorkspaceViewModel
         var root = Workspace?.RootPath;
         var output = root is null || DetectedBuildProfile is null ? null : Path.GetFullPath(Path.Combine(root, DetectedBuildProfile.OutputHint));
         var executables = Directory.Exists(output)
-            ? Directory.EnumerateFiles(output).Where(f => OperatingSystem.IsWindows() || File.GetUnixFileMode(f).HasFlag(UnixFileMode.UserExecute))
+            ? Directory.EnumerateFiles(output, "*", SearchOption.AllDirectories).Where(f => OperatingSystem.IsWindows() || File.GetUnixFileMode(f).HasFlag(UnixFileMode.UserExecute))
             : [];
         DetectedRunProfile = RunProfileDetector.Detect(DetectedBuildProfile, root, executables, RunArgumentParser.Parse(RunArguments));
         RunStatusText = DetectedRunProfile?.DisplayCommand ?? "No runnable program detected yet.";
@@ -229,5 +249,84 @@ public partial class WorkspaceViewModel
         if (tab is not null) OpenTab(target);
         if (Workspace is not null) ProjectRoot = await _workspaceService.ScanProjectTreeAsync(Workspace.RootPath);
         StatusMessage = $"Renamed {Path.GetFileName(filePath)} to {newName}.";
+    }
+
+    // ---- Developer tools -----------------------------------------------------------------------
+
+    /// <summary>The dev-tool catalogue's cards; each tool is probed once when the list is first shown.</summary>
+    public ObservableCollection<DevToolCatalogEntry> DevTools => _devTools ??= LoadDevTools();
+
+    private ObservableCollection<DevToolCatalogEntry>? _devTools;
+
+    private static ObservableCollection<DevToolCatalogEntry> LoadDevTools()
+    {
+        var tools = new ObservableCollection<DevToolCatalogEntry>(DevToolsSeed.SeedEntries());
+        foreach (var tool in tools)
+        {
+            tool.Executable = WorkspaceHelpers.ResolveProbeExecutable(tool.Name, tool.InstallCommand);
+        }
+        _ = CheckAllAsync();
+        return tools;
+
+        async Task CheckAllAsync()
+        {
+            foreach (var tool in tools)
+            {
+                await WorkspaceHelpers.VerifyToolInstalledAsync(tool, ProbeToolAsync, TimeSpan.Zero, 1);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs the card's install command for this system, then probes the tool until it answers:
+    /// three tries, two seconds apart, for the installer's PATH entries to appear.
+    /// </summary>
+    [RelayCommand]
+    private async Task InstallDevToolAsync(DevToolCatalogEntry? tool)
+    {
+        if (tool is not { HasInstallForThisPlatform: true }) return;
+        tool.IsInstalling = true;
+        StatusMessage = $"Installing {tool.Name}: {tool.InstallCommand}";
+        var exitCode = await RunShellCommandAsync(tool.InstallCommand);
+        await WorkspaceHelpers.VerifyToolInstalledAsync(tool, ProbeToolAsync, TimeSpan.FromSeconds(2), 3);
+        tool.IsInstalling = false;
+        StatusMessage = tool.IsInstalled == true
+            ? $"{tool.Name} installed: {tool.Version}"
+            : $"{tool.Name} is not installed; its install command exited with {exitCode}.";
+    }
+
+    /// <summary>Opens the card's download page in the default browser.</summary>
+    [RelayCommand]
+    private void OpenDevToolDownloadPage(DevToolCatalogEntry? tool)
+    {
+        if (string.IsNullOrWhiteSpace(tool?.DownloadPage)) return;
+        try
+        {
+            Process.Start(new ProcessStartInfo(tool.DownloadPage) { UseShellExecute = true });
+            StatusMessage = $"Opened {tool.DownloadPage}";
+        }
+        catch (System.ComponentModel.Win32Exception e)
+        {
+            StatusMessage = $"Could not open {tool.DownloadPage}: {e.Message}";
+        }
+    }
+
+    /// <summary>Runs a tool with its version arguments: whether it ended with exit code 0, and the first line it printed.</summary>
+    private static async Task<(bool Ok, string Version)> ProbeToolAsync(string executable, string arguments)
+    {
+        var start = new ProcessStartInfo(executable, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
+        try
+        {
+            using var process = Process.Start(start)!;
+            var output = process.StandardOutput.ReadToEndAsync();
+            var error = process.StandardError.ReadToEndAsync();
+            await process.WaitForExitAsync();
+            return (process.ExitCode == 0, (await output + await error).Trim().Split('\n')[0].Trim());
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            // Not on PATH: the tool is not there.
+            return (false, string.Empty);
+        }
     }
 }

@@ -10,6 +10,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// Binds to the resource as an observable so the value follows theme or resource changes
     /// instead of being read once.
@@ -18,6 +19,7 @@ public partial class WorkspaceWindow : Window
     {
         control.Bind(property, control.GetResourceObservable(resourceKey));
     }
+#endif
 
     /// <summary>
     /// All bindings here use reflection by name, so a renamed item property fails silently at

@@ -7,7 +7,6 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Iciclecreek.Avalonia.Terminal;
-using Iciclecreek.Avalonia.Terminal.WindowsConPty;
 using Avalonia.Threading;
 using AvaloniaEdit;
 using AvaloniaEdit.Document;
@@ -16,7 +15,6 @@ using AvaloniaEdit.Search;
 using Lorlato.App.ViewModels;
 using AvaloniaEdit.Highlighting;
 using Avalonia.Media.TextFormatting;
-using ColorChannels = Avalonia.Media.ColorChannels;
 using Color = Avalonia.Media.Color;
 using Avalonia.Input.Platform;
 using AvaloniaEdit.Editing;
@@ -137,10 +135,12 @@ public partial class WorkspaceWindow : Window
         return tb;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // Binds through the resource observable rather than a one-time lookup, so the value
         // follows theme or resource changes and resolves once the control joins the visual tree.
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 }

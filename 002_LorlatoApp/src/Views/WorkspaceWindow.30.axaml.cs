@@ -8,11 +8,9 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using Lorlato.App.Models;
 using Lorlato.App.Services;
 using Lorlato.App.ViewModels;
 using Lorlato.Client;
-using Lorlato.Client.Models;
 using Lorlato.McpServer;
 using Lorlato.Server;
 
@@ -20,6 +18,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
     /// <summary>
     /// Window hosting the workspace; the pointer and key handlers are attached in the tunnel phase
     /// so they see input before child controls can mark it handled.
@@ -34,6 +33,7 @@ public partial class WorkspaceWindow : Window
         Opened += OnOpened;
         Closed += OnClosed;
     }
+#endif
 
     /// <summary>
     /// Builds one row of the detection list; bindings are reflection paths resolved against the

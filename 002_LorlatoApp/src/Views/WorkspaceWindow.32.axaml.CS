@@ -4,6 +4,7 @@ namespace Lorlato.App.Views
     using Avalonia.Controls;
     using Avalonia.Controls.Shapes;
     using Avalonia.Data;
+    using Avalonia.Input;
     using Avalonia.Layout;
     using Avalonia.Markup.Xaml.MarkupExtensions;
     using Avalonia.Media;

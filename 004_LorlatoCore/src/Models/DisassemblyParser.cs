@@ -48,9 +48,10 @@ public static class DisassemblyParser
             if (line.Trim().Length == 0)
                 continue;
 
-            // Only the current instruction carries the "=>" marker; it is stripped so the address
-            // check below sees the same shape as on every other line.
-            var isCurrent = line.TrimStart().StartsWith("=>", StringComparison.Ordinal);
+            // Only the current instruction carries the marker (GDB's "=>", LLDB's "->"); it is
+            // stripped so the address check below sees the same shape as on every other line.
+            var isCurrent = line.TrimStart().StartsWith("=>", StringComparison.Ordinal)
+                || line.TrimStart().StartsWith("->", StringComparison.Ordinal);
             if (isCurrent)
                 line = line.TrimStart()[2..];
 

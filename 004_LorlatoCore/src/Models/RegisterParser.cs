@@ -151,8 +151,8 @@ public static class RegisterParser
             "rcx", "ecx", "a1",
             "rdx", "edx", "a2",
             "rbx", "ebx",
-            "rsi", "esi", "rsi",
-            "rdi", "edi", "rdi",
+            "rsi", "esi", "a3",
+            "rdi", "edi", "a4",
         ];
 
         // OrderBy is stable, so registers sharing the "unknown" rank keep the

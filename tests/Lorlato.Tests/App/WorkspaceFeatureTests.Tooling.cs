@@ -205,6 +205,42 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Dev_tool_is_installed_by_its_command_for_this_system_and_then_found_with_its_version()
+    {
+        var tool = Path.Combine(NewFolder("tools"), "fake-tool");
+        var install = $"printf '#!/bin/sh\\necho fake-tool 1.2\\n' > {tool} && chmod +x {tool}";
+        var card = new DevToolCatalogEntry { Name = "Fake tool", Executable = tool, InstallCommands = PlatformCommands.Of(linux: install, macos: install) };
+        var vm = NewViewModel();
+
+        await vm.InstallDevToolCommand.ExecuteAsync(card);
+
+        Assert.Equal((true, "fake-tool 1.2", "Installed · fake-tool 1.2"), (card.IsInstalled, card.Version, card.StatusText));
+        Assert.Equal("Fake tool installed: fake-tool 1.2", vm.StatusMessage);
+    }
+
+    [Fact]
+    public void Dev_tool_download_page_opens_in_the_browser()
+    {
+        // The system's opener is a script here that writes down the address it is given.
+        var bin = NewFolder("opener");
+        var opened = Path.Combine(bin, "opened.txt");
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > {opened}\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var savedPath = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + savedPath);
+        try
+        {
+            NewViewModel().OpenDevToolDownloadPageCommand.Execute(new DevToolCatalogEntry { Name = "Fake tool", DownloadPage = "https://example.org/fake-tool" });
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0, TimeSpan.FromSeconds(10)));
+            Assert.Equal("https://example.org/fake-tool", File.ReadAllText(opened).Trim());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", savedPath);
+        }
+    }
+
+    [Fact]
     public void Widget_package_from_the_registry_is_installed_and_uninstalled()
     {
         var savedDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Avalonia.Controls;
 using Lorlato.App.ViewModels;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -117,7 +118,7 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
     }
 
     [Fact]
-    public async Task Git_status_and_terminal_line_work_in_the_open_workspace()
+    public async Task Git_status_lists_the_staged_and_unstaged_files_of_the_open_workspace()
     {
         var folder = NewFolder("repo");
         Git(folder, "init", "-q", "-b", "trunk");
@@ -131,12 +132,36 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
         Assert.Equal("trunk", vm.CurrentBranch);
         Assert.Contains(vm.StagedChanges, c => c.FileName == "a.txt");
         Assert.Contains(vm.UnstagedChanges, c => c.FileName == "b.txt");
+    }
 
-        // The line goes to the workspace's shell; what it prints comes back into the output.
-        vm.TerminalInput = "ls";
-        await vm.SendTerminalInputCommand.ExecuteAsync(null);
-        Assert.True(string.IsNullOrEmpty(vm.TerminalInput));
-        await UntilAsync(() => Task.FromResult(vm.TerminalOutput.Contains("b.txt")));
+    [Fact]
+    public async Task Terminal_line_sent_before_the_shell_starts_runs_in_it_once_the_terminal_view_shows()
+    {
+        var folder = NewFolder("terminal");
+        File.WriteAllText(Path.Combine(folder, "marker.txt"), "");
+
+        // The session is left running: stopping its UI thread hangs the test host.
+        var session = Avalonia.Headless.HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram));
+        var printed = await session.Dispatch(async () =>
+        {
+            var vm = Lorlato.App.App.Services.GetRequiredService<WorkspaceViewModel>();
+            var window = new Lorlato.App.Views.WorkspaceWindow { DataContext = vm };
+            window.Show();
+            await vm.InitializeWorkspaceAsync(folder);
+            var output = new System.Text.StringBuilder();
+            window.FindControl<Iciclecreek.Terminal.TerminalControl>("ShellTerminal")!.OutputReceived += (_, e) => output.Append(e.Output);
+
+            // The terminal starts its shell when its view first shows; the line waits for it.
+            vm.TerminalInput = "ls";
+            await vm.SendTerminalInputCommand.ExecuteAsync(null);
+            Assert.True(string.IsNullOrEmpty(vm.TerminalInput));
+            vm.SwitchViewCommand.Execute("Terminal");
+            for (var wait = 0; wait < 300 && !output.ToString().Contains("marker.txt"); wait++) await Task.Delay(100);
+            window.Close();
+            return output.ToString();
+        }, CancellationToken.None);
+
+        Assert.Contains("marker.txt", printed);
     }
 
     [Fact]

@@ -106,17 +106,21 @@ public class ToolingTests
         Assert.Equal(2, listing.Count);
         Assert.Equal(1, DisassemblyParser.CurrentIndex(listing));
         Assert.Equal(("+4", "mov    %rsp,%rbp", "0x55555555514d"), (listing[1].Offset, listing[1].Text, listing[1].ShortAddress));
+        // LLDB marks the current instruction with "->".
+        Assert.Equal(1, DisassemblyParser.CurrentIndex(DisassemblyParser.Parse("    0x100003f40 <+0>:  pushq  %rbp\n->  0x100003f44 <+4>:  movq   %rsp, %rbp")));
 
         var registers = RegisterParser.Prioritise(RegisterParser.Parse("""
             Name Value
             rax            0x1c                28
             eflags         0x246               [ IF ZF PF ]
             rip            0x55555555514d      0x55555555514d <main+4>
+            a4             0x4                 4
+            a3             0x3                 3
             0x7ffe 12
             """));
-        Assert.Equal(["rip", "rax", "eflags"], registers.Select(r => r.Name));
+        Assert.Equal(["rip", "rax", "a3", "a4", "eflags"], registers.Select(r => r.Name));
         Assert.Equal(("0x55555555514d", "<main+4>"), (registers[0].DisplayValue, registers[0].Annotation));
-        Assert.Equal(("0x246", "[ IF ZF PF ]"), (registers[2].DisplayValue, registers[2].Annotation));
+        Assert.Equal(("0x246", "[ IF ZF PF ]"), (registers[4].DisplayValue, registers[4].Annotation));
     }
 
     [Fact]

@@ -43,6 +43,7 @@ public class TestRunnerServiceTests
         var failed = Assert.Single(summary.Results, r => r.IsFailed);
         Assert.Equal(("Tiny.CalcTests", "Subtracts"), (failed.SuiteName, failed.Name));
         Assert.Contains("Assert.Equal() Failure", failed.FailureMessage);
+        Assert.Equal((Path.Combine(root, "CalcTests.cs"), 5), (failed.FilePath, failed.Line));
         Assert.Equal(2, reported.Count);
     }
 

@@ -103,7 +103,23 @@ public sealed class SpendSummaryRow
     public int OutputTokens { get; init; }
     public decimal CostUsd { get; init; }
     public decimal CreditsUsd { get; init; }
+    public string CostText => $"${CostUsd:0.0000}";
+    /// <summary>What is left of the credit after the spend.</summary>
+    public string BalanceText => $"${CreditsUsd - CostUsd:N2}";
 }
+
+/// <summary>A provider's credit and spend as the last fetch of the balance found them.</summary>
+public sealed record ProviderBalanceRow(string Provider, string FetchedText, decimal UsedUsd, string RemainingText);
+
+/// <summary>A fallback chain saved under a name; applying it makes it the active chain.</summary>
+public sealed record FallbackChainPreset(string Name, FallbackConfiguration Chain)
+{
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string Summary => string.Join(" → ", Chain.Tiers.OrderBy(t => t.TierNumber).Select(t => $"{t.ProviderName}/{t.Model}"));
+}
+
+/// <summary>A model a tier's provider offers; ContextWindow is 0 where the catalogue does not say.</summary>
+public sealed record ProviderModelOption(string Id, int ContextWindow = 0);
 
 /// <summary>Credit the user bought from a provider, counted against that provider's spend.</summary>
 public sealed class ProviderCredit

@@ -34,11 +34,22 @@ namespace Lorlato.App.ViewModels;
 
 public partial class WorkspaceViewModel
 {
-    public sealed record AutoContinuePreset(string Id, string Label);
+    // Name is what the preset buttons show.
+    public sealed record AutoContinuePreset(string Id, string Label)
+    {
+        public string Name => Label;
+    }
 
-    public sealed record RouterPreset(string Label, int ProfileQuota, int MaxRetries);
+    public sealed record RouterPreset(string Label, int ProfileQuota, int MaxRetries)
+    {
+        public string Name => Label;
+        public string Description => $"{(AiRouterProfile)ProfileQuota}, {MaxRetries} retries";
+    }
 
-    public sealed record FallbackPreset(string Id, string Label, string Description);
+    public sealed record FallbackPreset(string Id, string Label, string Description)
+    {
+        public string Name => Label;
+    }
 
     // Context selection
 
@@ -496,6 +507,7 @@ public partial class WorkspaceViewModel
         ModelActivity.Clear();
         AutoContinueActivity.Clear();
         ProviderCosts.Clear();
+        ProviderBalances.Clear();
         if (_activityLog is not null)
         {
             _ = _activityLog.ResetAsync();

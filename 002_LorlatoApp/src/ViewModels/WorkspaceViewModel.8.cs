@@ -158,6 +158,8 @@ public partial class WorkspaceViewModel : ViewModelBase
         // Re-derive the model name shown in the identity tile whenever the user picks
         // a different operational profile.
         _ = InitializeActiveModelAsync();
+        OnPropertyChanged(nameof(ActiveRouterPreset));
+        PersistRouterSetting();
     }
 
     partial void OnSelectedThinkingModeChanged(ThinkingMode value)

@@ -14,6 +14,8 @@ public partial class WorkspaceViewModel : ViewModelBase
             SelectedFallbackTier.BaseUrl = value.BaseUrl;
             SelectedFallbackTier.Model = value.DefaultModel;
         }
+
+        OnPropertyChanged(nameof(ProviderModels));
     }
 
 #if WORKSPACE_VM_REPEATS // these three hooks repeat WorkspaceViewModel.8.cs, whose copies are built

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
+using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Models;
 
 namespace Lorlato.App.ViewModels;
@@ -15,6 +16,8 @@ public partial class WorkspaceViewModel
     private const string FallbackSettingKey = "fallback-config";
     private const string McpServersSettingKey = "mcp-servers";
     private const string CustomPipelinesSettingKey = "custom-pipelines";
+    private const string RouterSettingKey = "auto-router";
+    private const string ChainPresetsSettingKey = "fallback-chain-presets";
 
     private static readonly JsonSerializerOptions ConfigJsonOptions = new() { WriteIndented = true };
 
@@ -161,4 +164,127 @@ public partial class WorkspaceViewModel
         PersistSetting(CustomPipelinesSettingKey, ExportCustomPipelinesJson());
         SetStatus($"Imported {pipelines.Count} pipelines.");
     }
+
+    // ---- Routing views: presets, the router setting and the saved chains -------------------------
+
+    /// <summary>The Auto router view's presets, one per router profile.</summary>
+    public IReadOnlyList<RouterPreset> RouterPresets { get; } =
+    [
+        new("Fastest fallback", (int)AiRouterProfile.FastestFallback, 3),
+        new("Cheapest from the best", (int)AiRouterProfile.CheapestFromTheBest, 3),
+        new("Local only", (int)AiRouterProfile.LocalGpuOnly, 1),
+    ];
+
+    /// <summary>The preset of the router profile in force.</summary>
+    public RouterPreset? ActiveRouterPreset => RouterPresets.FirstOrDefault(p => p.ProfileQuota == RouterProfileIndex);
+
+    /// <summary>The presets ApplyAutoContinuePreset knows.</summary>
+    public IReadOnlyList<AutoContinuePreset> AutoContinuePresets { get; } =
+        [new("normal", "Normal"), new("long-haul", "Long haul"), new("short", "Short"), new("unlimited", "Unlimited"), new("off", "Off")];
+
+    /// <summary>The presets ApplyFallbackPreset knows.</summary>
+    public IReadOnlyList<FallbackPreset> FallbackPresets { get; } =
+    [
+        new("escalate_on_exhaust", "Escalate on exhaust", "Up to 8 steps, then stop; every tier on"),
+        new("rescue_on_failure", "Rescue on failure", "Up to 3 steps, then ask; every tier on"),
+        new("downgrade_as_needed", "Downgrade as needed", "Up to 32 steps, then stop; every tier on"),
+        new("proactive_rescue", "Proactive rescue", "Up to 2 steps, then ask; every tier on"),
+        new("disabled", "Disabled", "No fallback steps; every tier off"),
+    ];
+
+    private sealed record RouterSetting(bool Enabled, AiRouterProfile Profile);
+
+    /// <summary>Saves the auto-router switch and profile; the next workspace opened reads them back.</summary>
+    private void PersistRouterSetting() =>
+        PersistSetting(RouterSettingKey, JsonSerializer.Serialize(new RouterSetting(AutoRouterEnabled, SelectedRouterProfile)));
+
+    partial void OnAutoRouterEnabledChanged(bool value) => PersistRouterSetting();
+
+    /// <summary>The fallback chains saved under a name, which the Fallback view applies or deletes.</summary>
+    public ObservableCollection<FallbackChainPreset> FallbackChainPresets { get; } = [];
+
+    /// <summary>Reads what the routing views saved: the fallback chain, the router, auto-continue and the saved chains.</summary>
+    private async Task LoadRoutingSettingsAsync()
+    {
+        try
+        {
+            await InitializeActiveModelAsync();
+            if (await _workspaceService.LoadAppSettingAsync(RouterSettingKey) is { Length: > 0 } routerJson
+                && JsonSerializer.Deserialize<RouterSetting>(routerJson) is { } router)
+            {
+                AutoRouterEnabled = router.Enabled;
+                SelectedRouterProfile = router.Profile;
+            }
+
+            if (await _workspaceService.LoadAppSettingAsync(AutoContinueSettingKey) is { Length: > 0 } autoContinueJson)
+            {
+                ImportAutoContinueConfigJson(autoContinueJson);
+            }
+
+            FallbackChainPresets.Clear();
+            if (await _workspaceService.LoadAppSettingAsync(ChainPresetsSettingKey) is { Length: > 0 } presetsJson)
+            {
+                foreach (var preset in JsonSerializer.Deserialize<List<FallbackChainPreset>>(presetsJson) ?? []) FallbackChainPresets.Add(preset);
+            }
+        }
+        catch (JsonException)
+        {
+            // An unreadable setting keeps the defaults.
+        }
+    }
+
+    /// <summary>Saves the active chain as a preset named NewFallbackPresetName, replacing one of that name.</summary>
+    [RelayCommand]
+    private void SaveFallbackChainPreset()
+    {
+        var name = NewFallbackPresetName.Trim();
+        if (name.Length == 0) return;
+        if (FallbackChainPresets.FirstOrDefault(p => p.Name == name) is { } existing) FallbackChainPresets.Remove(existing);
+        FallbackChainPresets.Add(new FallbackChainPreset(name, JsonSerializer.Deserialize<FallbackConfiguration>(ExportFallbackConfigJson())!));
+        PersistSetting(ChainPresetsSettingKey, JsonSerializer.Serialize(FallbackChainPresets));
+        NewFallbackPresetName = string.Empty;
+        SetStatus($"Fallback chain saved as preset '{name}'.");
+    }
+
+    /// <summary>Makes the preset's chain the active one and saves it, as an import does.</summary>
+    [RelayCommand]
+    private void ApplyFallbackChainPreset(FallbackChainPreset? preset)
+    {
+        if (preset is not null) ImportFallbackConfigJson(JsonSerializer.Serialize(preset.Chain));
+    }
+
+    [RelayCommand]
+    private void DeleteFallbackChainPreset(FallbackChainPreset? preset)
+    {
+        if (preset is not null && FallbackChainPresets.Remove(preset))
+        {
+            PersistSetting(ChainPresetsSettingKey, JsonSerializer.Serialize(FallbackChainPresets));
+        }
+    }
+
+    /// <summary>The models the catalogue recommends for the selected tier's provider.</summary>
+    public IReadOnlyList<ProviderModelOption> ProviderModels =>
+        FallbackProviderPreset.AllPresets.FirstOrDefault(p => string.Equals(p.Name, SelectedFallbackTier?.ProviderName, StringComparison.OrdinalIgnoreCase)) is { } preset
+            ? [.. preset.RecommendedModels.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).Select(id => new ProviderModelOption(id))]
+            : [];
+
+    partial void OnSelectedFallbackTierChanged(FallbackTierItem? value) => OnPropertyChanged(nameof(ProviderModels));
+
+    /// <summary>Gives the selected tier the model.</summary>
+    [RelayCommand]
+    private void UseProviderModel(ProviderModelOption? model)
+    {
+        if (model is not null && SelectedFallbackTier is { } tier) tier.Model = model.Id;
+    }
+
+    /// <summary>
+    /// The export and import failures the settings handlers logged, e.g. a file that is not JSON; an
+    /// entry runs to the next timestamped one, as a parser's message may quote the file's lines.
+    /// </summary>
+    public IReadOnlyList<string> SettingsFileErrors =>
+        [.. System.Text.RegularExpressions.Regex.Split(SystemLogsText, @"\n(?=\[\d\d:\d\d:\d\d\] )")
+            .Where(e => e.Contains("ERROR] Import failed") || e.Contains("ERROR] Export failed"))
+            .Select(e => e.TrimEnd())];
+
+    partial void OnSystemLogsTextChanged(string value) => OnPropertyChanged(nameof(SettingsFileErrors));
 }

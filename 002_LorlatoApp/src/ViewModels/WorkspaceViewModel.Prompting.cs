@@ -269,6 +269,9 @@ public partial class WorkspaceViewModel
 
     private List<ProviderCredit> _providerCredits = [];
 
+    /// <summary>Each credited provider's spend and what is left, as FetchLiveBalance last found them.</summary>
+    public ObservableCollection<ProviderBalanceRow> ProviderBalances { get; } = [];
+
     /// <summary>Logs the model call of the turn just answered, with its tokens and estimated cost.</summary>
     private async Task RecordModelCallAsync(string provider, string model, string prompt)
     {
@@ -330,6 +333,11 @@ public partial class WorkspaceViewModel
             ? JsonSerializer.Deserialize<List<ProviderCredit>>(json) ?? []
             : [];
         RebuildUsageSummaries();
+        ProviderBalances.Clear();
+        foreach (var credited in ProviderCosts.Where(r => r.CreditsUsd > 0))
+        {
+            ProviderBalances.Add(new ProviderBalanceRow(credited.Name, $"fetched {DateTime.Now:HH:mm:ss}", credited.CostUsd, $"{credited.BalanceText} left"));
+        }
         if (SelectedProvider is not null && ProviderCosts.FirstOrDefault(r => WorkspaceHelpers.CreditMatchesProvider(r.Name, SelectedProvider)) is { } row)
         {
             SetStatus($"{row.Name}: ${row.CreditsUsd - row.CostUsd:N2} left of ${row.CreditsUsd:N2} credit.");

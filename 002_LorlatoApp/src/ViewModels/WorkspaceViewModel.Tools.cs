@@ -265,17 +265,22 @@ public partial class WorkspaceViewModel
     /// <summary>The model picked in the model picker.</summary>
     [ObservableProperty] private string? _selectedModel;
 
-    /// <summary>The models a role can run on (the auto-router, the tiers' and the presets'), narrowed by ModelPickerSearch.</summary>
+    /// <summary>The models a role can run on: the auto-router, the tiers' and the presets'.</summary>
     public IReadOnlyList<string> AssignableModels =>
     [
         .. new[] { WorkspaceHelpers.InheritFromAutoRouter }
             .Concat(FallbackTiers.Select(t => t.Model))
             .Concat(FallbackProviderPreset.AllPresets.SelectMany(p => p.RecommendedModels.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)))
-            .Distinct(StringComparer.OrdinalIgnoreCase)
-            .Where(m => WorkspaceHelpers.MatchesSearch(ModelPickerSearch, m)),
+            .Distinct(StringComparer.OrdinalIgnoreCase),
     ];
 
-    private void ApplyModelPickerFilter() => OnPropertyChanged(nameof(AssignableModels));
+    /// <summary>
+    /// The assignable models the model picker lists, narrowed by ModelPickerSearch; a list of its
+    /// own, so narrowing it leaves the role rows' pickers (bound to AssignableModels) their models.
+    /// </summary>
+    public IReadOnlyList<string> FilteredModelPicker => [.. AssignableModels.Where(m => WorkspaceHelpers.MatchesSearch(ModelPickerSearch, m))];
+
+    private void ApplyModelPickerFilter() => OnPropertyChanged(nameof(FilteredModelPicker));
 
     /// <summary>Opens the model picker for the role.</summary>
     private Task InvokeOpenModelPickRequestedAsync(AgentModelAssignment? assignment)
@@ -312,6 +317,26 @@ public partial class WorkspaceViewModel
         var next = Array.IndexOf(efforts, assignment.ReasoningSummary) + 1;
         assignment.ReasoningSummary = next < efforts.Length ? efforts[next] : "Inherit";
         await SaveModelAssignmentsAsync();
+    }
+
+    /// <summary>The kinds of media a role's model can be asked to read.</summary>
+    public IReadOnlyList<MediaInputKind> MediaInputKinds { get; } = Enum.GetValues<MediaInputKind>();
+
+    /// <summary>Gives every role the role's model.</summary>
+    [CommunityToolkit.Mvvm.Input.RelayCommand]
+    private async Task ApplyModelToAllModesAsync(AgentModelAssignment? assignment)
+    {
+        if (assignment is null)
+        {
+            return;
+        }
+
+        foreach (var row in ModelAssignments)
+        {
+            row.ModelName = assignment.ModelName;
+        }
+        await SaveModelAssignmentsAsync();
+        SetStatus($"Every role runs on {assignment.ModelName}.");
     }
 
     private Task SaveModelAssignmentsAsync() => _workspaceService.SaveAppSettingAsync(ModelAssignmentsSettingKey,

@@ -84,13 +84,16 @@ public partial class WorkspaceWindow : Window
         return panel;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // Binding to the resource observable keeps the value following later resource changes,
         // such as a theme switch, instead of a one-time lookup.
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 
+#if WORKSPACE_WINDOW_REPEATS // another version's preset handlers; WorkspaceWindow.2.axaml.cs's are built
     private void OnAutoContinuePresetClicked(object? sender, RoutedEventArgs e)
     {
         // A Tag that is not an auto-continue preset is ignored and the event is left unhandled.
@@ -122,4 +125,5 @@ public partial class WorkspaceWindow : Window
         UpdateRouterPresetButtonSelection(presetId);
         e.Handled = true;
     }
+#endif
 }

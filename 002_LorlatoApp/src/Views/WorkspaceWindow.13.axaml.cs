@@ -53,10 +53,12 @@ public partial class WorkspaceWindow : Window
         return text;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // GetResourceObservable re-resolves the key through the control's resource lookup, so
         // theme or resource changes update the property.
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 }

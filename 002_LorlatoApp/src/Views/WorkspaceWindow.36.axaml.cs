@@ -8,9 +8,6 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Lorlato.App.ViewModels;
 using Avalonia.Markup.Xaml.Templates;
-using Lorlato.Core.Chat;
-using Lorlato.Core.Roles;
-using Lorlato.Infrastructure.Contracts;
 using PointerEventArgs = Avalonia.Input.PointerEventArgs;
 namespace Lorlato.App.Views;
 public partial class WorkspaceWindow : Window

@@ -139,6 +139,7 @@ public partial class WorkspaceWindow : Window
         return grid;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// GetResourceObservable tracks the key through the control's resource lookup, so a theme or
     /// resource change restyles items already built. A key that is not found leaves the property
@@ -148,6 +149,7 @@ public partial class WorkspaceWindow : Window
     {
         control.Bind(property, control.GetResourceObservable(key));
     }
+#endif
 
     /// <summary>
     /// Item templates run with the preset itself as DataContext, so commands must be reached

@@ -206,6 +206,7 @@ public partial class WorkspaceWindow : Window
         return button;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// Binds a property to a named resource instead of reading it once, so the target updates when
     /// the resource changes.
@@ -216,4 +217,5 @@ public partial class WorkspaceWindow : Window
         // resource changes without rebuilding the card.
         target.Bind(property, target.GetResourceObservable(key));
     }
+#endif
 }

@@ -4,7 +4,6 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
-using Lorlato.App.Models;
 using Lorlato.App.ViewModels;
 using System;
 using System.Threading.Tasks;
@@ -13,6 +12,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs; these constructors and the chrome handlers belong to another product's window (WorkspaceWindow.2.axaml)
     public WorkspaceWindow(WorkspaceWindowViewModel viewModel)
     {
         DataContext = viewModel;
@@ -57,9 +57,10 @@ public partial class WorkspaceWindow : Window
     }
 
     private void OnMinimize(object? sender, RoutedEventArgs e) => WindowState = WindowState.Minimized;
+#endif
 
-    // One row of the usage list: name, credits, cost and balance.
-    private static Control BuildUsageRow()
+    // One row of the spend list: name, credits, cost and balance.
+    private static Control BuildSpendRow()
     {
         // Name column takes the remaining width, so it alone shrinks and is ellipsized; the three
         // value columns stay fixed at 90 pixels each.

@@ -24,7 +24,7 @@ public partial class MarketplaceItem : ObservableObject
     public List<string> Tags { get; set; } = [];
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(StatusActionText), nameof(StatusBadgeText), nameof(StatusBadgeBackground), nameof(StatusBadgeForeground))]
+    [NotifyPropertyChangedFor(nameof(StatusActionText), nameof(StatusBadgeText), nameof(StatusBadgeBackground), nameof(StatusBadgeForeground), nameof(IsInstalledPromptItem))]
     public partial bool IsInstalled { get; set; }
 
     [ObservableProperty]
@@ -32,6 +32,9 @@ public partial class MarketplaceItem : ObservableObject
 
     /// <summary>The name's first letter, shown as the card's badge.</summary>
     public string Monogram => string.IsNullOrEmpty(Name) ? "?" : Name[..1].ToUpperInvariant();
+
+    /// <summary>An installed skill or agent, whose directive the prompt carries while enabled.</summary>
+    public bool IsInstalledPromptItem => IsInstalled && Category is MarketplaceCategory.AgentSkill or MarketplaceCategory.AutonomousAgent;
 
     public string StatusActionText => IsInstalled ? "Uninstall" : "Install";
     public string StatusBadgeText => IsInstalled ? "Installed" : "Available";

@@ -211,6 +211,7 @@ public partial class WorkspaceViewModel
         await LoadExtensionsAsync();
         await RestoreDesignAsync();
         await LoadGitProviderAccountsAsync();
+        await LoadRoutingSettingsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

@@ -42,6 +42,34 @@ public sealed class DialogService
         return result;
     }
 
+    /// <summary>Asks before a deletion; false when it is declined or no window can own it.</summary>
+    public async Task<bool> ConfirmDeleteAsync(string question)
+    {
+        if (Owner is not { } owner)
+        {
+            return false;
+        }
+
+        var result = false;
+        var dialog = new Window { Title = "Confirm", SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+        var yes = new Button { Content = "Delete" };
+        var no = new Button { Content = "Cancel" };
+        yes.Click += (_, _) => { result = true; dialog.Close(); };
+        no.Click += (_, _) => dialog.Close();
+        dialog.Content = new StackPanel
+        {
+            Margin = new Avalonia.Thickness(16),
+            Spacing = 12,
+            Children =
+            {
+                new TextBlock { Text = question },
+                new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, Children = { yes, no } },
+            },
+        };
+        await dialog.ShowDialog(owner);
+        return result;
+    }
+
     /// <summary>Asks where to save a file; null when the picker is cancelled or no window can own it.</summary>
     public async Task<IStorageFile?> PickSaveFileAsync(string title, string suggestedFileName)
         => Owner is { } owner

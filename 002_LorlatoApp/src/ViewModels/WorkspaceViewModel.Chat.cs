@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Text.Json;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input.Platform;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -86,9 +85,7 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task CopyChatMessageAsync(ChatMessage? message)
     {
-        var window = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?
-            .Windows.FirstOrDefault(w => w.DataContext == this);
-        if (message is not null && window?.Clipboard is { } clipboard)
+        if (message is not null && ShowingWindow?.Clipboard is { } clipboard)
         {
             await clipboard.SetTextAsync(message.Content);
         }

@@ -116,11 +116,44 @@ public partial class WorkspaceViewModel
             return;
         }
 
+        ShowDesign(design, $"Opened {design.Name}");
+    }
+
+    private void ShowDesign(DesignDocument design, string status)
+    {
         CurrentDesign = design;
         DesignTargetFramework = design.TargetFramework;
         SelectDesignNode(null);
         RefreshDesignPreview();
-        DesignStatusText = $"Opened {design.Name}";
+        DesignStatusText = status;
+    }
+
+    /// <summary>
+    /// Reads the first selected file of the project tree into the Design view with the parser of its
+    /// format (.axaml, .html, .jsx, or a Terminal.Gui .cs); markup that does not parse is reported there.
+    /// </summary>
+    [RelayCommand]
+    private void OpenSelectedInDesignView()
+    {
+        if (ProjectSelection.FilesToOpen(SelectedProjectItems).FirstOrDefault() is not { } file) return;
+        Func<string, DesignDocument>? parse = Path.GetExtension(file.FullPath).ToLowerInvariant() switch
+        {
+            ".axaml" => _xamlParser.Parse,
+            ".html" => _htmlParser.Parse,
+            ".jsx" => _reactParser.Parse,
+            ".cs" => _terminalGuiParser.Parse,
+            _ => null,
+        };
+        ActiveMainView = MainViewMode.Design;
+        try
+        {
+            if (parse is null) throw new FormatException("no designer reads this kind of file.");
+            ShowDesign(parse(File.ReadAllText(file.FullPath)), $"Opened {file.Name}");
+        }
+        catch (Exception ex) when (ex is System.Xml.XmlException or FormatException)
+        {
+            DesignStatusText = $"{file.Name} holds no design: {ex.Message}";
+        }
     }
 
     /// <summary>Lists the project's designs and opens the one that was active.</summary>

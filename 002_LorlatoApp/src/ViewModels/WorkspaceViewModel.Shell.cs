@@ -1,5 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
+using Avalonia.Input.Platform;
+using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lorlato.Client.Sessions;
@@ -557,11 +559,24 @@ public partial class WorkspaceViewModel
         }
     }
 
-    /// <summary>Deletes the file or folder, closes the tabs under it and rescans the tree.</summary>
-    public async Task DeleteProjectItemAsync(ProjectFileItem item)
+    /// <summary>
+    /// Deletes the file or folder once the user confirms, closes the tabs under it and rescans the
+    /// tree; a failure goes to the system log.
+    /// </summary>
+    [RelayCommand]
+    private async Task DeleteProjectItemAsync(ProjectFileItem? item)
     {
-        if (item.IsDirectory) Directory.Delete(item.FullPath, recursive: true);
-        else File.Delete(item.FullPath);
+        if (item is null || !await Services.DialogService.Instance.ConfirmDeleteAsync($"Delete {item.Name}?")) return;
+        try
+        {
+            if (item.IsDirectory) Directory.Delete(item.FullPath, recursive: true);
+            else File.Delete(item.FullPath);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [IO ERROR] Failed to delete {item.Name}: {ex.Message}\n";
+            return;
+        }
 
         foreach (var tab in OpenTabs.Where(t => t.FilePath == item.FullPath
                      || t.FilePath.StartsWith(item.FullPath + Path.DirectorySeparatorChar, StringComparison.Ordinal)).ToList())
@@ -572,6 +587,48 @@ public partial class WorkspaceViewModel
 
         if (Workspace is not null) ProjectRoot = await _workspaceService.ScanProjectTreeAsync(Workspace.RootPath);
     }
+
+    // ---- The explorer row's menu: the selection's files, or the row's own item ----
+
+    [RelayCommand]
+    private void OpenSelectedProjectFiles()
+    {
+        foreach (var file in ProjectSelection.FilesToOpen(SelectedProjectItems)) OpenTab(file.FullPath);
+    }
+
+    [RelayCommand]
+    private void AddSelectionToContext()
+    {
+        foreach (var item in SelectedProjectItems) item.SetContextInclusionRecursive(true);
+    }
+
+    [RelayCommand]
+    private void RemoveSelectionFromContext()
+    {
+        foreach (var item in SelectedProjectItems) item.SetContextInclusionRecursive(false);
+    }
+
+    /// <summary>Shows the folder (a file's own folder) in the system's file manager.</summary>
+    [RelayCommand]
+    private async Task RevealInExplorerAsync(ProjectFileItem? item)
+    {
+        var folder = item is null ? null : item.IsDirectory ? item.FullPath : Path.GetDirectoryName(item.FullPath);
+        if (folder is not null && ShowingWindow is { } window && await window.StorageProvider.TryGetFolderFromPathAsync(folder) is { } storageFolder)
+        {
+            await window.Launcher.LaunchFileAsync(storageFolder);
+        }
+    }
+
+    [RelayCommand]
+    private async Task CopyItemPathAsync(ProjectFileItem? item)
+    {
+        if (item is not null && ShowingWindow?.Clipboard is { } clipboard) await clipboard.SetTextAsync(item.FullPath);
+    }
+
+    /// <summary>The window showing this view model, for its clipboard, launcher and file pickers.</summary>
+    private Avalonia.Controls.Window? ShowingWindow =>
+        (Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)?
+            .Windows.FirstOrDefault(w => w.DataContext == this);
 
     /// <summary>Brings the chat to the front over the editor.</summary>
     public void SelectChatTab() => IsChatTabActive = true;

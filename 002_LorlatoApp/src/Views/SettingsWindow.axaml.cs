@@ -11,6 +11,12 @@ public partial class SettingsWindow : Window
         public SettingsWindow()
         {
                 InitializeComponent();
+                // One entry per theme, labelled "Name (Dark)" or "Name (Light)", in the Theme menu's order.
+                foreach (var theme in ThemeManager.AvailableThemes)
+                {
+                        var kind = ThemeManager.IsLightTheme(theme) ? "Light" : "Dark";
+                        ThemeComboBox.Items.Add(new ComboBoxItem { Content = theme == ThemeManager.DefaultTheme ? $"{theme} ({kind}, default)" : $"{theme} ({kind})" });
+                }
         }
 
 
@@ -25,16 +31,9 @@ public partial class SettingsWindow : Window
         // Initialize theme combo box selection to match the current global theme
         if (DataContext is WorkspaceViewModel viewModel && ThemeComboBox != null)
         {
-            // These indices must match the order of the theme items in the combo box; a theme the
-            // box does not list (one picked from the Theme menu) leaves it unselected, so opening
-            // the window does not switch the theme.
-            ThemeComboBox.SelectedIndex = viewModel.CurrentThemeName switch
-            {
-                ThemeManager.DefaultTheme => 0,
-                "Deep Ocean" => 1,
-                "High Contrast Dark" => 2,
-                _ => -1
-            };
+            // The box lists the themes in AvailableThemes' order; an unknown name leaves it
+            // unselected, so opening the window does not switch the theme.
+            ThemeComboBox.SelectedIndex = Array.IndexOf(ThemeManager.AvailableThemes, viewModel.CurrentThemeName);
         }
     }
 

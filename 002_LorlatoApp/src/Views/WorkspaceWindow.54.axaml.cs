@@ -8,11 +8,13 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Lorlato.App.ViewModels;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs, and WorkspaceWindow.2.axaml.cs's tap handler over the tree's ProjectFileItem rows is built; these belong to another version (a Terminal control with Start, ProjectFileTreeItemViewModel)
     public WorkspaceWindow()
     {
         InitializeComponent();
@@ -38,6 +40,7 @@ public partial class WorkspaceWindow : Window
             }
         }
     }
+#endif
 
     // Row of the project file tree: folder/file glyph, name and AI-context marker,
     // with a context menu for the common file actions.
@@ -121,10 +124,10 @@ public partial class WorkspaceWindow : Window
     {
         var menuItem = new MenuItem { Header = header };
         // A context menu is not in the window's visual tree, so the command is found through the
-        // window's DataContext rather than the row's.
+        // window's DataContext rather than the row's, up the logical tree the menu shares with its row.
         menuItem.Bind(MenuItem.CommandProperty, new Binding($"DataContext.{commandName}")
         {
-            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) },
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window), Tree = TreeType.Logical },
         });
         if (passItem)
         {

@@ -63,9 +63,9 @@ public partial class WorkspaceWindow : Window
         internal void OnDiagnosticsChanged() { Dispatcher.UIThread.Post(Window.RefreshDiagnosticSquiggles); }
     }
 
-    private static WidthThresholdConverter CreateProviderChipConverter()
+    private WidthThresholdConverter CreateProviderChipConverter()
     {
-        return new WidthThresholdConverter();
+        return new WidthThresholdConverter(() => (DataContext as WorkspaceViewModel)?.ActiveProviderName is { Length: > 0 } name ? name : null);
     }
 
     private static ITemplate<Panel?> CreateFileTabsPanelTemplate()

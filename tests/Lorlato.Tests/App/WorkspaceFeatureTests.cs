@@ -95,7 +95,10 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
         Assert.Throws<System.Text.Json.JsonException>(() => other.ImportFallbackConfigJson("not json"));
 
         // The import was saved: a fresh view model on the local-only profile picks the local tier from it.
-        await Task.Delay(200);
+        using (var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
+        {
+            while (await _provider.GetRequiredService<IWorkspaceService>().LoadAppSettingAsync("fallback-config") is null) await Task.Delay(50, timeout.Token);
+        }
         var third = NewViewModel();
         third.SelectedRouterProfile = AiRouterProfile.LocalGpuOnly;
         await third.InitializeActiveModelAsync();

@@ -1,5 +1,8 @@
 using System.Text.Json;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Lorlato.App.ViewModels;
+using Lorlato.App.Views;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
 using Microsoft.Extensions.DependencyInjection;
@@ -148,6 +151,42 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Settings_theme_box_lists_every_theme_and_shows_the_one_in_use()
+    {
+        var viewModel = await OpenAsync();
+        var session = HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram));
+        var (count, selected) = await session.Dispatch(() =>
+        {
+            viewModel.SwitchThemeCommand.Execute("Nord");
+            var box = new SettingsWindow { DataContext = viewModel }.FindControl<ComboBox>("ThemeComboBox")!;
+            return (box.ItemCount, (box.SelectedItem as ComboBoxItem)?.Content);
+        }, CancellationToken.None);
+
+        Assert.Equal(Lorlato.App.Themes.ThemeManager.AvailableThemes.Length, count);
+        Assert.Equal("Nord (Dark)", selected);
+    }
+
+    [Fact]
+    public async Task Status_bar_chip_names_the_provider_in_use()
+    {
+        var viewModel = await OpenAsync();
+        var session = HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram));
+        var (before, after) = await session.Dispatch(async () =>
+        {
+            var window = new WorkspaceWindow { DataContext = viewModel };
+            window.Show();
+            var chip = window.FindControl<TextBlock>("ProviderChipText")!;
+            var first = chip.Text;
+            viewModel.ActiveProviderName = "Local";
+            await WaitUntil(() => chip.Text != first);
+            window.Close();
+            return (first, chip.Text);
+        }, CancellationToken.None);
+
+        Assert.Equal(("Lorlato + Disconnected", "Lorlato + Local"), (before, after));
+    }
+
+    [Fact]
     public async Task Edited_tab_is_saved_to_disk_after_enough_edits_or_by_the_timer()
     {
         var viewModel = await OpenAsync();
@@ -167,8 +206,35 @@ public sealed partial class WorkspaceFeatureTests
         tab.Content = "// edited\n";
         tab.IsDirty = true;
         for (var i = 0; i < WorkspaceViewModel.AutoSaveEditThreshold; i++) viewModel.RegisterEditorChange();
-        await Task.Delay(200);
+        await WaitUntil(() => !tab.IsDirty);
         Assert.Equal("// edited\n", File.ReadAllText(path));
+    }
+
+    [Fact]
+    public async Task Explorer_selection_opens_goes_into_the_AI_context_and_a_markup_file_opens_as_a_design()
+    {
+        File.WriteAllText(Path.Combine(ShellFolder, "form.axaml"),
+            "<UserControl xmlns=\"https://github.com/avaloniaui\"><StackPanel><TextBox Text=\"hi\" /></StackPanel></UserControl>");
+        var viewModel = await OpenAsync();
+        viewModel.SetProjectSelection([ProjectFile(viewModel, "main.c"), ProjectFile(viewModel, "form.axaml")]);
+
+        viewModel.OpenSelectedProjectFilesCommand.Execute(null);
+        Assert.Equal(["main.c", "form.axaml"], viewModel.OpenTabs.Select(t => Path.GetFileName(t.FilePath)));
+        viewModel.AddSelectionToContextCommand.Execute(null);
+        Assert.Equal(2, viewModel.IncludedContextFiles.Count);
+        viewModel.RemoveSelectionFromContextCommand.Execute(null);
+        Assert.Empty(viewModel.IncludedContextFiles);
+
+        viewModel.SetProjectSelection([ProjectFile(viewModel, "form.axaml")]);
+        viewModel.OpenSelectedInDesignViewCommand.Execute(null);
+        Assert.Equal(MainViewMode.Design, viewModel.ActiveMainView);
+        Assert.Equal("TextBox", Assert.Single(viewModel.CurrentDesign.Root.Children).Type);
+
+        // A file no designer reads is reported and the design stays.
+        viewModel.SetProjectSelection([ProjectFile(viewModel, "notes.md")]);
+        viewModel.OpenSelectedInDesignViewCommand.Execute(null);
+        Assert.StartsWith("notes.md holds no design", viewModel.DesignStatusText);
+        Assert.Equal("TextBox", Assert.Single(viewModel.CurrentDesign.Root.Children).Type);
     }
 
     [Fact]

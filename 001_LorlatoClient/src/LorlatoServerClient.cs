@@ -191,6 +191,11 @@ public sealed class LorlatoServerClient : IAsyncDisposable
             var baseUrl = serverUrl.TrimEnd('/')
                 .Replace("wss://", "https://", StringComparison.OrdinalIgnoreCase)
                 .Replace("ws://", "http://", StringComparison.OrdinalIgnoreCase);
+            // A URL naming the socket endpoint, which WebSocketEndpoint accepts, lists from its base.
+            if (baseUrl.EndsWith("/ws", StringComparison.OrdinalIgnoreCase))
+            {
+                baseUrl = baseUrl[..^"/ws".Length];
+            }
             var json = await http.GetStringAsync(
                     baseUrl + "/sessions", cancellationToken).ConfigureAwait(false);
             return RemoteSessionListCodec.Parse(json);

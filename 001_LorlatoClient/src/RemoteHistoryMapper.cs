@@ -21,9 +21,10 @@ public static class RemoteHistoryMapper
         {
             Id = "remote:" + session.Id,
             Title = string.IsNullOrWhiteSpace(session.Title) ? "Untitled session" : session.Title,
+            // UTC, as the local items keep it and as RelativeTime measures it.
             LastUpdatedAt = session.UpdatedAtUtc == default
                 ? DateTime.UtcNow
-                : session.UpdatedAtUtc.ToLocalTime(),
+                : session.UpdatedAtUtc,
             MessageCount = session.BlockCount,
             PreviewSnippet = session.Preview ?? string.Empty
         };

@@ -27,7 +27,7 @@ public sealed class RemoteSessionInfo
     public long LastSequence { get; set; }
     public int BlockCount { get; set; }
     /// <summary>
-    /// Marked as UTC by name only; ToHistoryItem converts it with ToLocalTime.
+    /// Marked as UTC by name only; ToHistoryItem keeps it as it is.
     /// </summary>
     public DateTime UpdatedAtUtc { get; set; }
 

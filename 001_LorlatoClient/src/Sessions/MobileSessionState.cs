@@ -209,7 +209,16 @@ public sealed class MobileSessionState
             changed = true;
         }
 
-        State = frame.Blocks.Count == 0 ? State : State;
+        // An empty snapshot is the server's end of a turn: nothing is left to paint or to stream,
+        // and its LastSeenSequence is where a later attach resumes.
+        if (frame.Blocks.Count == 0)
+        {
+            changed = IsStreaming || State != nameof(SessionState.Idle);
+            State = nameof(SessionState.Idle);
+            IsStreaming = false;
+        }
+
+        LastSequence = Math.Max(LastSequence, frame.LastSeenSequence);
         if (!string.IsNullOrWhiteSpace(frame.SessionId))
         {
             SessionId = frame.SessionId;
@@ -376,6 +385,7 @@ public sealed class MobileSessionState
             {
                 Kind = ChatRowKind.Approval,
                 Id = id,
+                ApprovalId = id,
                 Role = "tool",
                 Text = frame.Text ?? "The agent wants to run a command."
             };

@@ -729,6 +729,13 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task AnswerQuestionAsync(AgentQuestionOption option)
     {
+        // A question of the session on a server is answered there.
+        if (RemoteSession?.State.PendingQuestionId is { } remoteQuestionId)
+        {
+            await AnswerRemoteQuestionAsync(remoteQuestionId, option);
+            return;
+        }
+
         var pendingTask = PendingAgentQuestion;
         if (pendingTask is null)
             return;

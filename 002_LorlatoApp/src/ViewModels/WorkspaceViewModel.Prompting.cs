@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Lorlato.Client;
 using Lorlato.Core.Models;
 
 namespace Lorlato.App.ViewModels;
@@ -46,7 +47,11 @@ public partial class WorkspaceViewModel
 
     /// <summary>Stops the reply that streams; what has come so far stays in the chat.</summary>
     [RelayCommand]
-    private void StopPrompt() => _turnCancellation?.Cancel();
+    private void StopPrompt()
+    {
+        _turnCancellation?.Cancel();
+        _ = RemoteSession?.StopAsync();
+    }
 
     /// <summary>The app-wide reasoning dial.</summary>
     private ReasoningSetting EffectiveReasoning() => new() { Thinking = SelectedThinkingMode, Effort = SelectedReasoningEffort };
@@ -167,12 +172,14 @@ public partial class WorkspaceViewModel
     {
         if (Workspace is not null)
         {
-            ConversationHistory = new ObservableCollection<ConversationSessionItem>(await _workspaceService.GetConversationSessionsAsync(Workspace.Id));
+            ConversationHistory = new ObservableCollection<ConversationSessionItem>(
+                (await _workspaceService.GetConversationSessionsAsync(Workspace.Id)).Concat(await RemoteHistoryAsync()));
         }
     }
 
     private async Task StartNewConversationAsync()
     {
+        await DetachRemoteSessionCoreAsync();
         ChatMessages.Clear();
         _currentConversation = null;
         SelectedConversationSession = null;
@@ -180,6 +187,11 @@ public partial class WorkspaceViewModel
         _autoContinueCoordinator.Reset();
         UpdateTokenGauge();
         await RefreshConversationHistoryAsync();
+        // With server placement on, the new session runs on the active server.
+        if (IsServerPlacement)
+        {
+            await AttachRemoteSessionAsync(Guid.NewGuid().ToString("N"));
+        }
     }
 
     private async Task LoadConversationSessionAsync(ConversationSessionItem? session)
@@ -189,6 +201,14 @@ public partial class WorkspaceViewModel
             return;
         }
 
+        // A server's session opens by attaching to it.
+        if (RemoteHistoryMapper.RemoteIdFrom(session.Id) is { } remoteId)
+        {
+            await AttachRemoteSessionAsync(remoteId);
+            return;
+        }
+
+        await DetachRemoteSessionCoreAsync();
         var messages = await _workspaceService.GetConversationMessagesAsync(session.Id);
         ChatMessages.Clear();
         foreach (var message in messages)
@@ -261,6 +281,10 @@ public partial class WorkspaceViewModel
 
         await RemoteSession.DetachAsync();
         RemoteSession = null;
+        IsThinking = false;
+        ChatMessages.Clear();
+        ServerStatusText = "Detached; the session stays on the server, in History.";
+        await RefreshConversationHistoryAsync();
     }
 
     // ---- Usage and credits --------------------------------------------------------------------

@@ -203,6 +203,7 @@ public partial class WorkspaceViewModel
         }
 
         await LoadShellSettingsAsync();
+        await LoadPairedServersAsync();
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();

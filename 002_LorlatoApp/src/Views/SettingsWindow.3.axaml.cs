@@ -83,8 +83,8 @@ public partial class SettingsWindow : Window
         BindResource(unpair, Button.ForegroundProperty, "LorlatoTextMuted");
         // The card's DataContext is the server item, so the command is looked up on the window's
         // DataContext instead; the card only works inside a Window whose DataContext exposes
-        // UnpairServerAsyncCommand.
-        unpair.Bind(Button.CommandProperty, new ReflectionBinding("DataContext.UnpairServerAsyncCommand")
+        // UnpairServerCommand (UnpairServerAsync's command).
+        unpair.Bind(Button.CommandProperty, new ReflectionBinding("DataContext.UnpairServerCommand")
         {
             RelativeSource = new RelativeSource
             {

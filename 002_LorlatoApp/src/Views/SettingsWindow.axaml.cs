@@ -1,5 +1,8 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data.Converters;
+using Avalonia.Media;
 using Avalonia.Interactivity;
 using Lorlato.App.ViewModels;
 using Lorlato.App.Themes;
@@ -12,6 +15,31 @@ public partial class SettingsWindow : Window
         {
                 InitializeComponent();
         }
+
+    /// <summary>The pairing link as its QR code (QrCodeRenderer's modules, dark on white); nothing for no link.</summary>
+    public static FuncValueConverter<string?, IImage?> QrCodeImage { get; } = new(text =>
+    {
+        if (QrCodeRenderer.BuildScaled(text) is not { } scaled)
+        {
+            return null;
+        }
+
+        var (matrix, cell) = scaled;
+        var size = matrix.GetLength(0) * cell;
+        var modules = new GeometryGroup();
+        for (var x = 0; x < matrix.GetLength(0); x++)
+        {
+            for (var y = 0; y < matrix.GetLength(1); y++)
+            {
+                if (matrix[x, y]) modules.Children.Add(new RectangleGeometry(new Rect(x * cell, y * cell, cell, cell)));
+            }
+        }
+
+        var drawing = new DrawingGroup();
+        drawing.Children.Add(new GeometryDrawing { Brush = Brushes.White, Geometry = new RectangleGeometry(new Rect(0, 0, size, size)) });
+        drawing.Children.Add(new GeometryDrawing { Brush = Brushes.Black, Geometry = modules });
+        return new DrawingImage(drawing);
+    });
 
 
     /// <summary>

@@ -82,6 +82,9 @@ public partial class ChatMessage : ObservableObject
     /// <summary>True while a remote session waits for the user to approve a tool call of this message.</summary>
     public bool HasPendingRemoteApproval { get; set; }
 
+    /// <summary>What the approval card shows of that tool call (the App's PendingRemoteApproval).</summary>
+    public object? PendingRemoteApproval { get; set; }
+
     /// <summary>The answer typed into the question card, before it is sent.</summary>
     [ObservableProperty]
     public partial string QuestionAnswerText { get; set; } = string.Empty;

@@ -102,9 +102,12 @@ public class RemoteSessionTests
     [Fact]
     public void Remote_history_items_are_labelled_by_server_and_keep_their_remote_id()
     {
-        var item = RemoteHistoryMapper.ToHistoryItem(new RemoteSessionInfo { Id = "42", State = "WaitingForUser" }, "lab");
+        var updated = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc);
+        var item = RemoteHistoryMapper.ToHistoryItem(new RemoteSessionInfo { Id = "42", State = "WaitingForUser", UpdatedAtUtc = updated }, "lab");
 
         Assert.Equal("Untitled session · Server · lab · needs you", item.Title);
+        // Kept in UTC, the clock the local items and RelativeTime use.
+        Assert.Equal((updated, DateTimeKind.Utc), (item.LastUpdatedAt, item.LastUpdatedAt.Kind));
         Assert.Equal("42", RemoteHistoryMapper.RemoteIdFrom(item.Id));
         Assert.Null(RemoteHistoryMapper.RemoteIdFrom("local-7"));
     }

@@ -205,6 +205,7 @@ public partial class WorkspaceViewModel
         }
 
         await LoadShellSettingsAsync();
+        await LoadPairedServersAsync();
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();

@@ -35,30 +35,30 @@ public partial class DagPipelineControl : UserControl
             TextBlock? statusLabel = role switch
             {
                 AgentRole.Architect => ArchitectStatusText,
-                AgentRole.Planner => PlannerStatusText,
+                AgentRole.ContextPlanner => PlannerStatusText,
                 AgentRole.Coder => CoderStatusText,
-                AgentRole.Analyzer or AgentRole.Reviewer => AnalyzerStatusText,
+                AgentRole.StaticAnalyzer or AgentRole.LspReviewer => AnalyzerStatusText,
                 AgentRole.Tester => TesterStatusText,
                 AgentRole.SecurityAuditor => SecurityStatusText,
-                AgentRole.Doc => DocStatusText,
-                AgentRole.Benchmark => BenchmarkStatusText,
+                AgentRole.DocSynthesizer => DocStatusText,
+                AgentRole.Benchmarker => BenchmarkStatusText,
                 AgentRole.Debugger => DebuggerStatusText,
-                AgentRole.Stager => StagerStatusText,
+                AgentRole.GitStager => StagerStatusText,
                 _ => null
             };
 
             Border? statusBorder = role switch
             {
                 AgentRole.Architect => ArchitectBadge,
-                AgentRole.Planner => PlannerBadge,
+                AgentRole.ContextPlanner => PlannerBadge,
                 AgentRole.Coder => CoderBadge,
-                AgentRole.Analyzer or AgentRole.Reviewer => AnalyzerBadge,
+                AgentRole.StaticAnalyzer or AgentRole.LspReviewer => AnalyzerBadge,
                 AgentRole.Tester => TesterBadge,
                 AgentRole.SecurityAuditor => SecurityBadge,
-                AgentRole.Doc => DocBadge,
-                AgentRole.Benchmark => BenchmarkBadge,
+                AgentRole.DocSynthesizer => DocBadge,
+                AgentRole.Benchmarker => BenchmarkBadge,
                 AgentRole.Debugger => DebuggerBadge,
-                AgentRole.Stager => StagerBadge,
+                AgentRole.GitStager => StagerBadge,
                 _ => null
             };
 
@@ -79,12 +79,12 @@ public partial class DagPipelineControl : UserControl
                     statusLabel.Foreground = new SolidColorBrush(Color.Parse("#00D8FF"));
                     statusBorder.Background = new SolidColorBrush(Color.Parse("#142C38"));
                     break;
-                case AgentTaskStatus.RetryQueued:
+                case AgentTaskStatus.Failed:
                     statusLabel.Text = "Failed (Retry)";
                     statusLabel.Foreground = new SolidColorBrush(Color.Parse("#FF4757"));
                     statusBorder.Background = new SolidColorBrush(Color.Parse("#381414"));
                     break;
-                // Any status other than Completed, Running or RetryQueued is drawn as Pending, so
+                // Any status other than Completed, Running or Failed is drawn as Pending, so
                 // a new status value shows as Pending until it gets its own case.
                 default:
                     statusLabel.Text = "Pending";

@@ -80,9 +80,9 @@ public partial class AgentCard : ObservableObject
     private bool _isInstalled;
 
     /// <summary>
-    /// IsPrimary notifies only itself, so ActionText does not refresh in the UI when only this flag
-    /// changes.
+    /// Changing IsPrimary raises a change notification for ActionText too, so the button's label follows it.
     /// </summary>
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(ActionText))]
     private bool _isPrimary;
 }

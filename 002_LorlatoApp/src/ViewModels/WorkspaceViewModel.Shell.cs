@@ -206,6 +206,7 @@ public partial class WorkspaceViewModel
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();
+        await LoadAgentSettingsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

@@ -337,12 +337,14 @@ public partial class WorkspaceViewModel
     private sealed record SavedModelAssignment(string RoleName, string ModelName, string ReasoningSummary);
 
     /// <summary>
-    /// The sub-agent pipeline's hooks: each task gets its role's system prompt (with the running
-    /// workflow's directive) and router options from this window's router state, pinned to the model
-    /// its role is assigned and run at the role's reasoning effort.
+    /// The sub-agent pipeline's hooks: its task updates reach this view model's task list, and each
+    /// task gets its role's system prompt (with the running workflow's directive) and router options
+    /// from this window's router state, pinned to the model its role is assigned and run at the
+    /// role's reasoning effort.
     /// </summary>
     private void HookSubAgentOrchestrator()
     {
+        _subAgentOrchestrator.TaskUpdated += OnSubAgentTaskUpdated;
         if (_subAgentOrchestrator is not Lorlato.Infrastructure.Services.SubAgentOrchestrator orchestrator)
         {
             return;

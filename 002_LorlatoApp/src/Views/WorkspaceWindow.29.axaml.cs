@@ -39,7 +39,7 @@ public partial class WorkspaceWindow : Window
         info.Children.Add(header);
 
         var name = new TextBlock { FontWeight = FontWeight.SemiBold };
-        name.Bind(TextBlock.TextProperty, new ReflectionBinding("Name"));
+        name.Bind(TextBlock.TextProperty, new ReflectionBinding("ProfileName"));
         BindResource(name, TextBlock.FontSizeProperty, "LorlatoFontSize12");
         BindResource(name, TextBlock.ForegroundProperty, "LorlatoTextPrimary");
         header.Children.Add(name);
@@ -60,7 +60,7 @@ public partial class WorkspaceWindow : Window
         badge.Child = badgeText;
 
         var summary = new TextBlock { TextWrapping = TextWrapping.Wrap };
-        summary.Bind(TextBlock.TextProperty, new ReflectionBinding("Summary"));
+        summary.Bind(TextBlock.TextProperty, new ReflectionBinding("SummaryLine"));
         BindResource(summary, TextBlock.FontSizeProperty, "LorlatoFontSize10");
         BindResource(summary, TextBlock.ForegroundProperty, "LorlatoTextMuted");
         info.Children.Add(summary);
@@ -107,12 +107,14 @@ public partial class WorkspaceWindow : Window
         return card;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     /// <summary>
     /// Uses a resource observable rather than a one-time lookup, so the brush or size follows later
     /// changes to the resource, such as a theme switch.
     /// </summary>
     private static void BindResource(Control control, AvaloniaProperty property, string key) =>
         control.Bind(property, control.GetResourceObservable(key));
+#endif
 
     /// <summary>
     /// Binds through the enclosing Window's DataContext because each card's own DataContext is a

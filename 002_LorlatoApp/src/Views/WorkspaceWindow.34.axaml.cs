@@ -12,10 +12,7 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
-using Lorlato.App.Designer;
-using Lorlato.App.Reasoning;
 using Lorlato.App.Services;
-using Lorlato.App.Settings;
 using Lorlato.App.ViewModels;
 using Lorlato.Client;
 using Lorlato.Infrastructure;
@@ -26,10 +23,12 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
     public WorkspaceWindow()
     {
         AvaloniaXamlLoader.Load(this);
     }
+#endif
 
     // Item layout for one workflow step: an editable card followed by a connector arrow.
     private static Control BuildWorkflowStepItem()
@@ -146,6 +145,7 @@ public partial class WorkspaceWindow : Window
         return field;
     }
 
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
     private static void BindResource(Control target, AvaloniaProperty property, string key)
     {
         // Resources are bound as observables rather than read once, so theme or resource changes
@@ -153,4 +153,5 @@ public partial class WorkspaceWindow : Window
         // rather than throwing.
         target.Bind(property, target.GetResourceObservable(key));
     }
+#endif
 }

@@ -4,6 +4,7 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Input;
+#if WORKSPACE_WINDOW_FOREIGN // another product's window; only ExecutionModeCardTemplate below is built
 using AvaloniaEdit.TextMate;
 using Lorlato.App.Services;
 using Textmate = AvaloniaEdit.TextMate.TextMateTextEditor;
@@ -17,6 +18,7 @@ using Lorlato.Core.Domain.Execution;
 using Avalonia.Threading;
 using Lorlato.App.Renderer;
 using System.IO;
+#endif
 
 namespace Lorlato.App.Views;
 
@@ -26,6 +28,7 @@ namespace Lorlato.App.Views;
 /// </summary>
 public partial class WorkspaceWindow : Window
 {
+#if WORKSPACE_WINDOW_FOREIGN // another product's window; only ExecutionModeCardTemplate below is built
     public WorkspaceWindow(Lorlato.App.ViewModels.Workspace.WorkspacePreferencesState? prefs = null)
     {
         InitializeComponent();
@@ -509,6 +512,7 @@ public partial class WorkspaceWindow : Window
                     break;
             }
         }
+#endif
 
     /// <summary>Card for an execution mode: icon, title, role and model badges, description and status.</summary>
     private static class ExecutionModeCardTemplate

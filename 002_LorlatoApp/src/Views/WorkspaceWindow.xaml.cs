@@ -30,9 +30,7 @@ public partial class WorkspaceWindow : Window
         public WorkspaceWindow Window = null!;
         public WorkspaceViewModel ViewModel = null!;
 
-#if DAG_PIPELINE_CONTROL // MainVisualDagControl comes with the sub-agent pipeline view, whose control is not built yet
         internal void OnTaskUpdated(AgentTask task) { Window.MainVisualDagControl?.UpdateRoleStatus(task.AssignedRole, task.Status); }
-#endif
 
         /// <summary>
         /// Work is posted to the UI thread because property changes may be raised from background

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace Lorlato.Core.Models;
 
@@ -58,6 +59,10 @@ public class UserProfile
     public bool AddCopyrightHeaders { get; set; } = true;
 
     public DateTime UpdatedAt { get; set; } = DateTime.UtcNow;
+
+    /// <summary>Marks the profile in use among the saved ones; UI state, never serialised.</summary>
+    [JsonIgnore]
+    public bool IsActive { get; set; }
 
     public string Initials
     {

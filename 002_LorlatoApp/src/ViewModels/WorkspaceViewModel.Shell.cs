@@ -213,6 +213,7 @@ public partial class WorkspaceViewModel
         await RestoreDesignAsync();
         await LoadGitProviderAccountsAsync();
         await LoadRoutingSettingsAsync();
+        await LoadAgentSettingsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

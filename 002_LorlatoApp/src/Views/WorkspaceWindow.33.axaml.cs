@@ -19,18 +19,8 @@ using AvaloniaEdit.Highlighting.Xshd;
 using AvaloniaEdit.Rendering;
 using AvaloniaEdit.TextMate;
 using Lorlato.App.ViewModels;
-using Lorlato.Application.Inspect;
-using Lorlato.Application.Models;
-using Lorlato.Client.Relay;
-using Lorlato.Core.Generation;
-using Lorlato.Application.Services;
 using Avalonia.Media;
-using Lorlato.Application.Plugins;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Lorlato.Application.Security;
-using Lorlato.Core.Pty;
-using Lorlato.Core.Runtime;
-using Lorlato.Server.Contracts.Contracts;
 using Iciclecreek.Avalonia.Terminal;
 using Microsoft.Extensions.DependencyInjection;
 using TextMateSharp.Grammars;
@@ -103,9 +93,11 @@ public partial class WorkspaceWindow : Window
     /// window's view model. If no Window ancestor exists yet, the binding yields no command and the
     /// button stays inert.
     /// </summary>
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.39.axaml.cs, whose copy is built
     private static ReflectionBinding WindowCommandBinding(string commandName) =>
         new ReflectionBinding($"DataContext.{commandName}")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Window) }
         };
+#endif
 }

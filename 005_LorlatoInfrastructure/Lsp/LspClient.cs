@@ -238,7 +238,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             return new LspWorkspaceSymbol
             {
                 Name = Str(symbol, "name"), Kind = Name(SymbolKinds, Int(symbol, "kind")),
-                FilePath = ToPath(Str(location, "uri")), Line = line, Column = column,
+                FilePath = ToPath(Str(location, "uri")), Line = line, Column = column, ContainerName = Str(symbol, "containerName"),
             };
         }).ToList();
     }

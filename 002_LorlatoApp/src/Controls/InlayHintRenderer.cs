@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Avalonia.Media;
+using Avalonia.Media.TextFormatting;
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Rendering;
 using Lorlato.Core.Models;
@@ -95,5 +96,27 @@ public class InlayHintRenderer : DocumentColorizingTransformer
             parts.Add(label);
         }
         return string.Concat(parts);
+    }
+
+    /// <summary>
+    /// Puts each line's hint suffix after its last character, in the hint colour and typeface; the
+    /// suffix covers no document text, so the caret and edits pass it by.
+    /// </summary>
+    public sealed class SuffixGenerator(InlayHintRenderer hints) : VisualLineElementGenerator
+    {
+        public override int GetFirstInterestedOffset(int startOffset)
+        {
+            var line = CurrentContext.VisualLine.LastDocumentLine;
+            return startOffset <= line.EndOffset && hints.BuildHintSuffix(line.LineNumber).Length > 0 ? line.EndOffset : -1;
+        }
+
+        public override VisualLineElement ConstructElement(int offset)
+        {
+            var properties = new VisualLineElementTextRunProperties(CurrentContext.GlobalTextRunProperties);
+            properties.SetForegroundBrush(HintBrush);
+            properties.SetTypeface(HintTypeface);
+            var suffix = "  " + hints.BuildHintSuffix(CurrentContext.VisualLine.LastDocumentLine.LineNumber);
+            return new FormattedTextElement(FormattedTextElement.PrepareText(TextFormatter.Current, suffix, properties), 0);
+        }
     }
 }

@@ -27,7 +27,25 @@ public static class TextEditorBindingHelper
                 // The equality check stops a text change pushed back from the editor from
                 // resetting the document and losing the caret.
                 if (editor.Text != str) 
-                    editor.Text = str;
+                {
+                    // The shown tab's text changed by the model (a completion, a rename, a format)
+                    // is replaced only where it differs, so the caret and folds around it stay;
+                    // another tab's text replaces the document and its undo history.
+                    if (editor.DataContext is EditorTab tab && ReferenceEquals(editor.GetValue(ShownTabProperty), tab))
+                    {
+                        var old = editor.Text;
+                        var start = 0;
+                        while (start < old.Length && start < str.Length && old[start] == str[start]) start++;
+                        var end = 0;
+                        while (end < old.Length - start && end < str.Length - start && old[^(end + 1)] == str[^(end + 1)]) end++;
+                        editor.Document.Replace(start, old.Length - start - end, str[start..^end]);
+                    }
+                    else
+                    {
+                        editor.Text = str;
+                    }
+                }
+                editor.SetValue(ShownTabProperty, editor.DataContext as EditorTab);
             }
             ApplyTextMate(editor);
         });
@@ -88,7 +106,7 @@ public static class TextEditorBindingHelper
         // Captured per editor so the previous tab's handler can be removed when the context
         // switches; without it, old tabs keep moving this editor's caret.
         EditorTab? subscribedTab = null;
-        editor.DataContextChanged += (_, _) =>
+        EventHandler followTab = (_, _) =>
         {
             if (subscribedTab != null && tabPropHandler != null)
             {
@@ -114,6 +132,9 @@ public static class TextEditorBindingHelper
                 JumpToCaret(editor);
             }
         };
+        editor.DataContextChanged += followTab;
+        // The tab already shown when the editor is first bound is followed too.
+        followTab(editor, EventArgs.Empty);
     }
     
     /// <summary>
@@ -138,8 +159,9 @@ public static class TextEditorBindingHelper
                 {
                     // A column of 0 or less is treated as column 1.
                     editor.ScrollTo(tab.CaretLine, tab.CaretColumn > 0 ? tab.CaretColumn : 1);
-                    editor.TextArea.Caret.Line = tab.CaretLine;
-                    editor.TextArea.Caret.Column = tab.CaretColumn > 0 ? tab.CaretColumn : 1;
+                    // Line and column move together: a move of the line alone reports the old
+                    // column back to the tab before its own column is read.
+                    editor.TextArea.Caret.Position = new TextViewPosition(tab.CaretLine, tab.CaretColumn > 0 ? tab.CaretColumn : 1);
 
                     // Restoring the stored top line runs after ScrollTo, so it overrides the
                     // scroll to the caret.
@@ -195,6 +217,10 @@ public static class TextEditorBindingHelper
     /// </summary>
     private static readonly AttachedProperty<bool> IsSubscribedProperty =
         AvaloniaProperty.RegisterAttached<TextEditor, bool>("IsSubscribed", typeof(TextEditorBindingHelper));
+
+    /// <summary>The tab whose text the editor shows, so a new text can be told from a new tab.</summary>
+    private static readonly AttachedProperty<EditorTab?> ShownTabProperty =
+        AvaloniaProperty.RegisterAttached<TextEditor, EditorTab?>("ShownTab", typeof(TextEditorBindingHelper));
 
     /// <summary>
     /// Public so theme changes can reach the live installation and reapply its colours.

@@ -117,6 +117,18 @@ public sealed class ProviderCredit
 public sealed class TodoItem
 {
     public string Tag { get; init; } = string.Empty;
+    public string Text { get; init; } = string.Empty;
+    public string FilePath { get; init; } = string.Empty;
+    public int Line { get; init; } = 1;
+    public string LocationText => $"{Path.GetFileName(FilePath)}:{Line}";
+
+    public string TagColor => Tag switch
+    {
+        "TODO" => "#58A6FF",
+        "FIXME" => "#F85149",
+        "HACK" => "#F5A524",
+        _ => "#8B949E",
+    };
 }
 
 /// <summary>A file a queued message carries, attached to the AI context when the message is sent.</summary>

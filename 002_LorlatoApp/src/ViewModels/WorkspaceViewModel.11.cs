@@ -85,6 +85,8 @@ public partial class WorkspaceViewModel
         if (SelectedTab is null)
             return;
 
+        // The name under the caret is read when the panel opens.
+        OnPropertyChanged(nameof(RenameCurrentName));
         IsRenamePanelOpen = true;
     }
 

@@ -186,6 +186,49 @@ public partial class WorkspaceViewModel
         SelectedTab.IsDirty = true;
     }
 
+    /// <summary>The TODO, FIXME, HACK and NOTE markers of the workspace's source files.</summary>
+    public ObservableCollection<TodoItem> TodoItems { get; } = [];
+
+    /// <summary>Lists the markers of every file the todo scanner reads, and sums them up.</summary>
+    [RelayCommand]
+    private async Task ScanTodosAsync()
+    {
+        if (Workspace?.RootPath is not { Length: > 0 } root || !Directory.Exists(root))
+        {
+            return;
+        }
+        IsScanningTodos = true;
+        var options = new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true };
+        var found = await Task.Run(() => Directory.EnumerateFiles(root, "*", options)
+            .Where(WorkspaceHelpers.ShouldScanFileForTodos)
+            .SelectMany(path => File.ReadLines(path).Select((text, index) => (path, index, match: WorkspaceHelpers.TodoMarkerRegex.Match(text))))
+            .Where(hit => hit.match.Success)
+            .Select(hit => new TodoItem
+            {
+                Tag = hit.match.Groups[1].Value,
+                Text = WorkspaceHelpers.ShortenTodoText(hit.match.Groups[2].Value),
+                FilePath = hit.path,
+                Line = hit.index + 1,
+            })
+            .ToList());
+        TodoItems.Clear();
+        foreach (var item in found)
+        {
+            TodoItems.Add(item);
+        }
+        TodoSummaryText = WorkspaceHelpers.BuildTodoSummary(TodoItems);
+        IsScanningTodos = false;
+    }
+
+    /// <summary>Opens the marker's file with the caret on its line.</summary>
+    [RelayCommand]
+    private void OpenTodoItem(TodoItem item)
+    {
+        var tab = OpenTab(item.FilePath);
+        (tab.CaretLine, tab.CaretColumn) = (item.Line, 1);
+        StatusMessage = $"Opened {item.LocationText}.";
+    }
+
     /// <summary>Applies each change's edits to the saved text of its file.</summary>
     private Task<UndoEntry?> ApplyWorkspaceEditAsync(IReadOnlyList<WorkspaceChange> changes, string label) =>
         ApplyFileEditAsync(label, changes.Select(change => change.FilePath).ToList(), async () =>

@@ -134,8 +134,8 @@ public partial class WorkspaceWindow : Window
             var edits = new ItemsControl();
             stack.Children.Add(edits);
             edits.Bind(ItemsControl.ItemsSourceProperty, new ReflectionBinding("Edits"));
-            // Each LspTextEdit row is built by Build_6, sharing this template's service provider.
-            edits.ItemTemplate = new FuncDataTemplate<LspTextEdit>((_, _) => (Control)Build_6(serviceProvider));
+            // Each LspTextEdit row is the range and new text line of BuildMemoryColumn.
+            edits.ItemTemplate = new FuncDataTemplate<LspTextEdit>((_, _) => BuildMemoryColumn());
 
             return card;
         }

@@ -1,7 +1,6 @@
 using System;
 using Lorlato.App.ViewModels;
 using Lorlato.Core;
-using Lorlato.Core.Dap;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;

@@ -1,6 +1,8 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
@@ -578,6 +580,138 @@ public partial class WorkspaceWindow : Window
         // Redraw is needed because the line transformer only runs when lines are rendered. New
         // diagnostics would otherwise appear only after scrolling or editing.
         MainCodeEditor?.TextArea?.TextView?.Redraw();
+    }
+
+    // ---- Editor language features: the lists, popups and decorations around MainCodeEditor ----
+
+    private readonly InlayHintRenderer _inlayHintRenderer = new();
+    private WorkspaceViewModel? _editorFeaturesViewModel;
+
+    /// <summary>Gives the language-feature lists their rows and the editor its inlay hints.</summary>
+    private void WireEditorFeatures()
+    {
+        ProblemList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_41.Build_89(null!));
+        ReferenceList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateReferenceButton());
+        DocumentSymbolTree.ItemTemplate = new FuncTreeDataTemplate<LspDocumentSymbol>((_, _) => CreateSymbolMatchButton(), symbol => symbol.Children);
+        WorkspaceSymbolList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildWorkspaceSymbolItem());
+        // Incoming calls take the green rows; the root and the outgoing calls the cyan ones.
+        CallHierarchyList.DataTemplates.Add(new FuncDataTemplate<LspCallHierarchyEntry>(entry => entry.Direction == "incoming", (entry, _) => CallHierarchyRowTemplate.Build(entry)));
+        CallHierarchyList.DataTemplates.Add(new FuncDataTemplate<LspCallHierarchyEntry>((_, _) => (Control)CallHierarchyEntryTemplate.Build(null!)));
+        TodoList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildTodoItem());
+        CompletionList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildEventRow());
+        // Each code action with the files its edit changes.
+        CodeActionList.ItemTemplate = new FuncDataTemplate<object>((_, _) => new StackPanel
+        {
+            Children =
+            {
+                (Control)XamlClosure_41.Build_4(null!),
+                new ItemsControl
+                {
+                    [!ItemsControl.ItemsSourceProperty] = new Binding("Edit.Files"),
+                    ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_41.Build_5(null!)),
+                },
+            },
+        });
+        MainCodeEditor.TextArea.TextView.LineTransformers.Add(_inlayHintRenderer);
+        MainCodeEditor.TextArea.TextView.ElementGenerators.Add(new InlayHintRenderer.SuffixGenerator(_inlayHintRenderer));
+        DataContextChanged += (_, _) => WatchEditorFeatures(DataContext as WorkspaceViewModel);
+    }
+
+    /// <summary>Follows the view model's editor state; its semantic colours join the editor's transformers.</summary>
+    private void WatchEditorFeatures(WorkspaceViewModel? vm)
+    {
+        var transformers = MainCodeEditor.TextArea.TextView.LineTransformers;
+        if (_editorFeaturesViewModel is { } old)
+        {
+            old.PropertyChanged -= OnEditorFeaturePropertyChanged;
+            old.InlayHints.CollectionChanged -= OnInlayHintsChanged;
+            transformers.Remove(old.SemanticTokenProvider);
+        }
+
+        _editorFeaturesViewModel = vm;
+        if (vm is null) return;
+        vm.PropertyChanged += OnEditorFeaturePropertyChanged;
+        vm.InlayHints.CollectionChanged += OnInlayHintsChanged;
+        transformers.Add(vm.SemanticTokenProvider);
+    }
+
+    private void OnInlayHintsChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => ShowInlayHints();
+
+    /// <summary>The hints of the selected tab while they are switched on, none otherwise.</summary>
+    private void ShowInlayHints()
+    {
+        if (_editorFeaturesViewModel is not { } vm) return;
+        _inlayHintRenderer.SetHints(vm.ShowInlayHints ? vm.InlayHints : []);
+        MainCodeEditor.TextArea.TextView.Redraw();
+    }
+
+    private void OnEditorFeaturePropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (sender is not WorkspaceViewModel vm) return;
+        switch (e.PropertyName)
+        {
+            case nameof(WorkspaceViewModel.SelectedTab) when vm.SelectedTab is not null:
+                // A new file gets its own semantic colours, and its hints while they are shown.
+                vm.RefreshSemanticTokensCommand.ExecuteAsync(null);
+                if (vm.ShowInlayHints) vm.RefreshInlayHintsCommand.ExecuteAsync(null);
+                break;
+            case nameof(WorkspaceViewModel.LspFoldingRangesVersion):
+                // The text moved under the folds (a format); the server gives them again.
+                vm.RefreshFoldingRangesCommand.ExecuteAsync(null);
+                break;
+            case nameof(WorkspaceViewModel.LspSemanticTokensVersion):
+                MainCodeEditor.TextArea.TextView.Redraw();
+                break;
+            case nameof(WorkspaceViewModel.LspInlayHintsVersion):
+                ShowInlayHints();
+                break;
+            case nameof(WorkspaceViewModel.FoldingCollapsedVersion):
+                ApplyFoldState(vm);
+                break;
+            case nameof(WorkspaceViewModel.IsReferencesPanelOpen) when vm.IsReferencesPanelOpen:
+                EditorSideTabs.SelectedItem = ReferencesTab;
+                break;
+            case nameof(WorkspaceViewModel.WorkspaceSymbolsStatusText):
+                EditorSideTabs.SelectedItem = WorkspaceSymbolsTab;
+                WorkspaceSymbolQueryBox.Focus();
+                break;
+            case nameof(WorkspaceViewModel.CallHierarchyStatusText):
+                EditorSideTabs.SelectedItem = CallHierarchyTab;
+                break;
+            case nameof(WorkspaceViewModel.IsRenamePanelOpen) when vm.IsRenamePanelOpen:
+                PlaceCaretPopups();
+                Avalonia.Threading.Dispatcher.UIThread.Post(() => RenameBox.Focus());
+                break;
+            case nameof(WorkspaceViewModel.IsCompletionPopupOpen) or nameof(WorkspaceViewModel.HasSignatureHelp) or nameof(WorkspaceViewModel.IsCodeActionsPanelOpen):
+                PlaceCaretPopups();
+                break;
+            case nameof(WorkspaceViewModel.IsRenamePanelOpen):
+                // The editor takes the keys back once the rename is applied or cancelled.
+                MainCodeEditor.TextArea.Focus();
+                break;
+        }
+    }
+
+    /// <summary>Folds the editor's regions whose range the view model marks collapsed, by start line.</summary>
+    private void ApplyFoldState(WorkspaceViewModel vm)
+    {
+        var manager = MainCodeEditor.TextArea.LeftMargins.OfType<AvaloniaEdit.Folding.FoldingMargin>().FirstOrDefault()?.FoldingManager;
+        if (manager is null || MainCodeEditor.Document is not { } document) return;
+        foreach (var fold in manager.AllFoldings)
+        {
+            var line = document.GetLineByOffset(fold.StartOffset).LineNumber;
+            fold.IsFolded = vm.FoldingProvider.AllFoldingRanges.Any(range => range.StartLine == line && vm.FoldingProvider.IsCollapsed(range.StartOffset));
+        }
+    }
+
+    /// <summary>Moves the signature, completion, code-action and rename popups under the caret.</summary>
+    private void PlaceCaretPopups()
+    {
+        var textView = MainCodeEditor.TextArea.TextView;
+        var below = textView.GetVisualPosition(MainCodeEditor.TextArea.Caret.Position, AvaloniaEdit.Rendering.VisualYPosition.LineBottom) - textView.ScrollOffset;
+        if (textView.TranslatePoint(below, EditorOverlays) is not { } point) return;
+        var left = Math.Clamp(point.X, 0, Math.Max(0, EditorOverlays.Bounds.Width - CaretPopups.Width));
+        CaretPopups.Margin = new Thickness(left, Math.Max(0, point.Y), 0, 0);
     }
 
     /// <summary>

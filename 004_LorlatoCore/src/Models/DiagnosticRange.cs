@@ -19,7 +19,7 @@ public class DiagnosticRange
     /// <summary>
     /// Converts the 1-based line/column fields into 0-based document offsets a text
     /// view understands: the start offset and the end offset, both clamped to the
-    /// line, with the end always at least one past the start.
+    /// line, with the end one past the start wherever the line has a character to mark.
     /// </summary>
     public (int offset, int length) ToOffsets(int lineOffset, int lineLength)
     {
@@ -28,8 +28,10 @@ public class DiagnosticRange
         var end = lineOffset + Math.Clamp(EndColumn - 1, 0, lineLength);
         if (end <= start)
         {
-            // A zero-length or inverted range is widened to one character so it stays visible.
-            end = start + 1;
+            // A zero-length or inverted range is widened to one character so it stays visible; at
+            // the line's end that is the last character, and an empty line keeps an empty range.
+            end = Math.Min(start + 1, lineOffset + lineLength);
+            start = Math.Min(start, Math.Max(lineOffset, end - 1));
         }
 
         // The second value is the end offset, not a length, despite the tuple name.

@@ -6,6 +6,16 @@ namespace Lorlato.Core.Models;
 public class LspWorkspaceEdit
 {
     public Dictionary<string, List<LspTextEdit>> Changes { get; set; } = new();
+
+    /// <summary>The changes file by file, as the code-action panel shows them.</summary>
+    public IEnumerable<LspFileEdits> Files => Changes.Select(change => new LspFileEdits(change.Key, change.Value));
+}
+
+/// <summary>The text edits of one file of a workspace edit; FilePath may be the server's URI.</summary>
+public sealed record LspFileEdits(string FilePath, List<LspTextEdit> Edits)
+{
+    public string FileName => Path.GetFileName(FilePath);
+    public string EditCountText => Edits.Count == 1 ? "1 edit" : $"{Edits.Count} edits";
 }
 
 public class LspCodeAction
@@ -36,6 +46,7 @@ public class LspDocumentSymbol
     public int Line { get; set; } = 1;
     public int Column { get; set; } = 1;
     public List<LspDocumentSymbol> Children { get; set; } = [];
+    public string DisplayText => $"{Kind} {Name} (Ln {Line})";
 }
 
 public class LspWorkspaceSymbol
@@ -45,6 +56,9 @@ public class LspWorkspaceSymbol
     public string FilePath { get; set; } = string.Empty;
     public int Line { get; set; } = 1;
     public int Column { get; set; } = 1;
+    public string ContainerName { get; set; } = string.Empty;
+    public string QualifiedName => string.IsNullOrEmpty(ContainerName) ? Name : $"{ContainerName}.{Name}";
+    public string LocationText => $"{Path.GetFileName(FilePath)}:{Line}";
 }
 
 public class LspFoldingRange
@@ -98,6 +112,7 @@ public class LspCallHierarchyItem
     public int Line { get; set; } = 1;
     public int Column { get; set; } = 1;
     public string Detail { get; set; } = string.Empty;
+    public string LocationText => $"{Path.GetFileName(FilePath)}:{Line}";
 
     /// <summary>The server's own item as JSON, sent back unchanged when asking for its calls.</summary>
     public string? Data { get; set; }
@@ -119,6 +134,9 @@ public class LspCallHierarchyEntry : LspCallHierarchyItem
 
     public string Direction { get; }
     public string Kind { get; }
+
+    /// <summary>The calling or called function, as the call-hierarchy rows read it.</summary>
+    public LspCallHierarchyEntry Item => this;
 }
 
 // ---- MCP (IMcpServerBridge) --------------------------------------------------------------

@@ -259,4 +259,23 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Equal($"{vm.Toolchains.Count} toolchains detected.", vm.PathRepairStatus);
         Assert.False(vm.IsDetectingToolchains);
     }
+
+    [Fact]
+    public async Task Todo_markers_of_the_source_files_are_listed_and_one_opens_at_its_line()
+    {
+        var folder = NewFolder("markers");
+        File.WriteAllText(Path.Combine(folder, "main.c"), "int main(void)\n{\n    // TODO: read the input\n    return 0; // FIXME wrong code\n}\n");
+        Directory.CreateDirectory(Path.Combine(folder, "bin"));
+        File.WriteAllText(Path.Combine(folder, "bin", "copy.c"), "// TODO: a build output\n");
+        File.WriteAllText(Path.Combine(folder, "notes.txt"), "TODO: not a source file\n");
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+
+        await vm.ScanTodosCommand.ExecuteAsync(null);
+
+        Assert.Equal(["TODO main.c:3 read the input", "FIXME main.c:4 wrong code"], vm.TodoItems.Select(t => $"{t.Tag} {t.LocationText} {t.Text}"));
+        Assert.Equal("2 markers (1 TODO - 1 FIXME - 0 other)", vm.TodoSummaryText);
+        vm.OpenTodoItemCommand.Execute(vm.TodoItems[1]);
+        Assert.Equal((Path.Combine(folder, "main.c"), 4), (vm.SelectedTab!.FilePath, vm.SelectedTab.CaretLine));
+    }
 }

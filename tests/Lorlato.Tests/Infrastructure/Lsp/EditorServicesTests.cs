@@ -41,13 +41,16 @@ public class EditorServicesTests
     }
 
     [Fact]
-    public void A_range_past_the_line_end_is_clamped_but_stays_one_character_wide()
+    public void A_range_past_the_line_end_is_clamped_but_stays_one_character_wide_within_the_line()
     {
         var missingSemicolon = new LspDiagnostic { Line = 12, Column = 30, Length = 5, Severity = DiagnosticSeverity.Error };
 
         var range = new DiagnosticMapper().MapToRange(missingSemicolon, 10, 20);
 
         Assert.Equal((10, 21, 1, "#F85149"), (range.Line, range.StartColumn, range.Length, range.Color));
+        // The squiggle takes the line's last character; an empty line has none to take.
+        Assert.Equal((119, 120), range.ToOffsets(100, 20));
+        Assert.Equal((100, 100), range.ToOffsets(100, 0));
     }
 
     [Fact]

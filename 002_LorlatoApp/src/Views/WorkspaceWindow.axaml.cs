@@ -671,11 +671,12 @@ public partial class WorkspaceWindow : Window
             case nameof(WorkspaceViewModel.IsReferencesPanelOpen) when vm.IsReferencesPanelOpen:
                 EditorSideTabs.SelectedItem = ReferencesTab;
                 break;
-            case nameof(WorkspaceViewModel.WorkspaceSymbolsStatusText):
+            // A search or a hierarchy that reported brings its list to the front.
+            case nameof(WorkspaceViewModel.WorkspaceSymbolsStatusText) when vm.WorkspaceSymbolsStatusText is { Length: > 0 }:
                 EditorSideTabs.SelectedItem = WorkspaceSymbolsTab;
                 WorkspaceSymbolQueryBox.Focus();
                 break;
-            case nameof(WorkspaceViewModel.CallHierarchyStatusText):
+            case nameof(WorkspaceViewModel.CallHierarchyStatusText) when vm.CallHierarchyStatusText is { Length: > 0 }:
                 EditorSideTabs.SelectedItem = CallHierarchyTab;
                 break;
             case nameof(WorkspaceViewModel.IsRenamePanelOpen) when vm.IsRenamePanelOpen:

@@ -85,6 +85,8 @@ public partial class WorkspaceViewModel
         if (SelectedTab is null)
             return;
 
+        // The name under the caret is read when the panel opens.
+        OnPropertyChanged(nameof(RenameCurrentName));
         IsRenamePanelOpen = true;
     }
 
@@ -729,6 +731,13 @@ public partial class WorkspaceViewModel
     [RelayCommand]
     private async Task AnswerQuestionAsync(AgentQuestionOption option)
     {
+        // A question of the session on a server is answered there.
+        if (RemoteSession?.State.PendingQuestionId is { } remoteQuestionId)
+        {
+            await AnswerRemoteQuestionAsync(remoteQuestionId, option);
+            return;
+        }
+
         var pendingTask = PendingAgentQuestion;
         if (pendingTask is null)
             return;

@@ -207,6 +207,7 @@ public partial class WorkspaceViewModel
         }
 
         await LoadShellSettingsAsync();
+        await LoadPairedServersAsync();
         await RefreshConversationHistoryAsync();
         await FetchLiveBalanceCoreAsync();
         await LoadModelAssignmentsAsync();
@@ -214,6 +215,7 @@ public partial class WorkspaceViewModel
         await RestoreDesignAsync();
         await LoadGitProviderAccountsAsync();
         await LoadRoutingSettingsAsync();
+        await LoadAgentSettingsAsync();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

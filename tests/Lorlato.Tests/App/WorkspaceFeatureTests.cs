@@ -148,10 +148,6 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
         var printed = await session.Dispatch(async () =>
         {
             var vm = Lorlato.App.App.Services.GetRequiredService<WorkspaceViewModel>();
-            // Each headless session starts an App of its own, and the terminal library loads its theme (the
-            // terminal's template) into the first one only, behind a static flag: the flag is cleared for this App.
-            typeof(Iciclecreek.Terminal.TerminalControl).GetField("_stylesLoaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!
-                .SetValue(null, false);
             var window = new Lorlato.App.Views.WorkspaceWindow { DataContext = vm };
             window.Show();
             await vm.InitializeWorkspaceAsync(folder);

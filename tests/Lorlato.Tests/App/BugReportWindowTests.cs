@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml.Styling;
 using Lorlato.App.Views;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -16,8 +17,14 @@ namespace Lorlato.Tests.App;
 /// <summary>Starts the program's App headless, as Program.Main configures it but without a screen.</summary>
 public static class HeadlessProgram
 {
+    // Each headless session builds a new App in the one test process, but the terminal control puts its
+    // theme (its template) only into the first App of a process, so every App is given it here.
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<Lorlato.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<Lorlato.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions())
+            .AfterSetup(_ => Application.Current!.Styles.Insert(0, new StyleInclude(new Uri("avares://Lorlato.Tests/"))
+            {
+                Source = new Uri("avares://Iciclecreek.Avalonia.Terminal/Themes/Generic.axaml"),
+            }));
 }
 
 [Collection(nameof(ProgramStartTests))]

@@ -627,7 +627,7 @@ public partial class WorkspaceViewModel
         if (item is not null && ShowingWindow?.Clipboard is { } clipboard) await clipboard.SetTextAsync(item.FullPath);
     }
 
-    /// <summary>The window showing this view model, for its clipboard, launcher and file pickers.</summary>
+    /// <summary>The window showing this view model, for its clipboard and launcher.</summary>
     private Avalonia.Controls.Window? ShowingWindow =>
         (Avalonia.Application.Current?.ApplicationLifetime as Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)?
             .Windows.FirstOrDefault(w => w.DataContext == this);

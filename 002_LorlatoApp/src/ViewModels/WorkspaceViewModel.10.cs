@@ -665,6 +665,8 @@ public partial class WorkspaceViewModel : ViewModelBase
         LiveContainerStates[container.Id] = "starting";
         var engine = await ContainerRuntimeAsync();
         var success = engine is not null && await _devContainers.StartContainerAsync(engine, container.Id);
+        // The cards are read again so they show the engine's new state and status.
+        await RefreshContainersCommand.ExecuteAsync(null);
         LiveContainerStates[container.Id] = success ? "running" : "failed";
         ContainerActionStatus = $"Start {container.Id}: {LiveContainerStates[container.Id]}";
         StatusMessage = ContainerActionStatus;
@@ -676,6 +678,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         LiveContainerStates[container.Id] = "stopping";
         var engine = await ContainerRuntimeAsync();
         var success = engine is not null && await _devContainers.StopContainerAsync(engine, container.Id);
+        await RefreshContainersCommand.ExecuteAsync(null);
         LiveContainerStates[container.Id] = success ? "stopped" : "failed";
         ContainerActionStatus = $"Stop {container.Id}: {LiveContainerStates[container.Id]}";
         StatusMessage = ContainerActionStatus;

@@ -205,6 +205,35 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Container_card_shows_the_engines_state_after_a_stop_and_a_start()
+    {
+        var savedRecords = Environment.GetEnvironmentVariable("DOCKER_STANDIN_HOME");
+        Environment.SetEnvironmentVariable("DOCKER_STANDIN_HOME", NewFolder("docker-cards"));
+        var vm = NewViewModel();
+        (vm.NewContainerImage, vm.NewContainerCommand) = ("alpine:3", "sleep 60");
+        try
+        {
+            await vm.CreateContainerCommand.ExecuteAsync(null);
+            var id = Assert.Single(vm.LiveContainers).Id;
+
+            await vm.StopLiveContainerCommand.ExecuteAsync(vm.LiveContainers[0]);
+            var card = Assert.Single(vm.LiveContainers);
+            Assert.Equal(("Stopped", $"Stop {id}: stopped"), (card.StateText, vm.ContainerActionStatus));
+            Assert.StartsWith("Exited", card.Status);
+
+            await vm.StartLiveContainerCommand.ExecuteAsync(card);
+            card = Assert.Single(vm.LiveContainers);
+            Assert.Equal(("Running", $"Start {id}: running"), (card.StateText, vm.ContainerActionStatus));
+            Assert.StartsWith("Up", card.Status);
+        }
+        finally
+        {
+            foreach (var container in vm.LiveContainers.ToList()) await vm.RemoveLiveContainerCommand.ExecuteAsync(container);
+            Environment.SetEnvironmentVariable("DOCKER_STANDIN_HOME", savedRecords);
+        }
+    }
+
+    [Fact]
     public async Task Dev_tool_is_installed_by_its_command_for_this_system_and_then_found_with_its_version()
     {
         var tool = Path.Combine(NewFolder("tools"), "fake-tool");

@@ -196,6 +196,10 @@ public partial class WorkspaceViewModel : ViewModelBase
     {
         if (value == MainViewMode.Containers)
         {
+            // The workspace's dev container definition is read as Detect reads it; a file that
+            // does not parse is reported as Detect reports it.
+            try { DevContainer ??= _devContainers.FindDefinition(Workspace?.RootPath ?? Directory.GetCurrentDirectory()); }
+            catch (Exception ex) { StatusMessage = $"Container detection failed: {ex.Message}"; }
             StartContainerAutoRefresh();
         }
         else

@@ -176,8 +176,10 @@ public sealed partial class WorkspaceFeatureTests
         await vm.InitializeWorkspaceAsync(folder);
         try
         {
-            await vm.DetectContainersCommand.ExecuteAsync(null);
+            // Opening the Containers view reads the definition before any detection.
+            vm.ActiveMainView = MainViewMode.Containers;
             Assert.Equal("Tiny", vm.DevContainer!.Name);
+            await vm.DetectContainersCommand.ExecuteAsync(null);
             await vm.StartDevContainerCommand.ExecuteAsync(null);
             Assert.Equal("Dev container started.", vm.StatusMessage);
 

@@ -123,7 +123,7 @@ public partial class DatabaseBrowserViewModel(IDatabaseService databases, IWorks
             return [];
         }
         var parameters = new Dictionary<string, object?> { ["table"] = table };
-        if (sql.Contains("@schema"))
+        if (sql.Contains("@schema") || sql.Contains(":schema"))
         {
             parameters["schema"] = schema;
         }

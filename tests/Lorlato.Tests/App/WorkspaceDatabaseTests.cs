@@ -71,6 +71,28 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Cockroach_connection_lists_the_columns_of_its_tables_and_the_accounts()
+    {
+        // CockroachDB answers PostgreSQL's catalogue; the PostgreSQL server CI starts stands for it.
+        var server = DatabaseServiceTests.Server(DatabaseEngine.CockroachDb);
+        var databases = NewViewModel().Databases;
+        var card = new DatabaseConnectionCard(server);
+        databases.Connections.Add(card);
+        var table = "c" + Guid.NewGuid().ToString("N")[..8];
+        await databases.OpenConnectionCommand.ExecuteAsync(card);
+        databases.QueryText = $"CREATE TABLE {table} (id INTEGER PRIMARY KEY, label VARCHAR(20))";
+        await databases.RunQueryCommand.ExecuteAsync(null);
+
+        await databases.OpenConnectionCommand.ExecuteAsync(card);
+        var node = Assert.Single(databases.Tables, t => t.TableName == table);
+        Assert.Equal([("id", "integer", true), ("label", "character varying", false)],
+            node.Children.Select(c => (c.Column!.Name, c.Column.DataType, c.Column.IsPrimaryKey)));
+        Assert.Contains(databases.Accounts, a => a.Name == server.Username);
+        databases.QueryText = $"DROP TABLE {table}";
+        await databases.RunQueryCommand.ExecuteAsync(null);
+    }
+
+    [Fact]
     public void Designer_writes_the_sql_of_two_related_tables()
     {
         var designer = NewViewModel().Databases.Designer;

@@ -168,8 +168,8 @@ public partial class NetworkViewModel : ObservableObject
     }
 
     /// <summary>Re-probes the real source so this page reflects the *current* machine -
-    /// adapters come and go. If nothing is selected yet, the picker defaults to an up
-    /// adapter, then the first adapter outright.</summary>
+    /// adapters come and go. The chosen adapter stays chosen while it is listed; else the
+    /// picker defaults to an up adapter, then the first adapter outright.</summary>
     public void ProbeSources()
     {
         var availability = _realSource.Probe();
@@ -178,15 +178,17 @@ public partial class NetworkViewModel : ObservableObject
         RemedyUrl = availability.RemedyUrl;
         OnPropertyChanged(nameof(CanUseRealCapture));
 
+        // Clearing the list clears the picker's selection, so the chosen id is kept first.
+        var chosenId = SelectedInterface?.Id;
         Interfaces.Clear();
         foreach (var iface in availability.Interfaces)
         {
             Interfaces.Add(iface);
         }
 
-        if (SelectedInterface == null && Interfaces.Count > 0)
+        if (Interfaces.Count > 0)
         {
-            SelectedInterface = Interfaces.FirstOrDefault(i => i.IsUp) ?? Interfaces[0];
+            SelectedInterface = Interfaces.FirstOrDefault(i => i.Id == chosenId) ?? Interfaces.FirstOrDefault(i => i.IsUp) ?? Interfaces[0];
         }
     }
 
@@ -291,7 +293,7 @@ public partial class NetworkViewModel : ObservableObject
         IsCapturing = false;
 
         RefreshGraphs(force: true); // one final recompute so a <1-tick capture still gets graphed.
-        StatusText = $"Capture stopped. {Packets.Count} packet(s), {TotalBytes:N0} bytes captured." + (IsSimulated ? " (simulated traffic)" : string.Empty);
+        StatusText = $"Capture stopped. {TotalPackets:N0} packet(s), {TotalBytes:N0} bytes captured." + (IsSimulated ? " (simulated traffic)" : string.Empty);
     }
 
     [RelayCommand]

@@ -122,4 +122,34 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Contains(network.ProtocolBars, p => p.Protocol == "TCP" && p.Width > 0);
         Assert.Contains("simulated", network.StatusText);
     }
+
+    [Fact]
+    public async Task Live_capture_stays_on_the_chosen_adapter_and_reports_every_packet_it_counted()
+    {
+        var network = _provider.GetRequiredService<NetworkViewModel>();
+        network.OpenPage();
+        if (!network.IsRealCaptureAvailable)
+        {
+            Assert.NotEmpty(network.CaptureUnavailableMessage);
+            return;
+        }
+        network.SelectedInterface = Assert.Single(network.Interfaces, i => i.Id == "lo");
+
+        network.StartCapture();
+        Assert.Contains(network.SelectedInterface, network.Interfaces);
+        Assert.Equal("lo", network.SelectedInterface!.Id);
+        using (var udp = new System.Net.Sockets.UdpClient())
+        {
+            for (var i = 0; i < 200 && network.TotalPackets <= 500; i++)
+            {
+                for (var j = 0; j < 10; j++) await udp.SendAsync(new byte[16], "127.0.0.1", 9);
+                await Task.Delay(50);
+            }
+        }
+        network.StopCapture();
+
+        Assert.Contains(network.Packets, p => p.Protocol == "UDP" && p.Destination == "127.0.0.1");
+        Assert.True(network.TotalPackets > network.Packets.Count, $"{network.TotalPackets} packets counted");
+        Assert.Equal($"Capture stopped. {network.TotalPackets:N0} packet(s), {network.TotalBytes:N0} bytes captured.", network.StatusText);
+    }
 }

@@ -230,7 +230,7 @@ public sealed partial class WorkspaceFeatureTests
         }
         finally
         {
-            foreach (var container in vm.LiveContainers.ToList()) await vm.RemoveLiveContainerCommand.ExecuteAsync(container);
+            foreach (var container in vm.LiveContainers.ToList()) await vm.StopLiveContainerCommand.ExecuteAsync(container);
             Environment.SetEnvironmentVariable("DOCKER_STANDIN_HOME", savedRecords);
         }
     }

@@ -71,6 +71,28 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Cockroach_connection_lists_the_columns_of_its_tables_and_the_accounts()
+    {
+        // CockroachDB answers PostgreSQL's catalogue; the PostgreSQL server CI starts stands for it.
+        var server = DatabaseServiceTests.Server(DatabaseEngine.CockroachDb);
+        var databases = NewViewModel().Databases;
+        var card = new DatabaseConnectionCard(server);
+        databases.Connections.Add(card);
+        var table = "c" + Guid.NewGuid().ToString("N")[..8];
+        await databases.OpenConnectionCommand.ExecuteAsync(card);
+        databases.QueryText = $"CREATE TABLE {table} (id INTEGER PRIMARY KEY, label VARCHAR(20))";
+        await databases.RunQueryCommand.ExecuteAsync(null);
+
+        await databases.OpenConnectionCommand.ExecuteAsync(card);
+        var node = Assert.Single(databases.Tables, t => t.TableName == table);
+        Assert.Equal([("id", "integer", true), ("label", "character varying", false)],
+            node.Children.Select(c => (c.Column!.Name, c.Column.DataType, c.Column.IsPrimaryKey)));
+        Assert.Contains(databases.Accounts, a => a.Name == server.Username);
+        databases.QueryText = $"DROP TABLE {table}";
+        await databases.RunQueryCommand.ExecuteAsync(null);
+    }
+
+    [Fact]
     public void Designer_writes_the_sql_of_two_related_tables()
     {
         var designer = NewViewModel().Databases.Designer;
@@ -99,5 +121,35 @@ public sealed partial class WorkspaceFeatureTests
         Assert.NotEmpty(network.TopTalkers);
         Assert.Contains(network.ProtocolBars, p => p.Protocol == "TCP" && p.Width > 0);
         Assert.Contains("simulated", network.StatusText);
+    }
+
+    [Fact]
+    public async Task Live_capture_stays_on_the_chosen_adapter_and_reports_every_packet_it_counted()
+    {
+        var network = _provider.GetRequiredService<NetworkViewModel>();
+        network.OpenPage();
+        if (!network.IsRealCaptureAvailable)
+        {
+            Assert.NotEmpty(network.CaptureUnavailableMessage);
+            return;
+        }
+        network.SelectedInterface = Assert.Single(network.Interfaces, i => i.Id == "lo");
+
+        network.StartCapture();
+        Assert.Contains(network.SelectedInterface, network.Interfaces);
+        Assert.Equal("lo", network.SelectedInterface!.Id);
+        using (var udp = new System.Net.Sockets.UdpClient())
+        {
+            for (var i = 0; i < 200 && network.TotalPackets <= 500; i++)
+            {
+                for (var j = 0; j < 10; j++) await udp.SendAsync(new byte[16], "127.0.0.1", 9);
+                await Task.Delay(50);
+            }
+        }
+        network.StopCapture();
+
+        Assert.Contains(network.Packets, p => p.Protocol == "UDP" && p.Destination == "127.0.0.1");
+        Assert.True(network.TotalPackets > network.Packets.Count, $"{network.TotalPackets} packets counted");
+        Assert.Equal($"Capture stopped. {network.TotalPackets:N0} packet(s), {network.TotalBytes:N0} bytes captured.", network.StatusText);
     }
 }

@@ -176,8 +176,10 @@ public sealed partial class WorkspaceFeatureTests
         await vm.InitializeWorkspaceAsync(folder);
         try
         {
-            await vm.DetectContainersCommand.ExecuteAsync(null);
+            // Opening the Containers view reads the definition before any detection.
+            vm.ActiveMainView = MainViewMode.Containers;
             Assert.Equal("Tiny", vm.DevContainer!.Name);
+            await vm.DetectContainersCommand.ExecuteAsync(null);
             await vm.StartDevContainerCommand.ExecuteAsync(null);
             Assert.Equal("Dev container started.", vm.StatusMessage);
 
@@ -200,6 +202,35 @@ public sealed partial class WorkspaceFeatureTests
         finally
         {
             await vm.StopDevContainerCommand.ExecuteAsync(null);
+            Environment.SetEnvironmentVariable("DOCKER_STANDIN_HOME", savedRecords);
+        }
+    }
+
+    [Fact]
+    public async Task Container_card_shows_the_engines_state_after_a_stop_and_a_start()
+    {
+        var savedRecords = Environment.GetEnvironmentVariable("DOCKER_STANDIN_HOME");
+        Environment.SetEnvironmentVariable("DOCKER_STANDIN_HOME", NewFolder("docker-cards"));
+        var vm = NewViewModel();
+        (vm.NewContainerImage, vm.NewContainerCommand) = ("alpine:3", "sleep 60");
+        try
+        {
+            await vm.CreateContainerCommand.ExecuteAsync(null);
+            var id = Assert.Single(vm.LiveContainers).Id;
+
+            await vm.StopLiveContainerCommand.ExecuteAsync(vm.LiveContainers[0]);
+            var card = Assert.Single(vm.LiveContainers);
+            Assert.Equal(("Stopped", $"Stop {id}: stopped"), (card.StateText, vm.ContainerActionStatus));
+            Assert.StartsWith("Exited", card.Status);
+
+            await vm.StartLiveContainerCommand.ExecuteAsync(card);
+            card = Assert.Single(vm.LiveContainers);
+            Assert.Equal(("Running", $"Start {id}: running"), (card.StateText, vm.ContainerActionStatus));
+            Assert.StartsWith("Up", card.Status);
+        }
+        finally
+        {
+            foreach (var container in vm.LiveContainers.ToList()) await vm.StopLiveContainerCommand.ExecuteAsync(container);
             Environment.SetEnvironmentVariable("DOCKER_STANDIN_HOME", savedRecords);
         }
     }

@@ -122,7 +122,8 @@ public partial class DatabaseBrowserViewModel(IDatabaseService databases, IWorks
         {
             return [];
         }
-        var parameters = new Dictionary<string, object?> { ["table"] = table };
+        // Oracle refuses a reserved word such as TABLE as a bind name, so its query names :table_name.
+        var parameters = new Dictionary<string, object?> { [sql.Contains(":table_name") ? "table_name" : "table"] = table };
         if (sql.Contains("@schema") || sql.Contains(":schema"))
         {
             parameters["schema"] = schema;

@@ -137,11 +137,16 @@ public partial class LibGit2SharpGitService : ITransactionalGitService
             return true;
         });
 
-    /// <summary>Commits what is staged; with nothing staged it commits nothing and gives false.</summary>
+    /// <summary>
+    /// Commits what is staged; with nothing staged it commits nothing and gives false. Without an
+    /// author of its own the commit is the repository's user.name and user.email, as stash and pull.
+    /// </summary>
     public Task<bool> CommitAsync(string repositoryPath, string message, string authorName = DefaultAuthorName, string authorEmail = DefaultAuthorEmail) =>
         RunAsync(repositoryPath, false, repo =>
         {
-            var author = new Signature(authorName, authorEmail, DateTimeOffset.Now);
+            var author = authorName == DefaultAuthorName && authorEmail == DefaultAuthorEmail
+                ? BuildSignature(repo)
+                : new Signature(authorName, authorEmail, DateTimeOffset.Now);
             repo.Commit(message, author, author);
             return true;
         });

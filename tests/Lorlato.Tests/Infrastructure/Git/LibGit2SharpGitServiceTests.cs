@@ -61,18 +61,23 @@ public sealed class LibGit2SharpGitServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task Commit_records_the_staged_changes_and_refuses_when_nothing_is_staged()
+    public async Task Commit_records_the_staged_changes_as_the_repositorys_user_and_refuses_when_nothing_is_staged()
     {
         var dir = await NewRepoAsync();
+        using (var config = new Repository(dir))
+        {
+            config.Config.Set("user.name", "Ann");
+            config.Config.Set("user.email", "ann@example.org");
+        }
         Write(dir, "a.txt", "committed\n");
         Write(dir, "left.txt", "not staged\n");
         await _git.StageFileAsync(dir, "a.txt");
 
-        Assert.True(await _git.CommitAsync(dir, "Second", "Ann", "ann@example.org"));
+        Assert.True(await _git.CommitAsync(dir, "Second"));
         Assert.False(await _git.CommitAsync(dir, "Empty"));
 
         using var repo = new Repository(dir);
-        Assert.Equal(("Second", "Ann"), (repo.Head.Tip.MessageShort, repo.Head.Tip.Author.Name));
+        Assert.Equal(("Second", "Ann", "ann@example.org"), (repo.Head.Tip.MessageShort, repo.Head.Tip.Author.Name, repo.Head.Tip.Author.Email));
         Assert.Equal("committed\n", await _git.GetFileContentAsync(dir, GitDiffRevision.HeadCommit, "a.txt"));
         Assert.Null(repo.Head.Tip["left.txt"]);
     }

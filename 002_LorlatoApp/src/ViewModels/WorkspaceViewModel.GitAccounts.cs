@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
+using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Models;
 
@@ -15,6 +16,9 @@ public partial class WorkspaceViewModel
 
     public ObservableCollection<GitProviderAccount> GitProviderAccounts { get; } = [];
 
+    /// <summary>What the last sign-in or sign-out did, a refusal included, shown under the account rows.</summary>
+    [ObservableProperty] public partial string GitAccountStatusText { get; set; } = string.Empty;
+
     /// <summary>Adds the account the sign-in fields name, replacing one of the same host and user.</summary>
     [RelayCommand]
     private async Task SignInGitProviderAsync()
@@ -22,7 +26,7 @@ public partial class WorkspaceViewModel
         var host = WorkspaceHelpers.ResolveGitHost(SelectedGitProvider, NewGitProviderHost);
         if (string.IsNullOrWhiteSpace(host) || string.IsNullOrWhiteSpace(NewGitUsername) || string.IsNullOrWhiteSpace(NewGitToken))
         {
-            SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [GIT] Sign-in needs a host, a user name and a token.\n";
+            LogGitAccount("Sign-in needs a host, a user name and a token.");
             return;
         }
 
@@ -35,7 +39,7 @@ public partial class WorkspaceViewModel
         GitProviderAccounts.Add(account);
         NewGitToken = string.Empty;
         await SaveGitProviderAccountsAsync();
-        SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [GIT] Signed in to {host} as {account.Username}.\n";
+        LogGitAccount($"Signed in to {host} as {account.Username}.");
     }
 
     [RelayCommand]
@@ -43,7 +47,13 @@ public partial class WorkspaceViewModel
     {
         if (account is null || !GitProviderAccounts.Remove(account)) return;
         await SaveGitProviderAccountsAsync();
-        SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [GIT] Signed out of {account.HostUrl} ({account.Username}).\n";
+        LogGitAccount($"Signed out of {account.HostUrl} ({account.Username}).");
+    }
+
+    private void LogGitAccount(string message)
+    {
+        GitAccountStatusText = message;
+        SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [GIT] {message}\n";
     }
 
     private Task SaveGitProviderAccountsAsync() =>

@@ -647,11 +647,16 @@ public partial class WorkspaceViewModel
     public void SwitchToSystemLogs() => ActiveMainView = MainViewMode.SystemLogs;
     public void SwitchToDesign() => ActiveMainView = MainViewMode.Design;
 
-    /// <summary>Shows the named view; the nav strip and the View menu pass the MainViewMode name.</summary>
+    /// <summary>
+    /// Shows the named view; the nav strip and the View menu pass the MainViewMode name. Source
+    /// control reads the repository as it shows, as its nav-strip button does.
+    /// </summary>
     [RelayCommand]
     private void SwitchView(string viewName)
     {
-        if (Enum.TryParse<MainViewMode>(viewName, out var view)) ActiveMainView = view;
+        if (!Enum.TryParse<MainViewMode>(viewName, out var view)) return;
+        ActiveMainView = view;
+        if (view == MainViewMode.SourceControl) _ = RefreshGitStatusAsync();
     }
 
     [RelayCommand]

@@ -15,6 +15,7 @@ public sealed partial class WorkspaceFeatureTests
         (vm.NewGitUsername, vm.NewGitToken) = ("dev", "token-1234");
         await vm.SignInGitProviderCommand.ExecuteAsync(null);
         Assert.Empty(vm.GitProviderAccounts); // a self-hosted provider needs its host
+        Assert.Equal("Sign-in needs a host, a user name and a token.", vm.GitAccountStatusText);
 
         vm.NewGitProviderHost = "https://git.example.org";
         await vm.SignInGitProviderCommand.ExecuteAsync(null);

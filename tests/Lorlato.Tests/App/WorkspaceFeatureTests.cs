@@ -121,7 +121,7 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
     }
 
     [Fact]
-    public async Task Git_status_lists_the_staged_and_unstaged_files_of_the_open_workspace()
+    public async Task Source_control_from_the_View_menu_lists_the_staged_and_unstaged_files_of_the_open_workspace()
     {
         var folder = NewFolder("repo");
         Git(folder, "init", "-q", "-b", "trunk");
@@ -131,10 +131,10 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
 
         var vm = NewViewModel();
         await vm.InitializeWorkspaceAsync(folder);
-        await vm.RefreshGitStatusAsync();
+        vm.SwitchViewCommand.Execute("SourceControl");
+        Assert.True(SpinWait.SpinUntil(() => vm.UnstagedChanges.Any(c => c.FileName == "b.txt"), TimeSpan.FromSeconds(10)));
         Assert.Equal("trunk", vm.CurrentBranch);
         Assert.Contains(vm.StagedChanges, c => c.FileName == "a.txt");
-        Assert.Contains(vm.UnstagedChanges, c => c.FileName == "b.txt");
     }
 
     [Fact]

@@ -208,6 +208,9 @@ public partial class WorkspaceViewModel
         OnPropertyChanged(nameof(DesignPalette));
     }
 
+    /// <summary>The palette closes with the selection, so its chips never write to another node.</summary>
+    partial void OnSelectedDesignNodeChanged(DesignNode? value) => SelectedDesignColourRow = null;
+
     /// <summary>Applies a palette chip's colour to the row's property.</summary>
     public void ApplyDesignPaletteColour(PaletteColour colour, DesignPropertyRow target)
     {

@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Input;
+using Avalonia.Media;
 using Avalonia.Styling;
 
 namespace Lorlato.App.Views;
@@ -55,8 +56,8 @@ public partial class WorkspaceWindow : Window
         Grid.SetColumn(swatch, 0);
         // ReflectionBinding resolves "SwatchHex" on the row's data context at runtime; a string
         // value only becomes a brush through Avalonia's value conversion, so a string that fails
-        // to convert leaves the swatch unfilled.
-        swatch.Bind(Border.BackgroundProperty, new ReflectionBinding("SwatchHex"));
+        // to convert, an empty colour among them, leaves the swatch transparent and still clickable.
+        swatch.Bind(Border.BackgroundProperty, new ReflectionBinding("SwatchHex") { FallbackValue = Brushes.Transparent });
         BindResource(swatch, Border.BorderBrushProperty, "LorlatoBorder");
         // The swatch stays in column 0 even when hidden; with an Auto column it then takes no
         // width, so non-colour values start at the left edge.

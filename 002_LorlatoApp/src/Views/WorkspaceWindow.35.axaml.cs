@@ -16,6 +16,7 @@ using AvaloniaEdit.Rendering;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using Lorlato.App.ViewModels;
 using Lorlato.App.Services;
 using Lorlato.Core;
@@ -183,6 +184,17 @@ public partial class WorkspaceWindow : Window
         // parameter, so one window-level command serves every card.
         openButton.Bind(Button.CommandParameterProperty, new Binding());
         footer.Children.Add(openButton);
+
+        // A click anywhere else on the card opens the match as the button does; the button's own
+        // click is left to its command.
+        card.Tapped += (_, e) =>
+        {
+            if (e.Source is Visual source && source.FindAncestorOfType<Button>(includeSelf: true) is null
+                && TopLevel.GetTopLevel(card) is { DataContext: WorkspaceViewModel vm })
+            {
+                vm.OpenSearchMatchCommand.Execute(card.DataContext);
+            }
+        };
 
         return card;
     }

@@ -64,6 +64,9 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
         vm.ShowPaletteFor(row);
         vm.ApplyDesignPaletteColour(vm.DesignPalette.Colours[1], row);
         Assert.Equal(vm.DesignPalette.Colours[1].Hex, button.GetProperty("Background"));
+        // Another node selected, the palette closes with the selection.
+        vm.SelectDesignNode(vm.CurrentDesign.Root);
+        Assert.False(vm.HasSelectedDesignColourRow);
 
         var editor = _provider.GetRequiredService<IDesignTreeEditor>();
         Assert.True(editor.Undo(vm.CurrentDesign));

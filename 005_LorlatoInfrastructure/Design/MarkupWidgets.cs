@@ -22,9 +22,15 @@ internal static class MarkupWidgets
         return string.IsNullOrWhiteSpace(tag) ? fallback : tag;
     }
 
-    /// <summary>The first widget type that renders as <paramref name="tag"/>; the tag itself when none does.</summary>
+    /// <summary>
+    /// The widget type that renders as <paramref name="tag"/>: the one named as the tag first (a
+    /// XAML Button is the Button widget, not the Link drawn as one), else the first; the tag itself
+    /// when none does.
+    /// </summary>
     public static string TypeFor(IWidgetCatalog catalog, string tag, Func<WidgetDefinition, string> element) =>
-        catalog.All.FirstOrDefault(w => string.Equals(element(w), tag, StringComparison.OrdinalIgnoreCase))?.Type ?? tag;
+        catalog.All.Where(w => string.Equals(element(w), tag, StringComparison.OrdinalIgnoreCase))
+            .OrderByDescending(w => w.Type == tag)
+            .FirstOrDefault()?.Type ?? tag;
 
     /// <summary>Adds the framework's unit to a bare number, as its adapter formats lengths.</summary>
     public static string FormatLength(string framework, string value) =>

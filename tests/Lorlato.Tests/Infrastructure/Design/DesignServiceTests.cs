@@ -69,11 +69,13 @@ public class DesignServiceTests
     {
         var html = new HtmlParser().Parse("<html><head><title>Page</title></head><body><div id=main><button class=primary>Go</button><hr></div></body></html>");
         var jsx = new ReactParser().Parse("export default function App() { return (<Stack><Button disabled>Go</Button><Divider/></Stack>); }");
+        var axaml = new AvaloniaXamlParser().Parse("<UserControl xmlns=\"https://github.com/avaloniaui\"><StackPanel><Button Content=\"Go\" /></StackPanel></UserControl>");
 
         Assert.Equal(["StackPanel", "Button", "Separator"], html.Root.Flatten().Select(n => n.Type));
         Assert.Equal(("main", "primary", "Go"), (html.Root.Name, html.Root.Children[0].Properties["Class"], html.Root.Children[0].Properties["Text"]));
         Assert.Equal(("App", "true"), (jsx.Name, jsx.Root.Children[0].Properties["Disabled"]));
         Assert.Equal(["StackPanel", "Button", "Separator"], jsx.Root.Flatten().Select(n => n.Type));
+        Assert.Equal(["StackPanel", "Button"], axaml.Root.Flatten().Select(n => n.Type));
         Assert.Throws<FormatException>(() => new ReactParser().Parse("return (<Stack><Button>"));
     }
 

@@ -119,12 +119,16 @@ public sealed class WidgetSdkService(IWidgetCatalog catalog) : IWidgetSdkService
 
     private static bool IsPackage(string path) => path.EndsWith(PackageExtension, StringComparison.OrdinalIgnoreCase);
 
-    /// <summary>Packages that fail to read or validate are skipped.</summary>
+    /// <summary>
+    /// Packages that fail to read or validate are skipped. The folders of packages unpacked there
+    /// (an <see cref="InstallDirectory"/>) are taken in again from their widget.json, in place.
+    /// </summary>
     public IReadOnlyList<WidgetPackage> LoadFromFolder(string folderPath)
     {
         var installed = new List<WidgetPackage>();
         if (!Directory.Exists(folderPath)) return installed;
-        foreach (var file in Directory.EnumerateFiles(folderPath, "*" + PackageExtension).Order(StringComparer.Ordinal))
+        var unpacked = Directory.EnumerateDirectories(folderPath).Select(d => Path.Combine(d, ManifestName)).Where(File.Exists);
+        foreach (var file in Directory.EnumerateFiles(folderPath, "*" + PackageExtension).Concat(unpacked).Order(StringComparer.Ordinal))
         {
             WidgetPackage package;
             try
@@ -135,6 +139,7 @@ public sealed class WidgetSdkService(IWidgetCatalog catalog) : IWidgetSdkService
             {
                 continue;
             }
+            if (!IsPackage(file)) package.BundleDirectory = Path.GetDirectoryName(file)!;
             if (Install(package).IsValid) installed.Add(package);
         }
         return installed;

@@ -862,6 +862,7 @@ public partial class WorkspaceViewModel : ViewModelBase
                 DisplayName = d.DisplayName,
                 Description = d.Description,
                 Version = d.Version,
+                Properties = d.Properties,
                 IsInstalled = true,
                 BundlePath = d.BundlePath,
                 BundleDirectory = bundleDir
@@ -869,7 +870,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         }
         if (Directory.Exists(WidgetRegistryDirectory))
         {
-            var registryWidgets = Directory.EnumerateFiles(WidgetRegistryDirectory, "*.axwidget").Select(_widgetSdk.LoadPackage);
+            var registryWidgets = Directory.EnumerateFiles(WidgetRegistryDirectory, "*.axwidget").Select(LoadOfferedWidgetPackage).OfType<WidgetPackage>();
             AvailableWidgetRegistryPackages.Clear();
             foreach (var d in registryWidgets)
             {
@@ -877,15 +878,32 @@ public partial class WorkspaceViewModel : ViewModelBase
                 AvailableWidgetRegistryPackages.Add(new WidgetPackage
                 {
                     Id = d.Id,
+                    Type = d.Type,
                     WidgetKind = d.WidgetKind,
                     DisplayName = d.DisplayName,
                     Description = d.Description,
                     Version = d.Version,
+                    Properties = d.Properties,
                     IsInstalled = false,
+                    HasErrors = !_widgetSdk.Validate(d).IsValid,
                     BundlePath = d.BundlePath,
                     BundleDirectory = bundleDir
                 });
             }
+        }
+    }
+
+    /// <summary>An offered package, or null when the file is no package: that is logged, as Load .axwidget… logs it.</summary>
+    private WidgetPackage? LoadOfferedWidgetPackage(string path)
+    {
+        try
+        {
+            return _widgetSdk.LoadPackage(path);
+        }
+        catch (Exception ex) when (ex is InvalidDataException or System.Text.Json.JsonException)
+        {
+            SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [SDK ERROR] Could not load the widget package {Path.GetFileName(path)}: {ex.Message}\n";
+            return null;
         }
     }
 
@@ -908,6 +926,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         // The item is marked installed only when the package validated and installed.
         item.IsInstalled = result.IsValid;
         item.IsInstalling = false;
+        if (result.IsValid) LoadWidgetPackages();
         RefreshWidgetPalette();
         StatusMessage = result.IsValid
             ? $"{item.DisplayName} installed at {copiedDir}."

@@ -156,13 +156,18 @@ public partial class WorkspaceViewModel
         }
     }
 
-    /// <summary>Lists the project's designs and opens the one that was active.</summary>
+    /// <summary>
+    /// Lists the project's designs and opens the one that was active; the widget packages installed
+    /// on an earlier run, the folders of "widgets" beside "pkgs", are back in the palette.
+    /// </summary>
     private async Task RestoreDesignAsync()
     {
+        _widgetSdk.LoadFromFolder(Path.Combine(Path.GetDirectoryName(WidgetRegistryDirectory)!, "widgets"));
         SavedDesigns = _designLibrary.List(Workspace!.RootPath);
         var manifest = await _projectStore.LoadWorkspaceManifestAsync(Workspace.RootPath);
         SelectDesignNode(null);
         OpenDesign(SavedDesigns.FirstOrDefault(d => d.Id == manifest.ActiveDesignId));
+        RefreshWidgetPalette();
     }
 
     /// <summary>A marquee selection replaces the selection with the nodes inside it.</summary>

@@ -241,32 +241,32 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public void Widget_package_from_the_registry_is_installed_and_uninstalled()
+    public async Task Widget_package_from_the_registry_is_installed_kept_for_the_next_start_and_uninstalled()
     {
         var savedDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder("data"));
         try
         {
             var registry = Directory.CreateDirectory(Path.Combine(NewFolder("data"), "Lorlato", "pkgs")).FullName;
-            using (var zip = ZipFile.Open(Path.Combine(registry, "spin-dial.axwidget"), ZipArchiveMode.Create))
-            {
-                using (var manifest = new StreamWriter(zip.CreateEntry("widget.json").Open()))
-                    manifest.Write("""{ "id": "spin-dial", "type": "SpinDial", "displayName": "Spin dial", "avaloniaControl": "ProgressBar", "version": "1.0.0" }""");
-                using (var bundle = new StreamWriter(zip.CreateEntry("spin-dial.axaml").Open()))
-                    bundle.Write("<ProgressBar />");
-            }
+            WriteWidgetPackage(Path.Combine(registry, "spin-dial.axwidget"),
+                """{ "id": "spin-dial", "type": "SpinDial", "displayName": "Spin dial", "avaloniaControl": "ProgressBar", "version": "1.0.0", "properties": [ { "name": "Value", "type": "int" } ] }""");
+            WriteWidgetPackage(Path.Combine(registry, "taken.axwidget"), """{ "type": "Button", "displayName": "Taken", "htmlTag": "b" }""");
+            File.WriteAllText(Path.Combine(registry, "junk.axwidget"), "not a zip");
             var vm = NewViewModel();
             var catalog = _provider.GetRequiredService<IWidgetCatalog>();
 
+            // The file that is no package is logged and the others are offered, each as it validates.
             vm.ToggleWidgetSdkPanelCommand.Execute(null);
-            var offered = Assert.Single(vm.AvailableWidgetRegistryPackages);
-            Assert.False(offered.IsInstalled);
+            Assert.Contains("junk.axwidget", vm.SystemLogsText);
+            Assert.Equal(["Button Invalid", "SpinDial Valid"], vm.AvailableWidgetRegistryPackages.Select(p => $"{p.Type} {p.StatusText}").Order());
+            var offered = vm.AvailableWidgetRegistryPackages.Single(p => p.Type == "SpinDial");
+            Assert.Equal("1 property", offered.PropertyCountText);
             vm.InstallWidgetPackageCommand.Execute(offered);
             Assert.True(offered.IsInstalled, vm.StatusMessage);
             Assert.NotNull(catalog.Find("SpinDial"));
-
-            vm.LoadWidgetPackagesCommand.Execute(null);
             var installed = Assert.Single(vm.WidgetPackages);
+
+            Assert.Contains((await OpenAsync()).FilteredWidgets, w => w.Type == "SpinDial");
             var unpacked = installed.BundleDirectory;
             Assert.True(File.Exists(Path.Combine(unpacked, "spin-dial.axaml")));
             vm.UninstallWidgetPackageCommand.Execute(installed);
@@ -278,5 +278,14 @@ public sealed partial class WorkspaceFeatureTests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", savedDataHome);
         }
+    }
+
+    private static void WriteWidgetPackage(string path, string manifest)
+    {
+        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
+        using (var writer = new StreamWriter(zip.CreateEntry("widget.json").Open()))
+            writer.Write(manifest);
+        using (var bundle = new StreamWriter(zip.CreateEntry("spin-dial.axaml").Open()))
+            bundle.Write("<ProgressBar />");
     }
 }

@@ -64,6 +64,9 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
         vm.ShowPaletteFor(row);
         vm.ApplyDesignPaletteColour(vm.DesignPalette.Colours[1], row);
         Assert.Equal(vm.DesignPalette.Colours[1].Hex, button.GetProperty("Background"));
+        // Another node selected, the palette closes with the selection.
+        vm.SelectDesignNode(vm.CurrentDesign.Root);
+        Assert.False(vm.HasSelectedDesignColourRow);
 
         var editor = _provider.GetRequiredService<IDesignTreeEditor>();
         Assert.True(editor.Undo(vm.CurrentDesign));
@@ -121,7 +124,7 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
     }
 
     [Fact]
-    public async Task Git_status_lists_the_staged_and_unstaged_files_of_the_open_workspace()
+    public async Task Source_control_from_the_View_menu_lists_the_staged_and_unstaged_files_of_the_open_workspace()
     {
         var folder = NewFolder("repo");
         Git(folder, "init", "-q", "-b", "trunk");
@@ -131,10 +134,10 @@ public sealed partial class WorkspaceFeatureTests : IDisposable
 
         var vm = NewViewModel();
         await vm.InitializeWorkspaceAsync(folder);
-        await vm.RefreshGitStatusAsync();
+        vm.SwitchViewCommand.Execute("SourceControl");
+        Assert.True(SpinWait.SpinUntil(() => vm.UnstagedChanges.Any(c => c.FileName == "b.txt"), TimeSpan.FromSeconds(10)));
         Assert.Equal("trunk", vm.CurrentBranch);
         Assert.Contains(vm.StagedChanges, c => c.FileName == "a.txt");
-        Assert.Contains(vm.UnstagedChanges, c => c.FileName == "b.txt");
     }
 
     [Fact]

@@ -45,17 +45,18 @@ public static class DesktopRemoteRowMapper
             {
                 Question = row.Text,
                 Options = row.Choices
-                    .Select(c => new AgentQuestionOption
+                    .Select((c, i) => new AgentQuestionOption
                     {
                         Title = c.Label,
-                        Description = c.Description ?? string.Empty
+                        Description = c.Description ?? string.Empty,
+                        Index = i + 1
                     })
                     .ToList()
             };
-            // A question counts as answered once any chosen id is present; the chosen id is stored
-            // as-is, not mapped back to its option label.
+            // A question counts as answered once any chosen id is present; the answer shown is the
+            // chosen option's label (the id itself when no option has it).
             message.QuestionDismissed = !string.IsNullOrEmpty(row.ChosenChoiceId);
-            message.QuestionChosenAnswer = row.ChosenChoiceId ?? string.Empty;
+            message.QuestionChosenAnswer = row.Choices.FirstOrDefault(c => c.Id == row.ChosenChoiceId)?.Label ?? row.ChosenChoiceId ?? string.Empty;
         }
 
         return message;

@@ -45,6 +45,12 @@ public sealed class SubAgentOrchestrator : ISubAgentOrchestrator
     /// </summary>
     public Func<AgentTask, AiRouterOptions> RouterOptionsFor { get; set; } = _ => new AiRouterOptions();
 
+    /// <summary>
+    /// Told of each task's answered model call (its answer is the last of its logs), before the task
+    /// completes; the App logs the call as it logs the chat's.
+    /// </summary>
+    public Func<AgentTask, AiRouteDecision, Task> TaskAnswered { get; set; } = (_, _) => Task.CompletedTask;
+
     public Task<IReadOnlyList<AgentTask>> PlanTasksAsync(string prompt, DagPipelineMode mode = DagPipelineMode.StandardEngineering, CancellationToken cancellationToken = default)
     {
         var tasks = new List<AgentTask>();
@@ -117,6 +123,7 @@ public sealed class SubAgentOrchestrator : ISubAgentOrchestrator
 
             task.ExecutionLogs.Add(answer.ToString());
             task.GeneratedDiffs.AddRange(_diffApplier.ParseDiffs(answer.ToString()));
+            await TaskAnswered(task, decision);
             Finish(task, AgentTaskStatus.Completed, null);
         }
         catch (Exception ex)

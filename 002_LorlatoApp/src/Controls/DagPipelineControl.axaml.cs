@@ -47,20 +47,7 @@ public partial class DagPipelineControl : UserControl
                 _ => null
             };
 
-            Border? statusBorder = role switch
-            {
-                AgentRole.Architect => ArchitectBadge,
-                AgentRole.ContextPlanner => PlannerBadge,
-                AgentRole.Coder => CoderBadge,
-                AgentRole.StaticAnalyzer or AgentRole.LspReviewer => AnalyzerBadge,
-                AgentRole.Tester => TesterBadge,
-                AgentRole.SecurityAuditor => SecurityBadge,
-                AgentRole.DocSynthesizer => DocBadge,
-                AgentRole.Benchmarker => BenchmarkBadge,
-                AgentRole.Debugger => DebuggerBadge,
-                AgentRole.GitStager => StagerBadge,
-                _ => null
-            };
+            var statusBorder = BadgeOf(role);
 
             // Roles with no badge in this control fall through to null and are ignored rather than
             // treated as an error.
@@ -92,32 +79,61 @@ public partial class DagPipelineControl : UserControl
                     statusBorder.Background = new SolidColorBrush(Color.Parse("#1F232D"));
                     break;
             }
+
+            // The node being inspected shows its task as it now stands.
+            if (statusBorder == _inspectedNode)
+                Inspect(statusBorder);
         });
     }
+
+    private Border? BadgeOf(AgentRole role) => role switch
+    {
+        AgentRole.Architect => ArchitectBadge,
+        AgentRole.ContextPlanner => PlannerBadge,
+        AgentRole.Coder => CoderBadge,
+        AgentRole.StaticAnalyzer or AgentRole.LspReviewer => AnalyzerBadge,
+        AgentRole.Tester => TesterBadge,
+        AgentRole.SecurityAuditor => SecurityBadge,
+        AgentRole.DocSynthesizer => DocBadge,
+        AgentRole.Benchmarker => BenchmarkBadge,
+        AgentRole.Debugger => DebuggerBadge,
+        AgentRole.GitStager => StagerBadge,
+        _ => null
+    };
+
+    private Border? _inspectedNode;
 
     private void OnNodeClicked(object? sender, PointerPressedEventArgs e)
     {
         // Only Border nodes whose Tag holds a role string respond; clicks on anything else leave
         // the detail area unchanged.
-        if (sender is Border b && b.Tag is string role)
+        if (sender is Border b && b.Tag is string)
         {
-            var (roleName, description, color) = Lorlato.App.ViewModels.WorkspaceHelpers.DescribeDagNode(role);
-            
-            if (SelectedNodeRoleText != null)
-            {
-                SelectedNodeRoleText.Text = roleName;
-                // Color.Parse throws on a malformed string, so the colour returned for a node must
-                // be a valid colour.
-                SelectedNodeRoleText.Foreground = new SolidColorBrush(Color.Parse(color));
-            }
-            if (SelectedNodeDescriptionText != null)
-            {
-                SelectedNodeDescriptionText.Text = description;
-            }
-            if (SelectedNodeStateText != null)
-            {
-                SelectedNodeStateText.Text = "Inspecting Sub-Agent";
-            }
+            _inspectedNode = b;
+            Inspect(b);
+        }
+    }
+
+    /// <summary>Shows the node's role, and the answer (or the error) of its task in the last run.</summary>
+    private void Inspect(Border b)
+    {
+        var (roleName, description, color) = Lorlato.App.ViewModels.WorkspaceHelpers.DescribeDagNode((string)b.Tag!);
+        var task = (DataContext as Lorlato.App.ViewModels.WorkspaceViewModel)?.AgentTasks.LastOrDefault(t => BadgeOf(t.AssignedRole) == b);
+        
+        if (SelectedNodeRoleText != null)
+        {
+            SelectedNodeRoleText.Text = roleName;
+            // Color.Parse throws on a malformed string, so the colour returned for a node must
+            // be a valid colour.
+            SelectedNodeRoleText.Foreground = new SolidColorBrush(Color.Parse(color));
+        }
+        if (SelectedNodeDescriptionText != null)
+        {
+            SelectedNodeDescriptionText.Text = task?.ExecutionLogs.LastOrDefault() ?? task?.ErrorMessage ?? description;
+        }
+        if (SelectedNodeStateText != null)
+        {
+            SelectedNodeStateText.Text = task is null ? "Inspecting Sub-Agent" : $"{task.Title} · {task.Status}";
         }
     }
 }

@@ -623,7 +623,7 @@ public static class WorkspaceHelpers
             Reasoning = reasoning,
             Tiers = tierData.Select(kv => new RouteCandidate
             {
-                ProviderName = kv.Key,
+                ProviderName = kv.Value.ProviderName,
                 Model = kv.Value.Model,
                 BaseUrl = kv.Value.BaseUrl,
                 ApiKey = kv.Value.ApiKey ?? string.Empty,

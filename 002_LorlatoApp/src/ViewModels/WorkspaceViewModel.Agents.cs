@@ -54,9 +54,14 @@ public partial class WorkspaceViewModel
 
     // ---- Sub-agent pipeline ----------------------------------------------------------------
 
+    /// <summary>The chat reply of the pipeline run last started: its checklist follows the tasks.</summary>
+    private ChatMessage? _pipelineReply;
+
     /// <summary>
     /// Plans the composer's prompt as the task graph of the selected pipeline mode and runs it;
-    /// each status change of a task reaches TaskUpdated, and the status line sums the run up.
+    /// each status change of a task reaches TaskUpdated, and the status line sums the run up. The
+    /// run shows in the chat as the prompt and a reply with a checklist of the tasks, their answers
+    /// and their diffs.
     /// </summary>
     [RelayCommand]
     private async Task RunPipelineAsync()
@@ -80,13 +85,20 @@ public partial class WorkspaceViewModel
 
             var tasks = await _subAgentOrchestrator.PlanTasksAsync(prompt, SelectedPipelineMode);
             AgentTasks.Clear();
+            var reply = new ChatMessage { Role = ChatRole.Assistant };
             foreach (var task in tasks)
             {
                 AgentTasks.Add(task);
+                reply.Tasks.Add(new ChatTaskItem { Title = task.Title });
             }
+
+            ChatMessages.Add(new ChatMessage { Role = ChatRole.User, Content = prompt });
+            ChatMessages.Add(_pipelineReply = reply);
 
             PipelineStatusText = $"Running {tasks.Count} tasks…";
             await _subAgentOrchestrator.ExecuteDagAsync(tasks);
+            // Saved with the conversation, as a chat turn is.
+            await SaveCurrentConversationAsync();
             PipelineStatusText = tasks.FirstOrDefault(t => t.IsFailed) is { } failed
                 ? $"Stopped at {failed.AssignedRole}: {failed.ErrorMessage}"
                 : $"Done: {tasks.Count} of {tasks.Count} tasks completed.";
@@ -117,6 +129,22 @@ public partial class WorkspaceViewModel
 
         // A task raises no change of its own: putting it back makes its rows read the new status.
         AgentTasks[index] = task;
+        if (_pipelineReply is { } reply)
+        {
+            reply.Tasks[index].Status = task.Status;
+            reply.Tasks[index].Detail = task.ErrorMessage ?? string.Empty;
+            reply.Content = string.Join("\n\n", AgentTasks.Where(t => t.ExecutionLogs.Count > 0).Select(t => $"### {t.AssignedRole}\n{t.ExecutionLogs[^1]}"));
+            if (task.IsCompleted)
+            {
+                foreach (var chunk in task.GeneratedDiffs)
+                {
+                    // The answer's paths are the workspace's, as a chat reply's are.
+                    chunk.TargetFilePath = Path.Combine(Workspace?.RootPath ?? string.Empty, chunk.TargetFilePath);
+                    reply.DiffChunks.Add(chunk);
+                }
+            }
+        }
+
         TaskUpdated?.Invoke(task);
     }
 

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -120,6 +121,13 @@ public partial class WorkspaceViewModel
                     _lspServerRegistry.Remove(server);
                 }
 
+                // Its MCP servers leave the MCP view with it.
+                foreach (var server in _installedExtensions.Where(e => string.Equals(e.ExtensionId, item.ExtensionId, StringComparison.OrdinalIgnoreCase)).SelectMany(McpServersOf))
+                {
+                    McpServers.Remove(McpServers.FirstOrDefault(card => card.ServerName == server.Name)!);
+                }
+
+                OnPropertyChanged(nameof(FilteredMcpServers));
                 _installedExtensions.RemoveAll(e => string.Equals(e.ExtensionId, item.ExtensionId, StringComparison.OrdinalIgnoreCase));
                 item.IsInstalled = false;
                 ExternalMarketplaceStatus = $"{item.DisplayName} uninstalled.";
@@ -130,6 +138,7 @@ public partial class WorkspaceViewModel
                 item.Compatibility = await _externalInstaller.InstallAsync(item);
                 TakeInExtensionLanguageServers();
                 _installedExtensions.Add(item);
+                ListExtensionMcpServers();
                 item.IsInstalled = true;
                 ExternalMarketplaceStatus = $"{item.DisplayName} installed. {item.CompatibilityReason}";
             }
@@ -149,6 +158,56 @@ public partial class WorkspaceViewModel
             _lspServerRegistry.Add(server);
         }
     }
+
+    private static IEnumerable<McpServerDefinition> McpServersOf(ExternalMarketplaceItem extension) =>
+        extension.Compatibility?.Items.Select(i => i.McpServer).OfType<McpServerDefinition>() ?? [];
+
+    /// <summary>Lists the installed extensions' MCP servers beside the saved ones (a saved one of the same name stays), to be connected.</summary>
+    private void ListExtensionMcpServers()
+    {
+        foreach (var extension in _installedExtensions)
+        {
+            foreach (var server in McpServersOf(extension).Where(s => McpServers.All(card => card.ServerName != s.Name)))
+            {
+                McpServers.Add(new McpServerCard
+                {
+                    ServerName = server.Name,
+                    Description = $"From the extension {extension.DisplayName}",
+                    TransportType = server.Url is null ? "stdio" : "HTTP",
+                    CommandOrEndpoint = server.Url ?? string.Join(' ', server.Arguments.Prepend(server.Command).Select(w => w.Contains(' ') ? $"\"{w}\"" : w)),
+                });
+            }
+        }
+
+        OnPropertyChanged(nameof(FilteredMcpServers));
+    }
+
+    /// <summary>
+    /// The snippets the installed extensions bring for the file's language, as completion items:
+    /// each prefix offers its snippet, with the body as the documentation.
+    /// </summary>
+    private List<LspCompletionItem> ExtensionSnippets(string filePath)
+    {
+        var language = _lspServerRegistry.FindForFile(filePath)?.LanguageId;
+        var items = new List<LspCompletionItem>();
+        foreach (var (_, path) in _externalInstaller.Snippets.Where(s => string.Equals(s.Language, language, StringComparison.OrdinalIgnoreCase)))
+        {
+            // VS Code's snippet files: name → { prefix (one or several), body (a line or lines), description }.
+            foreach (var (name, snippet) in JsonNode.Parse(File.ReadAllText(path), documentOptions: SnippetJsonOptions)!.AsObject())
+            {
+                var body = snippet?["body"] is JsonArray lines ? string.Join("\n", lines.Select(l => l!.GetValue<string>())) : snippet?["body"]?.GetValue<string>() ?? string.Empty;
+                var prefixes = snippet?["prefix"] is JsonArray several ? several.Select(p => p!.GetValue<string>()) : [snippet?["prefix"]?.GetValue<string>() ?? name];
+                items.AddRange(prefixes.Select(prefix => new LspCompletionItem
+                {
+                    Label = prefix, Kind = "Snippet", Detail = snippet?["description"]?.GetValue<string>() ?? name, Documentation = body,
+                }));
+            }
+        }
+
+        return items;
+    }
+
+    private static readonly JsonDocumentOptions SnippetJsonOptions = new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
 
     // ---- Local plugins --------------------------------------------------------------------------
 
@@ -178,7 +237,7 @@ public partial class WorkspaceViewModel
 
     /// <summary>
     /// What the extension surfaces keep between runs: the installed Open VSX extensions (their
-    /// language servers taken in again), the saved MCP servers, and the plugins of the plugin folders,
+    /// language servers taken in again), the saved MCP servers with the extensions' ones, and the plugins of the plugin folders,
     /// each a folder holding its plugin.json.
     /// </summary>
     private async Task LoadExtensionsAsync()
@@ -208,10 +267,9 @@ public partial class WorkspaceViewModel
                     server.IsConnected = false;
                     server.ToolCount = 0;
                 }
-
-                OnPropertyChanged(nameof(FilteredMcpServers));
             }
 
+            ListExtensionMcpServers();
             var config = await _projectStore.LoadInstallationConfigAsync();
             LocalPlugins.Clear();
             foreach (var folder in config.PluginDirectories.Prepend(Path.Combine(AppContext.BaseDirectory, "plugins")).Where(Directory.Exists))

@@ -282,6 +282,8 @@ public partial class WorkspaceViewModel
         await RemoteSession.DetachAsync();
         RemoteSession = null;
         IsThinking = false;
+        ThinkingStatus = "Ready";
+        SetActivity(AgentActivity.Idle);
         ChatMessages.Clear();
         ServerStatusText = "Detached; the session stays on the server, in History.";
         await RefreshConversationHistoryAsync();
@@ -304,10 +306,13 @@ public partial class WorkspaceViewModel
     /// <summary>Each credited provider's spend and what is left, as FetchLiveBalance last found them.</summary>
     public ObservableCollection<ProviderBalanceRow> ProviderBalances { get; } = [];
 
-    /// <summary>Logs the model call of the turn just answered, with its tokens and estimated cost.</summary>
-    private async Task RecordModelCallAsync(string provider, string model, string prompt)
+    /// <summary>
+    /// Logs the model call of the turn just answered (or of a pipeline task, with its answer as the
+    /// reply), with its tokens and estimated cost.
+    /// </summary>
+    private async Task RecordModelCallAsync(string provider, string model, string prompt, string? reply = null)
     {
-        var reply = ChatMessages.LastOrDefault(m => m.Role == ChatRole.Assistant)?.Content ?? string.Empty;
+        reply ??= ChatMessages.LastOrDefault(m => m.Role == ChatRole.Assistant)?.Content ?? string.Empty;
         var inputTokens = _tokenizer.CountTokens(prompt);
         var outputTokens = _tokenizer.CountTokens(reply);
         var local = WorkspaceHelpers.IsLocalProvider(provider, FallbackTiers.FirstOrDefault(t => t.ProviderName == provider)?.BaseUrl);

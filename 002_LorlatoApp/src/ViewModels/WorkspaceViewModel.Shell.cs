@@ -704,6 +704,9 @@ public partial class WorkspaceViewModel
     /// <summary>Raised when the editor's colour pair or scheme changed; the window repaints the editor.</summary>
     public event EventHandler? EditorRecolourRequested;
 
+    /// <summary>Raised by the palette's "Show Server"; the window opens Settings at the paired servers.</summary>
+    public event EventHandler? PairedServersRequested;
+
     public void RequestEditorRecolour()
     {
         OnPropertyChanged(nameof(EditorUsesOwnBackground));
@@ -875,7 +878,9 @@ public partial class WorkspaceViewModel
 
         foreach (var view in Enum.GetValues<MainViewMode>())
         {
-            Add($"view.{view}", $"Show {view}", "View", () => ActiveMainView = view);
+            // The server has no view of its own: pairing lives in the Settings window.
+            Add($"view.{view}", $"Show {view}", "View",
+                view == MainViewMode.Server ? () => PairedServersRequested?.Invoke(this, EventArgs.Empty) : () => ActiveMainView = view);
         }
 
         Add("zoom.in", "Zoom in", "Appearance", ZoomIn, "Ctrl++");

@@ -64,11 +64,14 @@ public partial class WorkspaceViewModel
 
     /// <summary>
     /// Asks the selected tab's language server for the completions at the end of
-    /// <paramref name="textBeforePosition"/>, narrowed to the word typed before the caret.
+    /// <paramref name="textBeforePosition"/>, with the installed extensions' snippets for the file's
+    /// language, narrowed to the word typed before the caret.
     /// </summary>
     private async Task LoadCompletionsAsync(string filePath, string textBeforePosition)
     {
-        if (await PrepareLspAsync() is not var (client, _))
+        var server = await PrepareLspAsync();
+        var snippets = ExtensionSnippets(filePath);
+        if (server is null && snippets.Count == 0)
         {
             CompletionStatusText = "No language server for this file.";
             return;
@@ -76,8 +79,9 @@ public partial class WorkspaceViewModel
         var line = textBeforePosition.Count(c => c == '\n');
         var column = textBeforePosition.Length - textBeforePosition.LastIndexOf('\n') - 1;
         var typed = CompletionContent is { } content ? content[WordBoundaryStart(content)..] : string.Empty;
+        var served = server is var (client, _) ? await client.GetCompletionsAsync(filePath, line, column) : [];
         CompletionItems = new ObservableCollection<LspCompletionItem>(
-            _completionFilter.Filter(await client.GetCompletionsAsync(filePath, line, column), typed));
+            _completionFilter.Filter(served.Concat(snippets), typed));
         SelectedCompletion = CompletionItems.FirstOrDefault();
         IsCompletionPopupOpen = CompletionItems.Count > 0;
         CompletionStatusText = CompletionItems.Count == 0 ? "No completions." : $"{CompletionItems.Count} completions";

@@ -74,7 +74,10 @@ public partial class WorkspaceViewModel
             }
             else
             {
-                _mcpBridge.RegisterServer(ToServerDefinition(card));
+                // A server an extension registered keeps the environment it asks for.
+                var definition = ToServerDefinition(card);
+                definition.Environment = _mcpBridge.GetRegisteredServers().FirstOrDefault(s => s.Name == card.ServerName)?.Environment ?? [];
+                _mcpBridge.RegisterServer(definition);
                 card.ToolCount = (await _mcpBridge.ConnectServerAsync(card.ServerName)).Count;
                 card.IsConnected = true;
                 SetStatus($"MCP server '{card.ServerName}' connected ({card.ToolCount} tools).");
@@ -376,7 +379,7 @@ public partial class WorkspaceViewModel
     /// The sub-agent pipeline's hooks: its task updates reach this view model's task list, and each
     /// task gets its role's system prompt (with the running workflow's directive) and router options
     /// from this window's router state, pinned to the model its role is assigned and run at the
-    /// role's reasoning effort.
+    /// role's reasoning effort; each task's model call goes to the activity log.
     /// </summary>
     private void HookSubAgentOrchestrator()
     {
@@ -386,6 +389,8 @@ public partial class WorkspaceViewModel
             return;
         }
 
+        orchestrator.TaskAnswered = (task, decision) =>
+            RecordModelCallAsync(decision.SelectedProvider, decision.SelectedModel, task.Description, task.ExecutionLogs[^1]);
         orchestrator.SystemPromptFor = task => WorkspaceHelpers.BuildRoleSystemPrompt(task, ActiveWorkflow);
         orchestrator.RouterOptionsFor = task =>
         {

@@ -32,6 +32,21 @@ public enum ChatSegmentKind
 /// </summary>
 public partial class ChatMessage : ObservableObject
 {
+    public ChatMessage()
+    {
+        // The checklist's visibility and count follow its steps and their status.
+        Tasks.CollectionChanged += (_, e) =>
+        {
+            foreach (var step in e.NewItems?.OfType<ChatTaskItem>() ?? [])
+            {
+                step.PropertyChanged += (_, _) => OnPropertyChanged(nameof(TaskProgressText));
+            }
+
+            OnPropertyChanged(nameof(HasTasks));
+            OnPropertyChanged(nameof(TaskProgressText));
+        };
+    }
+
     public ChatRole Role { get; set; }
 
     public bool IsUser => Role == ChatRole.User;

@@ -47,6 +47,34 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Equal([AgentTaskStatus.Pending], updates.Where(u => u.Role == AgentRole.Debugger).Select(u => u.Status));
         Assert.Equal(("Done: 3 of 3 tasks completed.", false), (vm.PipelineStatusText, vm.IsRunningDag));
         Assert.Equal(3, ai.Requests.Count);
+        // Each task's model call is spent as a chat's is.
+        Assert.Equal(3, vm.ModelActivity.Count);
+        Assert.Equal(("OpenAI", 3), (Assert.Single(vm.ProviderCosts).Name, vm.ProviderCosts[0].Calls));
+    }
+
+    [Fact]
+    public async Task Pipeline_run_shows_in_the_chat_with_its_checklist_answers_and_diffs_to_accept()
+    {
+        using var ai = new AiProviderServer();
+        var folder = NewFolder("pipeline-chat");
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "one\n");
+        var vm = await ChatAsync(ai, folder);
+        vm.SetPipelineModeCommand.Execute(DagPipelineMode.FastPatch);
+        var progress = new List<string>();
+        vm.ChatMessages.CollectionChanged += (_, e) => e.NewItems?.OfType<ChatMessage>().Single().PropertyChanged += (sender, p) =>
+        {
+            if (p.PropertyName == nameof(ChatMessage.TaskProgressText)) progress.Add(((ChatMessage)sender!).TaskProgressText);
+        };
+
+        vm.InputPrompt = "patch it\n```diff\n--- a/a.txt\n+++ b/a.txt\n@@ -1 +1 @@\n-one\n+two\n```";
+        await vm.RunPipelineCommand.ExecuteAsync(null);
+
+        Assert.Equal([ChatRole.User, ChatRole.Assistant], vm.ChatMessages.Select(m => m.Role));
+        var reply = vm.ChatMessages[1];
+        Assert.Equal((AgentTaskStatus.Completed, "1/1"), (Assert.Single(reply.Tasks).Status, progress[^1]));
+        Assert.StartsWith("### Coder\nYou said: patch it", reply.Content);
+        await vm.ApplyDiffChunkCommand.ExecuteAsync(Assert.Single(reply.DiffChunks));
+        Assert.Equal("two\n", File.ReadAllText(Path.Combine(folder, "a.txt")));
     }
 
     [Fact]

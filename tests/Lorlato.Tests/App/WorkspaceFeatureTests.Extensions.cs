@@ -41,7 +41,7 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Open_vsx_extension_installed_serves_its_language_after_a_restart_and_uninstalls()
+    public async Task Open_vsx_extension_installed_serves_its_language_snippets_and_mcp_server_after_a_restart_and_uninstalls()
     {
         var registryFolder = NewFolder("vsix");
         MarketplaceTests.WriteVsix(Path.Combine(registryFolder, "acme.yaml-tools-1.2.0.vsix"), MarketplaceTests.YamlTools);
@@ -63,9 +63,19 @@ public sealed partial class WorkspaceFeatureTests
             var installed = Assert.Single(restarted.ExternalMarketplaceItems);
             Assert.True(installed.IsInstalled);
             Assert.Equal("YAML Tools (yaml)", restart.GetRequiredService<LspServerRegistry>().FindForFile("a.yml")?.Name);
+            var card = Assert.Single(restarted.McpServers);
+            Assert.Equal(("yaml", "yaml-mcp --stdio"), (card.ServerName, card.CommandOrEndpoint));
+            // Its snippet is offered for a YAML file, though its language server cannot start here.
+            var tab = new EditorTab { FilePath = Path.Combine(NewFolder("vsx"), "a.yml"), Content = "k", CaretLine = 1, CaretColumn = 2 };
+            restarted.OpenTabs.Add(tab);
+            restarted.SelectedTab = tab;
+            await restarted.RequestCompletionsCommand.ExecuteAsync(null);
+            var snippet = Assert.Single(restarted.CompletionItems);
+            Assert.Equal(("kv", "A key and its value", "${1:key}: ${2:value}"), (snippet.Label, snippet.Detail, snippet.Documentation));
 
             await restarted.ToggleExternalMarketplaceInstallCommand.ExecuteAsync(installed);
             Assert.False(installed.IsInstalled);
+            Assert.Empty(restarted.McpServers);
             Assert.Null(restart.GetRequiredService<LspServerRegistry>().FindForFile("a.yml"));
             Assert.Empty((await OpenAsync(Start(), NewFolder("vsx"))).ExternalMarketplaceItems);
         }

@@ -116,4 +116,27 @@ public sealed partial class WorkspaceFeatureTests
         await Until(() => vm.ChatMessages.Count == 2);
         Assert.Equal(["keep this", "You said: keep this"], vm.ChatMessages.Select(m => m.Content));
     }
+
+    [Fact]
+    public async Task Server_question_numbers_its_options_reads_back_the_label_and_detaching_while_a_reply_streams_leaves_the_session_idle()
+    {
+        using var server = new SessionServerStandIn("secret");
+        var vm = await PlacedOnServerAsync(server.PairingLink("lab"), "question");
+        vm.InputPrompt = "tea or coffee?";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        await Until(() => vm.ChatMessages[^1].Question is not null);
+        var options = vm.ChatMessages[^1].Question!.Options;
+        Assert.Equal([(1, "tea"), (2, "coffee")], options.Select(o => (o.Index, o.Title)));
+
+        await vm.AnswerQuestionCommand.ExecuteAsync(options[1]);
+        await Until(() => !vm.IsThinking && vm.ChatMessages[^1].Content == "You chose coffee.");
+        Assert.Equal("Answered: coffee", vm.ChatMessages[^2].QuestionStatusText);
+
+        // The stand-in restates a prompt a word at a time.
+        vm.InputPrompt = string.Concat(Enumerable.Repeat("word ", 100));
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        await Until(() => vm.CurrentActivity == AgentActivity.Writing);
+        await vm.DetachRemoteSessionCommand.ExecuteAsync(null);
+        Assert.Equal((AgentActivity.Idle, "Ready"), (vm.CurrentActivity, vm.ThinkingStatus));
+    }
 }

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.VisualTree;
 using Lorlato.App.ViewModels;
 using Lorlato.App.Views;
 using Lorlato.Core.Interfaces;
@@ -260,5 +261,30 @@ public sealed partial class WorkspaceFeatureTests
         viewModel.CommandPaletteQuery = "Show Usage";
         await viewModel.ExecuteSelectedPaletteItemCommand.ExecuteAsync(null);
         Assert.True(viewModel.IsUsageViewActive);
+    }
+
+    [Fact]
+    public async Task Palette_show_server_opens_settings_at_the_paired_servers()
+    {
+        using var server = new Lorlato.Stubs.SessionServer.SessionServerStandIn("secret");
+        var viewModel = await OpenAsync();
+        viewModel.NewServerUrl = server.PairingLink("lab");
+        await viewModel.PairServerCommand.ExecuteAsync(null);
+        var session = HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram));
+        var listed = await session.Dispatch(async () =>
+        {
+            var window = new WorkspaceWindow { DataContext = viewModel };
+            window.Show();
+            viewModel.CommandPaletteQuery = "Show Server";
+            await viewModel.ExecuteSelectedPaletteItemCommand.ExecuteAsync(null);
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            var settings = window.OwnedWindows.OfType<SettingsWindow>().Single();
+            var urls = settings.GetVisualDescendants().OfType<TextBlock>().Count(t => t.Text == server.BaseUrl);
+            settings.Close();
+            window.Close();
+            return urls;
+        }, CancellationToken.None);
+
+        Assert.Equal((1, MainViewMode.EditorAndChat), (listed, viewModel.ActiveMainView));
     }
 }

@@ -70,7 +70,7 @@ public class RemoteSessionTests
 
         var messages = state.Rows.Select(DesktopRemoteRowMapper.ToMessage).ToList();
         Assert.Equal([ChatRole.User, ChatRole.Assistant, ChatRole.Assistant, ChatRole.Tool], messages.Select(m => m.Role));
-        Assert.Equal((true, "choice-1", "b"), (messages[2].QuestionDismissed, messages[2].QuestionChosenAnswer, messages[2].Question!.Options[1].Title));
+        Assert.Equal((true, "b", "b", 2), (messages[2].QuestionDismissed, messages[2].QuestionChosenAnswer, messages[2].Question!.Options[1].Title, messages[2].Question!.Options[1].Index));
     }
 
     [Theory]

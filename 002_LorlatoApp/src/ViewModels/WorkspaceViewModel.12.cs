@@ -471,7 +471,7 @@ public partial class WorkspaceViewModel
 
         // The turn is started without awaiting, so the command returns at once and any failure
         // stays inside ExecuteTurnAsync.
-        _ = ExecuteTurnAsync(message.Content, message.Attachments);
+        _ = ExecuteTurnAsync(message.Content, message.Attachments, now: true);
     }
 
     // Usage metrics

@@ -47,8 +47,9 @@ public partial class WorkspaceViewModel : ViewModelBase
         }
 
         // While the agent is working, do NOT cancel it and do NOT block the composer:
-        // the prompt is queued and it is sent as soon as the agent stops talking.
-        if (IsThinking)
+        // the prompt is queued and it is sent as soon as the agent stops talking. A queued
+        // prompt sent now (SendQueuedMessageNow) starts its turn at once instead.
+        if (IsThinking && !_sendingNow)
         {
             // The early return here means the finally block never runs for a queued prompt;
             // draining is left to the turn already in flight.
@@ -69,12 +70,15 @@ public partial class WorkspaceViewModel : ViewModelBase
         ChatMessages.Add(userMsg);
 
         // IsThinking must be set before the first await; a prompt sent during any later await is
-        // then queued instead of starting a second turn.
+        // then queued instead of starting a second turn. A turn sent now beside a running one shares
+        // its cancellation, so Stop ends both.
+        var cancellation = _turnCancellation =
+            IsThinking && _turnCancellation is { IsCancellationRequested: false } running ? running : new CancellationTokenSource();
         IsThinking = true;
-        _turnCancellation = new CancellationTokenSource();
         ThinkingStatus = $"Compacting repository context via {SelectedCompactorType}...";
         StartActivityTicker();
         SetActivity(AgentActivity.Thinking);
+        ChatMessage? assistantMsg = null;
 
         try
         {
@@ -196,12 +200,12 @@ public partial class WorkspaceViewModel : ViewModelBase
                 Reasoning = EffectiveReasoning()
             };
 
-            var decision = await _aiRouter.RouteRequestAsync(aiRequest, routerOptions, _turnCancellation.Token);
-            ThinkingStatus = $"Streaming from {decision.SelectedProvider} ({decision.SelectedModel})...";
+            var decision = await _aiRouter.RouteRequestAsync(aiRequest, routerOptions, cancellation.Token);
+            ThinkingStatus = $"Waiting for {decision.SelectedProvider} ({decision.SelectedModel})...";
             SetActivity(AgentActivity.Writing);
 
             // Start empty assistant message and begin live token streaming
-            var assistantMsg = new ChatMessage
+            assistantMsg = new ChatMessage
             {
                 Role = ChatRole.Assistant,
                 Content = string.Empty,
@@ -213,8 +217,11 @@ public partial class WorkspaceViewModel : ViewModelBase
             var thinkingBuilder = new StringBuilder();
             // Thinking tokens and answer tokens go to separate builders, so reasoning text never
             // reaches Content, which is what the diffs and questions are parsed from.
-            await foreach (var token in _aiRouter.StreamResponseAsync(aiRequest, decision, _turnCancellation.Token))
+            await foreach (var token in _aiRouter.StreamResponseAsync(aiRequest, decision, cancellation.Token))
             {
+                // The router names the tier that answers once it answers; a tier that failed
+                // before it is passed over.
+                ThinkingStatus = $"Streaming from {decision.SelectedProvider} ({decision.SelectedModel})...";
                 if (token.IsThinking)
                 {
                     thinkingBuilder.Append(token.Content);
@@ -328,9 +335,17 @@ public partial class WorkspaceViewModel : ViewModelBase
                 });
             }
         }
+        catch (OperationCanceledException) when (cancellation.IsCancellationRequested)
+        {
+            // Stopped: what was received stays, a reply that had not begun leaves no bubble, and
+            // the turn ends without an error.
+            if (assistantMsg is { Content.Length: 0, ThinkingContent: null or "" })
+                ChatMessages.Remove(assistantMsg);
+            SetActivity(AgentActivity.Idle);
+        }
         catch (Exception ex)
         {
-            // Any failure, including one from compaction, the checkpoint or routing, ends as a
+            // Any other failure, including one from compaction, the checkpoint or routing, ends as a
             // visible error message in the chat rather than an exception from the command.
             ChatMessages.Add(new ChatMessage { Role = ChatRole.Assistant, Content = $"[Execution error: {ex.Message}]", Timestamp = DateTime.UtcNow });
             SetActivity(AgentActivity.Failed);
@@ -339,8 +354,9 @@ public partial class WorkspaceViewModel : ViewModelBase
         {
             IsThinking = false;
             ThinkingStatus = "Ready";
-            // Keep a terminal badge (Failed/WaitingForApproval) visible; otherwise Done.
-            if (CurrentActivity != AgentActivity.Failed)
+            // Keep a terminal badge (Failed/WaitingForApproval) or a stopped turn's Ready visible;
+            // otherwise Done.
+            if (CurrentActivity is not (AgentActivity.Failed or AgentActivity.Idle))
             {
                 // This checks the last chat message, which after a normal turn is the assistant
                 // reply just added. A raised question card turns into WaitingForApproval instead

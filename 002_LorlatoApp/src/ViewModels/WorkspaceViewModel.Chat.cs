@@ -108,12 +108,13 @@ public partial class WorkspaceViewModel
         JsonSerializer.Serialize(new ReasoningSetting { Thinking = SelectedThinkingMode, Effort = SelectedReasoningEffort }));
 
     /// <summary>
-    /// Picks the model the identity tile shows from the fallback tiers (loading the saved tiers
-    /// when none are set): the first enabled tier, or for LocalGpuOnly the first on this machine.
+    /// Picks the model the identity tile shows from the fallback tiers (loading the saved tiers of
+    /// the chain in force when none are set): the first enabled tier, or for LocalGpuOnly the first
+    /// on this machine.
     /// </summary>
     public async Task InitializeActiveModelAsync()
     {
-        if (FallbackTiers.Count == 0 && await _workspaceService.LoadAppSettingAsync(FallbackSettingKey) is { Length: > 0 } saved)
+        if (FallbackTiers.Count == 0 && await _workspaceService.LoadAppSettingAsync(FallbackChainSettingKey) is { Length: > 0 } saved)
         {
             ImportFallbackConfigJson(saved);
         }

@@ -18,6 +18,7 @@ public partial class WorkspaceViewModel
     private const string CustomPipelinesSettingKey = "custom-pipelines";
     private const string RouterSettingKey = "auto-router";
     private const string ChainPresetsSettingKey = "fallback-chain-presets";
+    private const string FallbackPipelinesSettingKey = "fallback-pipelines";
 
     private static readonly JsonSerializerOptions ConfigJsonOptions = new() { WriteIndented = true };
 
@@ -50,8 +51,16 @@ public partial class WorkspaceViewModel
 
         public Task SaveAsync(FallbackScopeConfig config) => SaveAsync(FallbackSettingKey, config);
 
-        public Task SavePipelineAsync(FallbackScope scope, string name, FallbackScopeConfig config) =>
-            SaveAsync($"{FallbackSettingKey}:{scope}:{name}", config);
+        /// <summary>Saves the pipeline's chain and lists the pipeline, as the one in force.</summary>
+        public Task SavePipelineAsync(FallbackScope scope, string name, FallbackScopeConfig config)
+        {
+            if (!owner.FallbackPipelineNames.Contains(name))
+            {
+                owner.FallbackPipelineNames.Add(name);
+            }
+
+            return Task.WhenAll(owner.SaveFallbackPipelinesAsync(), SaveAsync(PipelineSettingKey(scope, name), config));
+        }
 
         private Task SaveAsync(string key, FallbackScopeConfig config)
         {
@@ -119,6 +128,8 @@ public partial class WorkspaceViewModel
         FallbackMaxRetries = config.MaxRetries;
         FallbackEnabled = config.Enabled;
         FallbackTerminalStrategy = config.TerminalStrategy;
+        // The selection never points at a tier that is no longer in the chain.
+        SelectedFallbackTier = null;
         FallbackTiers = new ObservableCollection<FallbackTierItem>(config.Tiers.OrderBy(t => t.TierNumber).Select(t => new FallbackTierItem
         {
             TierNumber = t.TierNumber,
@@ -207,11 +218,22 @@ public partial class WorkspaceViewModel
     /// <summary>The fallback chains saved under a name, which the Fallback view applies or deletes.</summary>
     public ObservableCollection<FallbackChainPreset> FallbackChainPresets { get; } = [];
 
-    /// <summary>Reads what the routing views saved: the fallback chain, the router, auto-continue and the saved chains.</summary>
+    /// <summary>
+    /// Reads what the routing views saved: the fallback chain (a chosen custom pipeline's), the
+    /// router, auto-continue, the context budget and the saved chains.
+    /// </summary>
     private async Task LoadRoutingSettingsAsync()
     {
         try
         {
+            if (await _workspaceService.LoadAppSettingAsync(FallbackPipelinesSettingKey) is { Length: > 0 } pipelinesJson
+                && JsonSerializer.Deserialize<FallbackPipelinesSetting>(pipelinesJson) is { } pipelines)
+            {
+                FallbackPipelineNames.Clear();
+                foreach (var name in pipelines.Names) FallbackPipelineNames.Add(name);
+                FallbackSelectedPipelineName = pipelines.InForce;
+            }
+
             await InitializeActiveModelAsync();
             if (await _workspaceService.LoadAppSettingAsync(RouterSettingKey) is { Length: > 0 } routerJson
                 && JsonSerializer.Deserialize<RouterSetting>(routerJson) is { } router)
@@ -225,6 +247,11 @@ public partial class WorkspaceViewModel
                 ImportAutoContinueConfigJson(autoContinueJson);
             }
 
+            if (await _workspaceService.LoadAppSettingAsync(ContextBudgetSettingKey) is { Length: > 0 } budgetJson)
+            {
+                ImportContextBudgetConfigJson(budgetJson);
+            }
+
             FallbackChainPresets.Clear();
             if (await _workspaceService.LoadAppSettingAsync(ChainPresetsSettingKey) is { Length: > 0 } presetsJson)
             {
@@ -235,6 +262,39 @@ public partial class WorkspaceViewModel
         {
             // An unreadable setting keeps the defaults.
         }
+    }
+
+    // ---- Custom pipelines: the chains saved under a name of their own ---------------------------
+
+    private static string PipelineSettingKey(FallbackScope scope, string name) => $"{FallbackSettingKey}:{scope}:{name}";
+
+    /// <summary>Where the chain in force is saved: the chosen custom pipeline's key, else the plain chain's.</summary>
+    private string FallbackChainSettingKey =>
+        IsNamedPipeline ? PipelineSettingKey(FallbackScope.User, FallbackSelectedPipelineName) : FallbackSettingKey;
+
+    /// <summary>The names of the custom pipelines saved, which the Fallback view chooses from.</summary>
+    public ObservableCollection<string> FallbackPipelineNames { get; } = [];
+
+    /// <summary>The saved pipelines and the one in force (empty for the plain chain).</summary>
+    private sealed record FallbackPipelinesSetting(List<string> Names, string InForce);
+
+    private Task SaveFallbackPipelinesAsync() => _workspaceService.SaveAppSettingAsync(FallbackPipelinesSettingKey,
+        JsonSerializer.Serialize(new FallbackPipelinesSetting([.. FallbackPipelineNames], FallbackSelectedPipelineName)));
+
+    /// <summary>
+    /// Makes the named pipeline's saved chain, or for an empty name the plain chain, the one in
+    /// force; the choice is saved, and the next workspace opened reads it back.
+    /// </summary>
+    [RelayCommand]
+    private async Task ChooseFallbackPipelineAsync(string? name)
+    {
+        FallbackSelectedPipelineName = name ?? string.Empty;
+        // A chain never saved is the empty one a first start has.
+        ImportFallbackConfigJson(await _workspaceService.LoadAppSettingAsync(FallbackChainSettingKey)
+            ?? JsonSerializer.Serialize(new FallbackConfiguration()));
+        await InitializeActiveModelAsync();
+        await SaveFallbackPipelinesAsync();
+        SetStatus(IsNamedPipeline ? $"Fallback pipeline '{FallbackSelectedPipelineName}' is in force." : "The plain fallback chain is in force.");
     }
 
     /// <summary>Saves the active chain as a preset named NewFallbackPresetName, replacing one of that name.</summary>

@@ -24,16 +24,33 @@ public partial class WorkspaceViewModel
             .Where(e => WorkspaceHelpers.MatchesSearchWithTags(query, e.ExposedTools, e.Name, e.Category, e.Description)));
     }
 
-    public string ExportContextBudgetConfigJson() => JsonSerializer.Serialize(ContextBudgetConfig, ConfigJsonOptions);
+    /// <summary>The context budget with the compactor in use as its engine.</summary>
+    public string ExportContextBudgetConfigJson()
+    {
+        ContextBudgetConfig.CompactorEngine = SelectedCompactorType.ToString();
+        return JsonSerializer.Serialize(ContextBudgetConfig, ConfigJsonOptions);
+    }
 
-    /// <summary>Replaces the context budget; malformed JSON throws and changes nothing.</summary>
+    /// <summary>
+    /// Replaces the context budget and puts its engine in use; malformed JSON throws and changes
+    /// nothing. The next workspace opened reads it back.
+    /// </summary>
     public void ImportContextBudgetConfigJson(string json)
     {
-        ContextBudgetConfig = JsonSerializer.Deserialize<ContextBudgetConfiguration>(json)
+        var budget = JsonSerializer.Deserialize<ContextBudgetConfiguration>(json)
             ?? throw new JsonException("The file holds no context budget configuration.");
+        if (Enum.TryParse<CompactorType>(budget.CompactorEngine, out var engine))
+        {
+            SelectedCompactorType = engine;
+        }
+
+        ContextBudgetConfig = budget;
         PersistSetting(ContextBudgetSettingKey, ExportContextBudgetConfigJson());
         SetStatus($"Imported context budget ({ContextBudgetConfig.MaxContextTokens:N0} tokens).");
     }
+
+    /// <summary>The token gauge measures against the budget in force.</summary>
+    partial void OnContextBudgetConfigChanged(ContextBudgetConfiguration value) => UpdateTokenGauge();
 
     // ---- Built-in catalogue ---------------------------------------------------------------------
 

@@ -126,14 +126,23 @@ public partial class WorkspaceViewModel
         _ = ExecuteTurnAsync(next.Content, next.Attachments);
     }
 
-    /// <summary>Runs a turn for the text and files given; the composer keeps its draft.</summary>
-    private Task ExecuteTurnAsync(string content, IEnumerable<string> attachments)
+    /// <summary>True while SendQueuedMessageNow starts its turn, which then runs even while a reply does.</summary>
+    private bool _sendingNow;
+
+    /// <summary>
+    /// Runs a turn for the text and files given; the composer keeps its draft. A turn sent now
+    /// starts at once, beside a reply in flight, instead of being queued again.
+    /// </summary>
+    private Task ExecuteTurnAsync(string content, IEnumerable<string> attachments, bool now = false)
     {
         AddAttachments(attachments.Select(AttachmentDraft.FromQueueAttachment));
         var draft = InputPrompt;
         InputPrompt = content;
-        // SendPromptAsync takes the prompt out of the composer before its first await.
+        // SendPromptAsync takes the prompt out of the composer, and reads _sendingNow, before its
+        // first await.
+        _sendingNow = now;
         var turn = SendPromptAsync();
+        _sendingNow = false;
         InputPrompt = draft;
         return turn;
     }
@@ -213,6 +222,15 @@ public partial class WorkspaceViewModel
         ChatMessages.Clear();
         foreach (var message in messages)
         {
+            // A reply's diff chunks are parsed from its text again, as the turn parsed them.
+            if (message.Role == ChatRole.Assistant)
+            {
+                foreach (var chunk in _diffApplier.ParseDiffs(message.Content, Workspace?.RootPath ?? string.Empty))
+                {
+                    message.DiffChunks.Add(chunk);
+                }
+            }
+
             ChatMessages.Add(message);
         }
 

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
 using Lorlato.App.ViewModels;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -67,22 +70,83 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Prompt_sent_while_a_turn_runs_is_queued_and_sent_after_it()
+    public async Task Prompt_sent_while_a_turn_runs_is_queued_and_sent_after_it_unless_sent_now()
     {
         using var ai = new AiProviderServer();
         var vm = await ChatAsync(ai, NewFolder("queue"));
 
-        vm.InputPrompt = "first";
-        var first = vm.SendPromptAsync();
-        vm.InputPrompt = "second";
-        await vm.SendPromptAsync();
-        Assert.Equal("second", Assert.Single(vm.QueuedMessages).Content);
-        Assert.Equal(string.Empty, vm.InputPrompt);
+        // Turns sent now run side by side, so they run on the UI thread, as in the program.
+        // The session is left running: stopping its UI thread hangs the test host.
+        var asked = await Avalonia.Headless.HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram)).Dispatch(async () =>
+        {
+            vm.InputPrompt = "first";
+            var first = vm.SendPromptAsync();
+            foreach (var queued in new[] { "second", "third" })
+            {
+                vm.InputPrompt = queued;
+                await vm.SendPromptAsync();
+            }
+            Assert.Equal(["second", "third"], vm.QueuedMessages.Select(m => m.Content));
+            Assert.Equal(string.Empty, vm.InputPrompt);
 
-        await first;
-        await WaitUntil(() => vm.ChatMessages.Count == 4 && !vm.IsThinking);
-        Assert.Equal(["first", "You said: first", "second", "You said: second"], vm.ChatMessages.Select(m => m.Content));
+            // Sent now, the third starts its turn while the first runs; the second waits for them.
+            vm.SendQueuedMessageNowCommand.Execute(vm.QueuedMessages[1]);
+            Assert.Equal("second", Assert.Single(vm.QueuedMessages).Content);
+            Assert.Equal(["first", "third"], vm.ChatMessages.Where(m => m.IsUser).Select(m => m.Content));
+
+            await first;
+            await WaitUntil(() => vm.ChatMessages.Count == 6 && vm.ChatMessages.All(m => m.IsUser || m.Model is not null));
+            return vm.ChatMessages.Where(m => m.IsUser).Select(m => m.Content).ToList();
+        }, CancellationToken.None);
+
+        Assert.Equal(["first", "third", "second"], asked);
+        Assert.Equal(["You said: first", "You said: second", "You said: third"], vm.ChatMessages.Where(m => !m.IsUser).Select(m => m.Content).Order());
         Assert.Empty(vm.QueuedMessages);
+    }
+
+    [Fact]
+    public async Task Stop_before_the_reply_begins_ends_the_turn_without_an_error_or_an_empty_reply()
+    {
+        // A provider that takes the request and never answers.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var vm = await OpenAsync(Start(), NewFolder("stop"));
+        vm.FallbackTiers.Add(new FallbackTierItem { ProviderName = "Silent", Model = "m", BaseUrl = $"http://localhost:{((IPEndPoint)silent.LocalEndpoint).Port}/v1" });
+
+        vm.InputPrompt = "hello";
+        var turn = vm.SendPromptAsync();
+        using (await silent.AcceptTcpClientAsync())
+        {
+            vm.StopPromptCommand.Execute(null);
+            await turn;
+        }
+        silent.Stop();
+
+        Assert.Equal("hello", Assert.Single(vm.ChatMessages).Content);
+        Assert.Equal((false, AgentActivity.Idle), (vm.IsThinking, vm.CurrentActivity));
+    }
+
+    [Fact]
+    public async Task Status_line_names_the_tier_that_answers_after_a_dead_one()
+    {
+        using var ai = new AiProviderServer();
+        var closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        closed.Stop();
+        var vm = await OpenAsync(Start(), NewFolder("dead-tier"));
+        vm.FallbackTiers.Add(new FallbackTierItem { ProviderName = "DeadLocal", Model = "dead-model", BaseUrl = $"http://localhost:{((IPEndPoint)closed.LocalEndpoint).Port}/v1" });
+        vm.FallbackTiers.Add(new FallbackTierItem { ProviderName = "OpenAI", Model = "gpt-4o", BaseUrl = ai.BaseUrl });
+        var statuses = new List<string>();
+        vm.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(vm.ThinkingStatus)) lock (statuses) statuses.Add(vm.ThinkingStatus);
+        };
+
+        vm.InputPrompt = "hi";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        Assert.Equal("OpenAI", vm.ChatMessages[1].Provider);
+        Assert.Contains("Streaming from OpenAI (gpt-4o)...", statuses);
+        Assert.DoesNotContain(statuses, s => s.StartsWith("Streaming from DeadLocal"));
     }
 
     [Fact]
@@ -142,14 +206,17 @@ public sealed partial class WorkspaceFeatureTests
         var workspace = await provider.GetRequiredService<IWorkspaceService>().OpenWorkspaceAsync(folder);
         await provider.GetRequiredService<IWorkspaceService>().SaveConversationSessionAsync(workspace.Id,
             new ConversationSessionItem { Title = "earlier" },
-            [new ChatMessage { Role = ChatRole.User, Content = "hi" }, new ChatMessage { Role = ChatRole.Assistant, Content = "hello" }]);
+            [new ChatMessage { Role = ChatRole.User, Content = "hi" },
+             new ChatMessage { Role = ChatRole.Assistant, Content = "hello\n```diff\n--- a/a.txt\n+++ b/a.txt\n@@ -1 +1 @@\n-one\n+two\n```" }]);
 
         var vm = provider.GetRequiredService<WorkspaceViewModel>();
         await vm.InitializeWorkspaceAsync(folder);
         var session = Assert.Single(vm.ConversationHistory);
         vm.LoadConversationSessionCommand.Execute(session);
         await WaitUntil(() => vm.ChatMessages.Count == 2);
-        Assert.Equal(["hi", "hello"], vm.ChatMessages.Select(m => m.Content));
+        Assert.Equal(["hi", "hello"], vm.ChatMessages.Select(m => m.Content[..Math.Min(5, m.Content.Length)]));
+        // The reply's diff chunk card is back, as the live reply had it.
+        Assert.Equal(Path.Combine(folder, "a.txt"), Assert.Single(vm.ChatMessages[1].DiffChunks).TargetFilePath);
 
         vm.StartNewConversationCommand.Execute(null);
         Assert.Empty(vm.ChatMessages);
@@ -171,6 +238,26 @@ public sealed partial class WorkspaceFeatureTests
         Assert.StartsWith("Gitingest:", vm.LastCompactionSummary);
         Assert.True(vm.TokenBudget.ContextTokens > 0);
         Assert.False(vm.IsCompactingContextNow);
+    }
+
+    [Fact]
+    public async Task Context_budget_exports_the_engine_in_use_and_an_import_sets_the_gauge_and_holds_after_a_restart()
+    {
+        var vm = NewViewModel();
+        vm.SetCompactorTypeCommand.Execute(CompactorType.UniversalCtags);
+        var budget = JsonSerializer.Deserialize<ContextBudgetConfiguration>(vm.ExportContextBudgetConfigJson())!;
+        Assert.Equal("UniversalCtags", budget.CompactorEngine);
+
+        budget.MaxContextTokens = 32000;
+        budget.CompactorEngine = "Gitingest";
+        vm.ImportContextBudgetConfigJson(JsonSerializer.Serialize(budget));
+        Assert.EndsWith("/ 32,000 tokens", vm.ContextUsageSummary);
+        Assert.Equal(CompactorType.Gitingest, vm.SelectedCompactorType);
+
+        await UntilAsync(async () => await _provider.GetRequiredService<IWorkspaceService>().LoadAppSettingAsync("context-budget-config") is { } saved
+            && saved.Contains("32000"));
+        var reopened = await OpenAsync(Start(), NewFolder("budget"));
+        Assert.Equal((32000, CompactorType.Gitingest), (reopened.TokenBudget.Limit, reopened.SelectedCompactorType));
     }
 
     [Fact]

@@ -1,5 +1,14 @@
+using System.Reflection;
 using System.Text.Json;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Platform;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Platform.Storage;
 using Lorlato.App.ViewModels;
+using Lorlato.App.Views;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
 using Microsoft.Extensions.DependencyInjection;
@@ -54,11 +63,71 @@ public sealed partial class WorkspaceFeatureTests
         vm.DeleteFallbackChainPresetCommand.Execute(vm.FallbackChainPresets[0]);
         Assert.Empty(vm.FallbackChainPresets);
 
-        // A failed import is logged as the window's handler logs it; the parser's message quotes
-        // the file's line break, and the error entry keeps it whole.
-        var error = Assert.Throws<JsonException>(() => vm.ImportFallbackConfigJson("not json\nat all"));
-        vm.SystemLogsText += $"[10:00:00] [FALLBACK ERROR] Import failed: {error.Message}\n[10:00:01] [CONFIG] Fallback config saved.\n";
-        Assert.Equal($"[10:00:00] [FALLBACK ERROR] Import failed: {error.Message}", Assert.Single(vm.SettingsFileErrors));
+    }
+
+    /// <summary>The headless program whose file pickers hand out one file, as a user picking it would.</summary>
+    public class PickedFile : DispatchProxy
+    {
+        public static string Chosen = string.Empty;
+
+        public static AppBuilder BuildAvaloniaApp() => HeadlessProgram.BuildAvaloniaApp().With(Create<IStorageProviderFactory, PickedFile>());
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            nameof(IStorageProviderFactory.CreateProvider) => Create<IStorageProvider, PickedFile>(),
+            nameof(IStorageProvider.OpenFilePickerAsync) => Task.FromResult<IReadOnlyList<IStorageFile>>([Create<IStorageFile, PickedFile>()]),
+            nameof(IStorageFile.OpenReadAsync) => Task.FromResult<Stream>(File.OpenRead(Chosen)),
+            "get_Name" => Path.GetFileName(Chosen),
+            _ => throw new NotSupportedException(method.Name),
+        };
+    }
+
+    [Fact]
+    public async Task File_that_is_not_json_imported_from_the_file_menu_is_listed_under_the_tiers()
+    {
+        PickedFile.Chosen = Path.Combine(_root, "chain.json");
+        File.WriteAllText(PickedFile.Chosen, "not json\nat all");
+        var vm = NewViewModel();
+        var expected = Assert.Throws<JsonException>(() => vm.ImportFallbackConfigJson(File.ReadAllText(PickedFile.Chosen))).Message;
+
+        // The session is left running: stopping its UI thread hangs the test host.
+        var session = HeadlessUnitTestSession.StartNew(typeof(PickedFile));
+        var errors = await session.Dispatch(async () =>
+        {
+            var window = new WorkspaceWindow { DataContext = vm };
+            window.Show();
+            var import = window.GetLogicalDescendants().OfType<MenuItem>().Single(m => "_Import Settings".Equals(m.Header));
+            import.Items.OfType<MenuItem>().Single(m => "Fallback Chain…".Equals(m.Header)).RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+            for (var wait = 0; wait < 100 && vm.SettingsFileErrors.Count == 0; wait++) await Task.Delay(100);
+            window.Close();
+            return vm.SettingsFileErrors;
+        }, CancellationToken.None);
+
+        // The parser's message may quote the file's line break; the error entry keeps it whole.
+        Assert.EndsWith($"[FALLBACK ERROR] Import failed: {expected}", Assert.Single(errors));
+    }
+
+    [Fact]
+    public async Task Saved_pipeline_is_listed_chosen_in_place_of_the_plain_chain_and_read_back_when_a_workspace_opens()
+    {
+        var vm = NewViewModel();
+        vm.AddFallbackTierCommand.Execute(null);
+        vm.FallbackTiers[0].Model = "plain-model";
+        vm.SaveFallbackConfigCommand.Execute(null);
+        vm.NewCustomPipelineName = "fast";
+        vm.CreateCustomPipelineCommand.Execute(null);
+        vm.FallbackTiers[0].Model = "fast-model";
+        vm.SaveFallbackConfigCommand.Execute(null);
+        Assert.Equal(["fast"], vm.FallbackPipelineNames);
+
+        await vm.ChooseFallbackPipelineCommand.ExecuteAsync("");
+        Assert.Equal((false, "plain-model"), (vm.IsCustomPipeline, Assert.Single(vm.FallbackTiers).Model));
+        await vm.ChooseFallbackPipelineCommand.ExecuteAsync("fast");
+        Assert.Equal((true, "fast-model"), (vm.IsCustomPipeline, Assert.Single(vm.FallbackTiers).Model));
+
+        var reopened = await OpenAsync(Start(), NewFolder("pipelines"));
+        Assert.Equal(["fast"], reopened.FallbackPipelineNames);
+        Assert.Equal(("fast", "fast-model"), (reopened.FallbackSelectedPipelineName, Assert.Single(reopened.FallbackTiers).Model));
     }
 
     [Fact]

@@ -39,6 +39,8 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
 
     private readonly ConcurrentDictionary<int, TaskCompletionSource<JsonElement>> _pending = new();
     private readonly ConcurrentDictionary<string, IReadOnlyList<LspDiagnostic>> _diagnostics = new();
+    // The diagnostics as published, which a code action request hands back to the server.
+    private readonly ConcurrentDictionary<string, JsonElement> _publishedDiagnostics = new();
     private readonly ConcurrentDictionary<string, (string Text, int Version)> _documents = new();
     private readonly TextEditApplier _applier = new();
     private Process? _process;
@@ -131,6 +133,8 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             Label = Str(item, "label"),
             Detail = Str(item, "detail"),
             Kind = Name(CompletionKinds, Int(item, "kind")),
+            // A text edit's new text comes before the insert text.
+            InsertText = item.TryGetProperty("textEdit", out var edit) ? Str(edit, "newText") : Str(item, "insertText"),
             Documentation = item.TryGetProperty("documentation", out var doc) ? Markup(doc) : string.Empty,
         }).ToList();
     }
@@ -169,11 +173,15 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
 
     public async Task<IReadOnlyList<LspCodeAction>> GetCodeActionsAsync(string filePath, int line, int column, CancellationToken cancellationToken = default)
     {
+        // The diagnostics whose range holds the position go with it: a server offers their fixes.
+        var atPosition = Items(_publishedDiagnostics.GetValueOrDefault(filePath))
+            .Where(d => Covers(d.GetProperty("range"), line, column))
+            .Select(d => JsonNode.Parse(d.GetRawText()));
         var result = await RequestAsync("textDocument/codeAction", new JsonObject
         {
             ["textDocument"] = Document(filePath),
             ["range"] = new JsonObject { ["start"] = Pos(line, column), ["end"] = Pos(line, column) },
-            ["context"] = new JsonObject { ["diagnostics"] = new JsonArray() },
+            ["context"] = new JsonObject { ["diagnostics"] = new JsonArray(atPosition.ToArray()) },
         }, cancellationToken);
         return Items(result).Select(CodeAction).ToList();
     }
@@ -499,6 +507,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             };
         }).ToList();
         _diagnostics[path] = list;
+        _publishedDiagnostics[path] = Prop(parameters, "diagnostics");
         DiagnosticsPublished?.Invoke(path, list);
     }
 
@@ -636,6 +645,14 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
         => new() { ["textDocument"] = Document(filePath), ["position"] = Pos(line, column) };
 
     private static JsonObject Pos(int line, int column) => new() { ["line"] = line, ["character"] = column };
+
+    /// <summary>Whether the range, zero-based as sent, holds the zero-based position.</summary>
+    private static bool Covers(JsonElement range, int line, int column)
+    {
+        var (start, end) = (range.GetProperty("start"), range.GetProperty("end"));
+        return (Int(start, "line"), Int(start, "character")).CompareTo((line, column)) <= 0
+            && (line, column).CompareTo((Int(end, "line"), Int(end, "character"))) <= 0;
+    }
 
     private static (int Line, int Column) Start(JsonElement range) => OneBased(range.GetProperty("start"));
     private static (int Line, int Column) End(JsonElement range) => OneBased(range.GetProperty("end"));

@@ -69,6 +69,15 @@ public partial class TestRunnerService : ITestRunner
                     return;
                 }
 
+                // pytest reports each failure after the run under a "___ Class.test ___" heading;
+                // the first location under it is the test's failing line.
+                if (framework.Name == "pytest" && PytestFailureHeading().Match(line) is { Success: true } heading)
+                {
+                    lastFailed = summary.Results.FirstOrDefault(r => r.IsFailed && PytestHeadingName(r) == heading.Groups["name"].Value);
+                    section = "pytest";
+                    return;
+                }
+
                 // dotnet test prints a failure's message and stack under headings after its line.
                 var trimmed = line.Trim();
                 if (lastFailed is null || trimmed.Length == 0)
@@ -77,6 +86,8 @@ public partial class TestRunnerService : ITestRunner
                     section = trimmed;
                 else if (section == "Error Message:")
                     lastFailed.FailureMessage = (lastFailed.FailureMessage + "\n" + trimmed).Trim();
+                else if (section == "pytest" && lastFailed.Line == 0 && PytestLocation().Match(trimmed) is { Success: true } location)
+                    lastFailed.Line = int.Parse(location.Groups["line"].Value, CultureInfo.InvariantCulture);
                 else if (section == "Stack Trace:")
                 {
                     lastFailed.FailureStackTrace = (lastFailed.FailureStackTrace + "\n" + trimmed).Trim();
@@ -148,6 +159,10 @@ public partial class TestRunnerService : ITestRunner
         return result;
     }
 
+    /// <summary>A pytest failure's heading name: "test_x", or "TestCalc.test_x" inside a class.</summary>
+    private static string PytestHeadingName(TestCaseResult result)
+        => string.Join('.', result.SuiteName.Split("::").Skip(1).Append(result.Name));
+
     private static TestFrameworkDefinition Framework(string name, string command, List<string> arguments, List<string> markers)
         => new() { Name = name, Command = command, Arguments = arguments, MarkerFiles = markers };
 
@@ -162,6 +177,14 @@ public partial class TestRunnerService : ITestRunner
     // "test_calc.py::test_add PASSED    [ 50%]"
     [GeneratedRegex(@"^(?<name>\S+::\S+)\s+(?<outcome>PASSED|FAILED|SKIPPED|ERROR|XFAIL|XPASS)\b")]
     private static partial Regex PytestLine();
+
+    // "_____________ TestCalc.test_add _____________"
+    [GeneratedRegex(@"^_{3,} (?<name>\S+) _{3,}$")]
+    private static partial Regex PytestFailureHeading();
+
+    // "test_calc.py:6: AssertionError"
+    [GeneratedRegex(@"^\S+:(?<line>\d+):")]
+    private static partial Regex PytestLocation();
 
     // "--- FAIL: TestAdd (0.01s)"
     [GeneratedRegex(@"^\s*--- (?<outcome>PASS|FAIL|SKIP): (?<name>\S+) \((?<time>[\d.]+)(?<unit>s)\)")]

@@ -61,10 +61,12 @@ public partial class WorkspaceViewModel : ViewModelBase
     [RelayCommand] private void AcceptCompletion(LspCompletionItem? item)
     {
         if (item is null || SelectedTab is null) return;
-        // The word before the caret is replaced; the text after the caret stays.
+        // The word before the caret is replaced by what the server says to insert (else the
+        // label); the text after the caret stays.
         var content = CompletionContent!;
         var len = WordBoundaryStart(content);
-        SelectedTab.Content = content[..len] + item.Label + SelectedTab.Content![content.Length..];
+        var text = item.InsertText is { Length: > 0 } insert ? insert : item.Label;
+        SelectedTab.Content = content[..len] + text + SelectedTab.Content![content.Length..];
         CompletionItems.Clear();
         IsCompletionPopupOpen = false;
         CompletionStatusText = "Completion accepted.";
@@ -190,16 +192,24 @@ public partial class WorkspaceViewModel : ViewModelBase
         DebugStatusText = "Debugger initializing.";
         await LoadDebugAdapterCapabilitiesAsync();
 
-        var started = await _debugManager.StartAsync(SelectedTab.FilePath, breakpoints, Workspace?.RootPath);
+        // A compiled language's adapter (the tab's file's) launches the program the run profile
+        // finds, as Run does; a file that runs from source is launched itself.
+        if (DetectedRunProfile is null)
+            LoadRunProfiles();
+        var program = DetectedBuildProfile is { HasNoBuildStep: false } ? DetectedRunProfile?.Program : SelectedTab.FilePath;
+        if (program is null)
+        {
+            DebugStatusText = StatusMessage = $"{RunStatusText} Build the program before debugging it.";
+            return;
+        }
+        var started = await _debugManager.StartAsync(program, breakpoints, Workspace?.RootPath, _debugAdapterRegistry.FindForFile(SelectedTab.FilePath));
         DebugStatusText = _debugManager.StatusText;
         DebugState = _debugManager.State;
         // If the session did not start, the stack and scopes stay empty.
         if (started)
         {
             await LoadDebugStackAsync();
-            var firstFrame = DebugCallStack.FirstOrDefault();
-            if (firstFrame is not null)
-                await LoadDebugScopesAsync(firstFrame.Id);
+            await SelectDebugFrameAsync(DebugCallStack.FirstOrDefault());
         }
         StatusMessage = DebugStatusText;
     }
@@ -228,8 +238,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         DebugScopes.Clear();
         DebugVariables.Clear();
         await LoadDebugStackAsync();
-        var firstFrame = DebugCallStack.FirstOrDefault();
-        if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
+        await SelectDebugFrameAsync(DebugCallStack.FirstOrDefault());
         StatusMessage = DebugStatusText;
     }
 
@@ -239,11 +248,10 @@ public partial class WorkspaceViewModel : ViewModelBase
         if (!IsDebugActive) return;
         DebugStatusText = await ControlDebugSessionAsync("stepOver");
         DebugState = _debugManager.State;
-        // Step commands reload the stack so the top frame and its scopes show the new stop
-        // position.
+        // Step commands reload the stack so the top frame, its scopes and its variables show the
+        // new stop position.
         await LoadDebugStackAsync();
-        var firstFrame = DebugCallStack.FirstOrDefault();
-        if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
+        await SelectDebugFrameAsync(DebugCallStack.FirstOrDefault());
         StatusMessage = DebugStatusText;
     }
 
@@ -254,8 +262,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         DebugStatusText = await ControlDebugSessionAsync("stepInto");
         DebugState = _debugManager.State;
         await LoadDebugStackAsync();
-        var firstFrame = DebugCallStack.FirstOrDefault();
-        if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
+        await SelectDebugFrameAsync(DebugCallStack.FirstOrDefault());
         StatusMessage = DebugStatusText;
     }
 
@@ -266,8 +273,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         DebugStatusText = await ControlDebugSessionAsync("stepOut");
         DebugState = _debugManager.State;
         await LoadDebugStackAsync();
-        var firstFrame = DebugCallStack.FirstOrDefault();
-        if (firstFrame is not null) await LoadDebugScopesAsync(firstFrame.Id);
+        await SelectDebugFrameAsync(DebugCallStack.FirstOrDefault());
         StatusMessage = DebugStatusText;
     }
 

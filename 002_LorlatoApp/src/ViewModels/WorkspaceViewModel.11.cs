@@ -110,6 +110,7 @@ public partial class WorkspaceViewModel
             if (items is null || items.Count == 0)
             {
                 IsCodeActionsPanelOpen = false;
+                CodeActionsStatusText = "no code actions";
                 return;
             }
 

@@ -27,7 +27,7 @@ public partial class WorkspaceViewModel
     /// <summary>
     /// The running server for the selected tab's file with the tab's text sent to it; null when
     /// no tab is open or no installed server handles the file. The problems become the ones the
-    /// server last published for the file.
+    /// server last published for the file, and follow each later publish for the selected tab.
     /// </summary>
     private async Task<(ILspClient Client, EditorTab Tab)?> PrepareLspAsync()
     {
@@ -40,6 +40,17 @@ public partial class WorkspaceViewModel
         if (client is null)
         {
             return null;
+        }
+        if (_lspWatchedClients.Add(client))
+        {
+            var onUi = OnCallingThread();
+            client.DiagnosticsPublished += (path, list) => onUi(() =>
+            {
+                if (SelectedTab is { FilePath.Length: > 0 } open && Path.GetFullPath(open.FilePath) == path)
+                {
+                    Problems = new ObservableCollection<LspDiagnostic>(list);
+                }
+            });
         }
         var text = tab.Content ?? (File.Exists(tab.FilePath) ? await File.ReadAllTextAsync(tab.FilePath) : string.Empty);
         if (_lspOpenedDocuments.Add(tab.FilePath))
@@ -55,6 +66,22 @@ public partial class WorkspaceViewModel
     }
 
     private readonly HashSet<string> _lspOpenedDocuments = new(StringComparer.Ordinal);
+
+    private readonly HashSet<ILspClient> _lspWatchedClients = [];
+
+    /// <summary>
+    /// Runs an action on the thread that asked for this (the UI thread), for the events a server
+    /// or adapter raises on its read loop.
+    /// </summary>
+    private static Action<Action> OnCallingThread()
+    {
+        var context = SynchronizationContext.Current;
+        return action =>
+        {
+            if (context is null) action();
+            else context.Post(_ => action(), null);
+        };
+    }
 
     /// <summary>The whole identifier under the caret, or empty.</summary>
     private static string WordAtCaret(EditorTab tab)
@@ -229,9 +256,13 @@ public partial class WorkspaceViewModel
         StatusMessage = $"Opened {item.LocationText}.";
     }
 
-    /// <summary>Applies each change's edits to the saved text of its file.</summary>
-    private Task<UndoEntry?> ApplyWorkspaceEditAsync(IReadOnlyList<WorkspaceChange> changes, string label) =>
-        ApplyFileEditAsync(label, changes.Select(change => change.FilePath).ToList(), async () =>
+    /// <summary>
+    /// Applies each change's edits to the saved text of its file; the selected tab's semantic
+    /// tokens, and its inlay hints while shown, are asked for again over the new text.
+    /// </summary>
+    private async Task<UndoEntry?> ApplyWorkspaceEditAsync(IReadOnlyList<WorkspaceChange> changes, string label)
+    {
+        var entry = await ApplyFileEditAsync(label, changes.Select(change => change.FilePath).ToList(), async () =>
         {
             foreach (var change in changes)
             {
@@ -240,6 +271,13 @@ public partial class WorkspaceViewModel
             }
             return true;
         });
+        await RefreshSemanticTokensAsync();
+        if (ShowInlayHints)
+        {
+            await RefreshInlayHintsAsync();
+        }
+        return entry;
+    }
 
     /// <summary>
     /// Runs an edit of files on disk and returns their text from before it; null when the edit

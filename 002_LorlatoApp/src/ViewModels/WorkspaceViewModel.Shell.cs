@@ -163,6 +163,9 @@ public partial class WorkspaceViewModel
         FilterCommandPalette();
         _autoContinueConfigService = _fallbackConfigService = new ConfigStore(this);
         HookSubAgentOrchestrator();
+        // The debug adapter's output, the program's and its own, goes to the Debug view's console.
+        var onUi = OnCallingThread();
+        _debugManager.OutputReceived += text => onUi(() => DebugConsoleText += text);
     }
 
     private readonly Services.TerminalBridge _terminalBridge;

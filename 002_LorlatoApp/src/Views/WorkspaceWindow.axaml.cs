@@ -612,7 +612,28 @@ public partial class WorkspaceWindow : Window
         });
         MainCodeEditor.TextArea.TextView.LineTransformers.Add(_inlayHintRenderer);
         MainCodeEditor.TextArea.TextView.ElementGenerators.Add(new InlayHintRenderer.SuffixGenerator(_inlayHintRenderer));
+        // The editor's selection is the view model's SelectionStart and SelectionEnd, which expand
+        // and shrink it.
+        MainCodeEditor.TextArea.SelectionChanged += (_, _) =>
+        {
+            if (_editorFeaturesViewModel is not { } vm) return;
+            vm.SelectionStart = MainCodeEditor.SelectionStart;
+            vm.SelectionEnd = MainCodeEditor.SelectionStart + MainCodeEditor.SelectionLength;
+        };
         DataContextChanged += (_, _) => WatchEditorFeatures(DataContext as WorkspaceViewModel);
+    }
+
+    /// <summary>
+    /// Selects the view model's range in the editor, once both its ends are set; an empty range
+    /// is only ever the editor's own caret.
+    /// </summary>
+    private void SelectViewModelRange(WorkspaceViewModel vm)
+    {
+        var length = MainCodeEditor.Document?.TextLength ?? 0;
+        var start = Math.Clamp(vm.SelectionStart, 0, length);
+        var end = Math.Clamp(vm.SelectionEnd, start, length);
+        if (end > start && (MainCodeEditor.SelectionStart != start || MainCodeEditor.SelectionLength != end - start))
+            MainCodeEditor.Select(start, end - start);
     }
 
     /// <summary>Follows the view model's editor state; its semantic colours join the editor's transformers.</summary>
@@ -656,6 +677,9 @@ public partial class WorkspaceWindow : Window
             case nameof(WorkspaceViewModel.LspFoldingRangesVersion):
                 // The text moved under the folds (a format); the server gives them again.
                 vm.RefreshFoldingRangesCommand.ExecuteAsync(null);
+                break;
+            case nameof(WorkspaceViewModel.SelectionStart) or nameof(WorkspaceViewModel.SelectionEnd):
+                Avalonia.Threading.Dispatcher.UIThread.Post(() => SelectViewModelRange(vm));
                 break;
             case nameof(WorkspaceViewModel.LspSemanticTokensVersion):
                 MainCodeEditor.TextArea.TextView.Redraw();

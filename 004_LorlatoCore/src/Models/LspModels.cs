@@ -42,6 +42,8 @@ public class LspCompletionItem
     public string Detail { get; set; } = string.Empty;
     public string Kind { get; set; } = "Text";
     public string Documentation { get; set; } = string.Empty;
+    /// <summary>What accepting the item inserts, as the server gives it; empty for the label.</summary>
+    public string InsertText { get; set; } = string.Empty;
 }
 
 /// <summary>LSP location result.</summary>

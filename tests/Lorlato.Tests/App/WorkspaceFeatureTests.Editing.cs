@@ -1,3 +1,7 @@
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Input;
+using Avalonia.Threading;
 using Lorlato.App.ViewModels;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -136,6 +140,102 @@ public sealed partial class WorkspaceFeatureTests
         vm.ShrinkSelectionCommand.Execute(null);
         Assert.Equal(steps - 1, vm.SelectionRangeStack.Count);
         Assert.Equal(vm.SelectionRangeStack[^1].Range, new LspTextRange(vm.SelectionStart, vm.SelectionEnd));
+    }
+
+    [Fact]
+    public async Task Alt_up_expands_the_editor_selection_through_clangd_and_alt_down_shrinks_it_a_step()
+    {
+        var folder = NewFolder("select");
+        var file = Path.Combine(folder, "calc.c");
+        File.WriteAllText(file, CalcSource);
+
+        // The session is left running: stopping its UI thread hangs the test host.
+        var session = HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram));
+        var (expanded, shrunk, inner) = await session.Dispatch(async () =>
+        {
+            var vm = Lorlato.App.App.Services.GetRequiredService<WorkspaceViewModel>();
+            await vm.InitializeWorkspaceAsync(folder);
+            vm.OpenFileCommand.Execute(file);
+            var window = new Lorlato.App.Views.WorkspaceWindow { DataContext = vm };
+            window.Show();
+            var editor = window.FindControl<AvaloniaEdit.TextEditor>("MainCodeEditor")!;
+            editor.TextArea.Focus();
+            Dispatcher.UIThread.RunJobs();
+            editor.Select(CalcSource.IndexOf("add(1", StringComparison.Ordinal), 2);
+
+            window.KeyPress(Key.Up, RawInputModifiers.Alt, PhysicalKey.ArrowUp, null);
+            for (var wait = 0; wait < 600 && editor.SelectionLength == 2; wait++) await Task.Delay(100);
+            var expanded = editor.SelectedText;
+            window.KeyPress(Key.Down, RawInputModifiers.Alt, PhysicalKey.ArrowDown, null);
+            Dispatcher.UIThread.RunJobs();
+            var shrunk = new LspTextRange(editor.SelectionStart, editor.SelectionStart + editor.SelectionLength);
+            window.Close();
+            return (expanded, shrunk, vm.SelectionRangeStack[^1].Range);
+        }, CancellationToken.None);
+
+        Assert.Equal(CalcSource[CalcSource.IndexOf("int main", StringComparison.Ordinal)..^1], expanded);
+        Assert.Equal(inner, shrunk);
+    }
+
+    [Fact]
+    public async Task Problems_follow_the_publish_of_clangd_after_the_text_changes()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        vm.SelectedTab!.Content = CalcSource.Replace("return x;", "return x");
+
+        // One request sends the new text; the problems the server then publishes come by themselves.
+        await vm.GetHoverAtCaretAsync();
+        await UntilAsync(() => Task.FromResult(vm.Problems.Any(p => p.Message.StartsWith("Expected ';'"))));
+    }
+
+    [Fact]
+    public async Task Completion_of_clangd_inserts_what_the_server_gives_not_its_label()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        var tab = vm.SelectedTab!;
+        tab.Content = CalcSource.Replace("add(1, 2)", "ad(1, 2)");
+        (tab.CaretLine, tab.CaretColumn) = (4, 15);
+
+        await vm.RequestCompletionsCommand.ExecuteAsync(null);
+        vm.AcceptCompletionCommand.Execute(vm.CompletionItems.First(i => i.Label.Contains("add(")));
+
+        Assert.Equal(CalcSource, tab.Content);
+    }
+
+    [Fact]
+    public async Task Quick_fix_of_clangd_for_the_problem_at_the_caret_is_offered_and_written_to_the_file()
+    {
+        var (vm, file) = await OpenCalcAsync();
+        var tab = vm.SelectedTab!;
+        await vm.RequestCodeActionsCommand.ExecuteAsync(null);
+        Assert.Equal("no code actions", vm.CodeActionsStatusText);
+
+        var broken = CalcSource.Replace("return x;", "return x");
+        File.WriteAllText(file, broken);
+        tab.Content = broken;
+        await UntilAsync(async () =>
+        {
+            await vm.GetHoverAtCaretAsync();
+            return vm.Problems.Any(p => p.Message.StartsWith("Expected ';'"));
+        });
+        var problem = vm.Problems.First(p => p.Message.StartsWith("Expected ';'"));
+        (tab.CaretLine, tab.CaretColumn) = (problem.Line, problem.Column);
+        await vm.RequestCodeActionsCommand.ExecuteAsync(null);
+        await vm.ApplyCodeActionCommand.ExecuteAsync(Assert.Single(vm.CodeActions));
+
+        Assert.Equal(CalcSource, File.ReadAllText(file));
+    }
+
+    [Fact]
+    public async Task Semantic_tokens_of_clangd_are_asked_for_again_after_a_format_moves_the_text()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        await vm.RefreshSemanticTokensCommand.ExecuteAsync(null);
+        var version = vm.LspSemanticTokensVersion;
+
+        await vm.FormatDocumentCommand.ExecuteAsync(null);
+
+        Assert.Equal(version + 1, vm.LspSemanticTokensVersion);
     }
 
     [Fact]

@@ -91,6 +91,37 @@ public sealed partial class WorkspaceFeatureTests
         await vm.DebugContinueCommand.ExecuteAsync(null);
         using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(1));
         Assert.Equal(DebugSessionState.Stopped, await _provider.GetRequiredService<DebugManager>().WaitForPauseOrEndAsync(timeout.Token));
+        // What the program printed reaches the debug console.
+        await UntilAsync(() => Task.FromResult(vm.DebugConsoleText.Contains("42\n")));
+    }
+
+    [Fact]
+    public async Task C_session_launches_the_built_program_and_shows_the_caller_s_variables_after_a_step_out()
+    {
+        var folder = NewFolder("native");
+        var source = Path.Combine(folder, "main.c");
+        File.WriteAllText(source, "int add(int a, int b)\n{\n    int total = a + b;\n    return total;\n}\n\nint main(void)\n{\n    int x = add(2, 3);\n    return x - 5;\n}\n");
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        vm.OpenTab(source).CaretLine = 3;
+        await vm.ToggleBreakpointCommand.ExecuteAsync(null);
+
+        await vm.StartDebuggingCommand.ExecuteAsync(null);
+        Assert.Equal("No runnable program detected yet. Build the program before debugging it.", vm.StatusMessage);
+
+        await vm.BuildWorkspaceCommand.ExecuteAsync(null);
+        await vm.StartDebuggingCommand.ExecuteAsync(null).WaitAsync(TimeSpan.FromMinutes(1));
+        Assert.Equal(DebugSessionState.Paused, vm.DebugState);
+        Assert.Equal(("add", 3), (vm.DebugCallStack[0].Name, vm.DebugCallStack[0].Line));
+        Assert.Contains(vm.DebugVariables, v => v.Name == "a" && v.Value == "2");
+        Assert.NotEmpty(vm.DebugRegisters);
+        Assert.NotEmpty(vm.DebugDisassembly);
+
+        await vm.DebugStepOutCommand.ExecuteAsync(null).WaitAsync(TimeSpan.FromMinutes(1));
+        Assert.Equal("main", vm.DebugCallStack[0].Name);
+        Assert.Contains(vm.DebugVariables, v => v.Name == "x");
+        Assert.DoesNotContain(vm.DebugVariables, v => v.Name == "a");
+        await vm.StopDebuggingCommand.ExecuteAsync(null);
     }
 
     [Fact]
@@ -161,7 +192,7 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Equal("test_breaks", failed.Name);
 
         await vm.GoToTestResultCommand.ExecuteAsync(failed);
-        Assert.Equal(tests, vm.SelectedTab!.FilePath);
+        Assert.Equal((tests, 6), (vm.SelectedTab!.FilePath, vm.SelectedTab.CaretLine));
     }
 
     [Fact]

@@ -20,23 +20,12 @@ public sealed class DialogService
         }
 
         string? result = null;
-        var dialog = new Window { Title = title, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner };
         var input = new TextBox { Text = defaultValue, MinWidth = 320 };
         var ok = new Button { Content = "OK", IsDefault = true };
         var cancel = new Button { Content = "Cancel", IsCancel = true };
+        var dialog = NewDialog(title, [new TextBlock { Text = prompt }, input], ok, cancel);
         ok.Click += (_, _) => { result = input.Text; dialog.Close(); };
         cancel.Click += (_, _) => dialog.Close();
-        dialog.Content = new StackPanel
-        {
-            Margin = new Avalonia.Thickness(16),
-            Spacing = 12,
-            Children =
-            {
-                new TextBlock { Text = prompt },
-                input,
-                new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { ok, cancel } },
-            },
-        };
         dialog.Opened += (_, _) => input.Focus(NavigationMethod.Tab);
         await dialog.ShowDialog(owner);
         return result;
@@ -51,23 +40,24 @@ public sealed class DialogService
         }
 
         var result = false;
-        var dialog = new Window { Title = "Confirm", SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner };
         var yes = new Button { Content = "Delete" };
         var no = new Button { Content = "Cancel" };
+        var dialog = NewDialog("Confirm", [new TextBlock { Text = question }], yes, no);
         yes.Click += (_, _) => { result = true; dialog.Close(); };
         no.Click += (_, _) => dialog.Close();
-        dialog.Content = new StackPanel
-        {
-            Margin = new Avalonia.Thickness(16),
-            Spacing = 12,
-            Children =
-            {
-                new TextBlock { Text = question },
-                new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, Children = { yes, no } },
-            },
-        };
         await dialog.ShowDialog(owner);
         return result;
+    }
+
+    /// <summary>A small modal window: its rows, then its buttons side by side.</summary>
+    private static Window NewDialog(string title, Control[] rows, params Button[] buttons)
+    {
+        var body = new StackPanel { Margin = new Avalonia.Thickness(16), Spacing = 12 };
+        body.Children.AddRange(rows);
+        var buttonRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
+        buttonRow.Children.AddRange(buttons);
+        body.Children.Add(buttonRow);
+        return new Window { Title = title, SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner, Content = body };
     }
 
     /// <summary>Asks where to save a file; null when the picker is cancelled or no window can own it.</summary>

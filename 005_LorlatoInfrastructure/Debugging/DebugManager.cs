@@ -212,8 +212,9 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
     }
 
     /// <summary>
-    /// Instructions around the frame's instruction pointer, the current one marked, read through
-    /// <see cref="DisassemblyParser"/>; empty when the adapter cannot disassemble.
+    /// Instructions from the frame's instruction pointer on, the current one marked, read through
+    /// <see cref="DisassemblyParser"/>; empty when the adapter cannot disassemble. The listing starts at the
+    /// pointer because lldb-dap counts a negative instruction offset in bytes, which lands inside an instruction.
     /// </summary>
     public async Task<IReadOnlyList<DisassemblyParser.Instruction>> GetDisassemblyAsync(int frameId, CancellationToken cancellationToken = default)
     {
@@ -222,7 +223,7 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
 
         var body = await RequestAsync("disassemble", new JsonObject
         {
-            ["memoryReference"] = pointer, ["instructionOffset"] = -8, ["instructionCount"] = 24, ["resolveSymbols"] = true,
+            ["memoryReference"] = pointer, ["instructionOffset"] = 0, ["instructionCount"] = 24, ["resolveSymbols"] = true,
         }, cancellationToken);
         var listing = new StringBuilder();
         foreach (var i in Items(Prop(body, "instructions")))

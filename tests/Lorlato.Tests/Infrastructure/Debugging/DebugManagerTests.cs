@@ -65,6 +65,12 @@ public class DebugManagerTests
         Assert.Contains(await debugger.GetRegistersAsync(frame.Id, ct), r => r.Name is "rip" or "pc");
         Assert.True(DisassemblyParser.CurrentIndex(await debugger.GetDisassemblyAsync(frame.Id, ct)) >= 0);
 
+        // Back in main the pointer sits just after the call: the listing still decodes from it.
+        await debugger.StepOutAsync(ct);
+        Assert.Equal(DebugSessionState.Paused, await debugger.WaitForPauseOrEndAsync(ct));
+        var caller = (await debugger.GetStackTraceAsync(ct))[0];
+        Assert.Equal(0, DisassemblyParser.CurrentIndex(await debugger.GetDisassemblyAsync(caller.Id, ct)));
+
         await debugger.ContinueAsync(ct);
         Assert.Equal(DebugSessionState.Stopped, await debugger.WaitForPauseOrEndAsync(ct));
         Assert.Equal(0, debugger.ExitCode);

@@ -66,7 +66,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         var content = CompletionContent!;
         var len = WordBoundaryStart(content);
         var text = item.InsertText is { Length: > 0 } insert ? insert : item.Label;
-        SelectedTab.Content = content[..len] + text + SelectedTab.Content![content.Length..];
+        SetBuffer(content[..len] + text + SelectedTab.Content![content.Length..]);
         CompletionItems.Clear();
         IsCompletionPopupOpen = false;
         CompletionStatusText = "Completion accepted.";

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.Input;
 using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
@@ -201,7 +202,8 @@ public partial class WorkspaceViewModel
 
     /// <summary>
     /// The snippets the installed extensions bring for the file's language, as completion items:
-    /// each prefix offers its snippet, with the body as the documentation.
+    /// each prefix offers its snippet, with the body as the documentation; accepting one inserts the body
+    /// with each tab stop's placeholder text in its place.
     /// </summary>
     private List<LspCompletionItem> ExtensionSnippets(string filePath)
     {
@@ -217,6 +219,7 @@ public partial class WorkspaceViewModel
                 items.AddRange(prefixes.Select(prefix => new LspCompletionItem
                 {
                     Label = prefix, Kind = "Snippet", Detail = snippet?["description"]?.GetValue<string>() ?? name, Documentation = body,
+                    InsertText = SnippetText(body),
                 }));
             }
         }
@@ -225,6 +228,20 @@ public partial class WorkspaceViewModel
     }
 
     private static readonly JsonDocumentOptions SnippetJsonOptions = new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
+
+    /// <summary>A snippet body with each tab stop replaced by its placeholder text, a repeated stop by the same text.</summary>
+    private static string SnippetText(string body)
+    {
+        var texts = new Dictionary<string, string>();
+        foreach (Match stop in SnippetTabStop().Matches(body))
+            if (stop.Groups[2].Success)
+                texts.TryAdd(stop.Groups[1].Value, stop.Groups[2].Value);
+        return SnippetTabStop().Replace(body, stop => texts.GetValueOrDefault(stop.Groups[1].Value + stop.Groups[3].Value, string.Empty));
+    }
+
+    /// <summary>A snippet's tab stop: <c>${1:text}</c> (number, placeholder text), <c>${1}</c>, or <c>$1</c> (its number is group 3).</summary>
+    [GeneratedRegex(@"\$\{(\d+)(?::([^}]*))?\}|\$(\d+)")]
+    private static partial Regex SnippetTabStop();
 
     // ---- Local plugins --------------------------------------------------------------------------
 

@@ -219,6 +219,7 @@ public partial class WorkspaceViewModel
         await LoadGitProviderAccountsAsync();
         await LoadRoutingSettingsAsync();
         await LoadAgentSettingsAsync();
+        UpdateTokenGauge();
     }
 
     // ---- Modes and views ----------------------------------------------------------------

@@ -243,6 +243,8 @@ public sealed partial class WorkspaceFeatureTests
     [Fact]
     public async Task Context_budget_exports_the_engine_in_use_and_an_import_sets_the_gauge_and_holds_after_a_restart()
     {
+        // Before any turn the gauge measures against the budget in force.
+        Assert.EndsWith("/ 64,000 tokens", (await OpenAsync(Start(), NewFolder("gauge"))).ContextUsageSummary);
         var vm = NewViewModel();
         vm.SetCompactorTypeCommand.Execute(CompactorType.UniversalCtags);
         var budget = JsonSerializer.Deserialize<ContextBudgetConfiguration>(vm.ExportContextBudgetConfigJson())!;

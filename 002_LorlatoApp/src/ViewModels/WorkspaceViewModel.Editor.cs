@@ -53,19 +53,31 @@ public partial class WorkspaceViewModel
             });
         }
         var text = tab.Content ?? (File.Exists(tab.FilePath) ? await File.ReadAllTextAsync(tab.FilePath) : string.Empty);
-        if (_lspOpenedDocuments.Add(tab.FilePath))
+        // One document message at a time, so a file's didOpen is written before any change or request of a
+        // second caller running beside this one (off the UI thread).
+        await _lspDocumentLock.WaitAsync();
+        try
         {
-            await client.OpenDocumentAsync(tab.FilePath, text);
+            if (_lspOpenedDocuments.Add(tab.FilePath))
+            {
+                await client.OpenDocumentAsync(tab.FilePath, text);
+            }
+            else
+            {
+                await client.ChangeDocumentAsync(tab.FilePath, text);
+            }
         }
-        else
+        finally
         {
-            await client.ChangeDocumentAsync(tab.FilePath, text);
+            _lspDocumentLock.Release();
         }
         Problems = new ObservableCollection<LspDiagnostic>(await client.GetDiagnosticsAsync(tab.FilePath));
         return (client, tab);
     }
 
     private readonly HashSet<string> _lspOpenedDocuments = new(StringComparer.Ordinal);
+
+    private readonly SemaphoreSlim _lspDocumentLock = new(1, 1);
 
     private readonly HashSet<ILspClient> _lspWatchedClients = [];
 

@@ -157,7 +157,7 @@ public partial class WorkspaceViewModel
     }
 
     /// <summary>
-    /// Lists the project's designs and opens the one that was active; the widget packages installed
+    /// Lists the project's designs and opens the one that was active, or an empty one; the widget packages installed
     /// on an earlier run, the folders of "widgets" beside "pkgs", are back in the palette.
     /// </summary>
     private async Task RestoreDesignAsync()
@@ -165,7 +165,7 @@ public partial class WorkspaceViewModel
         _widgetSdk.LoadFromFolder(Path.Combine(Path.GetDirectoryName(WidgetRegistryDirectory)!, "widgets"));
         SavedDesigns = _designLibrary.List(Workspace!.RootPath);
         var manifest = await _projectStore.LoadWorkspaceManifestAsync(Workspace.RootPath);
-        SelectDesignNode(null);
+        ShowDesign(new DesignDocument(), string.Empty);
         OpenDesign(SavedDesigns.FirstOrDefault(d => d.Id == manifest.ActiveDesignId));
         RefreshWidgetPalette();
     }

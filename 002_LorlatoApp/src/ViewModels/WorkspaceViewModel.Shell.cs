@@ -189,6 +189,13 @@ public partial class WorkspaceViewModel
         var workspace = await _workspaceService.OpenWorkspaceAsync(folderPath);
         Workspace = workspace;
         ProjectRoot = await _workspaceService.ScanProjectTreeAsync(workspace.RootPath);
+        // The folder's own build, program and dev container are found for it (the dev container at
+        // once when the Containers view is in front); no other folder's problems or references stay listed.
+        LoadRunProfiles();
+        DevContainer = null;
+        OnActiveMainViewChanged(ActiveMainView);
+        Problems = [];
+        (References, ReferencesStatusText) = ([], string.Empty);
 
         OpenTabs.Clear();
         // The store keeps the tabs without their text: each is read again from its file, and a

@@ -79,6 +79,32 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Another_folder_opened_starts_from_its_own_build_dev_container_and_design()
+    {
+        var c = NewFolder("make-app");
+        File.WriteAllText(Path.Combine(c, "Makefile"), "app:\n\tcc -o app main.c\n");
+        File.WriteAllText(Path.Combine(c, "app"), "#!/bin/sh\n");
+        File.SetUnixFileMode(Path.Combine(c, "app"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        Directory.CreateDirectory(Path.Combine(c, ".devcontainer"));
+        File.WriteAllText(Path.Combine(c, ".devcontainer", "devcontainer.json"), """{ "name": "C", "image": "gcc" }""");
+        var python = NewFolder("python-app");
+        File.WriteAllText(Path.Combine(python, "main.py"), "print('hi')\n");
+        File.WriteAllText(Path.Combine(python, ".devcontainer.json"), """{ "name": "Py", "image": "python" }""");
+        var vm = await OpenAsync(Start(), c);
+        vm.DetectRunProfileCommand.Execute(null);
+        vm.ActiveMainView = MainViewMode.Containers;
+        vm.HandleWidgetDrop("Button", null);
+        await vm.SaveDesignCommand.ExecuteAsync(null);
+        (vm.Problems, vm.References, vm.ReferencesStatusText) = ([new LspDiagnostic()], [new LspLocation()], "1 references");
+        Assert.Equal((Path.Combine(c, "app"), "C"), (vm.RunTargetText, vm.DevContainer?.Name));
+
+        await vm.InitializeWorkspaceAsync(python);
+        Assert.Equal(("Python (no build step)", "Nothing to run", "Py"), (vm.BuildProfileText, vm.RunTargetText, vm.DevContainer?.Name));
+        Assert.Empty(vm.CurrentDesign.Root.Children);
+        Assert.Equal((0, 0, ""), (vm.Problems.Count, vm.References.Count, vm.ReferencesStatusText));
+    }
+
+    [Fact]
     public async Task Switching_views_moves_every_flag_and_notifies_it()
     {
         var viewModel = await OpenAsync();

@@ -505,6 +505,7 @@ public partial class WorkspaceViewModel
     public void SelectFileTab(EditorTab tab)
     {
         SelectedTab = tab;
+        IsChatTabActive = false;
         _ = SaveOpenTabsAsync();
     }
 

@@ -105,6 +105,20 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task File_tab_chosen_after_the_chat_tab_shows_its_file()
+    {
+        var viewModel = await OpenAsync();
+        var tab = viewModel.OpenTab(Path.Combine(ShellFolder, "main.c"));
+        viewModel.SelectChatTab();
+        viewModel.SelectFileTab(tab);
+        Assert.True(viewModel.IsEditorPaneVisible);
+
+        viewModel.SelectChatTab();
+        viewModel.SelectProjectFile(ProjectFile(viewModel, "main.c"));
+        Assert.False(viewModel.IsChatPaneVisible);
+    }
+
+    [Fact]
     public async Task Switching_views_moves_every_flag_and_notifies_it()
     {
         var viewModel = await OpenAsync();

@@ -75,6 +75,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         var cancellation = _turnCancellation =
             IsThinking && _turnCancellation is { IsCancellationRequested: false } running ? running : new CancellationTokenSource();
         IsThinking = true;
+        _runningTurns++;
         ThinkingStatus = $"Compacting repository context via {SelectedCompactorType}...";
         StartActivityTicker();
         SetActivity(AgentActivity.Thinking);
@@ -352,11 +353,12 @@ public partial class WorkspaceViewModel : ViewModelBase
         }
         finally
         {
-            IsThinking = false;
-            ThinkingStatus = "Ready";
+            // A turn sent now may still stream beside this one: the last running turn ends the thinking.
+            IsThinking = --_runningTurns > 0;
+            if (!IsThinking) ThinkingStatus = "Ready";
             // Keep a terminal badge (Failed/WaitingForApproval) or a stopped turn's Ready visible;
             // otherwise Done.
-            if (CurrentActivity is not (AgentActivity.Failed or AgentActivity.Idle))
+            if (!IsThinking && CurrentActivity is not (AgentActivity.Failed or AgentActivity.Idle))
             {
                 // This checks the last chat message, which after a normal turn is the assistant
                 // reply just added. A raised question card turns into WaitingForApproval instead

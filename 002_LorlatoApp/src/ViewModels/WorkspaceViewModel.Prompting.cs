@@ -45,6 +45,9 @@ public partial class WorkspaceViewModel
     /// <summary>Cancels the turn in flight; a new one is made for each turn.</summary>
     private CancellationTokenSource? _turnCancellation;
 
+    /// <summary>The turns running; more than one after Send now.</summary>
+    private int _runningTurns;
+
     /// <summary>Stops the reply that streams; what has come so far stays in the chat.</summary>
     [RelayCommand]
     private void StopPrompt()

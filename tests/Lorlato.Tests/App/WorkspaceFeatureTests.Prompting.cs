@@ -104,15 +104,48 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Empty(vm.QueuedMessages);
     }
 
+    /// <summary>A started view model on the folder whose only tier takes each request and never answers.</summary>
+    private async Task<(WorkspaceViewModel, TcpListener)> SilentChatAsync(string folder)
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var vm = await OpenAsync(Start(), NewFolder(folder));
+        vm.FallbackTiers.Add(new FallbackTierItem { ProviderName = "Silent", Model = "m", BaseUrl = $"http://localhost:{((IPEndPoint)silent.LocalEndpoint).Port}/v1" });
+        return (vm, silent);
+    }
+
+    [Fact]
+    public async Task Thinking_lasts_until_the_last_of_two_turns_sent_now_ends()
+    {
+        var (vm, silent) = await SilentChatAsync("two-turns");
+        var thinking = await Avalonia.Headless.HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram)).Dispatch(async () =>
+        {
+            vm.InputPrompt = "first";
+            var first = vm.SendPromptAsync();
+            vm.InputPrompt = "second";
+            await vm.SendPromptAsync();
+            vm.SendQueuedMessageNowCommand.Execute(vm.QueuedMessages[0]);
+            using var one = await silent.AcceptTcpClientAsync();
+            using var other = await silent.AcceptTcpClientAsync();
+
+            // One turn ends with its provider gone; the other still waits for its reply.
+            one.Dispose();
+            await WaitUntil(() => vm.ChatMessages.Any(m => m.Content.StartsWith("[Execution error")));
+            var stillThinking = vm.IsThinking;
+            vm.StopPromptCommand.Execute(null);
+            await first;
+            await WaitUntil(() => !vm.IsThinking);
+            return stillThinking;
+        }, CancellationToken.None);
+        silent.Stop();
+
+        Assert.True(thinking);
+    }
+
     [Fact]
     public async Task Stop_before_the_reply_begins_ends_the_turn_without_an_error_or_an_empty_reply()
     {
-        // A provider that takes the request and never answers.
-        var silent = new TcpListener(IPAddress.Loopback, 0);
-        silent.Start();
-        var vm = await OpenAsync(Start(), NewFolder("stop"));
-        vm.FallbackTiers.Add(new FallbackTierItem { ProviderName = "Silent", Model = "m", BaseUrl = $"http://localhost:{((IPEndPoint)silent.LocalEndpoint).Port}/v1" });
-
+        var (vm, silent) = await SilentChatAsync("stop");
         vm.InputPrompt = "hello";
         var turn = vm.SendPromptAsync();
         using (await silent.AcceptTcpClientAsync())

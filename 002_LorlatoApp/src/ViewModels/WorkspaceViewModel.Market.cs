@@ -139,13 +139,20 @@ public partial class WorkspaceViewModel
                     _lspServerRegistry.Remove(server);
                 }
 
-                // Its MCP servers leave the MCP view with it.
+                // Its MCP servers are disconnected and leave the MCP view and the saved list with it.
                 foreach (var server in _installedExtensions.Where(e => string.Equals(e.ExtensionId, item.ExtensionId, StringComparison.OrdinalIgnoreCase)).SelectMany(McpServersOf))
                 {
+                    await _mcpBridge.DisconnectServerAsync(server.Name);
                     McpServers.Remove(McpServers.FirstOrDefault(card => card.ServerName == server.Name)!);
                 }
 
                 OnPropertyChanged(nameof(FilteredMcpServers));
+                if (SelectedMcpServer is not null && !McpServers.Contains(SelectedMcpServer))
+                {
+                    SelectMcpServerCore(null);
+                }
+
+                await _workspaceService.SaveAppSettingAsync(McpServersSettingKey, ExportMcpConfigJson());
                 _installedExtensions.RemoveAll(e => string.Equals(e.ExtensionId, item.ExtensionId, StringComparison.OrdinalIgnoreCase));
                 item.IsInstalled = false;
                 ExternalMarketplaceStatus = $"{item.DisplayName} uninstalled.";

@@ -75,11 +75,20 @@ public sealed partial class WorkspaceFeatureTests
             restarted.AcceptCompletionCommand.Execute(snippet);
             Assert.Equal(("key: value # key", true), (tab.Content, tab.IsDirty));
 
+            // Connected, and saved with a server installed beside it, it is disconnected and stays gone after a restart.
+            var bridge = restart.GetRequiredService<IMcpServerBridge>();
+            bridge.RegisterServer(new McpServerDefinition { Name = "yaml", Command = "python3", Arguments = [McpAndPluginTests.Script(McpAndPluginTests.McpServer)] });
+            await bridge.ConnectServerAsync("yaml");
+            restarted.SelectMcpServerCommand.Execute(card);
+            restarted.InstallMcpFromMarketCommand.Execute(McpMarketSeed.SeedEntries()[0]);
             await restarted.ToggleExternalMarketplaceInstallCommand.ExecuteAsync(installed);
-            Assert.False(installed.IsInstalled);
-            Assert.Empty(restarted.McpServers);
+            Assert.Equal((false, null), (installed.IsInstalled, restarted.SelectedMcpServer));
+            Assert.Equal(McpMarketSeed.SeedEntries()[0].Name, Assert.Single(restarted.McpServers).ServerName);
+            Assert.Empty(bridge.GetRegisteredTools().Where(t => t.Name.StartsWith("yaml.")));
             Assert.Null(restart.GetRequiredService<LspServerRegistry>().FindForFile("a.yml"));
-            Assert.Empty((await OpenAsync(Start(), NewFolder("vsx"))).ExternalMarketplaceItems);
+            var third = await OpenAsync(Start(), NewFolder("vsx"));
+            Assert.Empty(third.ExternalMarketplaceItems);
+            Assert.Equal(McpMarketSeed.SeedEntries()[0].Name, Assert.Single(third.McpServers).ServerName);
         }
         finally
         {

@@ -611,6 +611,8 @@ public partial class WorkspaceViewModel : ViewModelBase
         DevContainer ??= _devContainers.FindDefinition(workspacePath);
         var started = engine is not null && DevContainer is not null && await _devContainers.StartAsync(
             DevContainer, workspacePath, engine, new Progress<string>(line => DevContainerLogText += line + Environment.NewLine));
+        // The cards are read again, as the cards' own Start and Stop do.
+        await RefreshContainersCommand.ExecuteAsync(null);
         StatusMessage = started
             ? "Dev container started."
             : "Dev container start failed.";
@@ -621,6 +623,7 @@ public partial class WorkspaceViewModel : ViewModelBase
     {
         var engine = await ContainerRuntimeAsync();
         var stopped = engine is not null && DevContainer is not null && await _devContainers.StopAsync(DevContainer, engine);
+        await RefreshContainersCommand.ExecuteAsync(null);
         StatusMessage = stopped
             ? "Dev container stopped."
             : "Dev container stop failed.";

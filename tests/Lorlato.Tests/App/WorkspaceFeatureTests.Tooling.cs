@@ -214,7 +214,7 @@ public sealed partial class WorkspaceFeatureTests
             await vm.StartDevContainerCommand.ExecuteAsync(null);
             Assert.Equal("Dev container started.", vm.StatusMessage);
 
-            await vm.RefreshContainersCommand.ExecuteAsync(null);
+            // Its Start and Stop read the cards again.
             var container = Assert.Single(vm.LiveContainers);
             Assert.Equal("lorlato-tiny", container.Name);
             await vm.ShowContainerLogsCommand.ExecuteAsync(container);
@@ -226,8 +226,8 @@ public sealed partial class WorkspaceFeatureTests
             Assert.True(File.Exists(Path.Combine(folder, "note.txt")));
 
             await vm.StopDevContainerCommand.ExecuteAsync(null);
-            Assert.Equal("Dev container stopped.", vm.StatusMessage);
-            await vm.RemoveLiveContainerCommand.ExecuteAsync(container);
+            Assert.Equal(("Dev container stopped.", "Stopped"), (vm.StatusMessage, Assert.Single(vm.LiveContainers).StateText));
+            await vm.RemoveLiveContainerCommand.ExecuteAsync(vm.LiveContainers[0]);
             Assert.Empty(vm.LiveContainers);
         }
         finally

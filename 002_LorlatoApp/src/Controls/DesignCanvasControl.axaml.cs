@@ -167,15 +167,16 @@ public partial class DesignCanvasControl : UserControl
             wrapper.Child = widget;
         }
 
-        // A pointer press selects this node; dragging is driven by the surface handlers.
-        wrapper.PointerPressed += (_, args) =>
+        // A pointer press selects this node, also one the widget under it has handled (a Button's);
+        // dragging is driven by the surface handlers.
+        wrapper.AddHandler(PointerPressedEvent, (_, args) =>
         {
             // Holding Control is passed as the second argument so the receiver can tell an
             // additive selection from a plain one. Marking the press handled keeps it from
             // bubbling on as an empty-canvas press.
             NodeSelected?.Invoke(node, args.KeyModifiers.HasFlag(KeyModifiers.Control));
             args.Handled = true;
-        };
+        }, handledEventsToo: true);
 
         // The live document tree is rebuilt on selection, so track hover here and re-apply the
         // outline on this exact instance rather than relying on a re-render.

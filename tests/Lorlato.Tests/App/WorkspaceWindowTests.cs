@@ -122,4 +122,20 @@ public sealed class WorkspaceWindowTests
 
         Assert.Equal("Background", row);
     }
+
+    [Fact]
+    public async Task A_click_on_a_button_on_the_design_canvas_selects_its_node()
+    {
+        var selected = await InWindowAsync((window, vm, _) =>
+        {
+            vm.SwitchViewCommand.Execute("Design");
+            vm.HandleWidgetDrop("Button", null);
+            vm.HandleWidgetDrop("TextBox", null);
+            Dispatcher.UIThread.RunJobs();
+            Click(window, window.FindControl<Control>("MainDesignCanvas")!.GetVisualDescendants().OfType<Button>().Single());
+            return vm.SelectedDesignNode?.Type;
+        });
+
+        Assert.Equal("Button", selected);
+    }
 }

@@ -94,7 +94,8 @@ public partial class DatabaseBrowserViewModel(IDatabaseService databases, IWorks
             }
             card.StateColor = DatabaseConnectionCard.OpenColor;
             card.StateLabel = "Open";
-            int Column(string name) => result.Columns.FindIndex(c => c.Name == name);
+            // Oracle labels unquoted aliases in upper case (NAME, KIND).
+            int Column(string name) => result.Columns.FindIndex(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
             var (schema, name, kind) = (Column("schema"), Math.Max(0, Column("name")), Column("kind"));
             foreach (var row in result.Rows)
             {

@@ -1,5 +1,7 @@
 using Lorlato.App.ViewModels;
+using Lorlato.Core.Interfaces;
 using Lorlato.Core.Models;
+using Lorlato.Infrastructure.Databases;
 using Lorlato.Tests.Infrastructure.Databases;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -70,12 +72,18 @@ public sealed partial class WorkspaceFeatureTests
         await databases.RunQueryCommand.ExecuteAsync(null);
     }
 
-    [Fact]
-    public async Task Cockroach_connection_lists_the_columns_of_its_tables_and_the_accounts()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task Cockroach_connection_lists_the_columns_of_its_tables_and_the_accounts_also_under_oracles_upper_case_labels(bool upperCaseLabels)
     {
-        // CockroachDB answers PostgreSQL's catalogue; the PostgreSQL server CI starts stands for it.
+        // CockroachDB answers PostgreSQL's catalogue; the PostgreSQL server CI starts stands for it. No Oracle
+        // server runs here either: the labels Oracle gives unquoted aliases (NAME, KIND) are put on that table list.
         var server = DatabaseServiceTests.Server(DatabaseEngine.CockroachDb);
-        var databases = NewViewModel().Databases;
+        var databases = upperCaseLabels
+            ? new DatabaseBrowserViewModel(new UpperCaseTableLabels(_provider.GetRequiredService<IDatabaseService>()),
+                _provider.GetRequiredService<IWorkspaceService>(), _provider.GetRequiredService<DatabaseDiscoveryService>())
+            : NewViewModel().Databases;
         var card = new DatabaseConnectionCard(server);
         databases.Connections.Add(card);
         var table = "c" + Guid.NewGuid().ToString("N")[..8];
@@ -90,6 +98,23 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Contains(databases.Accounts, a => a.Name == server.Username);
         databases.QueryText = $"DROP TABLE {table}";
         await databases.RunQueryCommand.ExecuteAsync(null);
+    }
+
+    /// <summary>The service the container builds, its table lists labelled in upper case as Oracle labels them.</summary>
+    private sealed class UpperCaseTableLabels(IDatabaseService real) : IDatabaseService
+    {
+        public async Task<DatabaseQueryResult> ListTablesAsync(DatabaseConnectionProfile profile, string? schema = null, CancellationToken cancellationToken = default)
+        {
+            var result = await real.ListTablesAsync(profile, schema, cancellationToken);
+            result.Columns.ForEach(c => c.Name = c.Name.ToUpperInvariant());
+            return result;
+        }
+
+        public Task<DatabaseConnectionResult> TestConnectionAsync(DatabaseConnectionProfile profile) => real.TestConnectionAsync(profile);
+        public Task<IReadOnlyList<string>> ListSchemasAsync(DatabaseConnectionProfile profile, CancellationToken cancellationToken = default) => real.ListSchemasAsync(profile, cancellationToken);
+        public Task<DatabaseQueryResult> BrowseTableAsync(DatabaseConnectionProfile profile, DatabaseTableBrowseRequest request, CancellationToken cancellationToken = default) => real.BrowseTableAsync(profile, request, cancellationToken);
+        public Task<DatabaseQueryResult> ExecuteQueryAsync(DatabaseConnectionProfile profile, string sql, IReadOnlyDictionary<string, object?>? parameters = null, DatabaseQueryOptions? options = null, CancellationToken cancellationToken = default) => real.ExecuteQueryAsync(profile, sql, parameters, options, cancellationToken);
+        public Task<DatabaseQueryResult> ApplyRowEditAsync(DatabaseConnectionProfile profile, DatabaseRowEditRequest request, CancellationToken cancellationToken = default) => real.ApplyRowEditAsync(profile, request, cancellationToken);
     }
 
     [Fact]

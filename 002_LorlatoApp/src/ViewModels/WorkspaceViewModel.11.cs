@@ -430,36 +430,35 @@ public partial class WorkspaceViewModel
                 return;
             }
 
-            // Ranges whose start is after their end are dropped. The rest are ordered by start, so
-            // the range with the smallest start, usually the outermost one, comes first and
-            // becomes the initial selection.
-            var ranges = items
+            // The next step outward is the smallest of the server's ranges that holds the selection
+            // and is larger than it.
+            var outer = items
                 .Select(ParseProtocolSelectionRange)
-                .Where(range => range.Start <= range.End)
-                .OrderBy(range => range.Start)
-                .Select(range => (Range: range, Label: CreateSelectionLabel(range)))
-                .ToList();
+                .Where(range => range.Start <= selectionStart && range.End >= selectionEnd
+                    && range.End - range.Start > selectionEnd - selectionStart)
+                .OrderBy(range => range.End - range.Start)
+                .Select(range => (LspTextRange?)range)
+                .FirstOrDefault();
 
-            if (ranges.Count == 0)
+            if (outer is not { } next)
             {
                 SelectionRangeStatusText = "no selection ranges";
                 return;
             }
 
-            SelectionRangeStack.Clear();
-            // Each stack entry also carries the range that follows it, which links an outer range
-            // to the next inner one.
-            for (var index = 0; index < ranges.Count; ++index)
+            // A selection that is not the stack's top starts the stack afresh, so shrinking leads
+            // back to it. Each entry also carries the range inside it.
+            var current = new LspTextRange(selectionStart, selectionEnd);
+            if (SelectionRangeStack.Count == 0 || SelectionRangeStack[^1].Range != current)
             {
-                var current = ranges[index];
-                var next = index + 1 < ranges.Count ? ranges[index + 1].Range : (LspTextRange?)null;
-                SelectionRangeStack.Add((current.Range, CreateSelectionLabel(current.Range), next));
+                SelectionRangeStack.Clear();
+                SelectionRangeStack.Add((current, CreateSelectionLabel(current), null));
             }
 
-            var outer = ranges[0].Range;
-            SelectionStart = outer.Start;
-            SelectionEnd = outer.End;
-            SelectionRangeStatusText = $"selection expanded to {outer.Start}-{outer.End}";
+            SelectionRangeStack.Add((next, CreateSelectionLabel(next), current));
+            SelectionStart = next.Start;
+            SelectionEnd = next.End;
+            SelectionRangeStatusText = $"selection expanded to {next.Start}-{next.End}";
         }
         catch (Exception exception)
         {

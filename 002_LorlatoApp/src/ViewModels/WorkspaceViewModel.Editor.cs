@@ -162,7 +162,7 @@ public partial class WorkspaceViewModel
 
     [ObservableProperty] public partial int SelectionEnd { get; set; }
 
-    /// <summary>The ranges around the selection, outermost first, each with the next inner one.</summary>
+    /// <summary>The selection and each range it was expanded to, innermost first, each with the one inside it.</summary>
     public List<(LspTextRange Range, string Label, LspTextRange? Next)> SelectionRangeStack { get; } = [];
 
     /// <summary>The inlay hints of the selected tab's file.</summary>

@@ -121,7 +121,7 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Selection_expands_to_the_outermost_range_and_shrinks_back_a_step()
+    public async Task Selection_expands_one_range_outward_a_step_and_shrinks_back_a_step()
     {
         var (vm, _) = await OpenCalcAsync();
         var addCall = CalcSource.IndexOf("add(1", StringComparison.Ordinal);
@@ -129,17 +129,17 @@ public sealed partial class WorkspaceFeatureTests
         // An empty selection has nothing to expand around.
         vm.SelectionStart = vm.SelectionEnd = addCall;
         await vm.ExpandSelectionCommand.ExecuteAsync(null);
-        Assert.Empty(vm.SelectionRangeStack);
+        Assert.Equal("no selection to expand", vm.SelectionRangeStatusText);
 
-        vm.SelectionEnd = addCall + 2;
+        vm.SelectionEnd = addCall + 3;
         await vm.ExpandSelectionCommand.ExecuteAsync(null);
-        var main = CalcSource.IndexOf("int main", StringComparison.Ordinal);
-        Assert.Equal((main, CalcSource.Length - 1), (vm.SelectionStart, vm.SelectionEnd));
-        var steps = vm.SelectionRangeStack.Count;
+        Assert.Equal("add(1, 2)", CalcSource[vm.SelectionStart..vm.SelectionEnd]);
+        await vm.ExpandSelectionCommand.ExecuteAsync(null);
+        Assert.Equal("int x = add(1, 2)", CalcSource[vm.SelectionStart..vm.SelectionEnd]);
 
         vm.ShrinkSelectionCommand.Execute(null);
-        Assert.Equal(steps - 1, vm.SelectionRangeStack.Count);
-        Assert.Equal(vm.SelectionRangeStack[^1].Range, new LspTextRange(vm.SelectionStart, vm.SelectionEnd));
+        vm.ShrinkSelectionCommand.Execute(null);
+        Assert.Equal((addCall, addCall + 3), (vm.SelectionStart, vm.SelectionEnd));
     }
 
     [Fact]
@@ -161,10 +161,10 @@ public sealed partial class WorkspaceFeatureTests
             var editor = window.FindControl<AvaloniaEdit.TextEditor>("MainCodeEditor")!;
             editor.TextArea.Focus();
             Dispatcher.UIThread.RunJobs();
-            editor.Select(CalcSource.IndexOf("add(1", StringComparison.Ordinal), 2);
+            editor.Select(CalcSource.IndexOf("add(1", StringComparison.Ordinal), 3);
 
             window.KeyPress(Key.Up, RawInputModifiers.Alt, PhysicalKey.ArrowUp, null);
-            for (var wait = 0; wait < 600 && editor.SelectionLength == 2; wait++) await Task.Delay(100);
+            for (var wait = 0; wait < 600 && editor.SelectionLength == 3; wait++) await Task.Delay(100);
             var expanded = editor.SelectedText;
             window.KeyPress(Key.Down, RawInputModifiers.Alt, PhysicalKey.ArrowDown, null);
             Dispatcher.UIThread.RunJobs();
@@ -173,7 +173,7 @@ public sealed partial class WorkspaceFeatureTests
             return (expanded, shrunk, vm.SelectionRangeStack[^1].Range);
         }, CancellationToken.None);
 
-        Assert.Equal(CalcSource[CalcSource.IndexOf("int main", StringComparison.Ordinal)..^1], expanded);
+        Assert.Equal("add(1, 2)", expanded);
         Assert.Equal(inner, shrunk);
     }
 

@@ -229,18 +229,24 @@ public partial class WorkspaceViewModel
 
     private static readonly JsonDocumentOptions SnippetJsonOptions = new() { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
 
-    /// <summary>A snippet body with each tab stop replaced by its placeholder text, a repeated stop by the same text.</summary>
+    /// <summary>
+    /// A snippet body with each tab stop replaced by its placeholder text (with the text of the stops
+    /// nested in it) or its choice's first option, a repeated stop by the same text.
+    /// </summary>
     private static string SnippetText(string body)
     {
         var texts = new Dictionary<string, string>();
         foreach (Match stop in SnippetTabStop().Matches(body))
-            if (stop.Groups[2].Success)
-                texts.TryAdd(stop.Groups[1].Value, stop.Groups[2].Value);
-        return SnippetTabStop().Replace(body, stop => texts.GetValueOrDefault(stop.Groups[1].Value + stop.Groups[3].Value, string.Empty));
+            if (stop.Groups[2].Success || stop.Groups[3].Success)
+                texts.TryAdd(stop.Groups[1].Value, SnippetText(stop.Groups[2].Value) + stop.Groups[3].Value);
+        return SnippetTabStop().Replace(body, stop => texts.GetValueOrDefault(stop.Groups[1].Value + stop.Groups[4].Value, string.Empty));
     }
 
-    /// <summary>A snippet's tab stop: <c>${1:text}</c> (number, placeholder text), <c>${1}</c>, or <c>$1</c> (its number is group 3).</summary>
-    [GeneratedRegex(@"\$\{(\d+)(?::([^}]*))?\}|\$(\d+)")]
+    /// <summary>
+    /// A snippet's tab stop: <c>${1:text}</c> (number, placeholder text, its braces balanced), <c>${1|a,b|}</c>
+    /// (number, first option), <c>${1}</c>, or <c>$1</c> (its number is group 4).
+    /// </summary>
+    [GeneratedRegex(@"\$\{(\d+)(?::((?>[^{}]|\{(?<open>)|\}(?<-open>))*(?(open)(?!)))|\|([^,|}]*)[^}]*\|)?\}|\$(\d+)")]
     private static partial Regex SnippetTabStop();
 
     // ---- Local plugins --------------------------------------------------------------------------

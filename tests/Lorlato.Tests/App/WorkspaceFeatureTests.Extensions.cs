@@ -71,9 +71,9 @@ public sealed partial class WorkspaceFeatureTests
             restarted.SelectedTab = tab;
             await restarted.RequestCompletionsCommand.ExecuteAsync(null);
             var snippet = Assert.Single(restarted.CompletionItems);
-            Assert.Equal(("kv", "A key and its value", "${1:key}: ${2:value} # $1"), (snippet.Label, snippet.Detail, snippet.Documentation));
+            Assert.Equal(("kv", "A key and its value", "${1:key}: ${2:[${3:value}]} # $1 ${4|fast,slow|}"), (snippet.Label, snippet.Detail, snippet.Documentation));
             restarted.AcceptCompletionCommand.Execute(snippet);
-            Assert.Equal(("key: value # key", true), (tab.Content, tab.IsDirty));
+            Assert.Equal(("key: [value] # key fast", true), (tab.Content, tab.IsDirty));
 
             await restarted.ToggleExternalMarketplaceInstallCommand.ExecuteAsync(installed);
             Assert.False(installed.IsInstalled);

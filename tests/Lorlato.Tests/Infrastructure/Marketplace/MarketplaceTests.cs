@@ -36,7 +36,7 @@ public class MarketplaceTests
     internal static void WriteVsix(string path, object manifest)
     {
         using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-        foreach (var (name, text) in new[] { ("extension/package.json", JsonSerializer.Serialize(manifest)), ("extension/snippets/yaml.json", """{ "Pair": { "prefix": "kv", "body": ["${1:key}: ${2:value} # $1"], "description": "A key and its value" } }"""), ("extension/server/yaml-ls", "#!/bin/sh") })
+        foreach (var (name, text) in new[] { ("extension/package.json", JsonSerializer.Serialize(manifest)), ("extension/snippets/yaml.json", """{ "Pair": { "prefix": "kv", "body": ["${1:key}: ${2:[${3:value}]} # $1 ${4|fast,slow|}"], "description": "A key and its value" } }"""), ("extension/server/yaml-ls", "#!/bin/sh") })
         {
             using var writer = new StreamWriter(zip.CreateEntry(name).Open());
             writer.Write(text);

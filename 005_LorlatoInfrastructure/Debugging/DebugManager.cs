@@ -358,7 +358,7 @@ public class DebugManager(IDebugAdapterRegistry registry) : IAsyncDisposable
                 StatusText = ExitCode is { } code ? $"Exited with code {code}" : "Terminated";
                 SetState(DebugSessionState.Stopped);
                 break;
-            case "output":
+            case "output" when Str(body, "category") != "telemetry":
                 OutputReceived?.Invoke(Str(body, "output"));
                 break;
         }

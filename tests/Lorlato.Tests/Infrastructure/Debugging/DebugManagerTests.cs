@@ -41,7 +41,7 @@ public class DebugManagerTests
 
         await debugger.ContinueAsync(ct);
         Assert.Equal(DebugSessionState.Stopped, await debugger.WaitForPauseOrEndAsync(ct));
-        Assert.Contains("result 5", string.Concat(output));
+        Assert.Equal("result 5\n", string.Concat(output));
     }
 
     [Fact]

@@ -195,34 +195,17 @@ public partial class WorkspaceViewModel
                 return;
             }
 
-            var changedBuffer = SelectedTab.Content;
-            // Edits are applied from the last one back to the first so that each edit still sees
-            // the line and character positions the server computed against the unmodified buffer.
-            // Applying them in forward order would shift every later range by the length change of
-            // the earlier ones. This relies on the server listing the edits in ascending document
-            // order.
-            for (var i = textEdits.Count - 1; i >= 0; --i)
-            {
-                var edit = textEdits[i];
-                changedBuffer = _textEditApplier.Apply(changedBuffer, [edit]);
-            }
-
             var workspaceChanges = new List<WorkspaceChange>();
-            // The new text goes into the editor before the undo entry is recorded. The workspace
-            // change built below carries the same edits in their original order, so the undo
-            // service receives the positions as the server reported them, not positions adjusted
-            // for the reverse application.
-            SetBuffer(changedBuffer);
+            // The edits go to the tab's text, the one the server formatted, and from it to the file.
             workspaceChanges.Add(new WorkspaceChange(
                 SelectedTab.FilePath,
                 textEdits.ToList()));
 
+            var undoEntry = await ApplyWorkspaceEditAsync(
+                workspaceChanges, "Format document");
             // Bumping the version tells folding consumers that the text changed under them,
             // because formatting can move or remove the regions they track.
             LspFoldingRangesVersion++;
-
-            var undoEntry = await ApplyWorkspaceEditAsync(
-                workspaceChanges, "Format document");
             if (undoEntry is not null)
                 UndoEntries.Insert(0, undoEntry);
 

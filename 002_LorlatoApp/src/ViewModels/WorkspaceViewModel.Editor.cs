@@ -269,8 +269,9 @@ public partial class WorkspaceViewModel
     }
 
     /// <summary>
-    /// Applies each change's edits to the saved text of its file; the selected tab's semantic
-    /// tokens, and its inlay hints while shown, are asked for again over the new text.
+    /// Applies each change's edits to the text the server was sent, its open tab's (the saved text
+    /// for a file with no open tab), and writes the result to the file and the tab; the selected
+    /// tab's semantic tokens, and its inlay hints while shown, are asked for again over the new text.
     /// </summary>
     private async Task<UndoEntry?> ApplyWorkspaceEditAsync(IReadOnlyList<WorkspaceChange> changes, string label)
     {
@@ -278,8 +279,11 @@ public partial class WorkspaceViewModel
         {
             foreach (var change in changes)
             {
-                var text = File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty;
-                await File.WriteAllTextAsync(change.FilePath, _textEditApplier.Apply(text, change.Edits));
+                var tab = OpenTabs.FirstOrDefault(t => Path.GetFullPath(t.FilePath) == Path.GetFullPath(change.FilePath));
+                var text = tab?.Content ?? (File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty);
+                var edited = _textEditApplier.Apply(text, change.Edits);
+                await File.WriteAllTextAsync(change.FilePath, edited);
+                if (tab is not null) tab.Content = edited;
             }
             return true;
         });

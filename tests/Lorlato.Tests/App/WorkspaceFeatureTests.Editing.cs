@@ -81,13 +81,15 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Format_from_clangd_is_written_to_the_file_and_the_tab()
+    public async Task Format_from_clangd_of_a_tab_with_an_unsaved_edit_is_written_to_the_file_and_the_tab()
     {
         var (vm, file) = await OpenCalcAsync();
+        vm.SelectedTab!.Content = CalcSource.Replace("return x;", "x = x*2;\n    return x;");
 
         await vm.FormatDocumentCommand.ExecuteAsync(null);
 
         Assert.StartsWith("int add(int a, int b) { return a + b; }\nint main(void) {\n", File.ReadAllText(file));
+        Assert.Contains("\n  x = x * 2;\n  return x;\n", File.ReadAllText(file));
         Assert.Equal(File.ReadAllText(file), vm.SelectedTab!.Content);
         Assert.False(vm.SelectedTab.IsDirty);
         Assert.Equal(CalcSource, Assert.Single(vm.UndoEntries).TextBefore[file]);

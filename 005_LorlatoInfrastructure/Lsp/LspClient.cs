@@ -42,6 +42,8 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     // The diagnostics as published, which a code action request hands back to the server.
     private readonly ConcurrentDictionary<string, JsonElement> _publishedDiagnostics = new();
     private readonly ConcurrentDictionary<string, (string Text, int Version)> _documents = new();
+    // Per file, done once the diagnostics of the text last sent are published.
+    private readonly ConcurrentDictionary<string, TaskCompletionSource> _publishes = new();
     private readonly TextEditApplier _applier = new();
     private Process? _process;
     private MessageChannel? _channel;
@@ -94,6 +96,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
 
     public Task OpenDocumentAsync(string filePath, string text, CancellationToken cancellationToken = default)
     {
+        _publishes[filePath] = new(TaskCreationOptions.RunContinuationsAsynchronously);
         _documents[filePath] = (text, 1);
         return NotifyAsync("textDocument/didOpen", new JsonObject
         {
@@ -107,6 +110,8 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     public Task ChangeDocumentAsync(string filePath, string text, CancellationToken cancellationToken = default)
     {
         var version = _documents.TryGetValue(filePath, out var open) ? open.Version + 1 : 1;
+        if (open.Text != text)
+            _publishes[filePath] = new(TaskCreationOptions.RunContinuationsAsynchronously);
         _documents[filePath] = (text, version);
         return NotifyAsync("textDocument/didChange", new JsonObject
         {
@@ -173,7 +178,10 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
 
     public async Task<IReadOnlyList<LspCodeAction>> GetCodeActionsAsync(string filePath, int line, int column, CancellationToken cancellationToken = default)
     {
-        // The diagnostics whose range holds the position go with it: a server offers their fixes.
+        // The diagnostics whose range holds the position go with it: a server offers their fixes. They
+        // are the ones published for the text last sent, waited for a while.
+        if (_publishes.TryGetValue(filePath, out var published))
+            await Task.WhenAny(published.Task, Task.Delay(TimeSpan.FromSeconds(5), cancellationToken));
         var atPosition = Items(_publishedDiagnostics.GetValueOrDefault(filePath))
             .Where(d => Covers(d.GetProperty("range"), line, column))
             .Select(d => JsonNode.Parse(d.GetRawText()));
@@ -509,6 +517,8 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
         _diagnostics[path] = list;
         _publishedDiagnostics[path] = Prop(parameters, "diagnostics");
         DiagnosticsPublished?.Invoke(path, list);
+        if (Int(parameters, "version", open.Version) == open.Version)
+            _publishes.GetValueOrDefault(path)?.TrySetResult();
     }
 
     private static JsonObject ClientCapabilities() => new()

@@ -205,7 +205,7 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Quick_fix_of_clangd_for_the_problem_at_the_caret_is_offered_and_written_to_the_file()
+    public async Task Quick_fix_of_clangd_for_the_problem_at_the_caret_is_offered_on_the_first_try_and_written_to_the_file()
     {
         var (vm, file) = await OpenCalcAsync();
         var tab = vm.SelectedTab!;
@@ -215,13 +215,7 @@ public sealed partial class WorkspaceFeatureTests
         var broken = CalcSource.Replace("return x;", "return x");
         File.WriteAllText(file, broken);
         tab.Content = broken;
-        await UntilAsync(async () =>
-        {
-            await vm.GetHoverAtCaretAsync();
-            return vm.Problems.Any(p => p.Message.StartsWith("Expected ';'"));
-        });
-        var problem = vm.Problems.First(p => p.Message.StartsWith("Expected ';'"));
-        (tab.CaretLine, tab.CaretColumn) = (problem.Line, problem.Column);
+        (tab.CaretLine, tab.CaretColumn) = (6, 1);
         await vm.RequestCodeActionsCommand.ExecuteAsync(null);
         await vm.ApplyCodeActionCommand.ExecuteAsync(Assert.Single(vm.CodeActions));
 

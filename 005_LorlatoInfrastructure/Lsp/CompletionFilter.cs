@@ -4,9 +4,9 @@ using Lorlato.Core.Models;
 namespace Lorlato.Infrastructure.Lsp;
 
 /// <summary>
-/// Filters completion items by the typed prefix and ranks them: exact-case prefix, then any-case
-/// prefix, then word initials ("sb" for StringBuilder), then letters in order; shorter labels
-/// first within a rank.
+/// Filters completion items by the typed prefix, matched against each item's filter text (else its
+/// insert text, else its label), and ranks them: exact-case prefix, then any-case prefix, then word
+/// initials ("sb" for StringBuilder), then letters in order; shorter labels first within a rank.
 /// </summary>
 public class CompletionFilter : ICompletionFilter
 {
@@ -16,7 +16,7 @@ public class CompletionFilter : ICompletionFilter
             return items.ToList();
 
         return items
-            .Select(item => (item, rank: Rank(item.Label, prefix)))
+            .Select(item => (item, rank: Rank(new[] { item.FilterText, item.InsertText, item.Label }.First(t => t.Length > 0), prefix)))
             .Where(x => x.rank >= 0)
             .OrderBy(x => x.rank)
             .ThenBy(x => x.item.Label.Length)

@@ -140,6 +140,7 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
             Kind = Name(CompletionKinds, Int(item, "kind")),
             // A text edit's new text comes before the insert text.
             InsertText = item.TryGetProperty("textEdit", out var edit) ? Str(edit, "newText") : Str(item, "insertText"),
+            FilterText = Str(item, "filterText"),
             Documentation = item.TryGetProperty("documentation", out var doc) ? Markup(doc) : string.Empty,
         }).ToList();
     }

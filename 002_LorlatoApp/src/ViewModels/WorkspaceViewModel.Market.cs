@@ -219,7 +219,7 @@ public partial class WorkspaceViewModel
                 items.AddRange(prefixes.Select(prefix => new LspCompletionItem
                 {
                     Label = prefix, Kind = "Snippet", Detail = snippet?["description"]?.GetValue<string>() ?? name, Documentation = body,
-                    InsertText = SnippetText(body),
+                    InsertText = SnippetText(body), FilterText = prefix,
                 }));
             }
         }

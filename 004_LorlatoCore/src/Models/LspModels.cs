@@ -44,6 +44,8 @@ public class LspCompletionItem
     public string Documentation { get; set; } = string.Empty;
     /// <summary>What accepting the item inserts, as the server gives it; empty for the label.</summary>
     public string InsertText { get; set; } = string.Empty;
+    /// <summary>What the typed word is matched against, as the server gives it; empty for the insert text.</summary>
+    public string FilterText { get; set; } = string.Empty;
 }
 
 /// <summary>LSP location result.</summary>

@@ -223,6 +223,19 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Completion_of_clangd_lists_what_starts_with_the_typed_word_first()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        var tab = vm.SelectedTab!;
+        tab.Content = "#include <stdio.h>\nint scale_value(int value, int factor) { return value * factor; }\nint main(void)\n{\n    int scaled = 1;\n    return sca\n}\n";
+        (tab.CaretLine, tab.CaretColumn) = (6, 15);
+
+        await vm.RequestCompletionsCommand.ExecuteAsync(null);
+
+        Assert.Contains("scale_value", vm.CompletionItems.Take(3).Select(i => i.FilterText));
+    }
+
+    [Fact]
     public async Task Semantic_tokens_of_clangd_are_asked_for_again_after_a_format_moves_the_text()
     {
         var (vm, _) = await OpenCalcAsync();

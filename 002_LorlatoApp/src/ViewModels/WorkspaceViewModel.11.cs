@@ -490,6 +490,9 @@ public partial class WorkspaceViewModel
         }
         catch (Exception exception)
         {
+            // The file shows no tokens rather than those of the file before.
+            SemanticTokenProvider.SetTokens([]);
+            LspSemanticTokensVersion++;
             SemanticTokensStatusText = $"semantic tokens: {exception.Message}";
         }
     }

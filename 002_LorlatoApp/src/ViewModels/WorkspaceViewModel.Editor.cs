@@ -27,7 +27,8 @@ public partial class WorkspaceViewModel
     /// <summary>
     /// The running server for the selected tab's file with the tab's text sent to it; null when
     /// no tab is open or no installed server handles the file. The problems become the ones the
-    /// server last published for the file, and follow each later publish for the selected tab.
+    /// server last published for the file (none without a server), and follow each later publish
+    /// for the selected tab.
     /// </summary>
     private async Task<(ILspClient Client, EditorTab Tab)?> PrepareLspAsync()
     {
@@ -39,6 +40,7 @@ public partial class WorkspaceViewModel
         var client = await _lspManager.GetClientAsync(tab.FilePath, root);
         if (client is null)
         {
+            Problems = [];
             return null;
         }
         if (_lspWatchedClients.Add(client))

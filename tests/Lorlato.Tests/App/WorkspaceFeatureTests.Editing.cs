@@ -236,6 +236,25 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Tab_of_a_file_with_no_language_server_shows_no_problems_or_semantic_tokens_of_the_tab_before()
+    {
+        var (vm, file) = await OpenCalcAsync();
+        vm.SelectedTab!.Content = CalcSource.Replace("return x;", "return x");
+        await vm.GetHoverAtCaretAsync();
+        await UntilAsync(() => Task.FromResult(vm.Problems.Count > 0));
+        await vm.RefreshSemanticTokensCommand.ExecuteAsync(null);
+        Assert.True(vm.SemanticTokenProvider.HasTokens);
+
+        var notes = Path.Combine(Path.GetDirectoryName(file)!, "notes.txt");
+        File.WriteAllText(notes, "plain text\n");
+        vm.OpenFileCommand.Execute(notes);
+        await vm.RefreshSemanticTokensCommand.ExecuteAsync(null);
+
+        Assert.Empty(vm.Problems);
+        Assert.False(vm.SemanticTokenProvider.HasTokens);
+    }
+
+    [Fact]
     public async Task Semantic_tokens_of_clangd_are_asked_for_again_after_a_format_moves_the_text()
     {
         var (vm, _) = await OpenCalcAsync();

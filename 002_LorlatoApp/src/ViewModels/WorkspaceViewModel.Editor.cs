@@ -27,7 +27,8 @@ public partial class WorkspaceViewModel
     /// <summary>
     /// The running server for the selected tab's file with the tab's text sent to it; null when
     /// no tab is open or no installed server handles the file. The problems become the ones the
-    /// server last published for the file, and follow each later publish for the selected tab.
+    /// server last published for the file (none without a server), and follow each later publish
+    /// for the selected tab.
     /// </summary>
     private async Task<(ILspClient Client, EditorTab Tab)?> PrepareLspAsync()
     {
@@ -39,6 +40,7 @@ public partial class WorkspaceViewModel
         var client = await _lspManager.GetClientAsync(tab.FilePath, root);
         if (client is null)
         {
+            Problems = [];
             return null;
         }
         if (_lspWatchedClients.Add(client))
@@ -269,8 +271,9 @@ public partial class WorkspaceViewModel
     }
 
     /// <summary>
-    /// Applies each change's edits to the saved text of its file; the selected tab's semantic
-    /// tokens, and its inlay hints while shown, are asked for again over the new text.
+    /// Applies each change's edits to the text the server was sent, its open tab's (the saved text
+    /// for a file with no open tab), and writes the result to the file and the tab; the selected
+    /// tab's semantic tokens, and its inlay hints while shown, are asked for again over the new text.
     /// </summary>
     private async Task<UndoEntry?> ApplyWorkspaceEditAsync(IReadOnlyList<WorkspaceChange> changes, string label)
     {
@@ -278,8 +281,11 @@ public partial class WorkspaceViewModel
         {
             foreach (var change in changes)
             {
-                var text = File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty;
-                await File.WriteAllTextAsync(change.FilePath, _textEditApplier.Apply(text, change.Edits));
+                var tab = OpenTabs.FirstOrDefault(t => Path.GetFullPath(t.FilePath) == Path.GetFullPath(change.FilePath));
+                var text = tab?.Content ?? (File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty);
+                var edited = _textEditApplier.Apply(text, change.Edits);
+                await File.WriteAllTextAsync(change.FilePath, edited);
+                if (tab is not null) tab.Content = edited;
             }
             return true;
         });

@@ -81,13 +81,15 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Format_from_clangd_is_written_to_the_file_and_the_tab()
+    public async Task Format_from_clangd_of_a_tab_with_an_unsaved_edit_is_written_to_the_file_and_the_tab()
     {
         var (vm, file) = await OpenCalcAsync();
+        vm.SelectedTab!.Content = CalcSource.Replace("return x;", "x = x*2;\n    return x;");
 
         await vm.FormatDocumentCommand.ExecuteAsync(null);
 
         Assert.StartsWith("int add(int a, int b) { return a + b; }\nint main(void) {\n", File.ReadAllText(file));
+        Assert.Contains("\n  x = x * 2;\n  return x;\n", File.ReadAllText(file));
         Assert.Equal(File.ReadAllText(file), vm.SelectedTab!.Content);
         Assert.False(vm.SelectedTab.IsDirty);
         Assert.Equal(CalcSource, Assert.Single(vm.UndoEntries).TextBefore[file]);
@@ -203,7 +205,7 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
-    public async Task Quick_fix_of_clangd_for_the_problem_at_the_caret_is_offered_and_written_to_the_file()
+    public async Task Quick_fix_of_clangd_for_the_problem_at_the_caret_is_offered_on_the_first_try_and_written_to_the_file()
     {
         var (vm, file) = await OpenCalcAsync();
         var tab = vm.SelectedTab!;
@@ -213,17 +215,43 @@ public sealed partial class WorkspaceFeatureTests
         var broken = CalcSource.Replace("return x;", "return x");
         File.WriteAllText(file, broken);
         tab.Content = broken;
-        await UntilAsync(async () =>
-        {
-            await vm.GetHoverAtCaretAsync();
-            return vm.Problems.Any(p => p.Message.StartsWith("Expected ';'"));
-        });
-        var problem = vm.Problems.First(p => p.Message.StartsWith("Expected ';'"));
-        (tab.CaretLine, tab.CaretColumn) = (problem.Line, problem.Column);
+        (tab.CaretLine, tab.CaretColumn) = (6, 1);
         await vm.RequestCodeActionsCommand.ExecuteAsync(null);
         await vm.ApplyCodeActionCommand.ExecuteAsync(Assert.Single(vm.CodeActions));
 
         Assert.Equal(CalcSource, File.ReadAllText(file));
+    }
+
+    [Fact]
+    public async Task Completion_of_clangd_lists_what_starts_with_the_typed_word_first()
+    {
+        var (vm, _) = await OpenCalcAsync();
+        var tab = vm.SelectedTab!;
+        tab.Content = "#include <stdio.h>\nint scale_value(int value, int factor) { return value * factor; }\nint main(void)\n{\n    int scaled = 1;\n    return sca\n}\n";
+        (tab.CaretLine, tab.CaretColumn) = (6, 15);
+
+        await vm.RequestCompletionsCommand.ExecuteAsync(null);
+
+        Assert.Contains("scale_value", vm.CompletionItems.Take(3).Select(i => i.FilterText));
+    }
+
+    [Fact]
+    public async Task Tab_of_a_file_with_no_language_server_shows_no_problems_or_semantic_tokens_of_the_tab_before()
+    {
+        var (vm, file) = await OpenCalcAsync();
+        vm.SelectedTab!.Content = CalcSource.Replace("return x;", "return x");
+        await vm.GetHoverAtCaretAsync();
+        await UntilAsync(() => Task.FromResult(vm.Problems.Count > 0));
+        await vm.RefreshSemanticTokensCommand.ExecuteAsync(null);
+        Assert.True(vm.SemanticTokenProvider.HasTokens);
+
+        var notes = Path.Combine(Path.GetDirectoryName(file)!, "notes.txt");
+        File.WriteAllText(notes, "plain text\n");
+        vm.OpenFileCommand.Execute(notes);
+        await vm.RefreshSemanticTokensCommand.ExecuteAsync(null);
+
+        Assert.Empty(vm.Problems);
+        Assert.False(vm.SemanticTokenProvider.HasTokens);
     }
 
     [Fact]

@@ -281,7 +281,7 @@ public partial class WorkspaceViewModel
         {
             foreach (var change in changes)
             {
-                var tab = OpenTabs.FirstOrDefault(t => Path.GetFullPath(t.FilePath) == Path.GetFullPath(change.FilePath));
+                var tab = OpenTabs.FirstOrDefault(t => string.Equals(t.FilePath, change.FilePath, StringComparison.OrdinalIgnoreCase));
                 var text = tab?.Content ?? (File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty);
                 var edited = _textEditApplier.Apply(text, change.Edits);
                 await File.WriteAllTextAsync(change.FilePath, edited);

@@ -29,7 +29,7 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var workspaceEdit = await (await SelectedTabLspClientAsync()).GetRenameAsync(
+            var workspaceEdit = await (await OpenTabsLspClientAsync()).GetRenameAsync(
                 SelectedTab.FilePath,
                 SelectedTab.CaretLine - 1,
                 SelectedTab.CaretColumn - 1,
@@ -98,7 +98,7 @@ public partial class WorkspaceViewModel
 
         try
         {
-            var client = await SelectedTabLspClientAsync();
+            var client = await OpenTabsLspClientAsync();
             var items = await client.GetCodeActionsAsync(
                 SelectedTab.FilePath,
                 SelectedTab.CaretLine - 1,
@@ -522,6 +522,7 @@ public partial class WorkspaceViewModel
         }
         catch (Exception exception)
         {
+            InlayHints.Clear();
             InlayHintsStatusText = $"inlay hints: {exception.Message}";
         }
     }

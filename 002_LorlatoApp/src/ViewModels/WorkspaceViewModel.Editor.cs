@@ -54,6 +54,28 @@ public partial class WorkspaceViewModel
                 }
             });
         }
+        await SendLspDocumentAsync(client, tab);
+        Problems = new ObservableCollection<LspDiagnostic>(await client.GetDiagnosticsAsync(tab.FilePath));
+        return (client, tab);
+    }
+
+    /// <summary>
+    /// The running server for the selected tab's file, with the text of every open tab it handles sent to it,
+    /// so the edits of a rename or code action fit each tab's text.
+    /// </summary>
+    private async Task<ILspClient> OpenTabsLspClientAsync()
+    {
+        var client = await SelectedTabLspClientAsync();
+        foreach (var tab in OpenTabs.Where(t => t != SelectedTab && t.FilePath.Length > 0
+                     && client.Definition.Extensions.Contains(Path.GetExtension(t.FilePath), StringComparer.OrdinalIgnoreCase)).ToList())
+        {
+            await SendLspDocumentAsync(client, tab);
+        }
+        return client;
+    }
+
+    private async Task SendLspDocumentAsync(ILspClient client, EditorTab tab)
+    {
         var text = tab.Content ?? (File.Exists(tab.FilePath) ? await File.ReadAllTextAsync(tab.FilePath) : string.Empty);
         // One document message at a time, so a file's didOpen is written before any change or request of a
         // second caller running beside this one (off the UI thread).
@@ -73,8 +95,6 @@ public partial class WorkspaceViewModel
         {
             _lspDocumentLock.Release();
         }
-        Problems = new ObservableCollection<LspDiagnostic>(await client.GetDiagnosticsAsync(tab.FilePath));
-        return (client, tab);
     }
 
     private readonly HashSet<string> _lspOpenedDocuments = new(StringComparer.Ordinal);
@@ -281,7 +301,7 @@ public partial class WorkspaceViewModel
         {
             foreach (var change in changes)
             {
-                var tab = OpenTabs.FirstOrDefault(t => string.Equals(t.FilePath, change.FilePath, StringComparison.OrdinalIgnoreCase));
+                var tab = OpenTabs.FirstOrDefault(t => string.Equals(t.FilePath, change.FilePath, StringComparison.Ordinal));
                 var text = tab?.Content ?? (File.Exists(change.FilePath) ? await File.ReadAllTextAsync(change.FilePath) : string.Empty);
                 var edited = _textEditApplier.Apply(text, change.Edits);
                 await File.WriteAllTextAsync(change.FilePath, edited);

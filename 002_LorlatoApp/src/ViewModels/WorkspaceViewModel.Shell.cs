@@ -190,12 +190,18 @@ public partial class WorkspaceViewModel
         Workspace = workspace;
         ProjectRoot = await _workspaceService.ScanProjectTreeAsync(workspace.RootPath);
         // The folder's own build, program and dev container are found for it (the dev container at
-        // once when the Containers view is in front); no other folder's problems or references stay listed.
+        // once when the Containers view is in front); no other folder's problems, references, output,
+        // selection or conversation stay, and the folder starts a new conversation.
         LoadRunProfiles();
         DevContainer = null;
         OnActiveMainViewChanged(ActiveMainView);
         Problems = [];
         (References, ReferencesStatusText) = ([], string.Empty);
+        BuildOutput.Clear();
+        RunOutput.Clear();
+        SetProjectSelection([]);
+        ChatMessages.Clear();
+        (_currentConversation, SelectedConversationSession, ActiveCheckpointStashId) = (null, null, null);
 
         OpenTabs.Clear();
         // The store keeps the tabs without their text: each is read again from its file, and a

@@ -42,12 +42,19 @@ public sealed partial class WorkspaceFeatureTests
         return (vm, file);
     }
 
+    /// <summary>A folder holding a C# project, which csharp-ls loads.</summary>
+    private string NewProjectFolder(string name)
+    {
+        var folder = NewFolder(name);
+        File.WriteAllText(Path.Combine(folder, "Tiny.csproj"),
+            "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
+        return folder;
+    }
+
     [Fact]
     public async Task Rename_through_csharp_ls_changes_both_files_and_an_empty_name_changes_nothing()
     {
-        var folder = NewFolder("renamer");
-        File.WriteAllText(Path.Combine(folder, "Tiny.csproj"),
-            "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><TargetFramework>net10.0</TargetFramework></PropertyGroup></Project>");
+        var folder = NewProjectFolder("renamer");
         var calc = Path.Combine(folder, "Calc.cs");
         var use = Path.Combine(folder, "Use.cs");
         File.WriteAllText(calc, "namespace Tiny;\npublic static class Calc\n{\n    public static int Add(int a, int b) => a + b;\n}\n");
@@ -78,6 +85,35 @@ public sealed partial class WorkspaceFeatureTests
         Assert.Contains("Calc.Sum(x, x)", File.ReadAllText(use));
         Assert.Equal(File.ReadAllText(calc), tab.Content);
         Assert.Contains("Calc.Add(x, x)", Assert.Single(vm.UndoEntries).TextBefore[use]);
+    }
+
+    [Fact]
+    public async Task Rename_through_clangd_edits_another_open_tab_in_its_unsaved_text_and_not_a_tab_of_a_name_differing_in_case()
+    {
+        var folder = NewFolder("headers");
+        var (util, upper, main) = (Path.Combine(folder, "util.h"), Path.Combine(folder, "UTIL.h"), Path.Combine(folder, "main.cpp"));
+        File.WriteAllText(util, "\nint mul_value(int value, int factor);\n");
+        File.WriteAllText(upper, "int other(void);\n");
+        File.WriteAllText(main, "#include \"util.h\"\nint main(void) { return mul_value(2, 3); }\n");
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        var upperTab = vm.OpenTab(upper);
+        var utilTab = vm.OpenTab(util);
+        // A code-action request waits for util.h's diagnostics, which clangd publishes once it has indexed the file; parsed as C++, as the
+        // header is, main.cpp names the same function.
+        await vm.RequestCodeActionsCommand.ExecuteAsync(null);
+        utilTab.Content = "// note\n" + utilTab.Content;
+        vm.OpenTab(main);
+        (vm.SelectedTab!.CaretLine, vm.SelectedTab.CaretColumn) = (2, 26);
+
+        vm.OpenRenamePanel();
+        vm.RenameNewName = "scale_value";
+        await vm.ApplyRenameCommand.ExecuteAsync(null);
+
+        Assert.Equal("// note\n\nint scale_value(int value, int factor);\n", File.ReadAllText(util));
+        Assert.Equal(File.ReadAllText(util), utilTab.Content);
+        Assert.Equal(("int other(void);\n", "int other(void);\n"), (File.ReadAllText(upper), upperTab.Content));
+        Assert.Contains("return scale_value(2, 3);", File.ReadAllText(main));
     }
 
     [Fact]
@@ -252,6 +288,31 @@ public sealed partial class WorkspaceFeatureTests
 
         Assert.Empty(vm.Problems);
         Assert.False(vm.SemanticTokenProvider.HasTokens);
+    }
+
+    [Fact]
+    public async Task Inlay_hints_of_csharp_ls_are_not_shown_on_a_tab_with_no_language_server()
+    {
+        var folder = NewProjectFolder("hints");
+        var program = Path.Combine(folder, "Program.cs");
+        File.WriteAllText(program, "static int Scale(int value, int factor) => value * factor;\nvar result = Scale(2, 3);\n");
+        var vm = NewViewModel();
+        await vm.InitializeWorkspaceAsync(folder);
+        vm.OpenFileCommand.Execute(program);
+        await vm.ToggleInlayHintsCommand.ExecuteAsync(null);
+        // The server loads the project in the background; until it has, it gives no hints.
+        await UntilAsync(async () =>
+        {
+            await vm.RefreshInlayHintsCommand.ExecuteAsync(null);
+            return vm.InlayHints.Count > 0;
+        }, seconds: 180);
+
+        var notes = Path.Combine(folder, "notes.txt");
+        File.WriteAllText(notes, "plain text\n");
+        vm.OpenFileCommand.Execute(notes);
+        await vm.RefreshInlayHintsCommand.ExecuteAsync(null);
+
+        Assert.Empty(vm.InlayHints);
     }
 
     [Fact]

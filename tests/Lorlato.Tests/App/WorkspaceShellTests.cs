@@ -119,6 +119,27 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Another_folder_opened_starts_a_new_conversation_and_the_last_one_stays_in_its_own_history()
+    {
+        using var ai = new Lorlato.Stubs.AiProvider.AiProviderServer();
+        var first = NewFolder("first");
+        var vm = await ChatAsync(ai, first);
+        vm.InputPrompt = "first folder";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        (vm.BuildOutput, vm.RunOutput) = (["built"], ["ran"]);
+        vm.SetProjectSelection([new ProjectFileItem { Name = "main.c" }]);
+
+        await vm.InitializeWorkspaceAsync(NewFolder("second"));
+        Assert.Equal((0, 0, 0, "No selection"), (vm.ChatMessages.Count, vm.BuildOutput.Count, vm.RunOutput.Count, vm.ProjectSelectionLabel));
+        vm.InputPrompt = "second folder";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        Assert.Equal(["second folder"], vm.ConversationHistory.Select(c => c.Title));
+
+        await vm.InitializeWorkspaceAsync(first);
+        Assert.Equal(["first folder"], vm.ConversationHistory.Select(c => c.Title));
+    }
+
+    [Fact]
     public async Task Switching_views_moves_every_flag_and_notifies_it()
     {
         var viewModel = await OpenAsync();

@@ -201,7 +201,8 @@ public partial class WorkspaceViewModel
         RunOutput.Clear();
         SetProjectSelection([]);
         ChatMessages.Clear();
-        (_currentConversation, SelectedConversationSession, ActiveCheckpointStashId) = (null, null, null);
+        (_currentConversation, SelectedConversationSession, ActiveCheckpointStashId, ChatTabTitle) = (null, null, null, "Chat");
+        SetActivity(AgentActivity.Idle);
 
         OpenTabs.Clear();
         // The store keeps the tabs without their text: each is read again from its file, and a

@@ -130,7 +130,8 @@ public sealed partial class WorkspaceFeatureTests
         vm.SetProjectSelection([new ProjectFileItem { Name = "main.c" }]);
 
         await vm.InitializeWorkspaceAsync(NewFolder("second"));
-        Assert.Equal((0, 0, 0, "No selection"), (vm.ChatMessages.Count, vm.BuildOutput.Count, vm.RunOutput.Count, vm.ProjectSelectionLabel));
+        Assert.Equal((0, "Chat", AgentActivity.Idle), (vm.ChatMessages.Count, vm.ChatTabTitle, vm.CurrentActivity));
+        Assert.Equal((0, 0, "No selection"), (vm.BuildOutput.Count, vm.RunOutput.Count, vm.ProjectSelectionLabel));
         vm.InputPrompt = "second folder";
         await vm.SendPromptCommand.ExecuteAsync(null);
         Assert.Equal(["second folder"], vm.ConversationHistory.Select(c => c.Title));

@@ -110,8 +110,10 @@ public sealed class LspClient(LspServerDefinition definition) : ILspClient
     public Task ChangeDocumentAsync(string filePath, string text, CancellationToken cancellationToken = default)
     {
         var version = _documents.TryGetValue(filePath, out var open) ? open.Version + 1 : 1;
-        if (open.Text != text)
-            _publishes[filePath] = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        // Text the server already holds is not sent again, so the diagnostics published for it still count.
+        if (open.Text == text)
+            return Task.CompletedTask;
+        _publishes[filePath] = new(TaskCreationOptions.RunContinuationsAsynchronously);
         _documents[filePath] = (text, version);
         return NotifyAsync("textDocument/didChange", new JsonObject
         {

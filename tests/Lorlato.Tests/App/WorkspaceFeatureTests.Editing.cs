@@ -245,8 +245,10 @@ public sealed partial class WorkspaceFeatureTests
     {
         var (vm, file) = await OpenCalcAsync();
         var tab = vm.SelectedTab!;
+        var asked = System.Diagnostics.Stopwatch.StartNew();
         await vm.RequestCodeActionsCommand.ExecuteAsync(null);
-        Assert.Equal("no code actions", vm.CodeActionsStatusText);
+        // The diagnostics published for the text the server holds count at once, however often it was sent.
+        Assert.Equal(("no code actions", true), (vm.CodeActionsStatusText, asked.Elapsed < TimeSpan.FromSeconds(4)));
 
         var broken = CalcSource.Replace("return x;", "return x");
         File.WriteAllText(file, broken);

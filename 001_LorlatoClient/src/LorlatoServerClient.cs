@@ -81,14 +81,22 @@ public sealed class LorlatoServerClient : IAsyncDisposable
         }
 
         var client = new LorlatoServerClient(serverUrl);
-        // The socket must be open before the attach frame goes out; sending on an unopened socket
-        // throws.
-        await client.OpenAsync(token, cancellationToken).ConfigureAwait(false);
-        // Attach is the first frame on every connection, so the server knows which session later
-        // prompts belong to and what to replay after lastSeenSequence.
-        await client.SendAsync(SessionFrame.Attach(sessionId, lastSeenSequence), cancellationToken)
-            .ConfigureAwait(false);
-        return client;
+        try
+        {
+            // The socket must be open before the attach frame goes out; sending on an unopened socket
+            // throws.
+            await client.OpenAsync(token, cancellationToken).ConfigureAwait(false);
+            // Attach is the first frame on every connection, so the server knows which session later
+            // prompts belong to and what to replay after lastSeenSequence.
+            await client.SendAsync(SessionFrame.Attach(sessionId, lastSeenSequence), cancellationToken)
+                .ConfigureAwait(false);
+            return client;
+        }
+        catch
+        {
+            await client.DisposeAsync().ConfigureAwait(false);
+            throw;
+        }
     }
 
     /// <summary>

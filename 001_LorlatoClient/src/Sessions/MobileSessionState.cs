@@ -344,15 +344,15 @@ public sealed class MobileSessionState
 
                 // An object with an empty or null id falls back to its position-based id.
                 var choiceId = element.TryGetProperty("id", out var idProp)
-                    ? idProp.GetString() ?? string.Empty
+                    ? ReadText(idProp) ?? string.Empty
                     : $"choice-{index}";
                 var label = element.TryGetProperty("label", out var labelProp)
-                    ? labelProp.GetString() ?? string.Empty
+                    ? ReadText(labelProp) ?? string.Empty
                     : element.TryGetProperty("text", out var textProp)
-                        ? textProp.GetString() ?? string.Empty
+                        ? ReadText(textProp) ?? string.Empty
                         : string.Empty;
                 var description = element.TryGetProperty("description", out var descProp)
-                    ? descProp.GetString()
+                    ? ReadText(descProp)
                     : null;
 
                 choices.Add(new ChatChoice
@@ -371,6 +371,14 @@ public sealed class MobileSessionState
 
         return choices;
     }
+
+    private static string? ReadText(JsonElement value) =>
+        value.ValueKind switch
+        {
+            JsonValueKind.String => value.GetString(),
+            JsonValueKind.Number or JsonValueKind.True or JsonValueKind.False => value.GetRawText(),
+            _ => null
+        };
 
     private bool ShowApproval(SessionFrame frame)
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
@@ -301,7 +302,7 @@ public partial class DesignCanvasControl : UserControl
         var adapter = DesignerAdapters.For(Framework);
         // "0.##" keeps at most two decimals, so 12.345 is written as "12.35" and 40.0 as "40". The
         // adapter may then add its unit suffix. Without an adapter the bare number is stored.
-        var text = adapter?.FormatLength(value.ToString("0.##"), adapter.UnitSuffix ?? string.Empty) ?? value.ToString("0.##");
+        var text = adapter?.FormatLength(value.ToString("0.##", CultureInfo.InvariantCulture), adapter.UnitSuffix ?? string.Empty) ?? value.ToString("0.##", CultureInfo.InvariantCulture);
         node.SetProperty(key, text);
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Avalonia.Controls;
 using Lorlato.Core.Models;
 
@@ -204,7 +205,7 @@ public static class DesignWidgetRenderer
             }
             else
             {
-                Grid.SetColumn(child, 2);
+                Grid.SetColumn(right, 2);
                 right.Children.Add(child);
             }
         }
@@ -789,7 +790,7 @@ public static class DesignWidgetRenderer
                 Height = 28,
                 Padding = new Avalonia.Thickness(0),
                 FontSize = 12,
-                Background = Brush(node, "ActiveBackground", label == "1" ? "#1F6FEB" : "#21262D"),
+                Background = label == "1" ? Brush(node, "ActiveBackground", "#1F6FEB") : new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#21262D")),
                 Foreground = Avalonia.Media.Brushes.White,
                 CornerRadius = new Avalonia.CornerRadius(4)
             });
@@ -1074,7 +1075,7 @@ public static class DesignWidgetRenderer
     {
         // Any missing, blank or unparsable value falls back. A null node also reaches the fallback
         // because the null-conditional yields null and TryParse then fails.
-        return double.TryParse(node?.GetProperty(key, ""), out var parsed) ? parsed : fallback;
+        return double.TryParse(node?.GetProperty(key, ""), NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed) ? parsed : fallback;
     }
 
     /// <summary>

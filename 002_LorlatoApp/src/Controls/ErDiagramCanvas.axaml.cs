@@ -28,13 +28,16 @@ public partial class ErDiagramCanvas : UserControl
     private double _dragStartX;
     private double _dragStartY;
 
+    static ErDiagramCanvas()
+    {
+        // Any change to Designer rebuilds every box from scratch; changes inside the same view
+        // model do not trigger this and need an explicit Rebuild call.
+        DesignerProperty.Changed.AddClassHandler<ErDiagramCanvas>((c, _) => c.Rebuild());
+    }
+
     public ErDiagramCanvas()
     {
         InitializeComponent();
-
-        // Any change to Designer rebuilds every box from scratch; changes inside the same view
-        // model do not trigger this and need an explicit Rebuild call.
-        DesignerProperty.Changed.AddClassHandler<ErDiagramCanvas>((_, _) => Rebuild());
 
         DiagramSurface.PointerPressed += OnSurfacePressed;
         DiagramSurface.PointerMoved += OnSurfaceMoved;

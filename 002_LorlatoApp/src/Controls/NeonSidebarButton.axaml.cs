@@ -267,6 +267,8 @@ public partial class NeonSidebarButton : UserControl
             ApplyIconState();
         else if (change.Property == IsActiveProperty)
             UpdateActiveVisuals(change.GetNewValue<bool>());
+        else if (change.Property == NeonColorProperty)
+            UpdateActiveVisuals(IsActive);
     }
 
     private void UpdateActiveVisuals(bool active)
@@ -349,10 +351,11 @@ public partial class NeonSidebarButton : UserControl
                 row.Background = this.FindResource("LorlatoNavHover") as IBrush ?? Brushes.Transparent;
             };
 
-            row.PointerExited += (_, _) =>
+            row.PointerExited += (_, args) =>
             {
                 _isOverPopup = false;
                 row.Background = Brushes.Transparent;
+                OnPointerExited(row, args);
             };
 
             ChildrenPanel.Children.Add(row);

@@ -69,7 +69,7 @@ namespace Lorlato.App.Controls
                     foreach (var dl in chunk.Lines)
                     {
                         char prefix = dl.Type == DiffLineType.Addition ? '+' : dl.Type == DiffLineType.Deletion ? '-' : ' ';
-                        sb.AppendLine($"{prefix} {dl.Content}");
+                        sb.AppendLine($"{prefix}{dl.Content}");
                     }
                     await topLevel.Clipboard.SetTextAsync(sb.ToString());
                 }

@@ -194,6 +194,7 @@ public static class ThemeManager
         Porcelain => "avares://Lorlato.App/Themes/Porcelain.axaml",
         Saffron => "avares://Lorlato.App/Themes/Saffron.axaml",
         Iceberg => "avares://Lorlato.App/Themes/Iceberg.axaml",
+        CherryDark => "avares://Lorlato.App/Themes/CherryDark.axaml",
         ObsidianDark => "avares://Lorlato.App/Themes/ObsidianDark.axaml",
         DeepOcean => "avares://Lorlato.App/Themes/DeepOcean.axaml",
         Nord => "avares://Lorlato.App/Themes/Nord.axaml",

@@ -19,9 +19,11 @@ public partial class DatabaseDesignerViewModel : ObservableObject
     [RelayCommand]
     public void AddTable()
     {
+        var n = Tables.Count + 1;
+        while (Tables.Any(t => t.Name == $"table_{n}")) n++;
         var design = new DatabaseTableDesign
         {
-            Name = $"table_{Tables.Count + 1}",
+            Name = $"table_{n}",
             Columns =
             {
                 new DatabaseColumnDesign { Name = "id", DataType = SqlDialect.For(Engine).AutoIncrementType, IsPrimaryKey = true, IsAutoIncrement = true }
@@ -53,9 +55,11 @@ public partial class DatabaseDesignerViewModel : ObservableObject
     public void AddColumn()
     {
         if (SelectedTable == null) return;
+        var n = SelectedTable.Design.Columns.Count + 1;
+        while (SelectedTable.Design.Columns.Any(c => c.Name == $"column_{n}")) n++;
         SelectedTable.Design.Columns.Add(new DatabaseColumnDesign
         {
-            Name = $"column_{SelectedTable.Design.Columns.Count + 1}",
+            Name = $"column_{n}",
             DataType = "varchar(255)"
         });
         RegenerateSql();
@@ -67,6 +71,9 @@ public partial class DatabaseDesignerViewModel : ObservableObject
         if (SelectedTable == null || column == null) return;
         SelectedTable.Design.Columns.Remove(column);
         SelectedTable.Design.ForeignKeys.RemoveAll(fk => fk.Column == column.Name);
+        var tableName = SelectedTable.Name;
+        foreach (var t in Tables)
+            t.Design.ForeignKeys.RemoveAll(fk => fk.ReferencesTable == tableName && fk.ReferencesColumn == column.Name);
         RegenerateSql();
     }
 

@@ -104,5 +104,10 @@ public partial class DatabaseCellViewModel : ObservableObject
             IsNull = false;
             OnPropertyChanged(nameof(IsNullDisplayed));
         }
+        else if (!IsNull && OriginalValue == null && value.Length == 0)
+        {
+            IsNull = true;
+            OnPropertyChanged(nameof(IsNullDisplayed));
+        }
     }
 }

@@ -16,6 +16,7 @@ namespace Lorlato.App.ViewModels;
 public sealed class DesktopRemoteSession : IAsyncDisposable
 {
     private LorlatoServerClient? _client;
+    private readonly object _gate = new();
     private CancellationTokenSource? _loop;
     private Task? _receiveTask;
 
@@ -60,8 +61,11 @@ public sealed class DesktopRemoteSession : IAsyncDisposable
     {
         if (_client is null || string.IsNullOrWhiteSpace(text)) return;
         // The echo gets a unique optimistic key so its row exists before the server confirms it.
-        State.EchoPrompt(text, $"optimistic:{Guid.NewGuid():N}");
-        SyncMessages();
+        lock (_gate)
+        {
+            State.EchoPrompt(text, $"optimistic:{Guid.NewGuid():N}");
+            SyncMessages();
+        }
         await _client.PromptAsync(State.SessionId, text, cancellationToken).ConfigureAwait(false);
     }
 
@@ -71,8 +75,11 @@ public sealed class DesktopRemoteSession : IAsyncDisposable
         if (_client is null) return;
         // The answer is marked locally before relaying it, so the choice shows even while the send
         // is in flight.
-        State.MarkAnswered(questionId, choiceId);
-        SyncMessages();
+        lock (_gate)
+        {
+            State.MarkAnswered(questionId, choiceId);
+            SyncMessages();
+        }
         await _client.AnswerAsync(State.SessionId, choiceId, questionId, cancellationToken).ConfigureAwait(false);
     }
 
@@ -81,14 +88,17 @@ public sealed class DesktopRemoteSession : IAsyncDisposable
     {
         if (_client is null) return;
         // The request may already have been handled elsewhere; then nothing is relayed.
-        if (!State.MarkApprovalAnswered(approvalId, approved))
+        lock (_gate)
         {
-            State.AppendNotice("That request was already handled — nothing was run.", isError: false);
-            SyncMessages();
-            return;
-        }
+            if (!State.MarkApprovalAnswered(approvalId, approved))
+            {
+                State.AppendNotice("That request was already handled — nothing was run.", isError: false);
+                SyncMessages();
+                return;
+            }
 
-        SyncMessages();
+            SyncMessages();
+        }
         await _client.RespondToApprovalAsync(State.SessionId, approved, approvalId, cancellationToken).ConfigureAwait(false);
     }
 
@@ -116,10 +126,14 @@ public sealed class DesktopRemoteSession : IAsyncDisposable
                     {
                         // Messages and Changed update only when Apply reports a change, avoiding
                         // needless re-renders for ignored frames.
-                        if (State.Apply(frame))
+                        // Changed fires under the gate too: its handler reads Rows and Messages.
+                        lock (_gate)
                         {
-                            SyncMessages();
-                            Changed?.Invoke();
+                            if (State.Apply(frame))
+                            {
+                                SyncMessages();
+                                Changed?.Invoke();
+                            }
                         }
                     }
                 }
@@ -132,9 +146,12 @@ public sealed class DesktopRemoteSession : IAsyncDisposable
                 // A stream that ended normally also reconnects unless detach was requested.
                 if (token.IsCancellationRequested) break;
                 SetConnected(false);
-                State.AppendNotice("Lost the connection — reconnecting…", isError: false);
-                SyncMessages();
-                Changed?.Invoke();
+                lock (_gate)
+                {
+                    State.AppendNotice("Lost the connection — reconnecting…", isError: false);
+                    SyncMessages();
+                    Changed?.Invoke();
+                }
                 try
                 {
                     // Reconnect resumes from the last applied sequence, so only frames after it
@@ -154,7 +171,12 @@ public sealed class DesktopRemoteSession : IAsyncDisposable
 
     private async Task OpenAsync(string sessionId, long lastSeenSequence, CancellationToken cancellationToken)
     {
+        var previous = _client;
         _client = await LorlatoServerClient.ConnectAsync(ServerUrl, Token, sessionId, lastSeenSequence, cancellationToken).ConfigureAwait(false);
+        if (previous is not null)
+        {
+            try { await previous.DisposeAsync().ConfigureAwait(false); } catch { }
+        }
         SetConnected(true);
     }
 

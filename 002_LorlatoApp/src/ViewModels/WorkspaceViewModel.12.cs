@@ -524,12 +524,11 @@ public partial class WorkspaceViewModel
         try
         {
             // The save is awaited synchronously on the calling thread; Math.Max clamps negatives
-            // to zero before saving, while the status line shows the unclamped values, so an input
-            // of -5 turns is saved as 0 but reported as -5.
+            // to zero before saving, and the status line shows the same clamped values.
             _autoContinueConfigService.SaveAsync(new AutoContinueConfig(
                 MaxTurns: Math.Max(0, AutoContinueMaxTurns),
                 StuckThreshold: Math.Max(0, AutoContinueStuckThreshold))).GetAwaiter().GetResult();
-            SetStatus($"Auto-continue config saved ({AutoContinueMaxTurns} turns, {AutoContinueStuckThreshold} stuck threshold).");
+            SetStatus($"Auto-continue config saved ({Math.Max(0, AutoContinueMaxTurns)} turns, {Math.Max(0, AutoContinueStuckThreshold)} stuck threshold).");
         }
         catch (Exception ex)
         {

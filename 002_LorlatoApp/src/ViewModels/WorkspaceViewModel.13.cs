@@ -299,15 +299,14 @@ public partial class WorkspaceViewModel : ViewModelBase
 
             // AUTO-CONTINUE: chain further steps while the coordinator allows it.
             // A pending agent question STOPS the chain — the user must answer first.
+            // MaxIterations is copied from the config before ShouldContinue is checked.
+            _autoContinueCoordinator.MaxIterations = AutoContinueConfig.MaxIterations;
             if (assistantMsg.Question != null)
             {
                 SystemLogsText += $"[{DateTime.UtcNow:HH:mm:ss}] [AUTO-CONTINUE] Paused — the agent asked a question; waiting for the user.\n";
             }
             else if (AutoContinue && _autoContinueCoordinator.ShouldContinue(assistantMsg.Content))
             {
-                // MaxIterations is copied from the config only here, after ShouldContinue has
-                // already been checked against the value the coordinator held before.
-                _autoContinueCoordinator.MaxIterations = AutoContinueConfig.MaxIterations;
                 var nextPrompt = _autoContinueCoordinator.GetNextContinuationPrompt();
                 nextPrompt = !string.IsNullOrWhiteSpace(AutoContinueConfig.CustomDirectives)
                     ? $"{nextPrompt} [Directive: {AutoContinueConfig.CustomDirectives}]"
@@ -325,7 +324,9 @@ public partial class WorkspaceViewModel : ViewModelBase
                 // The next step is fire-and-forget. The 500 ms delay gives this turn's finally
                 // block time to clear IsThinking; otherwise the recursive call would only queue
                 // the prompt.
-                _ = Task.Run(async () =>
+                // No Task.Run: the step resumes on this turn's context (the UI thread in the app).
+                _ = ContinueAfterDelayAsync();
+                async Task ContinueAfterDelayAsync()
                 {
                     await Task.Delay(500);
                     InputPrompt = nextPrompt;
@@ -333,7 +334,7 @@ public partial class WorkspaceViewModel : ViewModelBase
                     // not begin with "Continue with the next feature", the recursive call resets
                     // the step counter.
                     await SendPromptAsync();
-                });
+                }
             }
         }
         catch (OperationCanceledException) when (cancellation.IsCancellationRequested)

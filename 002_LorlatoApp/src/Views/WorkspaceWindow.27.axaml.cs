@@ -1,6 +1,8 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
+using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 
@@ -21,16 +23,23 @@ public partial class WorkspaceWindow : Window
         var panel = new Panel();
         border.Child = panel;
 
-        var nullText = CreateValueCellTextBox("LorlatoTextMuted");
-        nullText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsNullDisplayed"));
-        panel.Children.Add(nullText);
-
-        var dirtyText = CreateValueCellTextBox("LorlatoNeonOrange");
-        dirtyText.Bind(Visual.IsVisibleProperty, new ReflectionBinding("IsDirty"));
-        panel.Children.Add(dirtyText);
-
-        // This box has no visibility binding, so it is always shown and sits topmost.
+        // One box takes every edit, so it keeps the focus while typing; its colour follows the
+        // cell: muted while it is SQL NULL, orange once edited.
         var valueText = CreateValueCellTextBox("LorlatoTextPrimary");
+        valueText.Bind(TextBox.ForegroundProperty, new MultiBinding
+        {
+            Converter = new FuncMultiValueConverter<object?, object?>(v => v.ToArray() switch
+            {
+                [_, true, _, var orange, _] => orange,
+                [true, _, var muted, _, _] => muted,
+                [.., var primary] => primary,
+            }),
+            Bindings =
+            {
+                new ReflectionBinding("IsNullDisplayed"), new ReflectionBinding("IsDirty"), new DynamicResourceExtension("LorlatoTextMuted"),
+                new DynamicResourceExtension("LorlatoNeonOrange"), new DynamicResourceExtension("LorlatoTextPrimary"),
+            },
+        });
         valueText.Bind(ToolTip.TipProperty, new ReflectionBinding("DataType"));
         panel.Children.Add(valueText);
 

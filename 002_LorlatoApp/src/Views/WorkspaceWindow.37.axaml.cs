@@ -68,7 +68,11 @@ public partial class WorkspaceWindow : Window
                 // while the controls still exist.
                 Services.Governance.WorkspaceSession.Current.Save(GetWorkspaceSessionState());
                 if (Avalonia.Application.Current?.ApplicationLifetime is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime d)
-                    d.MainWindow = new Views.StartupWindow();
+                {
+                    var startupWindow = new Views.StartupWindow();
+                    d.MainWindow = startupWindow;
+                    startupWindow.Show();
+                }
                 Close();
                 ev.Handled = true;
             }
@@ -93,7 +97,8 @@ public partial class WorkspaceWindow : Window
         commandPalette.Attach(this, ExecutePaletteCommand);
         AttachWorkspacePollingLifecycle();
 
-        Services.TerminalThemeService.Current.Changed += (_, _) => ApplyWorkspaceTerminalSkin();
+        Services.TerminalThemeService.Current.Changed += OnTerminalThemeChanged;
+        Closed += (_, _) => Services.TerminalThemeService.Current.Changed -= OnTerminalThemeChanged;
         GlobalTerminal.Icon = Assets.Terminal.IconSource.Create(18, new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#FF16222F")), new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#FF39D0E8")), new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#FFA8B1BD")));
         ApplyWorkspaceTerminalSkin();
         
@@ -437,6 +442,8 @@ public partial class WorkspaceWindow : Window
             GlobalTerminal.OutputTextView.ScrollToLine(lineIndex + 1);
         }
     }
+
+    private void OnTerminalThemeChanged(object? sender, object? e) => ApplyWorkspaceTerminalSkin();
 
     private void ApplyWorkspaceTerminalSkin()
     {

@@ -15,6 +15,7 @@ public partial class WorkspaceWindow : Window
 #if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs; these constructors and the chrome handlers belong to another product's window (WorkspaceWindow.2.axaml)
     public WorkspaceWindow(WorkspaceWindowViewModel viewModel)
     {
+        InitializeComponent();
         DataContext = viewModel;
     }
 

@@ -35,8 +35,8 @@ public partial class WorkspaceWindow : Window
         { vm5.NextTypeUnitCommand.Execute(null); e.Handled = true; return; }
         if (DataContext is WorkspaceViewModel vm6 && e.KeyModifiers.HasFlag(KeyModifiers.Alt) && e.Key == Key.D2 && vm6.PreviousTypeUnitCommand.CanExecute(null))
         { vm6.PreviousTypeUnitCommand.Execute(null); e.Handled = true; return; }
-        if (DataContext is WorkspaceViewModel vm7 && e.KeyModifiers.HasFlag(KeyModifiers.Shift) && KeyChordMap.ToNormalizedChord(Key.F12, KeyModifiers.None) == vm7.Keymap.NormalizeChord(Key.F12, KeyModifiers.None)) { vm7.FoldLeftCommand.Execute(null); e.Handled = true; return; }
-        if (DataContext is WorkspaceViewModel vm8 && e.KeyModifiers.HasFlag(KeyModifiers.Shift) && KeyChordMap.ToNormalizedChord(Key.F3, KeyModifiers.None) == vm8.Keymap.NormalizeChord(Key.F3, KeyModifiers.None)) { vm8.FoldRightCommand.Execute(null); e.Handled = true; return; }
+        if (DataContext is WorkspaceViewModel vm7 && e.KeyModifiers.HasFlag(KeyModifiers.Shift) && KeyChordMap.ToNormalizedChord(Key.F12, KeyModifiers.None) == vm7.Keymap.NormalizeChord(e.Key, KeyModifiers.None)) { vm7.FoldLeftCommand.Execute(null); e.Handled = true; return; }
+        if (DataContext is WorkspaceViewModel vm8 && e.KeyModifiers.HasFlag(KeyModifiers.Shift) && KeyChordMap.ToNormalizedChord(Key.F3, KeyModifiers.None) == vm8.Keymap.NormalizeChord(e.Key, KeyModifiers.None)) { vm8.FoldRightCommand.Execute(null); e.Handled = true; return; }
         if (DataContext is WorkspaceViewModel vm9 && vm9.TryExecuteKeyChord(e.Key, e.KeyModifiers))
         { e.Handled = true; return; }
 

@@ -140,14 +140,14 @@ public partial class WorkspaceViewModel
         return line >= 1 && line <= lines.Length ? lines[line - 1].TrimEnd('\r') : string.Empty;
     }
 
-    /// <summary>The hover text of the symbol at the caret; null when there is no server.</summary>
-    public async Task<LspHover?> GetHoverAtCaretAsync()
+    /// <summary>The hover text of the symbol at the caret, or at the given 1-based line and column; null when there is no server.</summary>
+    public async Task<LspHover?> GetHoverAtCaretAsync(int? line = null, int? column = null)
     {
         if (await PrepareLspAsync() is not var (client, tab))
         {
             return null;
         }
-        CurrentHover = await client.GetHoverAsync(tab.FilePath, tab.CaretLine - 1, tab.CaretColumn - 1);
+        CurrentHover = await client.GetHoverAsync(tab.FilePath, (line ?? tab.CaretLine) - 1, (column ?? tab.CaretColumn) - 1);
         return CurrentHover;
     }
 

@@ -737,6 +737,9 @@ public partial class WorkspaceWindow : Window
         CaretPopups.Margin = new Thickness(left, Math.Max(0, point.Y), 0, 0);
     }
 
+    /// <summary>The text position the last pointer move looked up.</summary>
+    private AvaloniaEdit.Document.TextLocation? _hoverLocation;
+
     /// <summary>
     /// This is async void, so the catch block below is the only thing keeping a hover failure off
     /// the UI thread.
@@ -764,11 +767,24 @@ public partial class WorkspaceWindow : Window
                 return;
             }
 
-            // Uses the caret position (1-based line/column, matching
-            // FindAt) to look up a diagnostic or hover info.
-            var caret = editor.TextArea.Caret.Position;
-            var line = caret.Line;
-            var column = caret.Column;
+            // Uses the position under the mouse pointer (1-based line/column,
+            // matching FindAt) to look up a diagnostic or hover info.
+            var pointerPosition = editor.GetPositionFromPoint(e.GetPosition(editor));
+            // A move within the same character asks for nothing again.
+            if (pointerPosition?.Location == _hoverLocation)
+            {
+                return;
+            }
+
+            _hoverLocation = pointerPosition?.Location;
+            if (pointerPosition is null)
+            {
+                ToolTip.SetTip(MainCodeEditor, null);
+                return;
+            }
+
+            var line = pointerPosition.Value.Line;
+            var column = pointerPosition.Value.Column;
 
             // A diagnostic at the position takes priority over LSP hover, and no hover request is
             // made.
@@ -798,7 +814,7 @@ public partial class WorkspaceWindow : Window
 
             // The hover request is awaited, so an earlier, slower request can set its tooltip
             // after a later one.
-            var hover = await vm.GetHoverAtCaretAsync();
+            var hover = await vm.GetHoverAtCaretAsync(line, column);
             // An empty or absent hover clears the tooltip instead of leaving the previous one
             // shown.
             ToolTip.SetTip(MainCodeEditor, hover?.HasContent == true ? hover.Content : null);

@@ -52,6 +52,13 @@ public static class ContainerImageGuesser
         // Lowercased first, so "Postgres" and "postgres" map the same.
         var name = image.ToLowerInvariant();
 
+        // A digest suffix such as "@sha256:..." is dropped before any tag is looked for.
+        var at = name.IndexOf('@');
+        if (at >= 0)
+        {
+            name = name[..at];
+        }
+
         // The colon is searched for only after the last slash, so a registry port such as
         // "host:5000/postgres" is not mistaken for a tag.
         var colon = name.IndexOf(':', name.LastIndexOf('/') + 1);

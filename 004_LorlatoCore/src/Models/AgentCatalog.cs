@@ -140,7 +140,7 @@ public static class AgentCatalog
             Name = "Cline (Open Source)",
             Author = "Cline",
             Description = "Open-source coding agent: plan/act modes, a real browser tool, and a human-in-the-loop approval flow for every command it runs.",
-            Kind = AgentKind.Remote,
+            Kind = AgentKind.Subprocess,
             License = "Apache-2.0",
             IsOpenSource = true,
             Homepage = "https://github.com/cline/cline",

@@ -66,11 +66,12 @@ public static class AgentInstallPlanner
         var quotedWorkspace = Quote(Collapse(workspace), windows);
 
         // Only the exact lowercase placeholders are replaced, every time they appear. A template
-        // without {workspace} simply drops the workspace. The values are quoted before insertion,
-        // so a "{workspace}" inside the task text is also replaced.
-        return agent.RunCommand
-            .Replace("{task}", quotedTask, StringComparison.Ordinal)
-            .Replace("{workspace}", quotedWorkspace, StringComparison.Ordinal);
+        // without {workspace} simply drops the workspace. Both are replaced in one pass, so a
+        // "{workspace}" inside the task text stays as text.
+        return Regex.Replace(
+            agent.RunCommand,
+            @"\{(task|workspace)\}",
+            m => m.Value == "{task}" ? quotedTask : quotedWorkspace);
     }
 
     /// <summary>

@@ -88,7 +88,8 @@ public static class AgentQuestionParser
 
             // A question with no text or no options is treated as no question, and cleanedContent
             // keeps the full raw reply.
-            if (parsed is null || string.IsNullOrWhiteSpace(parsed.Question) || parsed.Options.Count == 0)
+            if (parsed is null || string.IsNullOrWhiteSpace(parsed.Question) || parsed.Options is null
+                || parsed.Options.Count == 0 || parsed.Options.Any(o => o is null))
             {
                 return false;
             }

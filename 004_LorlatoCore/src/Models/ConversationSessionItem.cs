@@ -24,8 +24,8 @@ namespace Lorlato.Core.Models
             get
             {
                 var diff = DateTime.UtcNow - LastUpdatedAt;
-                if (diff.TotalHours < 24) return $"{LastUpdatedAt:h:mm tt}";
-                return $"{LastUpdatedAt:MMM dd}";
+                if (diff.TotalHours < 24) return $"{LastUpdatedAt.ToLocalTime():h:mm tt}";
+                return $"{LastUpdatedAt.ToLocalTime():MMM dd}";
             }
         }
     }

@@ -31,12 +31,12 @@ public static class DesignClipboardCodec
         // Collection payload — what Encode(IEnumerable<DesignNode>) writes, so a
         // multi-selection copy round-trips to paste.
         [JsonPropertyName("widgets")] public List<DesignNode>? Widgets { get; set; }
-        [JsonPropertyName("marker")] public string Marker { get; set; } = DesignClipboardCodec.Marker;
+        [JsonPropertyName("marker")] public string Marker { get; set; } = string.Empty;
     }
 
     /// <summary>The serialised, pretty-print-free JSON string for one node subtree.</summary>
     public static string Encode(DesignNode widget)
-        => JsonSerializer.Serialize(new Envelope { Widget = widget.DeepClone() }, JsonOptions);
+        => JsonSerializer.Serialize(new Envelope { Widget = widget.DeepClone(), Marker = DesignClipboardCodec.Marker }, JsonOptions);
 
     /// <summary>
     /// Serialises several node subtrees (a multi-selection copy) into one marked JSON envelope
@@ -46,7 +46,7 @@ public static class DesignClipboardCodec
     public static string Encode(IEnumerable<DesignNode> widgets)
     {
         var clones = widgets.Select(w => w.DeepClone()).ToList();
-        return JsonSerializer.Serialize(new Envelope { Widgets = clones }, JsonOptions);
+        return JsonSerializer.Serialize(new Envelope { Widgets = clones, Marker = DesignClipboardCodec.Marker }, JsonOptions);
     }
 
     /// <summary>

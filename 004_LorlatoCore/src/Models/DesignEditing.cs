@@ -221,7 +221,8 @@ public static class DesignEditing
     public static DesignBounds SnapToGrid(DesignBounds bounds, double cellSize)
         => cellSize <= 0 ? bounds
         : new(SnapToGridLine(bounds.X, cellSize), SnapToGridLine(bounds.Y, cellSize),
-              SnapToGridLine(bounds.Width, cellSize), SnapToGridLine(bounds.Height, cellSize));
+              Math.Max(MinimumSize, SnapToGridLine(bounds.Width, cellSize)),
+              Math.Max(MinimumSize, SnapToGridLine(bounds.Height, cellSize)));
 
     /// <summary>The last node in the list whose bounds contain the given point, or null
     /// when none does.</summary>

@@ -184,10 +184,9 @@ public static class DesignerAdapters
             foreach (var foreign in new[] { "%", "rem", "em" })
             {
                 // The numeric part is parsed after its suffix is removed and trimmed, so "50 %"
-                // passes. double.TryParse uses the current culture, so the accepted decimal
-                // separator depends on it.
+                // passes. The decimal separator is always ".", as the canvas reads sizes back.
                 if (raw.EndsWith(foreign, StringComparison.OrdinalIgnoreCase)
-                    && double.TryParse(raw[..^foreign.Length].Trim(), out var fnum))
+                    && double.TryParse(raw[..^foreign.Length].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var fnum))
                 {
                     // A foreign-unit value returns here and never reaches the unit check below.
                     // For example, "-10%" gives the negative-size message.
@@ -205,7 +204,7 @@ public static class DesignerAdapters
         }
 
         // A plain number is accepted whatever the unit, so "12" passes for "px" and ".dp" alike.
-        if (double.TryParse(raw, out var number))
+        if (double.TryParse(raw, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number))
         {
             // Zero is valid. Only values below zero are refused.
             return number >= 0 ? null : "A size cannot be negative.";
@@ -389,7 +388,7 @@ public static class DesignerAdapters
             list.AddRange(CommonText("px"));
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     private static DesignerAdapter Uno() => new()
@@ -443,7 +442,7 @@ public static class DesignerAdapters
             });
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     /// <summary>
@@ -480,7 +479,7 @@ public static class DesignerAdapters
             });
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     private static DesignerAdapter Vue() => new()
@@ -508,7 +507,7 @@ public static class DesignerAdapters
             });
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     private static DesignerAdapter Svelte() => new()
@@ -526,7 +525,7 @@ public static class DesignerAdapters
             list.AddRange(CommonText("px"));
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     private static DesignerAdapter Angular() => new()
@@ -549,7 +548,7 @@ public static class DesignerAdapters
             });
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     private static DesignerAdapter Blazor() => new()
@@ -572,7 +571,7 @@ public static class DesignerAdapters
             });
             return list;
         },
-        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") ? value : $"{value}px"
+        FormatLength = (value, _) => value.EndsWith("px") || value.EndsWith("%") || value.EndsWith("em", StringComparison.OrdinalIgnoreCase) ? value : $"{value}px"
     };
 
     /// <summary>

@@ -22,7 +22,7 @@ public static class DesignerToolbox
     /// that IsWeb does not recognise, so a new web element must be listed here as well as in Specs
     /// to stay off desktop and mobile palettes.
     /// </summary>
-    private static readonly HashSet<string> WebOnly = new(StringComparer.OrdinalIgnoreCase) { "Div", "Span", "Section", "Nav", "Anchor", "UnorderedList", "OrderedList", "ListItem", "Table", "Form", "Header", "Footer", "Main", "Article", "Aside" };
+    private static readonly HashSet<string> WebOnly = new(StringComparer.OrdinalIgnoreCase) { "Div", "Span", "Section", "Nav", "Anchor", "UnorderedList", "OrderedList", "ListItem", "Form", "Header", "Footer", "Main", "Article", "Aside" };
     /// <summary>
     /// Offered only where IsDesktop holds. "SplitView", "ToolWindow" and "DockingPane" are also
     /// containers, so a desktop-only widget can still take children.
@@ -47,7 +47,7 @@ public static class DesignerToolbox
     /// The containers as TakesChildren reports them, which can differ from a spec's own Contains
     /// flag. A type absent here reports false even if its spec says it holds children.
     /// </summary>
-    private static readonly HashSet<string> Containers = new(StringComparer.OrdinalIgnoreCase) { "StackPanel", "Grid", "Border", "Canvas", "ScrollViewer", "Expander", "SplitView", "WrapPanel", "DockPanel", "UniformGrid", "RelativePanel", "FlexPanel", "Div", "Span", "Section", "Nav", "Header", "Footer", "Main", "Article", "Aside", "Form", "ListView", "TreeView", "Tabs", "Accordion", "Card", "Panel", "GroupBox", "TabControl", "Stack", "Row", "Column", "Container", "VStack", "HStack", "ZStack", "Wrap", "SizedBox", "DataGrid", "Table", "KanbanBoard", "Timeline", "ToolBar", "CommandBar", "StatusBar", "ModalDialog", "Toast", "SplitPane", "DockingPane", "ToolWindow", "NavigationDrawer", "BottomNavigationBar", "TabBar", "ActionSheet", "FilePicker" };
+    private static readonly HashSet<string> Containers = new(StringComparer.OrdinalIgnoreCase) { "StackPanel", "Grid", "Border", "Canvas", "ScrollViewer", "Expander", "SplitView", "WrapPanel", "DockPanel", "UniformGrid", "RelativePanel", "FlexPanel", "Div", "Span", "Section", "Nav", "Header", "Footer", "Main", "Article", "Aside", "Form", "ListView", "TreeView", "Tabs", "Accordion", "Card", "Panel", "GroupBox", "TabControl", "Stack", "Row", "Column", "Container", "VStack", "HStack", "ZStack", "Wrap", "SizedBox", "DataGrid", "Table", "KanbanBoard", "Timeline", "ToolBar", "CommandBar", "StatusBar", "ModalDialog", "Toast", "SplitPane", "DockingPane", "ToolWindow", "NavigationDrawer", "BottomNavigationBar", "TabBar", "ActionSheet", "FilePicker", "TuiWindow", "TuiFrame", "TuiDialog", "TuiTabView" };
 
     /// <summary>Whether <paramref name="type"/> is a container, accepting the built-in vocabulary.</summary>
     public static bool TakesChildren(string type, string framework)
@@ -520,6 +520,7 @@ public static class DesignerToolbox
             "MAUI" => Fallback(spec.Maui, spec.Avalonia),
             "Slint" => Fallback(spec.Slint, spec.Avalonia),
             "Uno Platform" => Fallback(spec.Wpf, spec.Avalonia),
+            "Terminal.Gui" => Fallback(spec.TerminalGui, spec.Avalonia),
             // A web design speaks in elements, so "div" is the safe backup
             // where a shape has nothing better to say.
             "HTML" or "HTML + CSS" => Fallback(spec.Html, "div"),

@@ -152,6 +152,7 @@ public static class ProjectTemplateCatalog
                            Each character is two bytes: the letter, then its colour. Writing to that memory is the
                            simplest possible way to prove a kernel is running. */
 
+                        #include <stddef.h>
                         #include <stdint.h>
 
                         #define VGA_WIDTH  80
@@ -256,7 +257,7 @@ public static class ProjectTemplateCatalog
                         # ELI5: A freestanding build. -ffreestanding means "there is no standard library"; -nostdlib
                         # means do not link one. Without both, gcc links code that expects an operating system.
                         CC      ?= gcc
-                        AS      ?= nasm
+                        AS      := nasm
                         CFLAGS  := -m32 -std=gnu11 -ffreestanding -O2 -Wall -Wextra -fno-exceptions
                         LDFLAGS := -m32 -T linker.ld -ffreestanding -nostdlib
 
@@ -318,8 +319,10 @@ public static class ProjectTemplateCatalog
 
                             .text
                             .globl main
+                            .globl _main
 
                         main:
+                        _main:
                         # ELI5: One instruction to prove the toolchain works. Change the value and Run again -
                         # the exit code in the status line is this number.
                             movl $42, %eax
@@ -953,7 +956,7 @@ public static class ProjectTemplateCatalog
                         all: firmware.elf
 
                         firmware.elf: start.riscv linker.ld
-                        	$(CC) $(CFLAGS) -T linker.ld $< -o $@
+                        	$(CC) $(CFLAGS) -T linker.ld -x assembler $< -o $@
 
                         firmware.bin: firmware.elf
                         	$(OBJCOPY) -O binary $< $@

@@ -65,6 +65,11 @@ namespace Lorlato.Core.Models
             Action<ReadOnlyMemory<byte>, DateTime> onFrame = _onFrame;
             if (random == null || onFrame == null) return;
 
+            // Overlapping timer callbacks share the same Random and tick counter, so each batch
+            // runs under a lock on the Random instance.
+            lock (random)
+            {
+
             DateTime now = DateTime.UtcNow;
             _tick++;
             // The first batch opens with one ARP request so a capture always starts with an
@@ -106,6 +111,7 @@ namespace Lorlato.Core.Models
                 }
 
                 onFrame(frame, DateTime.UtcNow);
+            }
             }
         }
     }

@@ -22,7 +22,7 @@ public partial class TestCaseResult : ObservableObject
 
     /// <summary>The latest outcome. Drives the status letter, colour, and detail panel.</summary>
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(StatusLetter), nameof(StatusColor), nameof(DurationText))]
+    [NotifyPropertyChangedFor(nameof(StatusLetter), nameof(StatusColor), nameof(DurationText), nameof(IsFailed))]
     public partial TestOutcome Outcome { get; set; }
 
     /// <summary>Wall-clock time of the last run, in milliseconds.</summary>

@@ -10,9 +10,11 @@ public partial class ToolchainInfo : ObservableObject
     public string StatusText => IsDetected ? $"Ready · {Version}" : "Not found";
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
     private bool _isDetected;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(StatusText))]
     private string _version = string.Empty;
 
     public string Name { get; set; } = string.Empty;

@@ -149,10 +149,12 @@ namespace Lorlato.Core.Models
         } = string.Empty;
 
         /// <summary>
-        /// IsInstalled does not re-notify StatusText or StatusColor, so those bindings stay stale
-        /// until HasErrors changes.
+        /// StatusText and StatusColor derive from IsInstalled, so they are re-notified when it
+        /// changes.
         /// </summary>
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(StatusText))]
+        [NotifyPropertyChangedFor(nameof(StatusColor))]
         private bool _isInstalled;
 
         /// <summary>

@@ -217,7 +217,8 @@ public static class WorkspaceManifestPlanner
     {
         // The "nothing saved" message is used only when there was nothing to restore and nothing
         // went wrong.
-        if (report.IsEmpty && !report.HasMisses && !report.WorkingDirectoryWasFallback)
+        if (report.IsEmpty && !report.HasMisses && !report.WorkingDirectoryWasFallback
+            && report.DesignsMissing.Count == 0)
         {
             return "Opened the project (nothing was saved to restore).";
         }
@@ -254,6 +255,11 @@ public static class WorkspaceManifestPlanner
         if (report.FilesMissing.Count > 0)
         {
             text += $". {report.FilesMissing.Count} file(s) not found";
+        }
+
+        if (report.DesignsMissing.Count > 0)
+        {
+            text += $". {report.DesignsMissing.Count} design(s) not found";
         }
 
         return text + ".";

@@ -76,6 +76,7 @@ public class RemoteSessionTests
     [Theory]
     [InlineData("""["a", 5, "b"]""", "choice-0:a|choice-1:b")]
     [InlineData("""[{"id":"y","label":"Yes"},{"id":"","text":"No"}]""", "y:Yes|choice-1:No")]
+    [InlineData("""[{"id":1,"label":2,"description":3}]""", "1:2")]
     [InlineData("""{"id":"x"}""", "")]
     [InlineData("[oops", "")]
     public void Question_choices_accept_strings_and_objects_and_ignore_anything_else(string json, string expected)

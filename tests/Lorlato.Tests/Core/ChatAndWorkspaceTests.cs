@@ -42,6 +42,8 @@ public class ChatAndWorkspaceTests
 
     [Theory]
     [InlineData("```lorlato-question\n{\"question\":\"Q\",\"options\":[]}\n```")]
+    [InlineData("```lorlato-question\n{\"question\":\"Q\",\"options\":null}\n```")]
+    [InlineData("```lorlato-question\n{\"question\":\"Q\",\"options\":[null]}\n```")]
     [InlineData("```lorlato-question\n{not json}\n```")]
     [InlineData("```lorlato-question\n{\"question\":\"Q\",\"options\":[{\"title\":\"a\"}]}")]
     [InlineData("no card here")]

@@ -103,6 +103,7 @@ public class DesignTests
         Assert.Equal(("Ok", 2), (single.GetProperty("Text"), single.CountAll()));
         Assert.NotEqual(button.Id, single.Id);
         Assert.Null(DesignClipboardCodec.Decode("""{"marker":"other","widget":{}}"""));
+        Assert.Null(DesignClipboardCodec.Decode("""{"widget":{}}"""));
         Assert.Null(DesignClipboardCodec.DecodeMany("not json"));
         DesignClipboard.CopyMany([button, single]);
         Assert.Equal(2, DesignClipboard.PasteMany()!.Count);
@@ -132,7 +133,7 @@ public class DesignTests
         var (snapped, guides) = DesignEditing.Snap(new(103, 0, 20, 20), [(new(0, 200, 100, 30), "Panel")]);
         Assert.Equal(100, snapped.X);
         Assert.Equal("Panel right to this left", Assert.Single(guides).AlignedWith);
-        Assert.Equal(new DesignBounds(10, 20, 0, 30), DesignEditing.SnapToGrid(new(12, 18, 4, 26), 10));
+        Assert.Equal(new DesignBounds(10, 20, DesignEditing.MinimumSize, 30), DesignEditing.SnapToGrid(new(12, 18, 4, 26), 10));
         Assert.Equal([0, 1, 2], new[] { 5.0, 30, 80 }.Select(y => DesignEditing.FlowInsertionIndex([new(0, 0, 10, 20), new(0, 20, 10, 40)], 0, y, vertical: true)));
         Assert.Equal(new DesignBounds(5, 5, 50, 50), DesignEditing.GroupMove([bounds[a]], 5, 5)[0]);
     }

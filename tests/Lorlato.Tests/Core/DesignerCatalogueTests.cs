@@ -15,6 +15,7 @@ public class DesignerCatalogueTests
 
         var flutter = DesignerToolbox.For("Flutter").Select(w => w.Type).ToList();
         Assert.Contains("TabBar", flutter);
+        Assert.Contains("Table", flutter);
         Assert.DoesNotContain("Div", flutter);
         Assert.DoesNotContain("MenuBar", flutter);
         Assert.All(DesignerToolbox.For("Terminal.Gui"), w => Assert.StartsWith("Tui", w.Type));

@@ -208,7 +208,7 @@ public sealed class BuildProfile
                     // rv32im with the ilp32 ABI, which is the embedded baseline. -nostdlib because
                     // source with no .globl main is almost always a routine to link elsewhere.
                     Arguments = ["-march=rv32im", "-mabi=ilp32", "-nostdlib", "-o",
-                        OutputNameFor(source), source],
+                        OutputNameFor(source), "-x", "assembler", source],
                     OutputHint = ".",
                     Caveat = "Needs the RISC-V toolchain, which has no Windows package - install "
                              + "it in WSL or from the vendor."

@@ -135,6 +135,18 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public void Designer_names_a_table_added_after_a_removal_apart_from_the_ones_left()
+    {
+        var designer = NewViewModel().Databases.Designer;
+        designer.AddTableCommand.Execute(null);
+        designer.AddTableCommand.Execute(null);
+        designer.RemoveTableCommand.Execute(designer.Tables[0]);
+        designer.AddTableCommand.Execute(null);
+
+        Assert.Equal(["table_2", "table_3"], designer.Tables.Select(t => t.Name));
+    }
+
+    [Fact]
     public async Task Simulated_capture_fills_the_talkers_and_the_protocol_mix()
     {
         var network = _provider.GetRequiredService<NetworkViewModel>();

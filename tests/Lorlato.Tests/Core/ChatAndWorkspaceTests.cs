@@ -117,9 +117,11 @@ public class ChatAndWorkspaceTests
 
         Assert.Equal((project, true, null), (report.WorkingDirectory, report.WorkingDirectoryWasFallback, report.ActiveFile));
         Assert.Equal(["b.cs"], report.FilesMissing);
-        Assert.Equal("Restored 1 file and 1 design; the saved folder is not on this machine, using the project folder. Not running here: redis. 1 file(s) not found.", report.Summary);
+        Assert.Equal("Restored 1 file and 1 design; the saved folder is not on this machine, using the project folder. Not running here: redis. 1 file(s) not found. 1 design(s) not found.", report.Summary);
         Assert.Equal(new CursorPosition(10, 1, 0), WorkspaceManifestPlanner.ResolveCursor(manifest, 10));
         Assert.Equal("Opened the project (nothing was saved to restore).", WorkspaceManifestPlanner.Plan(new WorkspaceManifest(), project, _ => false, []).Summary);
+        Assert.Equal("Opened the project. 1 design(s) not found.",
+            WorkspaceManifestPlanner.Plan(new WorkspaceManifest { OpenDesigns = [new() { Path = "old.design" }] }, project, _ => false, []).Summary);
     }
 
     [Theory]

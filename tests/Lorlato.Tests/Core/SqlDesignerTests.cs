@@ -97,6 +97,7 @@ public class SqlDesignerTests
     [InlineData("registry:5000/postgres:16", DatabaseEngine.PostgreSql)]
     [InlineData("mcr.microsoft.com/mssql/server:2022-latest", DatabaseEngine.SqlServer)]
     [InlineData("bitnami/redis", DatabaseEngine.Redis)]
+    [InlineData("postgres@sha256:0123abcd", DatabaseEngine.PostgreSql)]
     [InlineData("nginx:latest", null)]
     public void Container_images_are_matched_to_their_database_engine(string image, DatabaseEngine? engine) =>
         Assert.Equal(engine, ContainerImageGuesser.GuessEngine(image));

@@ -230,6 +230,22 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Each_listed_theme_shows_colours_of_its_own()
+    {
+        var viewModel = await OpenAsync();
+        var session = HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram));
+        var shown = await session.Dispatch(() => Lorlato.App.Themes.ThemeManager.AvailableThemes.Select(theme =>
+        {
+            viewModel.SwitchThemeCommand.Execute(theme);
+            Avalonia.Application.Current!.TryGetResource("LorlatoBgDeep", null, out var background);
+            Avalonia.Application.Current!.TryGetResource("LorlatoCyan", null, out var accent);
+            return $"{background} {accent}";
+        }).Distinct().Count(pair => pair.Trim().Length > 0), CancellationToken.None);
+
+        Assert.Equal(Lorlato.App.Themes.ThemeManager.AvailableThemes.Length, shown);
+    }
+
+    [Fact]
     public async Task Status_bar_chip_names_the_provider_in_use()
     {
         var viewModel = await OpenAsync();

@@ -216,6 +216,27 @@ public sealed partial class WorkspaceFeatureTests
     }
 
     [Fact]
+    public async Task Copy_on_a_diff_chunk_card_gives_the_patch_as_written()
+    {
+        using var ai = new AiProviderServer();
+        var vm = await ChatAsync(ai, NewFolder("copy"));
+        vm.InputPrompt = "change it\n```diff\n--- a/a.txt\n+++ b/a.txt\n@@ -1 +1 @@\n-one\n+two\n```";
+        await vm.SendPromptCommand.ExecuteAsync(null);
+        var chunk = Assert.Single(vm.ChatMessages[1].DiffChunks);
+
+        var copied = await Avalonia.Headless.HeadlessUnitTestSession.StartNew(typeof(HeadlessProgram)).Dispatch(async () =>
+        {
+            var window = new Avalonia.Controls.Window { Content = new Lorlato.App.Controls.TwoColorDiffControl { DataContext = chunk } };
+            window.Show();
+            Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(window).OfType<Avalonia.Controls.Button>().Single(b => "Copy".Equals(b.Content))
+                .RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Avalonia.Controls.Button.ClickEvent));
+            return await Avalonia.Input.Platform.ClipboardExtensions.TryGetTextAsync(window.Clipboard!);
+        }, CancellationToken.None);
+
+        Assert.EndsWith("@@ -1 +1 @@\n-one\n+two\n", copied!.ReplaceLineEndings("\n"));
+    }
+
+    [Fact]
     public async Task Question_block_in_the_answer_becomes_a_question_card_and_waits_for_the_user()
     {
         using var ai = new AiProviderServer();

@@ -1,4 +1,4 @@
-# AI services (issue 6): the context compactor tests call universal-ctags (Debian) and repomix (npm).
+# AI services: the context compactor tests call universal-ctags (Debian) and repomix (npm).
 if ! ctags --version 2>/dev/null | grep -q "Universal Ctags"; then
   apt-get update -qq
   apt-get install -y -qq -o DPkg::Lock::Timeout=600 universal-ctags >/dev/null

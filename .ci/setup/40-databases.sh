@@ -1,5 +1,5 @@
-# Databases, capture and containers (issue 7): PostgreSQL and MariaDB on loopback with throwaway
-# data folders, Redis and memcached on loopback (issue 25), libpcap for live capture, and the
+# Databases, capture and containers: PostgreSQL and MariaDB on loopback with throwaway
+# data folders, Redis and memcached on loopback, libpcap for live capture, and the
 # docker stand-in first on PATH.
 # Sourced by .ci/run as root; safe to source again (running servers are left alone).
 

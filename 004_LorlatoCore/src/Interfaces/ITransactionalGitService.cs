@@ -22,7 +22,7 @@ public interface ITransactionalGitService
     Task<IReadOnlyList<string>> GetModifiedFilesAsync(string repositoryPath);
     Task<string> GetCurrentBranchAsync(string repositoryPath);
 
-    // Source Control (README Phase 2E) — inline diff, staging, commit, push/pull.
+    // Source Control — inline diff, staging, commit, push/pull.
     Task<IReadOnlyList<GitChangeItem>> GetDetailedStatusAsync(string repositoryPath);
     /// <summary>
     /// The branch with the staged and unstaged changes, as the source-control panel shows them.

@@ -41,7 +41,7 @@ public interface IWorkspaceService
     /// </summary>
     Task<string?> LoadAppSettingAsync(string key, CancellationToken cancellationToken = default);
 
-    // Conversation History (README Phase 6 persistent session logs)
+    // Conversation History (persistent session logs)
     Task SaveConversationSessionAsync(string workspaceId, ConversationSessionItem session, IEnumerable<ChatMessage> messages, CancellationToken cancellationToken = default);
     /// <summary>
     /// Lists sessions for one workspace; messages are loaded separately by conversation id.

@@ -78,8 +78,8 @@ namespace Lorlato.Core.Models
                 yield break;
             }
 
-            string out2 = ArgumentAfter(profile.Arguments, "-o");
-            if (out2 != null) yield return System.IO.Path.GetFileNameWithoutExtension(out2);
+            string output = ArgumentAfter(profile.Arguments, "-o");
+            if (output != null) yield return System.IO.Path.GetFileNameWithoutExtension(output);
             yield return "main";
             yield return "app";
             yield return "program";

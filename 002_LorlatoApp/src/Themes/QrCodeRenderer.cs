@@ -13,8 +13,7 @@ public static class QrCodeRenderer
     {
         if (string.IsNullOrEmpty(text)) return null;
 
-        var gen = new BarcodeWriterSvgless();
-        return gen.Encode(text);
+        return new BarcodeWriterSvgless().Encode(text);
     }
 
     /// <summary>

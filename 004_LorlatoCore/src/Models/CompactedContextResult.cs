@@ -15,7 +15,7 @@ public class CompactedContextResult
             if (OriginalTokenCount <= 0) return 0;
             // Clamped at 0 so output larger than the input reports 0% rather than a negative
             // saving. For example, 1000 to 250 tokens gives 75.
-            return Math.Max(0, (1.0 - ((double)CompactedTokenCount / (double)OriginalTokenCount)) * 100.0);
+            return Math.Max(0, (1.0 - ((double)CompactedTokenCount / OriginalTokenCount)) * 100.0);
         }
     }
     public long DurationMilliseconds { get; set; }

@@ -351,7 +351,7 @@ public partial class DesignCanvasControl : UserControl
             // The dragged node is left out of the neighbour list so it cannot snap to itself. Each
             // neighbour is labelled by its Name, or by its Type when the name is blank.
             var neighbours = Nodes.Where(n => !ReferenceEquals(n.Node, node)).Select(n => (n.Bounds, string.IsNullOrWhiteSpace(n.Node.Name) ? n.Node.Type : n.Node.Name)).ToList();
-            var threshold = DesignerAdapters.For(Framework)?.SnapThreshold ?? 6;
+            var threshold = DesignerAdapters.For(Framework)?.SnapThreshold ?? DesignEditing.DefaultSnapThreshold;
             var snapped = DesignEditing.Snap(moved, neighbours, threshold);
             var snappedBounds = snapped.Item1;
             var guides = snapped.Item2;

@@ -19,7 +19,7 @@ public sealed class DesignerAdapter
 
     public double DefaultWidth { get; init; } = 120;
     public double DefaultHeight { get; init; } = 32;
-    public double SnapThreshold { get; init; } = 6;
+    public double SnapThreshold { get; init; } = DesignEditing.DefaultSnapThreshold;
     public IReadOnlyList<WidgetDefinition> Toolbox { get; init; } = [];
     public Func<string, List<DesignPropertyDescriptor>> PropertiesFor { get; init; } = _ => [];
 

@@ -95,9 +95,9 @@ public partial class WorkspaceWindow : Window
         return row;
     }
 
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
-        /// <summary>A widget row of a palette category (Build_22): the palette row above.</summary>
-        public static object Build_23(IServiceProvider serviceProvider) => BuildPaletteWidgetRow();
+        /// <summary>A widget row of a palette category (BuildPaletteCategory): the palette row above.</summary>
+        public static object BuildPaletteWidget(IServiceProvider serviceProvider) => BuildPaletteWidgetRow();
     }
 }

@@ -10,14 +10,14 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds one connection card as a visual tree in code; every value binding is a
         /// ReflectionBinding, so property names such as StateColor and DiscoveryLabel are resolved
         /// by string at runtime and a rename on the item does not fail at build time.
         /// </summary>
-        public static object Build_45(IServiceProvider serviceProvider)
+        public static object BuildConnectionCard(IServiceProvider serviceProvider)
         {
             var border = new Border
             {

@@ -15,9 +15,9 @@ namespace Lorlato.App.Views
     /// </summary>
     public partial class WorkspaceWindow : Avalonia.Controls.Window
     {
-        private partial class XamlClosure_41
+        private partial class ItemTemplates
         {
-            public static object Build_59(System.IServiceProvider _)
+            public static object BuildDevToolCard(System.IServiceProvider _)
             {
                 Border card = new Border
                 {

@@ -12,14 +12,14 @@ using PointerEventArgs = Avalonia.Input.PointerEventArgs;
 namespace Lorlato.App.Views;
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds one role row as a six-column grid: role name and description, model picker, media
         /// toggle, local-only toggle, effort button and apply-to-all button. Bindings without a
         /// source resolve against the row's own DataContext, the role item.
         /// </summary>
-        public static object Build_63(System.IServiceProvider serviceProvider)
+        public static object BuildModelAssignmentRow(System.IServiceProvider serviceProvider)
         {
             // Binding to the resource observable rather than reading the value once lets the
             // control follow later resource changes, such as a theme or font-size switch.

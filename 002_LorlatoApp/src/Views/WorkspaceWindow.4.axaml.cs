@@ -12,9 +12,9 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
-        public static object Build_4(IServiceProvider serviceProvider)
+        public static object BuildCodeActionRow(IServiceProvider serviceProvider)
         {
             // Transparent brush (alpha 0) instead of a null background, so the whole row area
             // still receives clicks while showing no fill.
@@ -94,7 +94,7 @@ public partial class WorkspaceWindow : Window
         /// <summary>
         /// Builds one file card: a header with file name and edit count, then the list of edits.
         /// </summary>
-        public static object Build_5(IServiceProvider serviceProvider)
+        public static object BuildCodeActionFileCard(IServiceProvider serviceProvider)
         {
             var card = new Border
             {

@@ -10,13 +10,13 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds one staged-change row: badge, clickable name and folder, diff summary, unstage
         /// button, laid out left to right in grid columns 0 to 3.
         /// </summary>
-        public static object Build_68(IServiceProvider serviceProvider)
+        public static object BuildStagedChangeRow(IServiceProvider serviceProvider)
         {
             var root = new Border
             {

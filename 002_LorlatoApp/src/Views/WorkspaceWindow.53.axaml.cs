@@ -8,9 +8,9 @@ using Avalonia.Media;
 namespace Lorlato.App.Views;
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
-        public static object Build_86(IServiceProvider provider)
+        public static object BuildProviderBalanceRow(IServiceProvider provider)
         {
             // The first column takes the leftover width, so the used and remaining figures stay at
             // the right edge. A long provider name is squeezed before they are.

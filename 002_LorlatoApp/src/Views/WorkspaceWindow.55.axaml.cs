@@ -10,13 +10,13 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds one clickable row for a single problem item, with badge, location, message and
         /// source.
         /// </summary>
-        public static object Build_89(IServiceProvider serviceProvider)
+        public static object BuildProblemRow(IServiceProvider serviceProvider)
         {
             // Alpha is zero, so the brush is fully transparent, but a non-null background keeps
             // the whole row hit-testable and clickable.

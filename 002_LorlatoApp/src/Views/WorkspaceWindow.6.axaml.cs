@@ -15,14 +15,14 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds the template for one conversation entry. Both the user bubble and the assistant
         /// block are always created; IsUser decides which one is visible, so one template serves
         /// every message and switching kinds needs no rebuild.
         /// </summary>
-        public static object Build_8(IServiceProvider serviceProvider)
+        public static object BuildChatMessage(IServiceProvider serviceProvider)
         {
             var root = new Panel { Margin = new Thickness(0, 0, 0, 14) };
 

@@ -9,14 +9,14 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds one usage-list entry as a bordered card with a header row, a usage row and a
         /// description line. The returned Border is the template root, and each binding resolves
         /// against the item the card is given.
         /// </summary>
-        public static object Build_99(IServiceProvider serviceProvider)
+        public static object BuildModelActivityCard(IServiceProvider serviceProvider)
         {
             TextBlock AddText(Panel parent, string path, string? stringFormat, bool codeFont, string fontSizeKey, string foregroundKey)
             {

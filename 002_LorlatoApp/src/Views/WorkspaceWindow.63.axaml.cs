@@ -9,14 +9,14 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-    private partial class XamlClosure_41
+    private partial class ItemTemplates
     {
         /// <summary>
         /// Builds one entry card whose bindings resolve against the inherited data context, so the
         /// item must expose Timestamp, UniqueId, ExecutionMode and Description properties by those
         /// exact names.
         /// </summary>
-        public static object Build_100(IServiceProvider serviceProvider)
+        public static object BuildAutoContinueActivityCard(IServiceProvider serviceProvider)
         {
             var border = new Border();
             BindDynamicResource(border, Border.BackgroundProperty, "LorlatoSurface0");

@@ -588,7 +588,7 @@ public partial class WorkspaceWindow : Window
     /// <summary>Gives the language-feature lists their rows and the editor its inlay hints.</summary>
     private void WireEditorFeatures()
     {
-        ProblemList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_41.Build_89(null!));
+        ProblemList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)ItemTemplates.BuildProblemRow(null!));
         ReferenceList.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateReferenceButton());
         DocumentSymbolTree.ItemTemplate = new FuncTreeDataTemplate<LspDocumentSymbol>((_, _) => CreateSymbolMatchButton(), symbol => symbol.Children);
         WorkspaceSymbolList.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildWorkspaceSymbolItem());
@@ -602,11 +602,11 @@ public partial class WorkspaceWindow : Window
         {
             Children =
             {
-                (Control)XamlClosure_41.Build_4(null!),
+                (Control)ItemTemplates.BuildCodeActionRow(null!),
                 new ItemsControl
                 {
                     [!ItemsControl.ItemsSourceProperty] = new Binding("Edit.Files"),
-                    ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_41.Build_5(null!)),
+                    ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)ItemTemplates.BuildCodeActionFileCard(null!)),
                 },
             },
         });

@@ -9,14 +9,14 @@ namespace Lorlato.App.Views
 {
     public partial class WorkspaceWindow : Window
     {
-        private partial class XamlClosure_41
+        private partial class ItemTemplates
         {
             /// <summary>
             /// Builds one category section: a header grid with the category name and its count,
             /// then the category's widgets. Bindings resolve against the inherited DataContext, so
             /// the caller must supply an item exposing Category, CountText and Widgets.
             /// </summary>
-            public static object Build_22(IServiceProvider serviceProvider)
+            public static object BuildPaletteCategory(IServiceProvider serviceProvider)
             {
                 var root = new StackPanel
                 {
@@ -54,8 +54,8 @@ namespace Lorlato.App.Views
                 var widgetList = new ItemsControl();
                 root.Children.Add(widgetList);
                 widgetList.Bind(ItemsControl.ItemsSourceProperty, new ReflectionBinding("Widgets"));
-                // Each widget row is built fresh by Build_23, sharing this service provider.
-                widgetList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)Build_23(serviceProvider));
+                // Each widget row is built fresh by BuildPaletteWidget, sharing this service provider.
+                widgetList.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildPaletteWidget(serviceProvider));
 
                 return root;
             }

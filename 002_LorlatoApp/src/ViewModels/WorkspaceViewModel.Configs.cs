@@ -31,7 +31,7 @@ public partial class WorkspaceViewModel
 
     private void PersistSetting(string key, string json) => _ = _workspaceService.SaveAppSettingAsync(key, json);
 
-    /// <summary>Where SaveAutoContinueConfig and SaveFallbackConfig (WorkspaceViewModel.12.cs) save.</summary>
+    /// <summary>Where SaveAutoContinueConfig and SaveFallbackConfig (WorkspaceViewModel.GitAndAiCommands.cs) save.</summary>
     private readonly ConfigStore _autoContinueConfigService, _fallbackConfigService;
 
     /// <summary>

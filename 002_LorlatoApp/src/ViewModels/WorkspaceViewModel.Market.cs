@@ -10,7 +10,7 @@ namespace Lorlato.App.ViewModels;
 
 /// <summary>
 /// The marketplace (the built-in catalogue, Open VSX extensions and local plugins), the MCP market's
-/// search, and the context budget's export and import, over the state WorkspaceViewModel.4 and .8 declare.
+/// search, and the context budget's export and import, over the state WorkspaceViewModel.ProfileDesignState and .ChangeHooks declare.
 /// </summary>
 public partial class WorkspaceViewModel
 {

@@ -8,7 +8,7 @@ using Lorlato.Core.Models;
 namespace Lorlato.App.ViewModels;
 
 /// <summary>
-/// What the chat pipeline of WorkspaceViewModel.13.cs and the chat commands of .12 work on: the
+/// What the chat pipeline of WorkspaceViewModel.ChatPipeline.cs and the chat commands of .GitAndAiCommands work on: the
 /// conversation and its saving, the activity badge, the token gauge, the queue, context selection
 /// and compaction, the paired remote session, and the usage records with their spend rows.
 /// </summary>

@@ -285,7 +285,7 @@ public partial class WorkspaceViewModel
     // ---- Nav strip ------------------------------------------------------------------------
     // The strip opens while hovered; the labels and groups follow the hover flag only.
 
-    // Pinning the strip open (IsNavStripExpanded) keeps it open without the pointer; .8's hook
+    // Pinning the strip open (IsNavStripExpanded) keeps it open without the pointer; .ChangeHooks's hook
     // raises the same properties for that flag.
 
     public bool ShowNavLabels => IsNavStripHovered || IsNavStripExpanded;
@@ -354,7 +354,7 @@ public partial class WorkspaceViewModel
     /// <summary>Reads the sharing flag alone: only that flag notifies it.</summary>
     public bool CanShareRemotely => ShareSessionRemotely;
 
-    // Notified by Workspace (.8's hook); the readiness three also by the server and sharing flags.
+    // Notified by Workspace (.ChangeHooks's hook); the readiness three also by the server and sharing flags.
     public bool HasWorkingDirectory => CurrentSessionTarget.HasWorkingDirectory;
     public bool NeedsWorkingDirectory => !HasWorkingDirectory;
     public string WorkingFolderLabel => CurrentSessionTarget.FolderLabel;

@@ -10,7 +10,7 @@ using Lorlato.Infrastructure.Containers;
 namespace Lorlato.App.ViewModels;
 
 /// <summary>
-/// What the feature commands of WorkspaceViewModel.10 read and call beside the state files: the
+/// What the feature commands of WorkspaceViewModel.BuildRunDebug read and call beside the state files: the
 /// status line, the language-server, debugger, build and container calls behind the commands,
 /// the file rename, and the developer-tool cards with their install and download commands.
 /// </summary>

@@ -7,7 +7,7 @@ using Lorlato.Core.Models;
 namespace Lorlato.App.ViewModels;
 
 /// <summary>
-/// What the source-control, MCP, fallback and model-assignment commands of WorkspaceViewModel.12.cs
+/// What the source-control, MCP, fallback and model-assignment commands of WorkspaceViewModel.GitAndAiCommands.cs
 /// work on: the repository's status and the diff on show, outside MCP servers, the fallback
 /// chain's order and custom pipelines, and the model each agent role runs on.
 /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Lorlato.Tests.App;
 
 /// <summary>
-/// The editing, chat and tool jobs of WorkspaceViewModel.11, on the workspace feature tests' fixture.
+/// The editing, chat and tool jobs of WorkspaceViewModel.LspAndChatCommands, on the workspace feature tests' fixture.
 /// </summary>
 public sealed partial class WorkspaceFeatureTests
 {

@@ -13,7 +13,7 @@ using Xunit;
 namespace Lorlato.Tests.App;
 
 /// <summary>
-/// The prompt pipeline and the commands around it (WorkspaceViewModel.12 and .13), on the same
+/// The prompt pipeline and the commands around it (WorkspaceViewModel.GitAndAiCommands and .ChatPipeline), on the same
 /// fixture, with the AI provider stand-in as the one fallback tier.
 /// </summary>
 public sealed partial class WorkspaceFeatureTests

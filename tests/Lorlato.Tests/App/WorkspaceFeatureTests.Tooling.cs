@@ -8,7 +8,7 @@ using Xunit;
 namespace Lorlato.Tests.App;
 
 /// <summary>
-/// The tooling commands (WorkspaceViewModel.10) on the same fixture: language server, debugger,
+/// The tooling commands (WorkspaceViewModel.BuildRunDebug) on the same fixture: language server, debugger,
 /// toolchain file, build and run, tests, dev containers and widget packages, each through the
 /// real tool it drives.
 /// </summary>

@@ -18,7 +18,7 @@ public partial class WorkspaceViewModel : ViewModelBase
         OnPropertyChanged(nameof(ProviderModels));
     }
 
-#if WORKSPACE_VM_REPEATS // these three hooks repeat WorkspaceViewModel.8.cs, whose copies are built
+#if WORKSPACE_VM_REPEATS // these three hooks repeat WorkspaceViewModel.ChangeHooks.cs, whose copies are built
     partial void OnMcpMarketSearchChanged(string value) => ApplyMcpMarketFilter();
 
     partial void OnModelPickerSearchChanged(string value) => RebuildFilteredModelPicker();

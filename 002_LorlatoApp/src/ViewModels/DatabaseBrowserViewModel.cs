@@ -33,7 +33,7 @@ public partial class DatabaseBrowserViewModel(IDatabaseService databases, IWorks
     /// <summary>The connection being made or edited; null while no editor is open.</summary>
     [ObservableProperty] public partial DatabaseConnectionEditorViewModel? Editor { get; set; }
 
-    // The status line (WorkspaceWindow.25's status row).
+    // The status line (WorkspaceWindow.DatabaseStatusAndAccounts's status row).
     [ObservableProperty] public partial string Label { get; set; } = string.Empty;
     [ObservableProperty] public partial bool IsLoading { get; set; }
     [ObservableProperty] public partial string? Error { get; set; }

@@ -4,7 +4,7 @@ using Lorlato.Core.Models;
 namespace Lorlato.App.ViewModels;
 
 /// <summary>
-/// A saved or discovered connection as its card in the Databases view shows it (WorkspaceWindow.2.cs
+/// A saved or discovered connection as its card in the Databases view shows it (WorkspaceWindow.DatabaseConnectionCard.cs
 /// Build_45): name, where it points, how it was found, and whether it is open.
 /// </summary>
 public sealed partial class DatabaseConnectionCard(DatabaseConnectionProfile profile) : ObservableObject

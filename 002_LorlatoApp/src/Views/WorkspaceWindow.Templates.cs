@@ -68,7 +68,7 @@ public partial class WorkspaceWindow
         return text;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// Binds to the resource observable rather than reading once, so the value follows later
     /// changes to that resource key.

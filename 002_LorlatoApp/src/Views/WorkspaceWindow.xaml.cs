@@ -160,7 +160,7 @@ public partial class WorkspaceWindow : Window
         });
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// Binding to the resource observable keeps values current when resources or the theme change
     /// later.

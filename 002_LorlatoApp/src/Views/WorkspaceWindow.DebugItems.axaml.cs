@@ -10,7 +10,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// Binds to the resource as an observable so the value follows theme or resource changes
     /// instead of being read once.

@@ -93,7 +93,7 @@ public partial class WorkspaceWindow : Window
     /// window's view model. If no Window ancestor exists yet, the binding yields no command and the
     /// button stays inert.
     /// </summary>
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.39.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.MarketplaceCard.axaml.cs, whose copy is built
     private static ReflectionBinding WindowCommandBinding(string commandName) =>
         new ReflectionBinding($"DataContext.{commandName}")
         {

@@ -18,7 +18,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.ConstructorAndWiring.axaml.cs
     /// <summary>
     /// Window hosting the workspace; the pointer and key handlers are attached in the tunnel phase
     /// so they see input before child controls can mark it handled.

@@ -140,7 +140,7 @@ public partial class WorkspaceWindow : Window
         return root;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// Binds through a resource observable instead of a one-time lookup, so the value follows theme
     /// or resource changes after the row is built.

@@ -11,7 +11,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs; this one and its drop handlers belong to another version (Settings.SettingsService, AppHeader, FileDropController)
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.ConstructorAndWiring.axaml.cs; this one and its drop handlers belong to another version (Settings.SettingsService, AppHeader, FileDropController)
     public WorkspaceWindow()
     {
         // Restores the saved layout before InitializeComponent so the window opens at its

@@ -115,7 +115,7 @@ public partial class WorkspaceWindow : Window
         return grid;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     private static void BindResource(Control target, AvaloniaProperty property, string key)
     {
         // Resource lookups stay live through an observable, so theme or resource changes restyle

@@ -151,7 +151,7 @@ public partial class WorkspaceWindow : Window
         return button;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     private static void BindResource(Control target, AvaloniaProperty property, string resourceKey)
     {
         // Binding to the resource observable rather than reading the value once lets the control

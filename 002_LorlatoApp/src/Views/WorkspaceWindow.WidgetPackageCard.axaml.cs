@@ -178,7 +178,7 @@ public partial class WorkspaceWindow : Avalonia.Controls.Window
         return button;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11's BindResource, the copy that is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem's BindResource, the copy that is built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // Binding to the resource observable, rather than reading the value once, lets the card

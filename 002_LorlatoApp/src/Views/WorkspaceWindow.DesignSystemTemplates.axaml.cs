@@ -136,7 +136,7 @@ public partial class WorkspaceWindow : Window
         return chip;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11's BindResource, the copy that is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem's BindResource, the copy that is built
     /// <summary>Binds a property to a theme resource that may change at runtime.</summary>
     private static void BindResource(Control target, AvaloniaProperty property, string key) =>
         target.Bind(property, target.GetResourceObservable(key));

@@ -474,7 +474,7 @@ public partial class WorkspaceWindow : Window
             return button;
         }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.53.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.ProviderBalanceRow.axaml.cs, whose copy is built
         /// <summary>
         /// Resources are bound as observables instead of read once, so theme or font-size resource
         /// changes reach controls that already exist.

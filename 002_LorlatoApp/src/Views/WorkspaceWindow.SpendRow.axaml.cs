@@ -12,7 +12,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs; these constructors and the chrome handlers belong to another product's window (WorkspaceWindow.2.axaml)
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.ConstructorAndWiring.axaml.cs; these constructors and the chrome handlers belong to another product's window (WorkspaceWindow.ForeignLayout.axaml)
     public WorkspaceWindow(WorkspaceWindowViewModel viewModel)
     {
         DataContext = viewModel;

@@ -166,7 +166,7 @@ namespace Lorlato.App.Views
             return row;
         }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
         /// <summary>
         /// GetResourceObservable looks the key up through the control's logical tree and pushes a
         /// new value whenever the resource changes, so a swapped theme restyles rows already on

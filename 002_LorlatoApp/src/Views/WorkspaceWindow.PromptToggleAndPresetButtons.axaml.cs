@@ -84,7 +84,7 @@ public partial class WorkspaceWindow : Window
         return panel;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11's BindResource and the preset handlers of WorkspaceWindow.2.axaml.cs, the copies that are built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem's BindResource and the preset handlers of WorkspaceWindow.MenuAndPanelHandlers.axaml.cs, the copies that are built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // Binding to the resource observable keeps the value following later resource changes,

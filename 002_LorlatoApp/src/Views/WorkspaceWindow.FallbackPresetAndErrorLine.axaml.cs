@@ -53,7 +53,7 @@ public partial class WorkspaceWindow : Window
         return text;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     private static void BindResource(Control control, AvaloniaProperty property, string key)
     {
         // GetResourceObservable re-resolves the key through the control's resource lookup, so

@@ -14,7 +14,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs, and WorkspaceWindow.2.axaml.cs's tap handler over the tree's ProjectFileItem rows is built; these belong to another version (a Terminal control with Start, ProjectFileTreeItemViewModel)
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.ConstructorAndWiring.axaml.cs, and WorkspaceWindow.MenuAndPanelHandlers.axaml.cs's tap handler over the tree's ProjectFileItem rows is built; these belong to another version (a Terminal control with Start, ProjectFileTreeItemViewModel)
     public WorkspaceWindow()
     {
         InitializeComponent();

@@ -15,7 +15,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.ConstructorAndWiring.axaml.cs
     public WorkspaceWindow()
     {
         InitializeComponent();

@@ -199,7 +199,7 @@ public partial class WorkspaceWindow : Window
         return card;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     private static void BindResource(Control target, AvaloniaProperty property, string key)
     {
         // Binding to the resource observable rather than reading the value once keeps the property

@@ -99,7 +99,7 @@ public partial class WorkspaceWindow : Window
         return panel;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// The value follows the resource key, so a theme or resource change updates the control while
     /// it stays bound.

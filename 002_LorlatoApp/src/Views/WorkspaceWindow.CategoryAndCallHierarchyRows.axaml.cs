@@ -112,7 +112,7 @@ public partial class WorkspaceWindow : Window
         return button;
     });
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// GetResourceObservable tracks the key through the control's resource lookup, so font sizes
     /// and brushes follow theme or resource changes after the row is built; a one-off lookup would

@@ -107,7 +107,7 @@ public partial class WorkspaceWindow : Window
         return card;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// Uses a resource observable rather than a one-time lookup, so the brush or size follows later
     /// changes to the resource, such as a theme switch.
@@ -120,7 +120,7 @@ public partial class WorkspaceWindow : Window
     /// Binds through the enclosing Window's DataContext because each card's own DataContext is a
     /// single profile item, which has no load or delete commands.
     /// </summary>
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.41.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.GitChangeRow.axaml.cs, whose copy is built
     private static ReflectionBinding WindowCommand(string commandName) =>
         new ReflectionBinding($"DataContext.{commandName}")
         {

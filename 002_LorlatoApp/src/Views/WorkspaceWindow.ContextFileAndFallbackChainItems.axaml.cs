@@ -139,7 +139,7 @@ public partial class WorkspaceWindow : Window
         return grid;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// GetResourceObservable tracks the key through the control's resource lookup, so a theme or
     /// resource change restyles items already built. A key that is not found leaves the property

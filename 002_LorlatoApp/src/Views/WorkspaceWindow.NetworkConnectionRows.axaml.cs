@@ -26,7 +26,7 @@ namespace Lorlato.App.Views;
 
 public partial class WorkspaceWindow : Window
 {
-#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.31.axaml.cs
+#if WORKSPACE_WINDOW_REPEATS // the window's one constructor is WorkspaceWindow.ConstructorAndWiring.axaml.cs
     public WorkspaceWindow()
     {
         InitializeComponent();
@@ -126,7 +126,7 @@ public partial class WorkspaceWindow : Window
         return row;
     }
 
-#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.11.axaml.cs, whose copy is built
+#if WORKSPACE_WINDOW_REPEATS // repeats WorkspaceWindow.QueuedMessageItem.axaml.cs, whose copy is built
     /// <summary>
     /// Subscribes the property to the resource looked up from the control's position in the tree,
     /// so the value follows the nearest resource dictionary in scope.

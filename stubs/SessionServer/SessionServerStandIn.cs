@@ -1,6 +1,6 @@
 // Stand-in for the detached session server the desktop pairs with, which is not part of this
-// project and cannot be had. It is written from the client's calls (001_LorlatoClient's
-// LorlatoServerClient) and the frames of 003_LorlatoServerContracts alone. It listens on loopback
+// project and cannot be had. It is written from the client's calls (Lorlato.Client's
+// LorlatoServerClient) and the frames of Lorlato.Server.Contracts alone. It listens on loopback
 // and refuses any request without its bearer token (401):
 //   GET /sessions  the sessions it holds that have blocks, as the rows RemoteSessionListCodec reads;
 //   /ws            a WebSocket whose first frame attaches to a session (made on first use; a blank id,

@@ -324,7 +324,7 @@ public partial class WorkspaceViewModel : ViewModelBase
                 // The next step is fire-and-forget. The 500 ms delay gives this turn's finally
                 // block time to clear IsThinking; otherwise the recursive call would only queue
                 // the prompt.
-                // No Task.Run: the step resumes on this turn's context (the UI thread in the app).
+                // The step resumes on this turn's context, the UI thread in the app.
                 _ = ContinueAfterDelayAsync();
                 async Task ContinueAfterDelayAsync()
                 {

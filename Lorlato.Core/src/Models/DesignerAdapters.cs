@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace Lorlato.Core.Models;
 
 /// <summary>
@@ -186,7 +188,7 @@ public static class DesignerAdapters
                 // The numeric part is parsed after its suffix is removed and trimmed, so "50 %"
                 // passes. The decimal separator is always ".", as the canvas reads sizes back.
                 if (raw.EndsWith(foreign, StringComparison.OrdinalIgnoreCase)
-                    && double.TryParse(raw[..^foreign.Length].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var fnum))
+                    && double.TryParse(raw[..^foreign.Length].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var fnum))
                 {
                     // A foreign-unit value returns here and never reaches the unit check below.
                     // For example, "-10%" gives the negative-size message.
@@ -204,7 +206,7 @@ public static class DesignerAdapters
         }
 
         // A plain number is accepted whatever the unit, so "12" passes for "px" and ".dp" alike.
-        if (double.TryParse(raw, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number))
+        if (double.TryParse(raw, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
         {
             // Zero is valid. Only values below zero are refused.
             return number >= 0 ? null : "A size cannot be negative.";

@@ -818,14 +818,14 @@ public partial class WorkspaceViewModel : ViewModelBase
         if (string.IsNullOrWhiteSpace(value)) return null;
         var trimmed = value.Trim();
         // Inputs shorter than 6 characters with no space, dash, underscore or tab pass through
-        // bare. Everything else is wrapped in single quotes, and each inner quote is doubled. For
-        // example, "ls" stays ls, "git status" becomes 'git status', and "it's" becomes 'it''s'.
-        // Blank input yields null.
+        // bare. Everything else is wrapped in single quotes, and each inner quote closes the
+        // quoting, adds an escaped quote and reopens it. For example, "ls" stays ls, "git status"
+        // becomes 'git status', and "echo it's" becomes 'echo it'\''s'. Blank input yields null.
         if (trimmed.IndexOfAny(new[] { ' ', '-', '_', '\t' }) == -1 && trimmed.Length < 6)
         {
             return trimmed;
         }
-        return $"'{trimmed.Replace("'", "''")}'";
+        return $"'{trimmed.Replace("'", "'\\''")}'";
     }
 
     [RelayCommand] private async Task RunContainerShellCommandAsync()

@@ -195,6 +195,9 @@ public static class SqlTableDesigner
         if (openIndex >= 0 && bodyOpen > openIndex)
         {
             var header = text[(openIndex + "create table".Length)..bodyOpen].Trim();
+            // CREATE TABLE IF NOT EXISTS names its table after the clause.
+            if (header.StartsWith("IF NOT EXISTS", StringComparison.OrdinalIgnoreCase))
+                header = header["IF NOT EXISTS".Length..].Trim();
             // Quote marks are stripped before the dot is searched for, so "public"."users" gives
             // Schema public and Name users.
             header = header.Trim('"', '`', '[', ']');
@@ -231,10 +234,8 @@ public static class SqlTableDesigner
                 }
                 continue;
             }
-            // Column names that begin with one of these words, such as unique_code or index_no,
-            // are also skipped here because the test is a plain prefix match.
-            if (upper.StartsWith("CONSTRAINT") || upper.StartsWith("FOREIGN KEY") || upper.StartsWith("UNIQUE")
-                || upper.StartsWith("CHECK") || upper.StartsWith("INDEX"))
+            // Only the whole word counts, so column names such as unique_code or index_no stay.
+            if (System.Text.RegularExpressions.Regex.IsMatch(upper, @"^(CONSTRAINT|FOREIGN KEY|UNIQUE|CHECK|INDEX)\b"))
                 continue;
 
             var column = ParseColumnLine(item);

@@ -37,6 +37,10 @@ public class SqlDesignerTests
         Assert.Equal(
             Orders().Columns.Select(c => (c.Name, c.DataType, c.IsPrimaryKey, c.IsNullable, c.IsAutoIncrement, c.DefaultValue)),
             parsed.Columns.Select(c => (c.Name, c.DataType, c.IsPrimaryKey, c.IsNullable, c.IsAutoIncrement, c.DefaultValue)));
+
+        var written = SqlTableDesigner.ParseCreateTable("CREATE TABLE IF NOT EXISTS shop.items (unique_code text, check_in date, UNIQUE (unique_code))");
+        Assert.Equal(("shop", "items"), (written.Schema, written.Name));
+        Assert.Equal(["unique_code", "check_in"], written.Columns.Select(c => c.Name));
     }
 
     [Theory]
